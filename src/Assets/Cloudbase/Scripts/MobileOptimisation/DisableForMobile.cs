@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DisableForMobile : MonoBehaviour
+{
+    public string[] Behaviours;
+    
+	void Start ()
+    {
+	
+	}
+}

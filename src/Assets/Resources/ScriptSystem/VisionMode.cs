@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class VisionModeEffect : MonoBehaviour
+{
+public virtual void Apply()
+	{}
+	
+public virtual void Unapply()
+	{}
+}

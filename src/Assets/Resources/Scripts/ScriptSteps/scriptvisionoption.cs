@@ -1,0 +1,16 @@
+using UnityEngine;
+using DiveVisualizer;
+
+public class scriptvisionoption : ScriptStep {
+
+    public string Name = "alerts";
+    public string Value = "true";
+
+    public override void Begin()
+    {
+        IconToolbar.SetOption(Name, ParseBool(Value));
+    }
+    public override void Cleanup()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class InteractionNamer : MonoBehaviour
+{
+	public string Name;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class pinclear : ScriptStep {
+
+    public override void Begin() {
+        PinSet.Clear();
+        Finished();
+    }
+}

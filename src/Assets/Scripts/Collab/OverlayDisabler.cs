@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class OverlayDisabler : MonoBehaviour {
+
+    void OnEnable()
+    {
+        CollabConnection.Instance.DisableOverlays();
+    }
+
+    void OnDisable()
+    {
+        CollabConnection.Instance.EnableOverlays();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SelfHider : MonoBehaviour
+{
+    public void HideMe()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PinButton : MonoBehaviour 
+{
+    public SharedVariable Var;
+
+	public void PinToggle () 
+	{
+        PinnedUI.Pinnie.ToggleTag(Var);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class NonReturnPoint : MonoBehaviour
+{
+    public string[] Relationships;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InvisButton : Text {
+
+	protected override void Awake()
+	{
+		base.Awake();
+		
+	}
+
+}

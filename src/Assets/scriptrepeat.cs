@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class repeat : ScriptStep
+{
+    public override void Begin()
+    {
+        Finished();
+    }
+}

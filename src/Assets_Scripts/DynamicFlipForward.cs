@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DynamicFlipForward : DynamicBehaviour
+{
+    public override Created Apply() {
+        FlipFrontVector forward = gameObject.AddComponent<FlipFrontVector>();
+        Internals.Add(forward as MonoBehaviour);
+        return new Created(Internals.ToArray(), null);
+    }
+
+}

@@ -1,0 +1,60 @@
+using UnityEngine;
+
+public class VariableIndicator : MonoBehaviour,ISharedPropertyUser {
+	public string Name;
+	public GameObject Bar;
+	public TextMesh Title;
+	public TextMesh Value;
+	public GameObject Source;
+	public string ForceFormat = string.Empty;
+	SharedProperty Prop;
+	SharedVariable Var;
+	
+
+	
+	Vector3 InitialScale;
+	// Use this for initialization
+	void Start () {
+		if (Source == null) {
+			Source = transform.parent.gameObject;
+		}
+		Prop = InteractionSystem.Depend (gameObject, this, Source.name + "." + Name);
+		Var = (SharedVariable)Prop;
+		if (Bar != null) {
+			InitialScale = Bar.transform.localScale;
+		}
+		PropertyUpdated ();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+	
+	public void PropertyUpdated(){
+		if (Title != null) {
+			Title.text = Name;
+		}
+		if (Value != null) {
+
+			if (ForceFormat != string.Empty){
+				float Y = float.Parse(Var.Value);
+				Value.text = string.Format(ForceFormat,string.Format("{0:0}",Y));
+			}else{
+				Value.text = Var.AsString();
+			}
+		}
+		if (Bar != null) {
+			try{
+				float Pct = float.Parse(Var.Value);
+				float Perc = (Pct - Var.Minimum) / (Var.Maximum-Var.Minimum);
+				if (Perc <0) Perc = 0;
+				if (Perc > 1) Perc =1;
+				Bar.transform.localScale = new Vector3(InitialScale.x,Perc *InitialScale.y,InitialScale.z);
+			}catch{
+			
+			}
+		}
+	}
+	
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using DiveVisualizer;
+
+public class scriptsetoption : ScriptStep {
+
+	public string Option = "Alarm";
+    public string Mode = "False";
+	
+	public override void Begin()
+    {
+        base.Begin();
+        IconToolbar.SetOption(Option, BoolActive(Mode));
+        Finished();
+    }
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class rulesystem : ScriptStep {
+
+    public string On = "yes";
+    public rulesystem()
+    {
+       
+    }
+
+    public override void Begin()
+    {
+        GameObject Rules =  GameObject.Find("Plant Rules");
+        if(Rules != null)
+        {
+            if(On == "yes")
+            {
+                Rules.active = true;
+            }
+            else
+            {
+                Rules.active = false;
+            }
+
+        }
+        Finished();
+    }
+}

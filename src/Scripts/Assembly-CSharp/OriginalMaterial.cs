@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OriginalMaterial : MonoBehaviour
+{
+    public Shader OriginalShader;
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class scriptaddtolevel : ScriptStep {
+    public string Target;
+    public string LevelName;
+
+    void Start() {
+    }
+    
+    void Update() {
+        
+    }
+}
