@@ -51,7 +51,7 @@ public class AlertOverlayCamera : MonoBehaviour
 				
 				if (CurAlert.A.Colour.a==0) CurAlert.A.Colour = new Color(0,0.9f,0,0.9f);				
 				
-				if (CurAlert.A.State!=STATE.GROUNDED)
+				if (CurAlert.A.State!=Alerter.AlertState.OK)
 				{
 					if (CurAlert.A.PreviousState!=CurAlert.A.State)
 					{

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 
-public class GridLocation : MonoBehaviour
+public class GridLocation : MonoBehaviour, IVirtualProperty
 {
 	public GridCreator GC;
 	public string Units = "m";

@@ -64,7 +64,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
 				Identity I = GetAssetIdentity(P.gameObject);
 				if(I!=null) { if(I.TagName!=null) { DisplayName = I.TagName; } }
 				try {
-				PointerOverlayUI.RegisterEvent(P.gameObject, DisplayName, P.AsString());
+				PointerOverlayUI.RegisterEvent(P.gameObject, DisplayName, (P is SharedVariable ? ((SharedVariable)P).AsString() : P.Value));
 				} finally {
 				P.Value = ost;
 				}

@@ -120,7 +120,7 @@ public class SharedProperty : MonoBehaviour
 		}
 	}
 
-	public void SetNumeric(float f, bool NewData)
+	public void SetNumeric(float f, bool NewData = true)
 	{
 		InteractionSystem iSys = InteractionSystem.ISys;
 		if (!float.IsNaN(FloatValue))

@@ -1,0 +1,5 @@
+// How a shared command is delivered.
+public enum IShareType
+{
+    Broadcast
+}
