@@ -574,7 +574,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 		
 	}
 	
-	Vector3 StrToVector(string S)
+	public static Vector3 StrToVector(string S)
 	{
 		string[] bits = S.Split(new char[] { ',' });
 		

@@ -86,7 +86,7 @@ public class ScriptSystemNewUI : MonoBehaviour
 
     public void HandlePopupClick(PopupConfirm.Result Res)
     {
-        if (Res == PopupConfirm.Result.Yes)
+        if (Res == PopupConfirm.Result.yes)
         {
             if (CancelAction != null)
                 CancelAction();

@@ -534,7 +534,7 @@ public class voiceover : ScriptStep
 
     public override void Cleanup()
     {
-        Destroy(Src);
+        UnityEngine.Object.Destroy(Src);
         base.Cleanup();
     }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 public class LinkEditor : MonoBehaviour {
-	class PathPoint
+	protected class PathPoint
 	{
 		public Vector3 Position;
 		public Vector3 Scale;
@@ -23,7 +23,7 @@ public class LinkEditor : MonoBehaviour {
 	public GameObject Last;
 	public float MinBendLength = 2;
 	public Material MaterialToUse;
-	List<PathPoint> Path = new List<PathPoint>();
+	protected List<PathPoint> Path = new List<PathPoint>();
 	List<Matrix4x4> FinalPath = new List<Matrix4x4>();
 	List<Vector3> Profile;
 	bool Changed = false;
@@ -74,14 +74,14 @@ public class LinkEditor : MonoBehaviour {
 	{
 		Changed = true;
 	}
-	void GeneratePath()
+	protected virtual void GeneratePath()
 	{
 		Path.Add(new PathPoint(First.transform.position, First.transform.rotation, First.transform.localScale));
 		Path.Add(new PathPoint(Mid.transform.position, Mid.transform.rotation, Mid.transform.localScale));
 		Path.Add(new PathPoint(Last.transform.position, Last.transform.rotation, Last.transform.localScale));
 		SmoothPath();
 	}
-	void CalculateRotations()
+	protected void CalculateRotations()
 	{
 		for (int i=1; i< Path.Count; i++)
 		{
@@ -108,7 +108,7 @@ public class LinkEditor : MonoBehaviour {
 		            (-p0.z + 3 * p1.z - 3 * p2.z + p3.z) * ttt);
 		return new Vector3(x,y,z);
 	}
-	void SmoothPath()
+	protected void SmoothPath()
 	{
 		for (int i=0; i < Path.Count; i++)
 		{

@@ -4,14 +4,11 @@ using UnityEngine.XR;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using SimpleJSON;
 
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
 using System;
-using Appearance;
 using View360;
-using IOSMapPlugin;
 
 public partial class OptimisedEnvBuild : MonoBehaviour
 {
@@ -42,7 +39,10 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 	{
 		Detailed,
 		Mini,
-		EnvironmentOnly
+		EnvironmentOnly,
+		Editing,
+		// the other pieces' names for the normal live build
+		Interactive = Detailed, Dynamic = Detailed, Production = Detailed
 	}
 
 	public BuildMode Mode;
@@ -767,8 +767,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 					// We have the environment asset, load its geometry
 					
 					Debug.Log( "Loading Environment for Asset ID "+EnvironmentAsset );
-					StartCoroutine( RequestEnvironmentModels(EnvironmentAsset) );
-					StartCoroutine( RequestSystemDetail( EnvironmentAsset ) );
+					StartCoroutine( RequestEnvironmentModels(new object[] { EnvironmentAsset }) );
+					StartCoroutine( RequestSystemDetail( new object[] { EnvironmentAsset } ) );
 				}
 			}
 			else
@@ -781,7 +781,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 					EnvironmentAsset = 5;
 					EnvironmentsLoaded = true;
 					EnvironmentsToLoad = 0;
-					StartCoroutine( RequestSystemDetail( EnvironmentAsset ) );
+					StartCoroutine( RequestSystemDetail( new object[] { EnvironmentAsset } ) );
 				}
 			}
 		}	

@@ -183,6 +183,6 @@ public class movecamera : ScriptStep
     }
     public override void Cleanup()
     {
-        Destroy(CameraTarget);
+        Object.Destroy(CameraTarget);
     }
 }

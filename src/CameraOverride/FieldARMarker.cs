@@ -9,7 +9,7 @@ public class FieldARMarker : MonoBehaviour
 	{
 		UnifiedMarkerTracking.MarkerInfo Info = new UnifiedMarkerTracking.MarkerInfo();
 		
-		Info.ID = 3;
+		Info.ID = LabelID;
 		
 		Identity Ident = transform.parent.gameObject.GetComponent<Identity>();
 		

@@ -85,3 +85,77 @@ public class VProp
 	public string Name;
 	public string Value;
 }
+
+// Site grid overlay: lines every LineEvery grid units from Corner along the X and Y axis points.
+// Corner.x/.y and the axis points are ground-plane (x, z) positions, Corner.z the height (or AnchorZ's).
+// Scale is grid units per world unit (as GridLocation reads it).
+public class GridCreator : MonoBehaviour
+{
+	public Vector3 Corner;
+	public Vector2 XAxisPoint;
+	public Vector2 YAxisPoint;
+	public float LineEvery = 10f;
+	public float Scale = 1f;
+	public GameObject AnchorZ;
+	public Material LineMaterial;
+
+	private GameObject Lines;
+	private string Built = string.Empty;
+
+	void Update()
+	{
+		float Height = AnchorZ != null ? AnchorZ.transform.position.y : Corner.z;
+		string Key = Corner + "|" + XAxisPoint + "|" + YAxisPoint + "|" + LineEvery + "|" + Scale + "|" + Height;
+		if (Key != Built)
+		{
+			Built = Key;
+			Rebuild(Height);
+		}
+	}
+
+	void Rebuild(float Height)
+	{
+		if (Lines == null)
+		{
+			Lines = new GameObject("Grid Lines");
+			Lines.transform.SetParent(transform, false);
+			Lines.layer = gameObject.layer;
+			Lines.AddComponent<MeshFilter>();
+			MeshRenderer MR = Lines.AddComponent<MeshRenderer>();
+			MR.material = LineMaterial != null ? LineMaterial : new Material(Shader.Find("Unlit/Color"));
+		}
+
+		Vector3 Origin = new Vector3(Corner.x, Height, Corner.y);
+		Vector3 XEnd = new Vector3(XAxisPoint.x, Height, XAxisPoint.y);
+		Vector3 YEnd = new Vector3(YAxisPoint.x, Height, YAxisPoint.y);
+		Vector3 XDir = XEnd - Origin;
+		Vector3 YDir = YEnd - Origin;
+
+		List<Vector3> Verts = new List<Vector3>();
+		List<int> Idx = new List<int>();
+		float Step = (Scale != 0 ? LineEvery / Scale : LineEvery);
+		if (Step > 0 && XDir.magnitude > 0 && YDir.magnitude > 0)
+		{
+			// lines across X (one every step along Y) and across Y (one every step along X)
+			for (float d = 0; d <= YDir.magnitude + 0.001f; d += Step)
+			{
+				Vector3 A = Origin + YDir.normalized * d;
+				Idx.Add(Verts.Count); Verts.Add(transform.InverseTransformPoint(A));
+				Idx.Add(Verts.Count); Verts.Add(transform.InverseTransformPoint(A + XDir));
+			}
+			for (float d = 0; d <= XDir.magnitude + 0.001f; d += Step)
+			{
+				Vector3 A = Origin + XDir.normalized * d;
+				Idx.Add(Verts.Count); Verts.Add(transform.InverseTransformPoint(A));
+				Idx.Add(Verts.Count); Verts.Add(transform.InverseTransformPoint(A + YDir));
+			}
+		}
+
+		Mesh M = new Mesh();
+		M.name = "Grid";
+		M.vertices = Verts.ToArray();
+		M.SetIndices(Idx.ToArray(), MeshTopology.Lines, 0);
+		Lines.GetComponent<MeshFilter>().mesh = M;
+		Lines.transform.localPosition = Vector3.zero;
+	}
+}

@@ -137,7 +137,7 @@ public class PopupChoice : MonoBehaviour
             Code = Items[S];
 
 		
-        if (Code == "!Cancel!" && VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Opening)
+        if (Code == "!Cancel!" && VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
         {
             VRUIPanel.Back();
         }
@@ -148,7 +148,7 @@ public class PopupChoice : MonoBehaviour
 		
 			if (VRCameraState.VREnabled)
 			{
-				if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Opening)
+				if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 					VRUIPanel.Close(gameObject);
 			}
             return;
@@ -236,7 +236,7 @@ public class PopupChoice : MonoBehaviour
 		
         if (VRCameraState.VREnabled)
 		{
-	        if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Opening)
+	        if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 		        VRUIPanel.Open(Panel);
 		}
     }

@@ -127,7 +127,7 @@ public class PopupConfirm : MonoBehaviour
 
         if (VRCameraState.VREnabled)
 		{
-			if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Opening)
+			if (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 				VRUIPanel.Open(Panel);
 		}
     }

@@ -295,7 +295,7 @@ public class Sampler
         if (Props.Length == 1)
             return Props[0].AsFloat;
 
-        if (Elements.Count > 0)
+        if (Elements.Count > 0 && Aggregator == AggregatorType.None)
         {
             Total = 0;
             Units = 0;

@@ -31,7 +31,7 @@ public class DateRangeUI : MonoBehaviour
     int ModeAmount = 1;
     string ModeUnits = "Minute";
 
-    HistoryPlayback PlaybackEngine;
+    ARDIHistoryPlayback PlaybackEngine;
 
     int SpanAmount = 10;
     string SpanUnits = "Minutes";
@@ -158,7 +158,7 @@ public class DateRangeUI : MonoBehaviour
         DT = DateTime.Now;
         RecalculateDT();
 
-        PlaybackEngine = DataCore.GetCore().GetComponent<HistoryPlayback>();
+        PlaybackEngine = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
 	}
 	
 	/// <summary>

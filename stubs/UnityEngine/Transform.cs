@@ -203,4 +203,10 @@ namespace UnityEngine
         public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException() { }
+        public MissingReferenceException(string message) : base(message) { }
+    }
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.XPath;
-using Saving;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 

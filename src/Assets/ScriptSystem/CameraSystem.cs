@@ -356,7 +356,7 @@ public class CameraSystemTexture : MonoBehaviour
 
         if (FeedRunning == true)
         {
-            if (Pbk.Status != ARDIBehaviours.HistoryPlaybackStatus.LIVE)
+            if (Pbk.Status != ARDIHistoryPlayback.HistorianStatus.live)
                 HistoricalFeed = true;
             else
                 HistoricalFeed = false;
@@ -414,7 +414,7 @@ public class CameraSystemTexture : MonoBehaviour
 
                     Debug.Log("Raw Image Size = " + RI.mainTexture.width + " x " + RI.mainTexture.height);
 
-                    if (Pbk.Status != ARDIBehaviours.HistoryPlaybackStatus.LIVE)
+                    if (Pbk.Status != ARDIHistoryPlayback.HistorianStatus.live)
                     {
                         Feed.StartCameraStream(Pbk.CurrentViewTime, NewFrameAvailable);
                         HistoricalFeed = true;

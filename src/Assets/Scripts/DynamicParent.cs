@@ -13,7 +13,7 @@ public class DynamicParent : DynamicBehaviour
 
         if (bc != null)
         {
-            Destroy(bc);
+            Object.Destroy(bc);
 
             // Already has a mesh collider
             MeshCollider mshc = t.gameObject.GetComponent<MeshCollider>();

@@ -48,7 +48,7 @@ public class DynamicStretchBetween : DynamicBehaviour
 
     public override void Unapply()
     {
-        Destroy(LP);
+        Object.Destroy(LP);
         base.Unapply();
     }
 }

@@ -19,7 +19,7 @@ public class DynamicText : DynamicBehaviour
     public override Created Apply()
     {
 
-        GameObject Text = Instantiate(Resources.Load("Prefabs/TextWorldOverlay")) as GameObject;
+        GameObject Text = Object.Instantiate(Resources.Load("Prefabs/TextWorldOverlay")) as GameObject;
         Text.name = gameObject.name + " Property Text";
         Text.transform.parent = gameObject.transform;
 

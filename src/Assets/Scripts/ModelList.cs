@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using InControl;
 using UnityEngine.SceneManagement;
 
 public class ModelList : MonoBehaviour

@@ -1,7 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using InControl;
 using UnityEngine.SceneManagement;
 
 public class PlayScriptButton : MonoBehaviour

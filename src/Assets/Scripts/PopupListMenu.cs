@@ -132,7 +132,7 @@ if (Code==string.Empty) Code=Items[S];
 // We pass the event to the attached event handler. Whereas on normal screens
 // there is the cancel button, in the VR panel, we need to detect the type of click
 // and act accordingly.
-if (Code=="!Cancel!" && VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Buttons) VRUIPanel.Back();
+if (Code=="!Cancel!" && VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Open) VRUIPanel.Back();
 
 	if (ClickHandler==null) 
 	{
@@ -140,7 +140,7 @@ if (Code=="!Cancel!" && VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==V
 		// MUST call the VR panel to close!
 		gameObject.SetActive (false);
 	
-		if (VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Buttons)
+		if (VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Open)
 		{
 		VRUIPanel.Close(gameObject); // Compensate for cancel close!
 		}
@@ -203,7 +203,7 @@ Panel.transform.localScale=Vector3.one;
 	UpdateList(Go,SplitChar); // Regenerate the panel so that VR will resize it properly
 	
 	// VR - move the panel to VR State.
-	if (VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Buttons)
+	if (VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Open)
 	{
 		// No box needed for this
 		VRUIPanel.Open(Panel);

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using InControl;
 using UnityEngine.SceneManagement;
 
 public class StepParameters : MonoBehaviour

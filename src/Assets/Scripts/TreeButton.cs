@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using InControl;
 
 public class TreeButton : MonoBehaviour
 {

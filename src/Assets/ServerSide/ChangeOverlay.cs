@@ -79,7 +79,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
 	}
 
 	void Update() {
-		if(LiveSource.Stat == DynamicServerSource.Status.Down || LiveSource.Stat==DynamicServerSource.Status.Error) {
+		if(LiveSource.Stat == DynamicServerSource.Status.Disconnected || LiveSource.Stat==DynamicServerSource.Status.Error) {
 			WaitTimer = Time.time;
 			ToggleButton.color = Color.yellow;
 		} else {	

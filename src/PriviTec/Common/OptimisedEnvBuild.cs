@@ -106,7 +106,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                 {
                                     try
                                     {
-                                        StartCoroutine(RequestScaleTexture(DMode.Name, c.Attributes["stops"].Value));
+                                        StartCoroutine(RequestScaleTexture(new object[] { DMode.Name, c.Attributes["stops"].Value }));
                                     }
                                     catch (Exception EX)
                                     {
@@ -507,13 +507,13 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
             }
 
-            TimeControl.ClearProfiles();
+            TimeControlUI.Instance.ClearProfiles();
             Properties = Doc.GetElementsByTagName("profile");
             foreach (XmlNode Node in Properties)
             {
-                TimeControl.AddProfile(Node.Attributes.GetNamedItem("name").Value, int.Parse(Node.Attributes.GetNamedItem("id").Value), int.Parse(Node.Attributes.GetNamedItem("port").Value));
+                TimeControlUI.Instance.AddProfile(Node.Attributes.GetNamedItem("name").Value, int.Parse(Node.Attributes.GetNamedItem("id").Value), int.Parse(Node.Attributes.GetNamedItem("port").Value));
             }
-            TimeControl.ProfilesLoaded();
+            TimeControlUI.Instance.ProfilesLoaded();
 
             Properties = Doc.GetElementsByTagName("relationship");
             foreach (XmlNode Node in Properties)
@@ -557,7 +557,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         ConfigLoaded = true;
         ConnectionDetails.SetMessage("Loading Environment");
         VEText.text = "Loading Environment";
-        StartCoroutine(RequestEnvironmentDetails(AroundAsset));
+        StartCoroutine(RequestEnvironmentDetails());
     }
 
     private string GetHex(int val)

@@ -28,7 +28,7 @@ public class scriptaddparticle : ScriptStep
             Debug.Log("Instantiating Particle");
             try
             {
-                particle = (GameObject)Instantiate(Resources.Load("prefabs/particle_prefabs/" + ParticleType));
+                particle = (GameObject)Object.Instantiate(Resources.Load("prefabs/particle_prefabs/" + ParticleType));
             }
             catch
             {

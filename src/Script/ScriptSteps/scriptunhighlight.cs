@@ -15,7 +15,7 @@ public class scriptunhighlight : ScriptStep {
             InteractionBeacon[] Components = T.GetComponentsInChildren<InteractionBeacon>();
             foreach (InteractionBeacon B in Components)
             {
-                Destroy(B);
+                Object.Destroy(B);
             }
             
                 MeshFilter[] Arr = T.GetComponentsInChildren<MeshFilter>();

@@ -14,7 +14,7 @@ public class DynamicMath : DynamicBehaviour
 
     public override void Unapply()
     {
-        Destroy(SV);
+        UnityEngine.Object.Destroy(SV);
     }
 
     public override Created Apply()

@@ -53,7 +53,7 @@ public class InvisibleResponse : MonoBehaviour
 
                 foreach (MeshRenderer rend in rends)
                 {
-                    ShaderHistory.Hide(rend.gameObject, this, this, Priority);
+                    ShaderHistory.Hide(rend.gameObject, this, true, Priority);
                 }
 
                 Collider[] cols = gameObject.GetComponentsInChildren<Collider>();
@@ -89,7 +89,7 @@ public class InvisibleResponse : MonoBehaviour
 
                 foreach (MeshRenderer rend in rends)
                 {
-                    ShaderHistory.Show(rend.gameObject, this, this, 400);
+                    ShaderHistory.Show(rend.gameObject, this, true, 400);
                 }
 
 
@@ -131,7 +131,7 @@ public class InvisibleResponse : MonoBehaviour
 
                 foreach (MeshRenderer rend in rends)
                 {
-                    ShaderHistory.Hide(rend.gameObject, this, this, 400);
+                    ShaderHistory.Hide(rend.gameObject, this, true, 400);
                 }
 
                 Collider[] cols = gameObject.GetComponentsInChildren<Collider>();
@@ -166,7 +166,7 @@ public class InvisibleResponse : MonoBehaviour
 
                 foreach (MeshRenderer rend in rends)
                 {
-                    ShaderHistory.Show(rend.gameObject, this, this, 400);
+                    ShaderHistory.Show(rend.gameObject, this, true, 400);
                 }
 
                 Collider[] cols = gameObject.GetComponentsInChildren<Collider>();

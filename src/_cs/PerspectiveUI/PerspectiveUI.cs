@@ -493,7 +493,7 @@ public class PerspectiveUI : UITransition
 	
 	void DeleteConfirmed(PopupConfirm.Result Res)
 	{
-		if(Res == PopupConfirm.Result.Yes)
+		if(Res == PopupConfirm.Result.yes)
 		{
 			Cameras.Remove(CameraToRemove);
 			SaveCameraDetails();

@@ -234,7 +234,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser,INonTrivialHistory
         // Add Points To Track...
         Debug.Log("Setting Up Positions");
         float CPerc = 0;
-        foreach (HistoryPlayback.HistoryPoint.HistoryValue X in Package.Channels[0].Samples.Values) {
+        foreach (ARDIHistoryPlayback.HistoryPoint.HistoryValue X in Package.Channels[0].Samples.Values) {
             CPerc = ((float)X.Value - Var.Minimum) / (Var.Maximum - Var.Minimum);
             Vector3 V = GetPosition(CPerc);
             Debug.Log("  Positioning @ " + V + " / " + X.Stamp);

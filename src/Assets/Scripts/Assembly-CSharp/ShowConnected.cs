@@ -180,7 +180,7 @@ public class ShowConnected : Interaction, EscapableAction
 				IPO.Add(new IsolationPointInfo(connectedTo.Name, connectedTo.To));
 				Swap(connectedTo.To, connectedTo.ActiveMaterial);
 			}
-			if (connectedTo.CType == ConnectedTo.ConnectionType.Normal)
+			if (connectedTo.CType == ConnectedTo.ConnectionType.component)
 			{
 				Restore(connectedTo.To);
 			}

@@ -127,7 +127,7 @@ public class EnvOnlyBuild : MonoBehaviour {
     {
         if (!Initialised)
         {
-            ARCCCollaboration ARCC = DataCore.GetCore().GetComponent<ARCCCollaboration>();
+            ARDIServer ARCC = DataCore.GetCore().GetComponent<ARDIServer>();
 
             if (ARCC == null)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Mumble;
 using UnityEngine;
 using Valve.VR.InteractionSystem;
 
@@ -745,7 +744,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                   " from OBJ Model File...");
         int num = 0;
         OptimisedEnvBuild.TextureDetail textureDetail = new OptimisedEnvBuild.TextureDetail();
-        textureDetail.Colour = OptimisedEnvBuild.HexToRGB(Colour.ToUpper());
+        textureDetail.Colour = HexToRGB(Colour.ToUpper());
         textureDetail.Ob = G;
         try
         {
@@ -949,7 +948,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                             {
                                 try
                                 {
-                                    textureDetail.Colour = OptimisedEnvBuild.HexToRGB(xmlNode3.InnerText.Substring(1)
+                                    textureDetail.Colour = HexToRGB(xmlNode3.InnerText.Substring(1)
                                         .ToUpper());
                                 }
                                 catch

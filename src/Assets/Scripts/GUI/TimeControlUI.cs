@@ -221,7 +221,7 @@ public class TimeControlUI : MonoBehaviour {
         }
 
         String NewState = "LIVE";
-        if (DSS.Stat==DynamicServerSource.Status.NotConnected ||
+        if (DSS.Stat==DynamicServerSource.Status.Disconnected ||
             DSS.Stat == DynamicServerSource.Status.Error) {
             NewState = "NO";
             SubStateText.text = "CONNECTION";
@@ -977,7 +977,7 @@ public class TimeControlUI : MonoBehaviour {
     public void CommitRange() {
         CommittedSpanLength = (int) SpanLength;
 
-        if (DSS.Stat!=DynamicServerSource.Status.NotConnected&&
+        if (DSS.Stat!=DynamicServerSource.Status.Disconnected&&
             DSS.Stat==DynamicServerSource.Status.Error) {
             JumpTo(DateTime.Now- TimeSpan.FromSeconds(CommittedSpanLength), DateTime.Now);
 			DSS.Pause();

@@ -242,7 +242,7 @@ public class DynamicObjectPlacement : MonoBehaviour {
 	IEnumerator SavePosition(object[] para) {
 		Debug.Log("Saving Position Information");
 
-		string ServerName = DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL;
+		string ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
 
 		WWWForm WF = new WWWForm();
 		WF.AddField("id", (int)para[0]);

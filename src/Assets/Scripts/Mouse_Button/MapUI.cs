@@ -351,7 +351,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 					DateRangeUI Control = DataCore.GetCore().GetComponent<DateRangeUI>();
 					Control.ShowRangeControl = true;
 					Control.PlaybackMode();
-					HistoryPlayback History = DataCore.GetCore().GetComponent<HistoryPlayback>();
+					ARDIHistoryPlayback History = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
 					History.EnableHistorian();
 					
 					PullDownItem = -1;
@@ -364,7 +364,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 					DateRangeUI Control = DataCore.GetCore().GetComponent<DateRangeUI>();
 					Control.ShowRangeControl = true;
 					Control.SummaryMode();
-					HistoryPlayback History = DataCore.GetCore().GetComponent<HistoryPlayback>();
+					ARDIHistoryPlayback History = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
 					History.EnableHistorian();					
 					
 					PullDownItem = -1;
@@ -377,7 +377,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 					DateRangeUI Control = DataCore.GetCore().GetComponent<DateRangeUI>();
 					Control.ShowRangeControl = true;
 					Control.ComparisonMode();
-					HistoryPlayback History = DataCore.GetCore().GetComponent<HistoryPlayback>();
+					ARDIHistoryPlayback History = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
 					History.EnableHistorian();					
 					
 					PullDownItem = -1;

@@ -137,7 +137,7 @@ public class ConnectionDetails : UITransition
             return;
         }
 
-        if (Srv.Connection == ARDIServer.ConnectionStatus.none) { Status.text = "No ARDI Connection Available"; NewConnection = true; }
+        if (Srv.Connection == ARDIServer.ConnectionStatus.disconnected) { Status.text = "No ARDI Connection Available"; NewConnection = true; }
         if (Srv.Connection == ARDIServer.ConnectionStatus.searching) { Status.text = "Searching for Local ARDI Servers"; NewConnection = true; }
         if (Srv.Connection == ARDIServer.ConnectionStatus.connecting) { Status.text = "Connecting To " + Srv.WebURL; NewConnection = true; }
         if (Srv.Connection == ARDIServer.ConnectionStatus.failed) { Status.text = "Failed To Connect To " + Srv.WebURL; NewConnection = true; }

@@ -61,7 +61,7 @@ public class FilterUI : UITransition
                 if (New.transform.GetChild(i).gameObject.name == "FullName")
                 {
                     string FName = string.Empty;
-                    if (FD.Style == FilterSystem.FilterDef.FilterStyle.name)
+                    if (FD.Style == FilterSystem.FilterDef.FilterStyle.tag)
                     {
                         FName = "Tag: " + FD.Key;
                     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BK;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 

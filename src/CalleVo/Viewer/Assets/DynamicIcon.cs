@@ -14,7 +14,7 @@ public class DynamicIcon : DynamicBehaviour
 
     override public Created Apply()
     {
-        var IconIndicator = Instantiate((GameObject)Resources.Load("Prefabs/ImageWorldOverlay"));
+        var IconIndicator = Object.Instantiate((GameObject)Resources.Load("Prefabs/ImageWorldOverlay"));
         IconIndicator.name = gameObject.name + " Property Icon";
         IconIndicator.transform.parent = gameObject.transform;
         IconIndicator.transform.localPosition = ParseVector3(offset);

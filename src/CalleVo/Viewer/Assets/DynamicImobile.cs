@@ -23,7 +23,7 @@ public class DynamicImobile : DynamicBehaviour
         var R = gameObject.GetComponentsInChildren<Rigidbody>();
         foreach (Rigidbody rr in R)
         {
-            Destroy(rr);
+            Object.Destroy(rr);
         }
 
         {

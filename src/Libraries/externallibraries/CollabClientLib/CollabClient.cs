@@ -244,7 +244,7 @@ namespace ColabClient
             if (bConnected)
             {
                 VCC = new VoiceChatConnection(this);
-                VCC.Host = server;
+                VCC.Host = server.Substring(server.LastIndexOf('@') + 1);
                 string[] parts = VCC.Host.Split(':');
                 if (parts.Length > 1)
                 {
@@ -334,6 +334,8 @@ namespace ColabClient
 
 				Monitor = new System.Threading.Thread(KeepPortAlive);
 				Listener = new System.Threading.Thread(KeepListening);
+				Monitor.IsBackground = true; // don't keep the program alive on exit
+				Listener.IsBackground = true;
 
 				Monitor.Start();
 				Listener.Start();

@@ -462,11 +462,11 @@ namespace ColabClient
 
         private void Process_UserRemove(MumbleProto.UserRemove U)
         {
-            if (U.actorSpecified)
+            if (U.sessionSpecified)
             {
                 foreach (CollabClient.User u in m_Client.Users)
                 {
-                    if (u.ID == U.actor)
+                    if (u.ID == U.session)
                     {
                         m_Client.Users.Remove(u);
                         if (!InitialLoad)
@@ -501,7 +501,7 @@ namespace ColabClient
             UnityEngine.Debug.Log("New Incoming Text Message: " + M.message + " from " +M.actor);
 
             bool Private = false;
-            if (M.tree_id.Count > 0)
+            if (M.session.Count > 0)
             {
                 Private = true;
             }
@@ -574,11 +574,11 @@ namespace ColabClient
 
                 parts = parts[0].Split(':');
 
-                Username = parts[0];
-                Password = parts[1];
+                this.Username = parts[0];
+                this.Password = parts[1];
             }
 
-            parts = HostName.Split(':');
+            parts = Server.Split(':');
             if (parts.Length > 1)
             {
                 port = int.Parse(parts[1]);
@@ -629,7 +629,7 @@ namespace ColabClient
         {
             MumbleProto.TextMessage M = new MumbleProto.TextMessage();
             M.actor = (uint)FromSession;
-            M.tree_id.Add((uint)User);
+            M.session.Add((uint)User);
             M.message = Msg;
             m_Socket.SendProto<MumbleProto.TextMessage>(PacketType.TextMessage, M);
         }

@@ -2,7 +2,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using DiveVisualizer;
 using UMP;
 
 public class scriptviewmedia : ScriptStep

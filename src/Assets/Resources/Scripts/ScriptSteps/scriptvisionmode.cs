@@ -1,6 +1,5 @@
 using UnityEngine;
 using ProtoBuf;
-using DiveVisualizer;
 
 public class visionmode : ScriptStep
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DiveVisualizer;
 
 public class scriptvisionoption : ScriptStep {
 

@@ -170,7 +170,7 @@ public class VisionModeUI : UITransition
 		{
             j++;
 
-            if (DMI.Special != DisplayModeInfo.SpecialMode.None)
+            if (DMI.Special != DisplayModeInfo.SpecialMode.none)
                 continue;
 
             if (!PresentMap[j])
@@ -260,7 +260,7 @@ public class VisionModeUI : UITransition
 
             foreach (DisplayModeInfo DMI in DMB.DisplayModes)
             {
-                if (DMI.Special == DisplayModeInfo.SpecialMode.None)
+                if (DMI.Special == DisplayModeInfo.SpecialMode.none)
                     continue;
 
                 if (!NewModeNext)

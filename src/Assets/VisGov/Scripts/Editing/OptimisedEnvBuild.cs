@@ -194,12 +194,6 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		return t;
 	}
 
-	public enum BuildMode
-	{
-		Interactive,
-		Editing
-	}
-
 	#region Internal
 
 	#region Internal Classes

@@ -86,6 +86,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
         public Vector2  Range;
         public string   Format;
         public string   Reference;
+        public bool     Secondary;
     }
     
     private class BindingAssetDetail {

@@ -250,7 +250,7 @@ public class SearchUI : UITransition
 
     void HandlePopupClick(PopupConfirm.Result Res)
     {
-        if (Res == PopupConfirm.Result.Confirm)
+        if (Res == PopupConfirm.Result.yes)
         {
             ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
             Application.OpenURL("http://" + Srv.WebURL + "/detail/" + ForAsset);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptaddquestion : ScriptStep 
 {

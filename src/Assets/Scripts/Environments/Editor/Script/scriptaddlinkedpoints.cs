@@ -39,7 +39,7 @@ public class scriptaddlinkedpoints : ScriptStep
 								Debug.LogError ("Error: point is not proper x,y,z format");
 								AlarmManager.AddError ("Error: point is not proper x,y,z format", Color.red, true, AlarmDetail.AlarmPriority.ErrorMinor);
 								foreach (GameObject K in PointObjects) {
-										Destroy (K);
+										Object.Destroy(K);
 								}
 								PointObjects.Clear ();
 								Finished ();
@@ -96,7 +96,7 @@ public class scriptaddlinkedpoints : ScriptStep
 	}
 
 	public override void Cleanup() {
-		Destroy (BaseObject);
+		Object.Destroy(BaseObject);
 		base.Cleanup ();
 	}
 }

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptanimateposition : ScriptStep 
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class disablevision : ScriptStep 
 {
@@ -129,7 +129,7 @@ public class risingindicator : ScriptStep
 		}
 
 
-		Clone = (GameObject)(Instantiate (Prefab));		
+		Clone = (GameObject)(UnityEngine.Object.Instantiate(Prefab));		
 		Activate (Clone);
 
 		Vector2 TargetExtent = GetObjectVerticalExtent (Targ);
@@ -232,7 +232,7 @@ public class risingindicator : ScriptStep
 	{
 		if (Clone != null) 
 		{
-			Destroy (Clone);
+			UnityEngine.Object.Destroy(Clone);
 			Clone = null;
 		}
 
@@ -243,7 +243,7 @@ public class risingindicator : ScriptStep
 
 		if (Clone != null) 
 		{
-			Destroy (Clone);
+			UnityEngine.Object.Destroy(Clone);
 		}
 	}
 
@@ -259,7 +259,7 @@ public class risingindicator : ScriptStep
 		{
 			Progress = 1;
 			Finished();
-			Destroy (Clone);
+			UnityEngine.Object.Destroy(Clone);
 			Clone = null;
 			return;
 		}

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class pointat : ScriptStep 
 {
@@ -20,7 +20,7 @@ public class pointat : ScriptStep
 						Finished ();
 						return;
 				}
-				Clone = (GameObject)(Instantiate (Prefab));		
+				Clone = (GameObject)(Object.Instantiate(Prefab));		
 				Activate (Clone);
 
 				Clone.transform.parent = Targ.transform;
@@ -38,7 +38,7 @@ public class pointat : ScriptStep
 		}
 		public override void Skip()
 		{
-			Destroy (Clone);
+			Object.Destroy(Clone);
 			Clone = null;
 		    Finished();
 		}
@@ -46,7 +46,7 @@ public class pointat : ScriptStep
 		public override void Cleanup() {
 				if(Clone !=null)
 				{
-						Destroy(Clone);
+						Object.Destroy(Clone);
 						Clone = null;
 				}
 

@@ -1,14 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Mumble;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
 using Random = UnityEngine.Random;
-using TextureHub;
+using static TextureHub;
 
 public partial class TrainingEnvBuild : MonoBehaviour
 {

@@ -1094,7 +1094,7 @@ public class FullEnvBuild : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (ServerName==string.Empty) {
-			ServerName = DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL;
+			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
 		}
 		if (ServerName!=string.Empty&&!Initialised) {
 			Load();

@@ -6,7 +6,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using ARDI;
-using ARDI.ExtensionMethods;
 
 public partial class TrainingEnvBuild : MonoBehaviour
 {
