@@ -1450,4 +1450,15 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         EnvBoundMin = B.min;
         EnvBoundSize = B.size;
     }
+
+    // A model from an asset bundle keeps the Identity of each of its parts (marked Secondary on load):
+    // fold them into the asset, so that selecting a part acts on the asset itself.
+    void SimplifyBundleObject(GameObject G)
+    {
+        if (G == null)
+            return;
+        foreach (Identity I in G.GetComponentsInChildren<Identity>())
+            if (I.Secondary && I.gameObject != G)
+                I.Redirect = G;
+    }
 }

@@ -73,7 +73,7 @@ public class UIItemSelect : MonoBehaviour {
 
         if (CollabConnection.Instance.IsBroadcasting&&SelectedItemName!=string.Empty)
         {
-            VEMouseUI vmu =VEMouseUI.GetSelectedUI();
+            GameObject vmu =VEMouseUI.GetSelectedUI();
             var um = vmu.GetComponent<NewUIMode>();
             var prop = um.PropertiesToUpdate.Find(x => x.Name == SelectedItemName && x.T == ValueText);
             SelectedItemGroup = prop.G.name;

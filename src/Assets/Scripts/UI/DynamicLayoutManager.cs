@@ -227,19 +227,19 @@ public class DynamicLayoutManager : MonoBehaviour {
 
 		RelID = 0;
 
-		RelatedTo[] RT2 = FirstItem.GetComponents<RelatedTo>();
+		RelatedTo[] RTs = FirstItem.GetComponents<RelatedTo>();
 		RelationshipList = new List<string>();
-		for (int i = 0; i < RT2.Length; i++) {
-			if (RelationshipList.Contains(RT2[i].Relationship)) {
+		for (int i = 0; i < RTs.Length; i++) {
+			if (RelationshipList.Contains(RTs[i].Relationship)) {
 				continue;
 			}
 
-			if (RT2[i].Relationship == "Location") {
+			if (RTs[i].Relationship == "Location") {
 				continue;
 			}
 
-			RelationshipList.Add(RT2[i].Relationship);
-			if (RT2[i].Relationship == Relationship) {
+			RelationshipList.Add(RTs[i].Relationship);
+			if (RTs[i].Relationship == Relationship) {
 				RelID = RelationshipList.Count - 1;
 			}
 		}
@@ -278,8 +278,8 @@ public class DynamicLayoutManager : MonoBehaviour {
 					TextMesh TM = TT.GetComponent<TextMesh>();
 					TM.text = R;
 
-					Identity ID = TT.AddComponent<Identity>();
-					ID.Name = R;
+					Identity IDN = TT.AddComponent<Identity>();
+					IDN.Name = R;
 
 					ChangeRelInteraction CRI = TT.AddComponent<ChangeRelInteraction>();
 					CRI.Relationship = R;
@@ -288,8 +288,8 @@ public class DynamicLayoutManager : MonoBehaviour {
 				if (Temp.transform.GetChild(i).name == "Target") {
 					GameObject TT = Temp.transform.GetChild(i).gameObject;
 
-					Identity ID = TT.AddComponent<Identity>();
-					ID.Name = R;
+					Identity IDN = TT.AddComponent<Identity>();
+					IDN.Name = R;
 
 					ChangeRelInteraction CRI = TT.AddComponent<ChangeRelInteraction>();
 					CRI.Relationship = R;
