@@ -1,6 +1,8 @@
 // The startup scene that Unity would load: the objects src/ looks up, with the real components.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -16,18 +18,27 @@ public static class StartScene
         "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "DataCore" };
     // Components fetched through Camera.main.GetComponent<T>().
     public static readonly string[] CameraComponents = {
-        "OrbitalCamera", "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
+        "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
         "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay" };
     // Objects found by name.
     public static readonly string[] NamedObjects = { "Dynamic Object Base", "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
+
+    // Objects that hold a component of their own: name, component; "Camera Pivot" is the main camera's parent.
+    public static readonly string[][] Holders = { new[] { "Camera Pivot", "OrbitalCamera" }, new[] { "Escapable", "Escapable" },
+        new[] { "Marker Tracking", "UnifiedMarkerTracking" } };
+    // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
+    public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "UINameBar", "UIToggleDisplay" },
+        new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton" }, new[] { "DataCore/UIPlayList/VMButton/FullName", "Text" }, new[] { "DataCore/UIPlayList/VMButton/Icon", "Image" },
+        new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
 
     public static Type Find(string name)
     {
-        return typeof(DataCore).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name);
+        return typeof(DataCore).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
+            ?? typeof(GameObject).Assembly.GetType("UnityEngine.UI." + name);
     }
 
     static void AddAll(GameObject go, string[] names)
@@ -40,22 +51,82 @@ public static class StartScene
         }
     }
 
+    // What the inspector leaves in serialized fields left empty in src: "" strings, empty arrays and lists, new
+    // [Serializable] objects; and, standing for the scene's wiring, a child object per unset GameObject, UI component,
+    // GUISkin or texture field (a placeholder named after the field).
+    // Script types (from src) whose unset fields get such a placeholder too, as the scene's UI objects.
+    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI" };
+
+    static void Wire(MonoBehaviour mb, int depth = 0)
+    {
+        foreach (FieldInfo f in mb.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+        {
+            if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsDefined(typeof(NonSerializedAttribute), true)) continue;
+            object v = f.GetValue(mb);
+            if (v != null && !(v is UnityEngine.Object o && o == null)) continue;
+            Type t = f.FieldType;
+            if (t == typeof(string)) v = "";
+            else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+            else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);
+            else if (t == typeof(GUISkin)) v = ScriptableObject.CreateInstance<GUISkin>();
+            else if (t == typeof(Texture2D) || t == typeof(Texture)) v = new Texture2D(2, 2);
+            else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
+                && (t.Assembly == typeof(GameObject).Assembly || (depth == 0 && Array.IndexOf(WiredScripts, t.Name) >= 0))))
+            {
+                GameObject g = new GameObject(f.Name, typeof(RectTransform));
+                g.transform.SetParent(mb.transform, false);
+                v = t == typeof(GameObject) ? g : (object)(g.GetComponent(t) ?? g.AddComponent(t));
+                if (v is MonoBehaviour script) Wire(script, depth + 1);
+            }
+            else continue;
+            f.SetValue(mb, v);
+        }
+    }
+
     public static void Build()
     {
         Missing.Clear();
         foreach (string n in NamedObjects) new GameObject(n);
         new GameObject("EventSystem", typeof(EventSystem));
         // The camera comes first: DataCore.GetCore() falls back to it, and scripts' Awake may ask for Camera.main.
+        List<GameObject> held = new List<GameObject>();
+        foreach (string[] h in Holders) { GameObject g = new GameObject(h[0]); g.SetActive(false); held.Add(g); }
         MainCamera = new GameObject("Main Camera");
+        MainCamera.transform.parent = held[0].transform;
         MainCamera.tag = "MainCamera";
         MainCamera.AddComponent<Camera>();
-        MainCamera.transform.position = new Vector3(0, 10, -20);
-        Core = new GameObject("DataCore");
-        Core.SetActive(false);   // components get their Awake once all are in place, as a scene load does
-        AddAll(Core, CoreComponents);
+        MainCamera.transform.localPosition = new Vector3(0, 10, -20);
+        // DataCore is kept alive across scene loads (its KeepAlive, set in the scene): a reload keeps the connection
+        GameObject kept = GameObject.Find("DataCore");
+        Core = kept != null ? kept : new GameObject("DataCore");
+        if (kept == null)
+        {
+            Core.SetActive(false);   // components get their Awake once all are in place, as a scene load does
+            AddAll(Core, CoreComponents);
+            Core.GetComponent<DataCore>().KeepAlive = true;
+        }
         MainCamera.SetActive(false);
         AddAll(MainCamera, CameraComponents);
+        for (int i = 0; i < held.Count; i++) AddAll(held[i], new[] { Holders[i][1] });
+        foreach (GameObject g in held.Concat(kept == null ? new[] { Core, MainCamera } : new[] { MainCamera }))
+            foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>()) Wire(mb);
+        foreach (string[] part in Parts)
+        {
+            string[] path = part[0].Split('/');
+            if (kept != null && path[0] == "DataCore") continue;
+            Transform t = (path[0] == "DataCore" ? Core : held.Concat(new[] { MainCamera }).First(g => g.name == path[0])).transform;
+            for (int i = 1; i < path.Length; i++)
+            {
+                Transform c = t.Find(path[i]);
+                if (c == null) { c = new GameObject(path[i], typeof(RectTransform)).transform; c.SetParent(t, false); }
+                t = c;
+            }
+            AddAll(t.gameObject, part.Skip(1).ToArray());
+            foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
+        }
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
+        foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);
         Core.SetActive(true);
         if (Missing.Count > 0) Debug.Log("Startup scene: not in the build yet: " + string.Join(", ", Missing));

@@ -173,6 +173,7 @@ public class DynamicServerSource : MonoBehaviour
 
 		public void Clear ()
 		{
+			if (ARDI == null) ARDI = DataCore.GetCore ().GetComponent<ARDIServer> ();   // set in Update, which may not have run yet
 			UnsubPort = ARDI.SubscriptionPortNumber;
 			UnsubHost = ARDI.SubscriptionHostName;
 

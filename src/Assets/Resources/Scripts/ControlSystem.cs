@@ -86,6 +86,10 @@ public class ControlSystem : MonoBehaviour
         {
             M.EnableController();
         }
+        else
+        {
+            M.DisableController();
+        }
     }
 
     public static IControlMethod GetActiveControlMethod()
