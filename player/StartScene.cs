@@ -15,14 +15,15 @@ public static class StartScene
         "RelationshipPathCollection", "RelationshipVis", "PlayerGuidance", "PropertyDisplay", "ShowTagged", "PinSet",
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
         "DateRangeUI", "CameraSystem", "ARCCCollaboration", "TextureHub", "PeopleList", "OptimisedEnvBuild",
-        "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "DataCore" };
+        "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",
+        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "DataCore" };
     // Components fetched through Camera.main.GetComponent<T>().
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
         "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay" };
     // Objects found by name.
-    public static readonly string[] NamedObjects = { "Dynamic Object Base", "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
+    public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
 
     // Objects that hold a component of their own: name, component; "Camera Pivot" is the main camera's parent.
     public static readonly string[][] Holders = { new[] { "Camera Pivot", "OrbitalCamera" }, new[] { "Escapable", "Escapable" },
@@ -30,7 +31,8 @@ public static class StartScene
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "UINameBar", "UIToggleDisplay" },
         new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton" }, new[] { "DataCore/UIPlayList/VMButton/FullName", "Text" }, new[] { "DataCore/UIPlayList/VMButton/Icon", "Image" },
-        new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" } };
+        new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" },
+        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -55,7 +57,7 @@ public static class StartScene
     // [Serializable] objects; and, standing for the scene's wiring, a child object per unset GameObject, UI component,
     // GUISkin or texture field (a placeholder named after the field).
     // Script types (from src) whose unset fields get such a placeholder too, as the scene's UI objects.
-    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI" };
+    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI", "AssetBrowser" };
 
     static void Wire(MonoBehaviour mb, int depth = 0)
     {
@@ -65,7 +67,9 @@ public static class StartScene
             object v = f.GetValue(mb);
             if (v != null && !(v is UnityEngine.Object o && o == null)) continue;
             Type t = f.FieldType;
-            if (t == typeof(string)) v = "";
+            Component single = typeof(Component).IsAssignableFrom(t) && Core != null ? Core.GetComponent(t) : null;
+            if (single != null) v = single;   // the inspector points at the one on DataCore
+            else if (t == typeof(string)) v = "";
             else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
             else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);

@@ -58,6 +58,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     // from data/Upload/Assets/Scripts/_Environment/Synthetic/TrainingEnvBuild.cs:76
     public void ReloadAround(string AssetID, string Name)
     {
+        StopAllCoroutines();    // loads still under way belong to the environment being left
         // Reload the Environment
         if (AssetID == string.Empty)
         {

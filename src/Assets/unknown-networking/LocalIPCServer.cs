@@ -363,6 +363,10 @@ public class LocalIPCServer : MonoBehaviour
             Cli.StartThread();
             Clients.Add(Cli);
         }
+        catch (ObjectDisposedException)
+        {
+            // the listener was stopped (OnDestroy) while an accept was pending
+        }
         finally
         {
             Awaiting = false;
