@@ -1,0 +1,76 @@
+// Shared by the tests that run the program against the ARDI server replacement: the server in-process on a
+// copy of the sample site, PlayerPrefs in a temporary file, and frames run until a condition holds.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class SiteTest : IDisposable
+{
+    protected readonly ArdiServer.SiteServer server = new ArdiServer.SiteServer();
+    readonly string dir = Path.Combine(Path.GetTempPath(), "ardi-sitetest-" + Guid.NewGuid().ToString("N"));
+    protected readonly List<string> log = new List<string>();
+    readonly string oldPrefs = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS");
+
+    public SiteTest()
+    {
+        // The server saves live changes into its site folder and the client its server name into PlayerPrefs: use copies.
+        string site = Path.Combine(dir, "site");
+        CopyDir(Path.Combine(RepoRoot(), "stubs", "ArdiServer", "site"), site);
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(dir, "PlayerPrefs.txt"));
+        server.Start(0, site);
+        EngineHost.Reset();
+        DataCore.Core = null;
+        InterScene.Core = null;
+        Application.logMessageReceived += OnLog;
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        EngineHost.Reset();
+        DataCore.Core = null;
+        InterScene.Core = null;
+        server.Stop();
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", oldPrefs);
+        try { Directory.Delete(dir, true); } catch { }
+    }
+
+    void OnLog(string text, string stack, LogType type) { lock (log) log.Add(text); }
+
+    static string RepoRoot()
+    {
+        string d = AppContext.BaseDirectory;
+        while (d != null && !File.Exists(Path.Combine(d, "Assembly-CSharp.csproj"))) d = Path.GetDirectoryName(d);
+        return d ?? throw new Exception("repository root not found");
+    }
+
+    static void CopyDir(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+        foreach (string d in Directory.GetDirectories(from)) CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+
+    // Runs frames (with real time between them so HTTP completes) until the condition holds or the time is up.
+    protected static bool RunUntil(Func<bool> done, double seconds = 10)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (DateTime.UtcNow < end)
+        {
+            EngineHost.Step(1f / 30f);
+            if (done()) return true;
+            Thread.Sleep(10);
+        }
+        return done();
+    }
+
+    // Starts the program the way the player does: the server details in InterScene, then the startup scene.
+    protected ARDIServer StartClient(string password)
+    {
+        Program.Start("127.0.0.1:" + server.Port, "admin", password);
+        return DataCore.GetCore().GetComponent<ARDIServer>();
+    }
+}
