@@ -14,32 +14,51 @@ public static class StartScene
         "FaderSystem", "SearchIndex", "ScriptSystemNewUI", "ARDIHistoryPlayback", "RelationshipDetails",
         "RelationshipPathCollection", "RelationshipVis", "PlayerGuidance", "PropertyDisplay", "ShowTagged", "PinSet",
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
-        "DateRangeUI", "CameraSystem", "ARCCCollaboration", "TextureHub", "PeopleList", "OptimisedEnvBuild",
+        "DateRangeUI", "CameraSystem", "TextureHub", "PeopleList", "OptimisedEnvBuild",
         "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",
         "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "DataCore" };
+    // Core components left disabled in the scene (the code enables them: OptimisedEnvBuild.StartFade the collaboration).
+    public static readonly string[] DisabledCore = { "CollabConnection" };
     // Components fetched through Camera.main.GetComponent<T>().
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
-        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay" };
+        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD" };
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
 
     // Objects that hold a component of their own: name, component; "Camera Pivot" is the main camera's parent.
     public static readonly string[][] Holders = { new[] { "Camera Pivot", "OrbitalCamera" }, new[] { "Escapable", "Escapable" },
-        new[] { "Marker Tracking", "UnifiedMarkerTracking" } };
+        new[] { "Marker Tracking", "UnifiedMarkerTracking" }, new[] { "VR Camera Rig", "VRCameraState" } };
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "UINameBar", "UIToggleDisplay" },
         new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton" }, new[] { "DataCore/UIPlayList/VMButton/FullName", "Text" }, new[] { "DataCore/UIPlayList/VMButton/Icon", "Image" },
         new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" },
-        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" } };
+        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" },
+        new[] { "DataCore", "Animator" }, new[] { "DataCore/BufferOverlay", "Animator" },
+        new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
+        new[] { "DataCore/POC/Heading", "Text" },
+        new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
+        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" } };
+
+    // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
+    // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
+    public static readonly string[][] Prefabs = { new[] { "Prefabs/TextWorldOverlay", "FaderBillboard" },
+        new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" } };
+
+    // Inspector links from a script's field to a scene object: "Script.field", object name.
+    public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
+        new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "VRCameraState.VRCamera", "VRCamera" } };
+    // Components left disabled in the scene: object path, component (the VR rig's camera without a headset).
+    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
 
     public static Type Find(string name)
     {
-        return typeof(DataCore).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
+        return typeof(DataCore).Assembly.GetType(name) ?? typeof(DataCore).Assembly.GetTypes().FirstOrDefault(t => t.Name == name)
+            ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
             ?? typeof(GameObject).Assembly.GetType("UnityEngine.UI." + name);
     }
 
@@ -57,7 +76,9 @@ public static class StartScene
     // [Serializable] objects; and, standing for the scene's wiring, a child object per unset GameObject, UI component,
     // GUISkin or texture field (a placeholder named after the field).
     // Script types (from src) whose unset fields get such a placeholder too, as the scene's UI objects.
-    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI", "AssetBrowser" };
+    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI", "AssetBrowser", "PopupConfirm", "TimeshiftUI" };
+    // Texture fields that hold a colour scale in the scene (blue, low, to red, high); materials get a plain one.
+    public static readonly string[] ScaleTextures = { "ScaleZeroBased", "ScaleZeroCenter", "ScaleDifferential", "DefaultScale", "DefaultDiffScale" };
 
     static void Wire(MonoBehaviour mb, int depth = 0)
     {
@@ -68,17 +89,21 @@ public static class StartScene
             if (v != null && !(v is UnityEngine.Object o && o == null)) continue;
             Type t = f.FieldType;
             Component single = typeof(Component).IsAssignableFrom(t) && Core != null ? Core.GetComponent(t) : null;
-            if (single != null) v = single;   // the inspector points at the one on DataCore
+            if (single == null && t == typeof(Camera) && MainCamera != null) single = MainCamera.GetComponent<Camera>();
+            if (single != null) v = single;   // the inspector points at the one on DataCore (a camera field: the main camera)
             else if (t == typeof(string)) v = "";
             else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
             else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);
             else if (t == typeof(GUISkin)) v = ScriptableObject.CreateInstance<GUISkin>();
+            else if ((t == typeof(Texture2D) || t == typeof(Texture)) && Array.IndexOf(ScaleTextures, f.Name) >= 0) v = Scale();
             else if (t == typeof(Texture2D) || t == typeof(Texture)) v = new Texture2D(2, 2);
+            else if (t == typeof(Material)) v = new Material(Shader.Find("Standard"));
             else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
                 && (t.Assembly == typeof(GameObject).Assembly || (depth == 0 && Array.IndexOf(WiredScripts, t.Name) >= 0))))
             {
-                GameObject g = new GameObject(f.Name, typeof(RectTransform));
+                Transform made = mb.transform.Find(f.Name);   // a part already there (Prefabs)
+                GameObject g = made != null ? made.gameObject : new GameObject(f.Name, typeof(RectTransform));
                 g.transform.SetParent(mb.transform, false);
                 v = t == typeof(GameObject) ? g : (object)(g.GetComponent(t) ?? g.AddComponent(t));
                 if (v is MonoBehaviour script) Wire(script, depth + 1);
@@ -86,6 +111,13 @@ public static class StartScene
             else continue;
             f.SetValue(mb, v);
         }
+    }
+
+    static Texture2D Scale()
+    {
+        Texture2D s = new Texture2D(2, 1); s.wrapMode = TextureWrapMode.Clamp;
+        s.SetPixel(0, 0, Color.blue); s.SetPixel(1, 0, Color.red); s.Apply();
+        return s;
     }
 
     public static void Build()
@@ -109,6 +141,7 @@ public static class StartScene
             Core.SetActive(false);   // components get their Awake once all are in place, as a scene load does
             AddAll(Core, CoreComponents);
             Core.GetComponent<DataCore>().KeepAlive = true;
+            foreach (string n in DisabledCore) if (Find(n) != null) ((Behaviour)Core.GetComponent(Find(n))).enabled = false;
         }
         MainCamera.SetActive(false);
         AddAll(MainCamera, CameraComponents);
@@ -129,6 +162,34 @@ public static class StartScene
             AddAll(t.gameObject, part.Skip(1).ToArray());
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
+        foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts after it
+        {
+            string[] path = p[0].Split('/');
+            Transform t = ((GameObject)Resources.Load(path[0] + "/" + path[1])).transform;
+            for (int i = 2; i < path.Length; i++)
+            {
+                Transform c = t.Find(path[i]);
+                if (c == null) { c = new GameObject(path[i]).transform; c.SetParent(t, false); }
+                t = c;
+            }
+            AddAll(t.gameObject, p.Skip(1).ToArray());
+        }
+        foreach (string[] p in Prefabs.Where(p => p[0].Count(ch => ch == '/') == 1))
+            foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p[0])).GetComponents<MonoBehaviour>()) Wire(mb, 1);
+        GameObject[] all = GameObject.AllSceneObjects();
+        foreach (string[] l in Links)
+        {
+            string[] f = l[0].Split('.');
+            foreach (GameObject g in all)
+            {
+                Component c = g.GetComponent(Find(f[0]));
+                if (c == null) continue;
+                FieldInfo field = c.GetType().GetField(f[1]);
+                GameObject target = all.First(o => o.name == l[1]);
+                field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+            }
+        }
+        foreach (string[] o in Off) ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);

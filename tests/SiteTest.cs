@@ -20,6 +20,7 @@ public class SiteTest : IDisposable
         string site = Path.Combine(dir, "site");
         CopyDir(Path.Combine(RepoRoot(), "stubs", "ArdiServer", "site"), site);
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(dir, "PlayerPrefs.txt"));
+        PlayerPrefs.DeleteAll();
         server.Start(0, site);
         EngineHost.Reset();
         DataCore.Core = null;
@@ -34,6 +35,7 @@ public class SiteTest : IDisposable
         DataCore.Core = null;
         InterScene.Core = null;
         server.Stop();
+        PlayerPrefs.DeleteAll();   // the stored server name would connect the next test's scene
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", oldPrefs);
         try { Directory.Delete(dir, true); } catch { }
     }

@@ -803,9 +803,11 @@ public class ScriptSystem2 : MonoBehaviour
             }
         }
         UI.CloseAll();
+        StopAllCoroutines();   // RunScript would go on over the cleared list
         Steps.Clear();
         ShaderHistory.RemoveAllHistoryFor(this);
         ShaderHistory.Remove(this.gameObject, this, true);
+        if (SelfDestruct) Destroy(this);
     }
 
     void OnDestroy()

@@ -37,7 +37,7 @@ namespace ArdiServer
 
         public void Save()
         {
-            Doc.Save(File);
+            using (var w = new System.IO.StreamWriter(File, false, new System.Text.UTF8Encoding(false))) Doc.Save(w);
             stamp = System.IO.File.GetLastWriteTimeUtc(File);
         }
 

@@ -340,7 +340,8 @@ namespace UnityEngine
             var mf = go.AddComponent(FindType("UnityEngine.MeshFilter"));
             var mesh = PrimitiveMeshes.Make(type);
             mf?.GetType().GetProperty("sharedMesh")?.SetValue(mf, mesh);
-            go.AddComponent(FindType("UnityEngine.MeshRenderer"));
+            var mr = go.AddComponent(FindType("UnityEngine.MeshRenderer")) as Renderer;
+            if (mr != null) { var mat = new Material(Shader.Find("Standard")); mat.name = "Default-Material"; mr.sharedMaterial = mat; }   // as Unity's primitives
             string col = type == PrimitiveType.Sphere ? "SphereCollider" : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? "CapsuleCollider"
                 : type == PrimitiveType.Cube ? "BoxCollider" : "MeshCollider";
             var ct = FindType("UnityEngine." + col);

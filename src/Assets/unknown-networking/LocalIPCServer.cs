@@ -363,9 +363,10 @@ public class LocalIPCServer : MonoBehaviour
             Cli.StartThread();
             Clients.Add(Cli);
         }
-        catch (ObjectDisposedException)
+        catch (Exception)
         {
-            // the listener was stopped (OnDestroy) while an accept was pending
+            // the listener was stopped (OnDestroy) while an accept was pending: Unity's player logs an exception
+            // on a callback thread, .NET ends the process
         }
         finally
         {

@@ -480,6 +480,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             VEText.text = "Waiting for Live Data";
         }
         AlertsAdded = true;
+        enabled = true;     // Update stopped after LoadRelationships: resume it to show the scene and fade in
 
     }
 

@@ -279,6 +279,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         IS.Preload = 0f;
         Debug.LogWarning("Live Data Is Suspended During Historian Playback");
         Status = HistorianStatus.waiting;
+        Escapable.AddEscapable(this, false);
 	}
 	private void Cooldown()
 	{
@@ -1223,6 +1224,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                     if (ComparisonStream == null)
                     {
                         PrimaryStream.Resync(CurrentViewTime);
+                        Settled = false;
                     }
                     else
                     {

@@ -9,7 +9,6 @@ public class SubCameraUI : MonoBehaviour {
 
 	public RoamingCameras Roaming;
 	public GameObject Panel;			// The panel's own controls
-	public PopupListMenu PopupList;		// List of feeds to choose from
 	public Vector2 Offset = Vector2.zero;	// Pixel offset of the panel (shared with Roaming.Offset)
 
 	private bool ViewAllMode = false;
@@ -54,15 +53,6 @@ public class SubCameraUI : MonoBehaviour {
 		return Roaming.AddFeed (Feed);
 	}
 
-	// Popup of the feeds CameraSystem knows
-	public void ShowFeeds () {
-		if (CameraSystem.instance == null || PopupList == null)
-			return;
-		PopupList.Items = new List<string> (CameraSystem.instance.Cameras);
-		PopupList.PopupAt (-Screen.width / 2, Screen.height / 2, PopupListMenu.AppearOnSide.right, PopupList.gameObject, "Select Camera", '\n');
-		PopupList.ClickHandler = HandlePopup;
-	}
-
 	// Popup choice: the feed name is the code
 	public void HandlePopup (int i, string Code) {
 		if (Code == "Cancel" || string.IsNullOrEmpty (Code))
@@ -71,15 +61,6 @@ public class SubCameraUI : MonoBehaviour {
 			CollabConnection.Instance.BroadcastToGroup ("ADDFEED^" + Code);
 		}
 		AddFeedCamera (Code);
-	}
-
-	// Button: all cameras over the screen, or back to the strip
-	public void ViewAllButton () {
-		if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) {
-			CollabConnection.Instance.BroadcastToGroup ("TOGGLECAMVIEW^0");
-		}
-		ToggleViewAllMode ();
-		Roaming.SwitchViewMode ();
 	}
 
 	public void ToggleViewAllMode () {

@@ -1,0 +1,189 @@
+// The script system (issue 8): ScriptSystem2 parses an XML script and runs its steps in order on the startup
+// scene's DataCore (ScriptSystemNewUI, AlarmManager); the sample-site run is in ScriptSiteTests.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ScriptTests : IDisposable
+{
+    readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+
+    public ScriptTests()
+    {
+        Application.logMessageReceived += (t, st, type) => { if (type == LogType.Exception) log.Add(t); };
+        EngineHost.Reset();
+        DataCore.Core = null;
+        InterScene.Core = null;
+        StartScene.Build();
+        VRCameraState.VREnabled = false;   // the scene's VRCameraState (not in the startup scene yet) clears it on enable
+        EngineHost.Step(1 / 30f);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        DataCore.Core = null;
+        InterScene.Core = null;
+    }
+
+    static void Frames(int n, float dt = 1 / 30f) { for (int i = 0; i < n; i++) EngineHost.Step(dt); }
+
+    static string[] Errors() => DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Select(a => a.Name).ToArray();
+
+    [Fact]
+    public void RunsStepsInOrderAndRemovesItself()
+    {
+        var a = new GameObject("A");
+        var b = new GameObject("B");
+        ScriptSystem2 S = ScriptSystem2.Run(null, "<script><disable target=\"A\"/><delay duration=\"0.5\"/><disable target=\"B\"/></script>");
+        Assert.False(a.activeSelf);
+        Assert.True(b.activeSelf);   // the delay blocks
+        Assert.True(S.Playing);
+        Frames(30);
+        Assert.False(b.activeSelf);
+        Assert.Empty(Errors());
+        Assert.Null(DataCore.GetCore().GetComponent<ScriptSystem2>());
+    }
+
+    // A script started on a fresh ScriptSystem2 with the given script properties (for <if>).
+    static ScriptSystem2 Start(string xml, string prop = null, string value = null)
+    {
+        ScriptSystem2 S = DataCore.GetCore().AddComponent<ScriptSystem2>();
+        if (prop != null) S.Properties[prop] = value;
+        S.StartScript(xml);
+        return S;
+    }
+
+    static GameObject[] Objects(params string[] names) => names.Select(n => new GameObject(n)).ToArray();
+
+    [Fact]
+    public void RunFileLoadsTheScriptFromAFileAndReportsAMissingOne()
+    {
+        var a = new GameObject("A");
+        string file = Path.Combine(Path.GetTempPath(), "ardi-script-" + Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllText(file, "<script><disable target=\"A\"/></script>");
+        try
+        {
+            ScriptSystem2 S = ScriptSystem2.RunFile(DataCore.GetCore(), file);
+            Assert.Equal("file:///" + Path.GetDirectoryName(file), S.Folder);
+            for (int i = 0; i < 100 && a.activeSelf; i++) { EngineHost.Step(1 / 30f); System.Threading.Thread.Sleep(5); }
+            Assert.False(a.activeSelf, string.Join(" | ", Errors()));
+        }
+        finally { File.Delete(file); }
+
+        ScriptSystem2.RunFile(DataCore.GetCore(), file);
+        for (int i = 0; i < 100 && Errors().Length == 0; i++) { EngineHost.Step(1 / 30f); System.Threading.Thread.Sleep(5); }
+        Assert.StartsWith("Error: Unable to retrieve script: Couldn't open file", Errors().Single());
+    }
+
+    [Fact]
+    public void OptionsMarkersAndCommentsAreNotSteps()
+    {
+        var a = Objects("A")[0];
+        ScriptSystem2 S = Start("<script><option name=\"lockcamera\"/><option name=\"noreturn\"/><option name=\"transitionin\"/>"
+            + "<marker name=\"top\"/><!-- note --><disable target=\"A\"/></script>");
+        Assert.Equal(new[] { "disable", "block" }, Enumerable.Range(0, S.NumSteps()).Select(i => S.GetStep(i).GetType().Name));
+        Assert.False(a.activeSelf);
+
+        // a marker name used twice rejects the whole script
+        var b = Objects("B")[0];
+        Start("<script><marker name=\"m\"/><disable target=\"B\"/><marker name=\"m\"/></script>");
+        Assert.True(b.activeSelf);
+        Assert.Contains(Errors(), e => e.StartsWith("Error: An item with the same key"));
+    }
+
+    [Fact]
+    public void ForRepeatsItsStepsWithIndexAndLoop()
+    {
+        GameObject[] g = Objects("Obj2", "Obj3", "Obj4", "L0", "L1");
+        ScriptSystem2 S = Start("<script><for start=\"2\" end=\"3\"><!-- c --><disable target=\"Obj%INDEX%\"/><disable target=\"L%LOOP%\"/></for></script>");
+        Assert.Equal(5, S.NumSteps());
+        Assert.Equal(new[] { false, false, true, false, false }, g.Select(o => o.activeSelf));
+
+        // a bad bound is reported and the script goes on
+        Start("<script><for start=\"x\" end=\"3\"><disable target=\"Obj4\"/></for><disable target=\"Obj4\"/></script>");
+        Assert.False(g[2].activeSelf);
+        Assert.Contains(Errors(), e => e.StartsWith("Error: Unable to add 'for loop' item"));
+    }
+
+    [Fact]
+    public void IfRunsItsStepsOnlyWhenThePropertyMatches()
+    {
+        GameObject[] g = Objects("X", "Y", "Z", "W");
+        string xml = "<script><if property=\"mode\" value=\"a|B\"><disable target=\"X\"/><disable target=\"Y\"/></if>"
+            + "<if property=\"mode\" value=\"c\"><disable target=\"Z\"/></if><disable target=\"W\"/></script>";
+        Start(xml, "mode", "b");
+        Assert.Equal(new[] { false, false, true, false }, g.Select(o => o.activeSelf));
+
+        foreach (var o in g) o.SetActive(true);
+        Start(xml);   // property not set: no branch runs
+        Assert.Equal(new[] { true, true, true, false }, g.Select(o => o.activeSelf));
+    }
+
+    [Fact]
+    public void BlockingStepsHoldTheScriptAndSkipAllReleasesThem()
+    {
+        GameObject[] g = Objects("A", "B");
+        ScriptSystem2 S = Start("<script><delay duration=\"100\"/><disable target=\"A\"/><pause time=\"0.2\"/><disable target=\"B\"/></script>");
+        Frames(3);
+        Assert.True(g[0].activeSelf);
+        ScriptSystem2.SkipAll();
+        Frames(1);
+        Assert.False(g[0].activeSelf);
+        Assert.True(g[1].activeSelf);   // pause has no skip: it runs its time
+        Frames(10);
+        Assert.False(g[1].activeSelf);
+        Assert.False(S.Playing);
+    }
+
+    [Fact]
+    public void NextFinishesWaitForClickAndCancelStopsTheScript()
+    {
+        var ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
+        GameObject[] g = Objects("A", "B");
+        ScriptSystem2 S = Start("<script><waitforclick caption=\"Press next\"/><disable target=\"A\"/><comment text=\"Cancel me\"/>"
+            + "<waitforclick caption=\"Or cancel\"/><disable target=\"B\"/></script>");
+        Frames(2);
+        Assert.Equal("Press next", ui.Caption.text);
+        Assert.True(ui.Next.activeSelf);
+        Assert.True(g[0].activeSelf);
+        ui.NextButtonPressed();
+        Frames(2);
+        Assert.False(g[0].activeSelf);
+        Assert.Equal("Or cancel", ui.Caption.text);
+
+        ui.CancelButtonPressed();
+        Assert.Equal("Are you sure you wish to cancel?", ui.POC.transform.Find("Heading").GetComponent<UnityEngine.UI.Text>().text);
+        ui.POC.Commit();
+        Frames(2);
+        Assert.False(ui.UI.activeSelf);   // the comment was closed
+        ui.NextButtonPressed();
+        Frames(2);
+        Assert.True(g[1].activeSelf);   // the rest never runs
+        Assert.Null(DataCore.GetCore().GetComponent<ScriptSystem2>());
+        Assert.DoesNotContain(log, e => e.Contains("ScriptSystem"));
+    }
+
+    [Fact]
+    public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
+    {
+        var a = Objects("A")[0];
+        Start("<script><disable target=\"Nope\"/><nosuchstep/><activate target=\"/Nope\"/><disable target=\"A\"/></script>");
+        Assert.False(a.activeSelf);
+        Assert.Equal(new[] { "Could Not Find Target Object: Nope", "Error: Type Not Found: nosuchstep - Step Will Be Skipped",
+            "Unable to locate asset: /Nope" }, Errors().OrderBy(e => e));
+    }
+
+    [Fact]
+    public void ScriptQueueRunsQueuedSnippetsAsOneScript()
+    {
+        GameObject[] g = Objects("A", "B");
+        ScriptQueue.AddScript("<disable target=\"A\"/>");
+        ScriptQueue.AssembleScript("disable", new[] { "target" }, new[] { "B" });
+        Frames(1);
+        Assert.Equal(new[] { false, false }, g.Select(o => o.activeSelf));
+        Assert.Empty(ScriptQueue.Instance.Queue);
+    }
+}
