@@ -24,6 +24,7 @@ public static class Program
             else if (args[i] == "--user") user = args[++i];
             else if (args[i] == "--password") pass = args[++i];
             else if (args[i] == "--commands") commands = args[++i];
+            else if (args[i] == "--builder") StartScene.Builder = args[++i];
         }
         Start(server, user, pass);
         TextReader input = commands != null ? new StreamReader(commands) : Console.In;
@@ -34,7 +35,7 @@ public static class Program
             if (line == "" || line.StartsWith("#")) continue;
             Console.WriteLine("> " + line);
             try { if (!Run(line)) break; }
-            catch (Exception e) { Console.WriteLine("command failed: " + e.Message); }
+            catch (Exception e) { Exception x = e.InnerException ?? e; Console.WriteLine("command failed: " + x.Message + " " + (x.StackTrace ?? "").Split('\n')[0].Trim()); }
         }
         return 0;
     }
@@ -73,7 +74,8 @@ public static class Program
             case "frames": Frames(int.Parse(w[1])); break;
             case "wait": Frames((int)Math.Ceiling(float.Parse(w[1]) / FrameTime), true); break;
             case "key": InputHost.TapKey(w[1]); Frames(2); break;
-            case "click":
+            case "click":   // the pointer gets there first (a frame), as a hand on the mouse does: no drag on the press
+                InputHost.SetMouseGUIPosition(float.Parse(w[1]), float.Parse(w[2])); Frames(1);
                 InputHost.ClickGUI(float.Parse(w[1]), float.Parse(w[2]));
                 Frames(2); break;
             case "ui":
@@ -82,7 +84,10 @@ public static class Program
                     ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                     Frames(1); break;
                 }
-            case "type": Resolve(w[1]).GetComponent<InputField>().HostType(string.Join(" ", w.Skip(2)), true); Frames(1); break;
+            case "type":
+                if (w[1] == "gui") { InputHost.TypeText(string.Join(" ", w.Skip(2))); Frames(2); }   // the focused IMGUI text field
+                else { Resolve(w[1]).GetComponent<InputField>().HostType(string.Join(" ", w.Skip(2)), true); Frames(1); }
+                break;
             case "call": Console.WriteLine("= " + Call(Component(w[1], w[2]), w[3], w.Skip(4).ToArray())); Frames(1); break;
             case "add": Resolve(w[1]).AddComponent(StartScene.Find(w[2])); break;
             case "set":
@@ -201,6 +206,7 @@ public static class Program
             if (c is Renderer r && r.sharedMaterial != null) Console.WriteLine("    material colour = " + r.sharedMaterial.color);
             if (c is Text tx) Console.WriteLine("    text = " + Text(tx.text));
             if (c is TextMesh tm) Console.WriteLine("    text = " + Text(tm.text));
+            if (c is RawImage ri && ri.texture != null) Console.WriteLine("    texture size = " + ri.texture.width + " x " + ri.texture.height);
         }
     }
 

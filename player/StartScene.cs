@@ -39,7 +39,13 @@ public static class StartScene
         new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
         new[] { "DataCore/POC/Heading", "Text" },
         new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
-        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" } };
+        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" },
+        new[] { "DataCore/Toggles", "ToggleSet" }, new[] { "DataCore/FilterUIControl/ScrollRect", "ScrollRect" },
+        new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton", "UIFilterButton" },
+        new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/FullName", "Text" },
+        new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/BasedOn", "Text" }, new[] { "DataCore/FilterUIControl", "FilterUI", "Animator" },
+        new[] { "DataCore/RelList/Header/PointName", "Text" }, new[] { "DataCore/RelList/SubHeader/PointName", "Text" },
+        new[] { "DataCore/RelList/Item/PointName", "Text", "RelModeButton" }, new[] { "DataCore/RelList/Item/Text", "Text" }, new[] { "DataCore/RelList", "RelationshipList" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -48,9 +54,22 @@ public static class StartScene
 
     // Inspector links from a script's field to a scene object: "Script.field", object name.
     public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
-        new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "VRCameraState.VRCamera", "VRCamera" } };
+        new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
+        new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
+        new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" } };
+    // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
+    public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
+        new[] { "OrbitalCamera.Movement", "Free" },   // OrbitalCamera flies on arrows/WASD (as PointOfInterest hands it back)
+        new[] { "FaderSystem.DefaultAlphaColour", "_Color" } };   // the fader's alpha colour property
+    // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
+    public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset).
     public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" } };
+
+    // The environment builder on DataCore: the scene chosen at start (player option --builder).
+    public static string Builder = "OptimisedEnvBuild";
+    // What else a builder's scene holds on DataCore: builder, components (EnvOnlyBuild places its object with DynamicObjectPlacement).
+    public static readonly string[][] BuilderScenes = { new[] { "EnvOnlyBuild", "DynamicObjectPlacement" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -95,7 +114,12 @@ public static class StartScene
             else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
             else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);
-            else if (t == typeof(GUISkin)) v = ScriptableObject.CreateInstance<GUISkin>();
+            else if (t == typeof(GUISkin))
+            {
+                GUISkin skin = ScriptableObject.CreateInstance<GUISkin>();
+                foreach (string[] st in SkinStyles) skin.GetStyle(st[0]).fixedHeight = float.Parse(st[1]);
+                v = skin;
+            }
             else if ((t == typeof(Texture2D) || t == typeof(Texture)) && Array.IndexOf(ScaleTextures, f.Name) >= 0) v = Scale();
             else if (t == typeof(Texture2D) || t == typeof(Texture)) v = new Texture2D(2, 2);
             else if (t == typeof(Material)) v = new Material(Shader.Find("Standard"));
@@ -139,7 +163,8 @@ public static class StartScene
         if (kept == null)
         {
             Core.SetActive(false);   // components get their Awake once all are in place, as a scene load does
-            AddAll(Core, CoreComponents);
+            AddAll(Core, CoreComponents.Select(n => n == "OptimisedEnvBuild" ? Builder : n)
+                .Concat(BuilderScenes.Where(b => b[0] == Builder).SelectMany(b => b.Skip(1))).ToArray());
             Core.GetComponent<DataCore>().KeepAlive = true;
             foreach (string n in DisabledCore) if (Find(n) != null) ((Behaviour)Core.GetComponent(Find(n))).enabled = false;
         }
@@ -187,6 +212,18 @@ public static class StartScene
                 FieldInfo field = c.GetType().GetField(f[1]);
                 GameObject target = all.First(o => o.name == l[1]);
                 field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+            }
+        }
+        foreach (string[] val in Values)
+        {
+            string[] f = val[0].Split('.');
+            foreach (GameObject g in all)
+            {
+                Component comp = g.GetComponent(Find(f[0]));
+                if (comp == null) continue;
+                FieldInfo field = comp.GetType().GetField(f[1]);
+                field.SetValue(comp, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, val[1]) : field.FieldType == typeof(LayerMask)
+                    ? (LayerMask)int.Parse(val[1]) : Convert.ChangeType(val[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
         foreach (string[] o in Off) ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;

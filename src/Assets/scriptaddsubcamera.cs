@@ -21,7 +21,7 @@ public class scriptaddsubcamera : ScriptStep
             GameObject p = null;
             GameObject tmp = null;
 
-            if (AttachTo != null)
+            if (!string.IsNullOrEmpty(AttachTo))
             {
                 p = VEAssetHierarchy.Find(AttachTo, null);
                 if (p == null)

@@ -28,8 +28,8 @@ namespace ArdiServer
                 case "/api/getenvmodel": return EnvModel(q);
                 case "/api/getobjmodel": return ObjModel(q);
                 case "/api/ve/getscene":
-                case "/api/getvedetail":
-                case "/api/getdedetail": return Scene(q);
+                case "/api/getvedetail": return Scene(q);
+                case "/api/getdedetail": return Scene(q, "0");   // DynamicEnvBuild reads every asset's skin
                 case "/api/getdetails": return Reply.Text("<asset" + X.A("id", q["id"]) + "/>");
                 case "/api/getall": return All(q["asset"] ?? q["id"]);
                 case "/api/getenvalerts": return Wrap("alerts", InScope(q["id"]).SelectMany(a => Site.All("alerts/alert[@asset='" + Id(a) + "']")).Select(Alert));
@@ -203,20 +203,21 @@ namespace ArdiServer
         }
 
         // Scene description (TrainingEnvBuild.StartConstruction + OptimisedEnvBuild.ApplyGOValues): one <asset> per asset.
-        Reply Scene(Request q)
+        Reply Scene(Request q, string noSkin = null)
         {
             IEnumerable<XmlElement> list;
             if (q["onlyid"] != null) list = new[] { Site.Asset(q["onlyid"]) }.Where(a => a != null);
             else list = InScope(q["id"]);
             StringBuilder sb = new StringBuilder("<assets>");
-            foreach (XmlElement a in list) sb.Append(SceneAsset(a, q["val"] != "no"));
+            foreach (XmlElement a in list) sb.Append(SceneAsset(a, q["val"] != "no", noSkin));
             return Reply.Text(sb.Append("</assets>").ToString());
         }
 
-        string SceneAsset(XmlElement a, bool values)
+        string SceneAsset(XmlElement a, bool values, string noSkin = null)
         {
             StringBuilder sb = new StringBuilder("<asset" + X.A("id", Id(a)) + X.A("name", a.GetAttribute("name")));
             foreach (string at in new[] { "model", "position", "rotation", "scale", "tag", "colour", "skin" }) sb.Append(X.Opt(a, at));
+            if (noSkin != null && a.GetAttribute("skin") == "") sb.Append(X.A("skin", noSkin));
             XmlElement parent = Site.Asset(Site.Parent(a));
             if (parent != null && parent["environment"] == null) sb.Append(X.A("relativeto", Id(parent)));
             sb.Append(">");

@@ -111,7 +111,10 @@ namespace UnityEngine
                 if (wantGo) r.Add(go);
                 if (wantComp) foreach (var c in go.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) r.Add(c);
             }
-            return r.ToArray();
+            // as in Unity, the array is of the type asked for: callers cast it, e.g. (GameObject[])
+            var a = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), r.Count);
+            r.CopyTo(a);
+            return a;
         }
         public static Object[] FindObjectsOfTypeAll(Type type) { return FindObjectsOfType(type); }
 

@@ -134,7 +134,7 @@ public class EnvOnlyBuild : MonoBehaviour {
                 return;
             }
 
-            ServerName = ARCC.WebServerURL;
+            ServerName = ARCC.WebURL;
 
             if (ServerName != string.Empty)
             {

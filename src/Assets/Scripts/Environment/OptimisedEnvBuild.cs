@@ -675,6 +675,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             gameObject = UnityEngine.Object.Instantiate<GameObject>(CloneFrom);
             Debug.Log("Cloning!");
         }
+        if (gameObject == null) return null;   // FBXCreator: null if loading failed
 
         this.SetChildLayers(gameObject, this.LayerNumber);
         this.ApplyObjectXML(gameObject, Data, CloneFrom);
@@ -709,6 +710,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             gameObject = UnityEngine.Object.Instantiate<GameObject>(CloneFrom);
             Debug.Log("Cloning!");
         }
+        if (gameObject == null) return null;   // FBXCreator: null if loading failed
 
         this.SetChildLayers(gameObject, this.LayerNumber);
         this.ApplyObjectXML(gameObject, Data, CloneFrom);

@@ -508,7 +508,7 @@ public class AOEEngine : MonoBehaviour
                     Vector3 Separation = Points[i].gameObject.transform.position - Points[j].gameObject.transform.position;
                     if (Mathf.Abs(Separation.magnitude) < Mathf.Max(Points[i].Size, Points[j].Size))
                     {
-                        if (Points[j].PreventClustering)
+                        if (Points[i].PreventClustering || Points[j].PreventClustering)
                         {
                             continue;
                         }
@@ -734,7 +734,7 @@ public class AOEEngine : MonoBehaviour
             Plane P = new Plane(InputVectors[0], InputVectors[1], InputVectors[2]);
             for (int i = 3; i < InputVectors.Count; i++)
             {
-                float dist = P.GetDistanceToPoint(InputVectors[i]);
+                float dist = Mathf.Abs(P.GetDistanceToPoint(InputVectors[i]));
                 if (dist > 0.01f)
                 {
                     Planar = false;

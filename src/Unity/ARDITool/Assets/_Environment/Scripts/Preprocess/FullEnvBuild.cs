@@ -115,7 +115,7 @@ public class FullEnvBuild : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
+		ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 		Debug.Log("Using "+ServerName);
 		if (ServerName!=null&&ServerName!=string.Empty) {
 			Load();
@@ -1094,7 +1094,7 @@ public class FullEnvBuild : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (ServerName==string.Empty) {
-			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL;
+			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 		}
 		if (ServerName!=string.Empty&&!Initialised) {
 			Load();

@@ -1,0 +1,74 @@
+// The environment builders (issue 6): the in-place move from the live service's "moved" message, a missing
+// model file, and the other builders chosen at start.
+using System.Linq;
+using System.Net.Http;
+using System.Collections.Generic;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+
+public class BuilderTests : SiteTest
+{
+    GameObject Built(string name, int count = 5, double seconds = 20)
+    {
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= count && Base.transform.GetChild(0).gameObject.activeSelf, seconds),
+            "site not built");
+        return Base.GetComponentsInChildren<Identity>().First(i => i.Name == name).gameObject;
+    }
+
+    [Fact]
+    public void SetLocationMovesTheBuiltAssetInPlace()
+    {
+        StartClient("ardi-admin");
+        GameObject tank = Built("Tank A");
+        RunUntil(() => false, 1);
+        Vector3 before = tank.transform.position;
+        // as EditorTwo.SavePosition posts it: the position, rotation and scale as Vector3.ToString() without brackets
+        var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", "2" }, { "position", "7, 4, 0" },
+            { "rotation", "0, 0, 0" }, { "scale", "2, 2, 3" } });
+        string reply = new HttpClient().PostAsync("http://127.0.0.1:" + server.Port + "/api/setlocation.php", form).Result.Content.ReadAsStringAsync().Result;
+        Assert.Equal("OK", reply);
+        Assert.True(RunUntil(() => tank.transform.position != before, 5), "not moved: " + before);
+        Assert.Equal(before + new Vector3(3, 0, 0), tank.transform.position);
+    }
+
+    [Fact]
+    public void MissingModelFileTakesTheErrorPath()
+    {
+        // a copy of the site where Tank B's model names a file that is not there: the server answers 404 "not found"
+        XmlElement model = (XmlElement)server.Site.One("models/model").CloneNode(true);
+        model.SetAttribute("id", "2"); model.SetAttribute("file", "models/missing.obj");
+        server.Site.One("models").AppendChild(model);
+        server.Site.Asset("5").SetAttribute("model", "2");
+        server.Site.Save();
+        StartClient("ardi-admin");
+        // LoadObject gets no model (FBXCreator: null) and RequestObjectModel puts a plain cube in its place; the build goes on
+        GameObject tankB = Built("Tank B");
+        Assert.Equal("Cube", tankB.GetComponent<MeshFilter>().sharedMesh.name);
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
+    }
+
+    // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.
+    [Theory]
+    [InlineData("DynamicEnvBuild")]
+    [InlineData("FullEnvBuild")]
+    public void OtherBuilderBuildsTheSampleSite(string builder)
+    {
+        StartScene.Builder = builder;
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.NotNull(DataCore.GetCore().GetComponent(StartScene.Find(builder)));
+            string[] names = null;
+            Assert.True(RunUntil(() => (names = Object.FindObjectsOfType<Identity>().Select(i => i.Name).Distinct().OrderBy(n => n).ToArray()).Length == 5, 20),
+                "built: " + string.Join(", ", names));
+            Assert.Equal(new[] { "Level Sensor LT-1", "Motor M-1", "Pump P-1", "Tank A", "Tank B" }, names);
+            GameObject tank = Object.FindObjectsOfType<Identity>().First(i => i.Name == "Tank A").gameObject;
+            Assert.NotNull(tank.GetComponent<MeshFilter>());
+            Assert.True(RunUntil(() => tank.GetComponent<RelatedTo>() != null, 10), "no relationships");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+}

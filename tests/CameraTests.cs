@@ -1,0 +1,149 @@
+// Camera control on the built sample site (issue 12): the orbital camera flown by keys, a scripted move that
+// locks it, sub-cameras added and removed by script steps, and a local image feed shown in a sub-camera window.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CameraTests : SiteTest
+{
+    static void Frames(int n) { for (int i = 0; i < n; i++) EngineHost.Step(1 / 30f); }
+
+    GameObject Site()
+    {
+        StartClient("ardi-admin");
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= 5 && Logged("Script Content:")
+            && UnityEngine.Object.FindObjectOfType<ScriptSystem2>() == null, 20), "site not built");   // and the START script framed the camera
+        Frames(2);
+        return Base;
+    }
+
+    bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+
+    static ScriptSystem2 RunScript(string steps)
+    {
+        ScriptSystem2 S = ScriptSystem2.Run(DataCore.GetCore(), "<script>" + steps + "</script>");
+        Assert.True(RunUntil(() => S == null || !S.Playing, 5), "script did not finish");
+        return S;
+    }
+
+    [Fact]
+    public void KeysFlyTheOrbitalCameraUntilAScriptedMoveLocksIt()
+    {
+        Transform tank = Site().transform.Find("Tank A");
+        Transform pivot = GameObject.Find("Camera Pivot").transform, cam = Camera.main.transform;
+        OrbitalCamera orbit = pivot.GetComponent<OrbitalCamera>();
+
+        // W flies forward along the view, the left arrow to the left
+        Vector3 start = cam.position, forward = cam.forward, right = cam.right;
+        InputHost.KeyDown(KeyCode.W);
+        Frames(10);
+        InputHost.KeyUp(KeyCode.W);
+        Frames(1);
+        Vector3 moved = cam.position - start;
+        Assert.True(Vector3.Dot(moved, forward) > 0.5f, "W moved " + moved);
+        Assert.True(Vector3.Cross(moved, forward).magnitude < 0.01f, "W moved off the view line " + moved);
+        start = cam.position;
+        InputHost.KeyDown(KeyCode.LeftArrow);
+        Frames(10);
+        InputHost.KeyUp(KeyCode.LeftArrow);
+        Frames(1);
+        Assert.True(Vector3.Dot(cam.position - start, right) < -0.5f, "left arrow moved " + (cam.position - start));
+
+        // MoveTo takes the pivot to the tank (across the ground): the controller is off, held keys do nothing
+        MoveTo move = pivot.gameObject.AddComponent<MoveTo>();
+        move.Target = tank;
+        InputHost.KeyDown(KeyCode.S);
+        float last = float.MaxValue;
+        Assert.True(RunUntil(() =>
+        {
+            if (!move.enabled) return true;
+            Assert.True(ControlSystem.isLocked);
+            Assert.False(orbit.enabled);
+            Vector3 d = pivot.position - tank.position; d.y = 0;
+            Assert.True(d.magnitude <= last, "the move went back");
+            last = d.magnitude;
+            return false;
+        }, 10), "the move did not end");
+        Assert.True(last < 0.5f, "stopped " + last + " from the tank");
+        Assert.Equal(tank.rotation.eulerAngles, pivot.rotation.eulerAngles);
+
+        // unlocked on arrival: the held S flies back again
+        Vector3 arrived = pivot.position;
+        Frames(5);
+        InputHost.KeyUp(KeyCode.S);
+        Assert.False(ControlSystem.isLocked);
+        Assert.True(orbit.enabled);
+        Assert.True(Vector3.Dot(pivot.position - arrived, cam.forward) < -0.1f, "S did not fly back after the move");
+    }
+
+    [Fact]
+    public void ScriptStepsAddAndRemoveSubCameras()
+    {
+        Transform tank = Site().transform.Find("Tank A");
+        RoamingCameras roaming = DataCore.GetCore().GetComponent<RoamingCameras>();
+        int alarms = DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Count;
+
+        RunScript("<addsubcamera name=\"Overview\" position=\"0,10,-10\" rotation=\"30,0,0\"/>"
+            + "<addsubcamera name=\"Follow\" attachto=\"Tank A\"/>");
+        Assert.Equal(new[] { "Overview", "Follow" }, roaming.cameras.Select(c => c.Cam.name).ToArray());
+        GameObject overview = roaming.cameras[0].Cam, follow = roaming.cameras[1].Cam;
+        Assert.Equal(new Vector3(0, 10, -10), overview.transform.position);
+        Assert.Same(tank, follow.transform.parent);   // follows the tank
+        Assert.Equal("Following: Tank A", roaming.cameras[1].SortCanvas.GetComponent<SortButtons>().FollowText.text);
+        // stacked down the right edge of the screen, over the main view
+        Rect r0 = overview.GetComponent<Camera>().rect, r1 = follow.GetComponent<Camera>().rect;
+        Assert.Equal(1f, r0.xMax, 3);
+        Assert.Equal(r0.yMin, r1.yMax, 3);
+        Assert.True(follow.GetComponent<Camera>().depth > Camera.main.depth);
+        Assert.Equal(alarms, DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Count);   // no "unable to locate"
+
+        RunScript("<removesubcamera name=\"Overview\"/>");
+        Frames(1);
+        Assert.True(overview == null);
+        Assert.Equal(new[] { "Follow" }, roaming.cameras.Select(c => c.Cam.name).ToArray());
+        Assert.Equal(r0, follow.GetComponent<Camera>().rect);   // moved up into the first place
+        Assert.Equal(0, roaming.cameras[0].SortCanvas.GetComponent<SortButtons>().Index);
+
+        RunScript("<removesubcamera name=\"Nothing\"/><removesubcamera name=\"last\"/>");   // unknown names are left alone
+        Assert.Empty(roaming.cameras);
+    }
+
+    [Fact]
+    public void LocalFeedShowsTheFolderImagesInASubCameraWindow()
+    {
+        // the server offers a video feed service: the local test feed on a folder, frame1.jpg 2x2, frame2.jpg 16x16
+        XmlElement feed = server.Site.Doc.CreateElement("service");
+        feed.SetAttribute("name", "videofeed");
+        feed.SetAttribute("connect", "local;" + Path.Combine(AppContext.BaseDirectory, "data", "feed") + ";10");
+        server.Site.Root.SelectSingleNode("services").AppendChild(feed);
+        Site();
+        CameraSystem cams = DataCore.GetCore().GetComponent<CameraSystem>();
+        Assert.True(cams.enabled, string.Join("\n", log.Where(l => l.Contains("Video"))));
+        Assert.Equal(new[] { "Couldn't Help It" }, cams.Cameras.ToArray());
+
+        RunScript("<addsubcamera type=\"Feed\" feedname=\"Couldn't Help It\" name=\"Yard\"/>");
+        RoamingCameras roaming = DataCore.GetCore().GetComponent<RoamingCameras>();
+        Assert.Single(roaming.cameras);
+        Assert.Equal(RoamingCameras.CameraType.SecurityCam, roaming.cameras[0].CamType);
+        RawImage image = roaming.cameras[0].Cam.GetComponent<RawImage>();
+        Assert.Equal("Yard", image.name);
+
+        // the frames come in turn, at 10 a second
+        var sizes = new List<int>();
+        RunUntil(() => { int w = image.texture.width; if (sizes.Count == 0 || sizes[sizes.Count - 1] != w) sizes.Add(w); return sizes.Count >= 3; }, 3);
+        Assert.Equal(new[] { 16, 2, 16 }, sizes.Take(3).ToArray());
+        Assert.True(image.GetComponent<CameraSystemTexture>().Playing);
+
+        // removing the window stops the feed
+        RunScript("<removesubcamera name=\"Yard\"/>");
+        Frames(1);
+        Assert.Empty(roaming.cameras);
+    }
+}
