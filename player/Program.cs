@@ -99,10 +99,28 @@ public static class Program
             case "show": Show(Resolve(w[1])); break;
             case "tree": foreach (GameObject g in Roots()) Tree(g.transform, ""); break;
             case "screen": Screen(); break;
+            case "vr": Vr(w); Frames(2); break;
             case "quit": return false;
             default: Console.WriteLine("unknown command: " + w[0]); break;
         }
         return true;
+    }
+
+    // The VR devices: `vr on` (headset present: SteamVR objects), `vr connect I left|right`, `vr button I NAME down|up`
+    // (Grip, ApplicationMenu, Axis0 = touchpad press...), `vr axis I NAME X Y` (Axis0 touchpad, Axis1 trigger), `vr pose I X Y Z`.
+    static void Vr(string[] w)
+    {
+        uint i = w.Length > 2 ? uint.Parse(w[2]) : 0;
+        Valve.VR.EVRButtonId B(string n) => (Valve.VR.EVRButtonId)Enum.Parse(typeof(Valve.VR.EVRButtonId), "k_EButton_" + n, true);
+        switch (w[1])
+        {
+            case "on": SteamVR.HostSetHmdPresent(true); UnityEngine.XR.XRSettings.enabled = true; StartScene.BuildVRRig(); break;
+            case "connect": SteamVR_Controller.HostConnect(i, w[3] == "left" ? Valve.VR.ETrackedControllerRole.LeftHand : Valve.VR.ETrackedControllerRole.RightHand); break;
+            case "button": SteamVR_Controller.HostSetButton(i, B(w[3]), w[4] == "down"); break;
+            case "axis": SteamVR_Controller.HostSetAxis(i, B(w[3]), new Vector2(float.Parse(w[4]), float.Parse(w[5]))); break;
+            case "pose": SteamVR_Controller.HostSetPose(i, new Vector3(float.Parse(w[3]), float.Parse(w[4]), float.Parse(w[5])), Quaternion.identity); break;
+            default: Console.WriteLine("unknown vr command: " + w[1]); break;
+        }
     }
 
     static string[] Split(string line)
@@ -147,6 +165,7 @@ public static class Program
     static object Convert(string s, Type t)
     {
         if (t == typeof(string)) return s;
+        if (s == "null" && !t.IsValueType) return null;
         if (t.IsEnum) return Enum.Parse(t, s, true);
         if (t == typeof(Vector3) || t == typeof(Vector2))
         {

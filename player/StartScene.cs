@@ -16,7 +16,7 @@ public static class StartScene
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
         "DateRangeUI", "CameraSystem", "TextureHub", "PeopleList", "OptimisedEnvBuild",
         "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",
-        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "DataCore" };
+        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore" };
     // Core components left disabled in the scene (the code enables them: OptimisedEnvBuild.StartFade the collaboration).
     public static readonly string[] DisabledCore = { "CollabConnection" };
     // Components fetched through Camera.main.GetComponent<T>().
@@ -29,9 +29,14 @@ public static class StartScene
 
     // Objects that hold a component of their own: name, component; "Camera Pivot" is the main camera's parent.
     public static readonly string[][] Holders = { new[] { "Camera Pivot", "OrbitalCamera" }, new[] { "Escapable", "Escapable" },
-        new[] { "Marker Tracking", "UnifiedMarkerTracking" }, new[] { "VR Camera Rig", "VRCameraState" } };
+        new[] { "Marker Tracking", "UnifiedMarkerTracking" }, new[] { "VR Camera Rig", "VRCameraState" },
+        new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
+        new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" } };
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
-    public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "UINameBar", "UIToggleDisplay" },
+    public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
+        new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
+        new[] { "ServerBrowser/ServerButton", "UIServerButton" }, new[] { "ServerBrowser/ServerButton/Label", "Text" },
+        new[] { "ServerBrowser/DeleteButton", "UIServerButton" }, new[] { "ServerCreator/URL", "InputField" }, new[] { "ServerCreator/Username", "InputField" },
         new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton" }, new[] { "DataCore/UIPlayList/VMButton/FullName", "Text" }, new[] { "DataCore/UIPlayList/VMButton/Icon", "Image" },
         new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" },
         new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" },
@@ -39,13 +44,21 @@ public static class StartScene
         new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
         new[] { "DataCore/POC/Heading", "Text" },
         new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
-        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" },
+        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" },
+        new[] { "DataCore/DisplayLegend/LegendBox/LegendItem", "Image" }, new[] { "DataCore/DisplayLegend/LegendBox/LegendItem/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" },
         new[] { "DataCore/Toggles", "ToggleSet" }, new[] { "DataCore/FilterUIControl/ScrollRect", "ScrollRect" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton", "UIFilterButton" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/FullName", "Text" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/BasedOn", "Text" }, new[] { "DataCore/FilterUIControl", "FilterUI", "Animator" },
         new[] { "DataCore/RelList/Header/PointName", "Text" }, new[] { "DataCore/RelList/SubHeader/PointName", "Text" },
-        new[] { "DataCore/RelList/Item/PointName", "Text", "RelModeButton" }, new[] { "DataCore/RelList/Item/Text", "Text" }, new[] { "DataCore/RelList", "RelationshipList" } };
+        new[] { "DataCore/RelList/Item/PointName", "Text", "RelModeButton" }, new[] { "DataCore/RelList/Item/Text", "Text" }, new[] { "DataCore/RelList", "RelationshipList" },
+        new[] { "Main Camera/Canvas", "Canvas" }, new[] { "Main Camera/Canvas/Selection Panel", "NewUIMode" },   // VEMouseUI's selection panel
+        new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetName", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetTag", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/ViewOptions" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Empty" },
+        new[] { "Main Camera/Canvas/Selection Panel/Values/ScrollRegion", "UIVerticalManager" },
+        // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
+        new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
+        new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -54,17 +67,70 @@ public static class StartScene
 
     // Inspector links from a script's field to a scene object: "Script.field", object name.
     public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
-        new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
+        new[] { "ServerStatus.ServerList", "ServerBrowser" }, new[] { "ServerStatus.ConDetails", "ConnectionDetails" },
+        new[] { "ConnectionDetails.ServerList", "ServerBrowser" }, new[] { "ConnectionDetails.ServerButton", "ServerStatus" },
+        new[] { "ServerBrowser.AddServerUI", "ServerCreator" }, new[] { "ServerBrowser.StatusUI", "ConnectionDetails" },
+        new[] { "UIServerButton.Brw", "ServerBrowser" },
+        new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "DisplayModeLegend.LegendBase", "LegendItem" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
-        new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" } };
+        new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
+        new[] { "MapSceneButton.ML", "MapLoader" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
+        new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
         new[] { "OrbitalCamera.Movement", "Free" },   // OrbitalCamera flies on arrows/WASD (as PointOfInterest hands it back)
-        new[] { "FaderSystem.DefaultAlphaColour", "_Color" } };   // the fader's alpha colour property
+        new[] { "FaderSystem.DefaultAlphaColour", "_Color" },   // the fader's alpha colour property
+        new[] { "MapSceneButton.ARDIID", "1" } };   // the map button shows the site's environment
+    // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
+    public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
+        new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" } };
+    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
+    public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
+        new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
+        new[] { "ConnectionDetails/CancelButton", "ConnectionDetails.Cancel", "ConnectionDetails" },
+        new[] { "ServerBrowser/AddButton", "ServerBrowser.AddServer", "ServerBrowser" },
+        new[] { "ServerBrowser/CloseButton", "ServerBrowser.CloseBrowser", "ServerBrowser" },
+        new[] { "ServerBrowser/ServerButton", "UIServerButton.OpenServer", "" }, new[] { "ServerBrowser/DeleteButton", "UIServerButton.DeleteServer", "" },
+        new[] { "ServerCreator/ConnectButton", "ServerCreator.Connect", "ServerCreator" },
+        new[] { "ServerCreator/CancelButton", "ServerCreator.CloseCreator", "ServerCreator" },
+        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset).
     public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" } };
+
+    // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
+    // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
+    // hand menu (VRUIPanel with its VRUI controller): menu item, focus canvas, handler ("Component.Method" on DataCore).
+    public static readonly string[][] VRMenuItems = { new[] { "Display Mode", "VR Camera Rig/VRPanels/Display Mode", "" },
+        new[] { "Time Control", "DataCore/SpanEditor", "TimeControlUI.ShowSpanEditor" } };
+    public static void BuildVRRig()
+    {
+        GameObject rig = Program.Resolve("VR Camera Rig"), cam = Program.Resolve("VR Camera Rig/VRCamera");
+        rig.AddComponent<Valve.VR.InteractionSystem.Player>();
+        rig.AddComponent<VROriginPoint>().OriginScale = Vector3.one;
+        rig.AddComponent<VRTrackToObject>();
+        GameObject right = new GameObject("RightHand"), left = new GameObject("LeftHand"), panels = new GameObject("VRPanels");
+        foreach (GameObject g in new[] { right, left, panels }) g.transform.SetParent(rig.transform, false);
+        new GameObject("Display Mode", typeof(RectTransform)).transform.SetParent(panels.transform, false);
+        panels.SetActive(false);
+        var rh = right.AddComponent<Valve.VR.InteractionSystem.Hand>(); rh.startingHandType = Valve.VR.InteractionSystem.Hand.HandType.Right;
+        var lh = left.AddComponent<Valve.VR.InteractionSystem.Hand>(); lh.startingHandType = Valve.VR.InteractionSystem.Hand.HandType.Left;
+        rig.GetComponent<Valve.VR.InteractionSystem.Player>().hands = new[] { lh, rh };
+        VRNavigation nav = right.AddComponent<VRNavigation>(); nav.Hand = rh; nav.ToMove = rig.transform; nav.RelativeCam = cam.GetComponent<Camera>();
+        GameObject menu = new GameObject("VRUI", typeof(RectTransform)); menu.transform.SetParent(left.transform, false);
+        VRUI ui = menu.AddComponent<VRUI>(); Wire(ui);
+        VRUIPanel panel = left.AddComponent<VRUIPanel>(); Wire(panel);
+        panel.currentHand = lh; panel.VRUIController = ui;
+        foreach (string[] it in VRMenuItems)
+        {
+            var item = new VRUIPanel.VRUIItem { Name = it[0], FocusCanvas = Program.Resolve(it[1]), OnActivated = new UnityEngine.Events.UnityEvent() };
+            if (it[2] != "") { string[] h = it[2].Split('.'); Component c = Core.GetComponent(Find(h[0])); item.OnActivated.AddListener(() => c.GetType().GetMethod(h[1]).Invoke(c, null)); }
+            panel.Items.Add(item);
+        }
+        VRMenu vm = left.AddComponent<VRMenu>(); vm.Hand = lh; vm.UI = ui;
+        cam.tag = "MainCamera"; cam.GetComponent<Camera>().enabled = true;   // SteamVR's camera (the main camera in VR) comes on with the headset
+    }
 
     // The environment builder on DataCore: the scene chosen at start (player option --builder).
     public static string Builder = "OptimisedEnvBuild";
@@ -95,7 +161,7 @@ public static class StartScene
     // [Serializable] objects; and, standing for the scene's wiring, a child object per unset GameObject, UI component,
     // GUISkin or texture field (a placeholder named after the field).
     // Script types (from src) whose unset fields get such a placeholder too, as the scene's UI objects.
-    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI", "AssetBrowser", "PopupConfirm", "TimeshiftUI" };
+    public static readonly string[] WiredScripts = { "PlayUI", "PerspectiveUI", "AssetBrowser", "PopupConfirm", "TimeshiftUI", "DisplayModeLegend" };
     // Texture fields that hold a colour scale in the scene (blue, low, to red, high); materials get a plain one.
     public static readonly string[] ScaleTextures = { "ScaleZeroBased", "ScaleZeroCenter", "ScaleDifferential", "DefaultScale", "DefaultDiffScale" };
 
@@ -109,6 +175,7 @@ public static class StartScene
             Type t = f.FieldType;
             Component single = typeof(Component).IsAssignableFrom(t) && Core != null ? Core.GetComponent(t) : null;
             if (single == null && t == typeof(Camera) && MainCamera != null) single = MainCamera.GetComponent<Camera>();
+            if (single == null && t.Assembly == typeof(DataCore).Assembly && typeof(Component).IsAssignableFrom(t)) single = mb.GetComponent(t);   // a script beside it
             if (single != null) v = single;   // the inspector points at the one on DataCore (a camera field: the main camera)
             else if (t == typeof(string)) v = "";
             else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
@@ -225,6 +292,28 @@ public static class StartScene
                 field.SetValue(comp, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, val[1]) : field.FieldType == typeof(LayerMask)
                     ? (LayerMask)int.Parse(val[1]) : Convert.ChangeType(val[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
             }
+        }
+        foreach (string[] l in ObjectLinks)
+        {
+            string[] f = l[1].Split('.');
+            Component c = Program.Resolve(l[0]).GetComponent(Find(f[0]));
+            FieldInfo field = c.GetType().GetField(f[1]);
+            GameObject target = Program.Resolve(l[2]);
+            field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+        }
+        foreach (string[] k in Clicks)
+        {
+            if (kept != null && k[0].StartsWith("DataCore/")) continue;
+            string[] path = k[0].Split('/'), m = k[1].Split('.');
+            Transform t = Program.Resolve(path[0]).transform;
+            for (int i = 1; i < path.Length; i++)
+            {
+                Transform c = t.Find(path[i]);
+                if (c == null) { c = new GameObject(path[i], typeof(RectTransform)).transform; c.SetParent(t, false); }
+                t = c;
+            }
+            InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
+            click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
         }
         foreach (string[] o in Off) ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first

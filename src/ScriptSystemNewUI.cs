@@ -81,7 +81,7 @@ public class ScriptSystemNewUI : MonoBehaviour
 
         POC.PopupAt(0, 0, PopupConfirm.AppearOnSide.left, Cancel.gameObject, "Are you sure you wish to cancel?");
 
-        POC.ClickHandler += HandlePopupClick;
+        POC.ClickHandler = HandlePopupClick;
     }
 
     public void HandlePopupClick(PopupConfirm.Result Res)

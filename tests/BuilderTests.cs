@@ -25,13 +25,16 @@ public class BuilderTests : SiteTest
         GameObject tank = Built("Tank A");
         RunUntil(() => false, 1);
         Vector3 before = tank.transform.position;
-        // as EditorTwo.SavePosition posts it: the position, rotation and scale as Vector3.ToString() without brackets
-        var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", "2" }, { "position", "7, 4, 0" },
-            { "rotation", "0, 0, 0" }, { "scale", "2, 2, 3" } });
+        // as EditorTwo.SavePosition posts it: the Unity world position, rotation (quaternion) and lossyScale as ToString()
+        // without brackets; Tank A (site 4,4,0, yaxis down) is at Unity (4, 0, -4): moved 3 along x, the server stores site 7,4,0
+        var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", "2" }, { "position", "7.0, 0.0, -4.0" },
+            { "rotation", "0.0, 0.0, 0.0, 1.0" }, { "scale", "2.0, 2.0, 3.0" } });
         string reply = new HttpClient().PostAsync("http://127.0.0.1:" + server.Port + "/api/setlocation.php", form).Result.Content.ReadAsStringAsync().Result;
         Assert.Equal("OK", reply);
         Assert.True(RunUntil(() => tank.transform.position != before, 5), "not moved: " + before);
         Assert.Equal(before + new Vector3(3, 0, 0), tank.transform.position);
+        Assert.Equal("7,4,0", server.Site.Asset("2").GetAttribute("position"));
+        Assert.Equal("0,0,0", server.Site.Asset("2").GetAttribute("rotation"));
     }
 
     [Fact]

@@ -78,6 +78,7 @@ public class CameraTests : SiteTest
         Vector3 arrived = pivot.position;
         Frames(5);
         InputHost.KeyUp(KeyCode.S);
+        Frames(1);
         Assert.False(ControlSystem.isLocked);
         Assert.True(orbit.enabled);
         Assert.True(Vector3.Dot(pivot.position - arrived, cam.forward) < -0.1f, "S did not fly back after the move");

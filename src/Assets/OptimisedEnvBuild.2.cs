@@ -14,17 +14,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     // decompiler switch caches
     private static Dictionary<string, int> lw, lx;
 
-    // from DynamicEnvBuild.cs:584
-	public GameObject GetObjectByARDIID(int id)
-	{
-		foreach(ObjectIndex O in Created)
-		{
-			if(O.ID == id)
-				return O.G;
-		}
-		
-		return null;
-	}
+    // DynamicEnvBuild's name for GetObjectForID
+    public GameObject GetObjectByARDIID(int id) { return GetObjectForID(id); }
 
     void FadeVEUI()
     {

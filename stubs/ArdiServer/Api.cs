@@ -335,9 +335,11 @@ namespace ArdiServer
             XmlElement e = env["environment"];
             StringBuilder sb = new StringBuilder("<maps><bounds" + X.A("minx", e.GetAttribute("minx")) + X.A("miny", e.GetAttribute("miny")) + X.A("width", e.GetAttribute("width")) + X.A("height", e.GetAttribute("height")) + "/>");
             bool first = true;
+            // the client puts src after the host name alone (ARDI's web port 80): this server's port leads it
+            string port = q.Host.Contains(":") ? q.Host.Substring(q.Host.LastIndexOf(':')) : "";
             foreach (XmlElement l in e.SelectNodes("level[@map]"))
             {
-                sb.Append("<map" + X.A("name", l.InnerText) + X.A("src", q.Prefix + "/media/layouts/" + Id(env) + "/" + Id(l) + ".png") + (first ? " current=\"true\"" : "") + "/>");
+                sb.Append("<map" + X.A("name", l.InnerText) + X.A("src", port + q.Prefix + "/media/layouts/" + Id(env) + "/" + Id(l) + ".png") + (first ? " current=\"true\"" : "") + "/>");
                 first = false;
             }
             foreach (XmlElement a in Site.Under(Id(env)).Where(a => a.GetAttribute("position") != ""))
@@ -356,9 +358,31 @@ namespace ArdiServer
             if (a == null) return Reply.NotFound("asset " + q["id"]);
             foreach (string k in new[] { "position", "rotation", "scale" })
                 if (q[k] != null) a.SetAttribute(prefix + k, q[k].Replace(" ", "").Replace("(", "").Replace(")", ""));
+            if (prefix == "") ToSiteFrame(a, q);
             Site.Save();
             if (prefix == "") Broadcast("moved", Id(a) + ">" + a.GetAttribute("position") + "|" + Or(a.GetAttribute("scale"), "1,1,1"));
             return Reply.Text("OK", "text/plain");
+        }
+
+        // The client posts a top-level asset's Unity world pose: back into the site's frame as OptimisedEnvBuild reads it
+        // (Unity = (x - minx, z, +-(y - miny)), minus when yaxis="down"; rotation Euler x,y,z in Unity's Z, X, Y order).
+        void ToSiteFrame(XmlElement a, Request q)
+        {
+            XmlElement env = Site.EnvOf(Id(a)), e = env == null ? null : env["environment"];
+            if (e == null || Site.Parent(a) != Id(env)) return;   // a child's pose is relative to its parent asset
+            Func<string, double> num = s => s == "" ? 0 : double.Parse(s, CultureInfo.InvariantCulture);
+            Func<IEnumerable<double>, string> join = v => string.Join(",", v.Select(d => d.ToString("0.###", CultureInfo.InvariantCulture)));
+            double[] p = a.GetAttribute("position").Split(',').Select(num).ToArray();
+            if (q["position"] != null && p.Length == 3)
+                a.SetAttribute("position", join(new[] { p[0] + num(e.GetAttribute("minx")), (e.GetAttribute("yaxis") == "down" ? -p[2] : p[2]) + num(e.GetAttribute("miny")), p[1] }));
+            double[] r = a.GetAttribute("rotation").Split(',').Select(num).ToArray();
+            if (q["rotation"] == null || r.Length != 4) return;
+            double n = Math.Sqrt(r.Sum(c => c * c)), x = r[0] / n, y = r[1] / n, z = r[2] / n, w = r[3] / n;
+            double r12 = 2 * (y * z - w * x), r02 = 2 * (x * z + w * y), r22 = 1 - 2 * (x * x + y * y), r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z);
+            double cx = Math.Sqrt(r10 * r10 + r11 * r11);
+            double[] eu = cx > 1e-6 ? new[] { Math.Atan2(-r12, cx), Math.Atan2(r02, r22), Math.Atan2(r10, r11) }
+                : new[] { Math.Atan2(-r12, cx), Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z)), 0 };
+            a.SetAttribute("rotation", join(eu.Select(d => Math.Round((d * 180 / Math.PI + 360) % 360, 3) % 360)));
         }
 
         Reply Additional(string env)

@@ -21,7 +21,7 @@ namespace ArdiServer
         readonly Dictionary<string, Subscription> subs = new Dictionary<string, Subscription>();
         int nextSub = 1;
 
-        class Subscription { public List<string> Codes = new List<string>(); public List<string[]> Messages = new List<string[]>(); }
+        class Subscription { public List<string> Codes = new List<string>(); public List<string[]> Messages = new List<string[]>(); public Dictionary<string, string> Sent = new Dictionary<string, string>(); }
 
         public class Request
         {
@@ -197,13 +197,17 @@ namespace ArdiServer
             return Reply.NotFound(q.Path);
         }
 
+        // The subscription's points whose value changed since they were last sent (all of them on subscribe): the client
+        // sets every point it receives, so a repeated value would overwrite values set locally (scripts, controls).
         string Points(Subscription s)
         {
             StringBuilder sb = new StringBuilder();
             foreach (string c in s.Codes)
             {
-                string v = Site.GetLive(c);
-                if (v != null) sb.Append("<point" + X.A("code", c) + X.A("value", v) + "/>");
+                string v = Site.GetLive(c), sent;
+                if (v == null || (s.Sent.TryGetValue(c, out sent) && sent == v)) continue;
+                s.Sent[c] = v;
+                sb.Append("<point" + X.A("code", c) + X.A("value", v) + "/>");
             }
             return sb.ToString();
         }

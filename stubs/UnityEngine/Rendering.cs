@@ -58,13 +58,13 @@ namespace UnityEngine
                 if (m_Shared.Length == 0 || m_Shared[0] == null) { Material d = new Material(Shader.Find("Standard")); d.name = "Default-Material"; sharedMaterial = d; }
                 return Instance(0);
             }
-            set { sharedMaterial = value; m_Instanced[0] = true; }
+            set { sharedMaterial = value; }   // not owned yet: the next get makes this renderer's instance
         }
 
         public Material[] materials
         {
             get { for (int i = 0; i < m_Shared.Length; i++) Instance(i); return (Material[])m_Shared.Clone(); }
-            set { sharedMaterials = value; for (int i = 0; i < m_Instanced.Length; i++) m_Instanced[i] = true; }
+            set { sharedMaterials = value; }
         }
 
         protected virtual Mesh BoundsMesh { get { MeshFilter f = GetComponent<MeshFilter>(); return f != null ? f.sharedMesh : null; } }

@@ -18,17 +18,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
     public Dictionary<int, GameObject> IDMapping = new Dictionary<int, GameObject>();
 
-    // from DynamicEnvBuild.cs:584
-	public GameObject GetObjectByARDIID(int id)
-	{
-		foreach(ObjectIndex O in Created)
-		{
-			if(O.ID == id)
-				return O.G;
-		}
-		
-		return null;
-	}
+    // DynamicEnvBuild's name for GetObjectForID
+    public GameObject GetObjectByARDIID(int id) { return GetObjectForID(id); }
 
     void FadeVEUI()
     {

@@ -61,7 +61,7 @@ public class DisplayModeBase : MonoBehaviour
     {
         public GameObject Asset;
         public List<SharedVariable> Vars = new List<SharedVariable>();
-        public List<Material> Mats = new List<Material>();
+        public List<Renderer> Renderers = new List<Renderer>();   // their current materials take the colour
         public float Value;
         public float Baseline = float.NaN;
     }
@@ -527,8 +527,8 @@ public class DisplayModeBase : MonoBehaviour
                 Material[] Mats = new Material[R.sharedMaterials.Length > 0 ? R.sharedMaterials.Length : 1];
                 for (int i = 0; i < Mats.Length; i++)
                     Mats[i] = M;
-                R.materials = Mats;
-                B.Mats.Add(M);
+                R.sharedMaterials = Mats;
+                B.Renderers.Add(R);
             }
         }
 
@@ -634,7 +634,7 @@ public class DisplayModeBase : MonoBehaviour
                 C.a = Alpha;
                 Faded[i].color = C;
             }
-            R.materials = Faded;
+            R.sharedMaterials = Faded;
         }
     }
 
@@ -740,7 +740,8 @@ public class DisplayModeBase : MonoBehaviour
         {
             Color C = ColourFor(B.Value, Scale);
             Vector3 P = CalcValue(B.Value);
-            foreach (Material M in B.Mats)
+            foreach (Renderer R in B.Renderers)
+            foreach (Material M in R != null ? R.sharedMaterials : new Material[0])
             {
                 M.color = C;
                 M.SetFloat("_Value", P.x);

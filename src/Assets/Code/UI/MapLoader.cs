@@ -291,6 +291,7 @@ public class MapLoader : MonoBehaviour
                 float Y = float.Parse(Asset.Attributes["y"].Value);
                 LoadedAsset.Position = new Vector2(X, Y);
                 LoadedAsset.OnLevel = int.Parse(Asset.Attributes["onlevel"].Value);
+                Assets.Add(LoadedAsset);
             }
 
             if (CurrentMap == null)

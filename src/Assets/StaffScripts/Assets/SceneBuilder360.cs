@@ -37,6 +37,7 @@ namespace View360
         private XmlDocument Doc = new XmlDocument();
         public void BuildScene(XmlDocument BuildDoc)
         {
+            if (BuildDoc == null) { BuildScene(); return; }   // no scene document: ask the server
             Doc = BuildDoc;
             SceneDataArrived(string.Empty);
         }

@@ -1,0 +1,105 @@
+// Menus and panels (issue 16): the connection screens from the server list to a built site, a popup answering its
+// caller, and ToggleSet keeping one panel open.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests : SiteTest
+{
+    static void Click(string path)
+    {
+        ExecuteEvents.Execute(Program.Resolve(path), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        EngineHost.Step(1f / 30f);
+    }
+
+    static void Type(string path, string text)
+    {
+        Program.Resolve(path).GetComponent<InputField>().HostType(text, true);
+        EngineHost.Step(1f / 30f);
+    }
+
+    static string Status() { return Program.Resolve("ConnectionDetails/Status").GetComponent<Text>().text; }
+
+    [Fact]
+    public void ConnectionScreensReachABuiltSiteFromATypedServer()
+    {
+        Program.Start(null);   // no server given, none stored: the connection details come up
+        Assert.True(RunUntil(() => Program.Resolve("ConnectionDetails").GetComponent<ConnectionDetails>().IsOpen, 5));
+        Assert.Equal("No ARDI Connection Available", Status());
+
+        Click("ConnectionDetails/ServerListButton");
+        Click("ServerBrowser/AddButton");
+        Assert.True(Program.Resolve("ServerCreator").GetComponent<ServerCreator>().IsOpen);
+        Click("ServerCreator/ConnectButton");   // an empty URL: the connection fails and the details say so
+        Assert.True(RunUntil(() => Status().StartsWith("Failed To Connect To"), 10), Status());
+        Assert.False(DataCore.GetCore().GetComponent<ARDIServer>().Connected);
+
+        Click("ServerBrowser/AddButton");
+        Type("ServerCreator/URL", "admin:ardi-admin@127.0.0.1:" + server.Port);
+        Click("ServerCreator/ConnectButton");
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= 5, 20), "site not built");
+        // the server is remembered for the next start; the reloaded scene's details say connected
+        Assert.Equal("admin:ardi-admin@127.0.0.1:" + server.Port, PlayerPrefs.GetString("ServerName"));
+        Assert.True(RunUntil(() => Status() == "Connected", 5), Status());
+    }
+
+    [Fact]
+    public void PopupConfirmAnswersItsCallerOnce()
+    {
+        Program.Start(null);
+        EngineHost.Step(1f / 30f);
+        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
+        int cancelled = 0;
+        ui.CancelAction = () => cancelled++;
+
+        ui.CancelButtonPressed();   // "Are you sure you wish to cancel?"
+        Assert.True(ui.POC.gameObject.activeSelf);
+        Assert.Equal("Are you sure you wish to cancel?", Program.Resolve("DataCore/POC/Heading").GetComponent<Text>().text);
+        ui.POC.Cancel();            // no: the script goes on
+        Assert.False(ui.POC.gameObject.activeSelf);
+        Assert.Equal(0, cancelled);
+
+        ui.CancelButtonPressed();
+        ui.POC.Commit();            // yes: cancelled once, not once per time the popup was raised
+        Assert.Equal(1, cancelled);
+    }
+
+    static UITransition Panel(string name)
+    {
+        GameObject g = new GameObject(name);
+        g.AddComponent<Animator>();
+        return g.AddComponent<UITransition>();
+    }
+
+    [Fact]
+    public void ToggleSetKeepsOnePanelOpen()
+    {
+        EngineHost.Reset();
+        ToggleSet set = new GameObject("Toggles").AddComponent<ToggleSet>();
+        set.Toggles = new[] { "Map", "Camera", "Filter" }.Select(n => new ToggleSet.ToggleButton
+            { Name = n, UIElement = Panel(n), Img = new GameObject(n + " Button").AddComponent<Image>() }).ToArray();
+        set.Overlapped = true;
+        EngineHost.Step(1f / 30f);
+        bool[] Open() { return set.Toggles.Select(t => t.UIElement.IsOpen).ToArray(); }
+
+        set.ToggleTo("Map");
+        Assert.Equal(new[] { true, false, false }, Open());
+        Assert.False(set.Toggles[1].Img.gameObject.activeSelf);   // overlapped: the other buttons hide
+        set.ToggleTo("Camera");
+        Assert.Equal(new[] { false, true, false }, Open());
+        Assert.Equal(set.Toggles[0].PassiveColor, set.Toggles[0].Img.color);
+        Assert.Equal(set.Toggles[1].ActiveColor, set.Toggles[1].Img.color);
+        set.ToggleTo("Camera");   // again: closes, the buttons come back
+        Assert.Equal(new[] { false, false, false }, Open());
+        Assert.True(set.Toggles[2].Img.gameObject.activeSelf);
+
+        set.ToggleTo("Filter");
+        Assert.True(set.Escape());   // Escape closes the open one, then has nothing left
+        Assert.Equal(new[] { false, false, false }, Open());
+        Assert.False(set.Escape());
+    }
+}
