@@ -27,9 +27,12 @@ public static class StartScene
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
 
-    // Objects that hold a component of their own: name, component; "Camera Pivot" is the main camera's parent.
+    // Objects that hold components of their own: name, components; "Camera Pivot" is the main camera's parent.
     public static readonly string[][] Holders = { new[] { "Camera Pivot", "OrbitalCamera" }, new[] { "Escapable", "Escapable" },
         new[] { "Marker Tracking", "UnifiedMarkerTracking" }, new[] { "VR Camera Rig", "VRCameraState" },
+        new[] { "Share Handlers", "ShareVisionMode", "ShareSelectLevel", "ShareSubCamPanelMove", "ShareSubCamResize", "ShareToggleViewMode",
+            "ShareSuggestion", "ShareRemoveCamera", "ShareLevels", "ShareAttachSubCamera", "ShareAddFeedCamera", "ShareCloseSelected",
+            "ShareRunScript", "ShareCancelBroadcast", "ShareIconToolbar" },
         new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
         new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" } };
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
@@ -51,14 +54,20 @@ public static class StartScene
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/FullName", "Text" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton/BasedOn", "Text" }, new[] { "DataCore/FilterUIControl", "FilterUI", "Animator" },
         new[] { "DataCore/RelList/Header/PointName", "Text" }, new[] { "DataCore/RelList/SubHeader/PointName", "Text" },
-        new[] { "DataCore/RelList/Item/PointName", "Text", "RelModeButton" }, new[] { "DataCore/RelList/Item/Text", "Text" }, new[] { "DataCore/RelList", "RelationshipList" },
+        new[] { "DataCore/RelList/Item", "Image" }, new[] { "DataCore/RelList/Item/PointName", "Text", "RelModeButton" }, new[] { "DataCore/RelList/Item/Text", "Text" }, new[] { "DataCore/RelList", "RelationshipList" },
         new[] { "Main Camera/Canvas", "Canvas" }, new[] { "Main Camera/Canvas/Selection Panel", "NewUIMode" },   // VEMouseUI's selection panel
         new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetName", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetTag", "Text" },
         new[] { "Main Camera/Canvas/Selection Panel/ViewOptions" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Empty" },
         new[] { "Main Camera/Canvas/Selection Panel/Values/ScrollRegion", "UIVerticalManager" },
         // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
         new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
-        new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" } };
+        new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" },
+        new[] { "DataCore/YearButton", "Text" }, new[] { "DataCore/MonthButton", "Text" },   // TimeControlUI's calendar heading
+        // the script questionnaire and its answer popup (heading, the answer button template with its Name label)
+        new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
+        new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton/Name", "Text" }, new[] { "DataCore/Questionnaire/Popup/Panel/Heading", "Text" },
+        new[] { "DataCore/Questionnaire/Popup/Panel/Image Heading", "Text" }, new[] { "DataCore/Questionnaire/Popup/ScrollBar", "Scrollbar" },
+        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -83,7 +92,9 @@ public static class StartScene
         new[] { "MapSceneButton.ARDIID", "1" } };   // the map button shows the site's environment
     // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
-        new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" } };
+        new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
+        new[] { "DataCore/Questionnaire", "Questionnaire.Popup", "DataCore/Questionnaire/Popup" },
+        new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
@@ -96,8 +107,9 @@ public static class StartScene
         new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
-    // Components left disabled in the scene: object path, component (the VR rig's camera without a headset).
-    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" } };
+    // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
+    // alone: an object hidden in the scene (TimeControlUI's time editor and keypad, opened by its buttons).
+    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -237,7 +249,7 @@ public static class StartScene
         }
         MainCamera.SetActive(false);
         AddAll(MainCamera, CameraComponents);
-        for (int i = 0; i < held.Count; i++) AddAll(held[i], new[] { Holders[i][1] });
+        for (int i = 0; i < held.Count; i++) AddAll(held[i], Holders[i].Skip(1).ToArray());
         foreach (GameObject g in held.Concat(kept == null ? new[] { Core, MainCamera } : new[] { MainCamera }))
             foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>()) Wire(mb);
         foreach (string[] part in Parts)
@@ -315,7 +327,7 @@ public static class StartScene
             InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
             click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
         }
-        foreach (string[] o in Off) ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
+        foreach (string[] o in Off) if (o.Length == 1) { if (kept == null) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);

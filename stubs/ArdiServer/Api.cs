@@ -269,8 +269,9 @@ namespace ArdiServer
             sb.Append("</properties><relationships>");
             foreach (XmlElement l in Site.All("relationships/link"))
             {
-                if (l.GetAttribute("from") == id) sb.Append("<r direction=\"down\"" + X.A("target", l.GetAttribute("to")) + X.A("id", l.GetAttribute("rel")) + "/>");
-                if (l.GetAttribute("to") == id) sb.Append("<r direction=\"up\"" + X.A("target", l.GetAttribute("from")) + X.A("id", l.GetAttribute("rel")) + "/>");
+                // FullEnvBuild: direction "1" = this asset is the upstream end ("to" in the builders), else the downstream one
+                if (l.GetAttribute("from") == id) sb.Append("<r direction=\"1\"" + X.A("target", l.GetAttribute("to")) + X.A("id", l.GetAttribute("rel")) + "/>");
+                if (l.GetAttribute("to") == id) sb.Append("<r direction=\"0\"" + X.A("target", l.GetAttribute("from")) + X.A("id", l.GetAttribute("rel")) + "/>");
             }
             sb.Append("</relationships><alerts>");
             foreach (XmlElement al in Site.All("alerts/alert[@asset='" + id + "']")) sb.Append("<a" + X.A("name", al.GetAttribute("name")) + X.A("status", al.GetAttribute("state")) + "/>");
@@ -295,16 +296,17 @@ namespace ArdiServer
             return "<alert" + X.A("asset", al.GetAttribute("asset")) + X.A("id", Id(al)) + X.A("name", al.GetAttribute("name")) + X.A("state", al.GetAttribute("state")) + X.Opt(al, "from") + "/>";
         }
 
-        // <asset id=TO><relationship from rel/></asset>: the links into each asset in scope (or touching one asset when individual).
+        // <asset id=UP><relationship from=DOWN rel/></asset>: the builders make the asset element the upstream end (Forwards)
+        // and "from" the downstream one, so a site link from A to B (A feeds B) goes out as <asset id=A><relationship from=B>.
         Reply Relationships(Request q)
         {
             bool one = q["individual"] == "true";
             HashSet<string> scope = new HashSet<string>(one ? new[] { q["id"] } : InScope(q["id"]).Select(Id));
             StringBuilder sb = new StringBuilder("<relationships>");
-            foreach (IGrouping<string, XmlElement> g in Site.All("relationships/link").Where(l => scope.Contains(l.GetAttribute("to")) || scope.Contains(l.GetAttribute("from"))).GroupBy(l => l.GetAttribute("to")))
+            foreach (IGrouping<string, XmlElement> g in Site.All("relationships/link").Where(l => scope.Contains(l.GetAttribute("to")) || scope.Contains(l.GetAttribute("from"))).GroupBy(l => l.GetAttribute("from")))
             {
                 sb.Append("<asset" + X.A("id", g.Key) + ">");
-                foreach (XmlElement l in g) sb.Append("<relationship" + X.A("from", l.GetAttribute("from")) + X.A("rel", l.GetAttribute("rel")) + "/>");
+                foreach (XmlElement l in g) sb.Append("<relationship" + X.A("from", l.GetAttribute("to")) + X.A("rel", l.GetAttribute("rel")) + "/>");
                 sb.Append("</asset>");
             }
             return Reply.Text(sb.Append("</relationships>").ToString());

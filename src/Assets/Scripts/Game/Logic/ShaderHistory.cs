@@ -1426,7 +1426,10 @@ public class ShaderHistory : MonoBehaviour
 
 		public int CompareTo(ShaderHistoryItem other)
 		{
-			return other.Priority.CompareTo(Priority);
+			int C = other.Priority.CompareTo(Priority);
+			if (C == 0) // same priority: the hide/show first (List.Sort leaves ties in no set order; ReapplyShader stops at the first shader/material)
+				C = (other.Class >= ShaderHistoryType.hide).CompareTo(Class >= ShaderHistoryType.hide);
+			return C;
 		}
 
 		public enum ShaderHistoryType
