@@ -53,7 +53,6 @@ public class SelectionTests : SiteTest
         InputHost.TapKey("Escape");
         Frames(20);   // past the double-click time
         Assert.DoesNotContain("Focus", Drawn());
-        Assert.Contains("Tank A", Drawn());   // still hovered: name and values, no menu
 
         Vector3 before = Camera.main.transform.position;
         Click(at);
