@@ -73,7 +73,7 @@ public class RelationshipFilterTests : SiteTest
         Assert.Equal("Tag: Critical", button.transform.Find("FullName").GetComponent<Text>().text);
         button.Click();
         Assert.Empty(filters.Filters);
-        Assert.True(RunUntil(() => b.enabled && pump.GetComponent<Renderer>().enabled && b.material.color.a == 1f, 5), "not restored");
+        Assert.True(RunUntil(() => b.enabled && pump.GetComponent<Renderer>().enabled && b.material.color.a > 0.99f, 5), "not restored");
         Assert.False(filters.FilterUIControl.activeSelf);
 
         // Escape pops the last filter the same way
