@@ -89,7 +89,9 @@ public static class StartScene
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
         new[] { "OrbitalCamera.Movement", "Free" },   // OrbitalCamera flies on arrows/WASD (as PointOfInterest hands it back)
         new[] { "FaderSystem.DefaultAlphaColour", "_Color" },   // the fader's alpha colour property
-        new[] { "MapSceneButton.ARDIID", "1" } };   // the map button shows the site's environment
+        new[] { "MapSceneButton.ARDIID", "1" },   // the map button shows the site's environment
+        // EnvOnlyBuild: the environment on the Default layer, the object to place on layer 8; placing follows the environment
+        new[] { "EnvOnlyBuild.ObjectCollisionLayer", "8" }, new[] { "DynamicObjectPlacement.CollideWith", "1" }, new[] { "DynamicObjectPlacement.AdjustWith", "512" } };
     // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
@@ -148,6 +150,10 @@ public static class StartScene
     public static string Builder = "OptimisedEnvBuild";
     // What else a builder's scene holds on DataCore: builder, components (EnvOnlyBuild places its object with DynamicObjectPlacement).
     public static readonly string[][] BuilderScenes = { new[] { "EnvOnlyBuild", "DynamicObjectPlacement" } };
+    // Parts only a builder's scene holds: builder, path, components (DynamicObjectPlacement's four editor views, not shown).
+    public static readonly string[][] BuilderParts = { new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Top", "Camera" },
+        new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Front", "Camera" }, new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Side", "Camera" },
+        new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Perspective", "Camera" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -252,7 +258,7 @@ public static class StartScene
         for (int i = 0; i < held.Count; i++) AddAll(held[i], Holders[i].Skip(1).ToArray());
         foreach (GameObject g in held.Concat(kept == null ? new[] { Core, MainCamera } : new[] { MainCamera }))
             foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>()) Wire(mb);
-        foreach (string[] part in Parts)
+        foreach (string[] part in Parts.Concat(BuilderParts.Where(b => b[0] == Builder).Select(b => b.Skip(1).ToArray())))
         {
             string[] path = part[0].Split('/');
             if (kept != null && path[0] == "DataCore") continue;
@@ -266,6 +272,8 @@ public static class StartScene
             AddAll(t.gameObject, part.Skip(1).ToArray());
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
+        if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
+            foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>()) c.rect = new Rect(0, 0, 0, 0);
         foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts after it
         {
             string[] path = p[0].Split('/');

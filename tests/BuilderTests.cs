@@ -53,10 +53,30 @@ public class BuilderTests : SiteTest
         Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
     }
 
+    // ReloadAround (a "modelchange" of the environment, a chosen asset) rebuilds the site again and again; the
+    // behaviours and bindings of the last build are not applied a second time.
+    [Fact]
+    public void ReloadAroundRebuildsWithoutRepeatingBehaviours()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 20));
+        for (int i = 1; i <= 2; i++)
+        {
+            RunUntil(() => false, 3);   // the build's last steps (the START script, 360 scenes, collaboration) done
+            int ready = log.Count(l => l.StartsWith("Ready for display"));
+            DataCore.GetCore().GetComponent<OptimisedEnvBuild>().ReloadAround("1", "Sample Plant");
+            Assert.True(RunUntil(() => log.Count(l => l.StartsWith("Ready for display")) > ready, 20), "reload " + i + " not built");
+        }
+        GameObject tank = Built("Tank A");
+        Assert.Single(tank.GetComponents<VibrateResponse>());
+        Assert.Single(tank.GetComponents<TintResponse>());
+    }
+
     // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.
     [Theory]
     [InlineData("DynamicEnvBuild")]
     [InlineData("FullEnvBuild")]
+    [InlineData("TrainingEnvBuild")]   // its asset chosen by the AssetBrowser after the first connection's reload
     public void OtherBuilderBuildsTheSampleSite(string builder)
     {
         StartScene.Builder = builder;

@@ -5,12 +5,16 @@ public class UIAssetButton : MonoBehaviour
 	public int ARDIID;
 
 	public OptimisedEnvBuild Builder;
+	public TrainingEnvBuild TrainingBuilder;
 
 	public AssetBrowser Brw;
 
 	public void SelectAsset()
 	{
-		Builder.AroundAsset = ARDIID;
+		if (Builder != null)
+			Builder.AroundAsset = ARDIID;
+		else
+			TrainingBuilder.AroundAsset = ARDIID;
 		Brw.CloseBrowser();
 		((Component)Brw).gameObject.SetActive(false);
 	}

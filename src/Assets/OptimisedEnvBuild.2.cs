@@ -87,6 +87,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         EnvLoaded = false;
         
 		Created.Clear();
+        Behaviours.Clear();     // the last environment's behaviours and bindings are not applied again
+        ToBind.Clear();
         ConfigLoaded = false;
         Complete = false;
         Assets.Clear();

@@ -12,6 +12,7 @@ public class AssetBrowser : UITransition
     public GameObject AssetButton;
     ARDIServer Srv;
     public OptimisedEnvBuild OptimisedBuilder;
+    public TrainingEnvBuild TrainingBuilder;   // the builder of a training scene, which has no OptimisedEnvBuild
 
     bool WasConnected = false;
     bool WasLoaded = false;
@@ -52,8 +53,15 @@ public class AssetBrowser : UITransition
 
                     if (NodeList.Count == 1)
                     {
-                        OptimisedBuilder.AroundAsset = NodeList[0].ID;
-                        OptimisedBuilder.enabled = true;
+                        if (OptimisedBuilder == null)
+                        {
+                            TrainingBuilder.AroundAsset = NodeList[0].ID;
+                        }
+                        else
+                        {
+                            OptimisedBuilder.AroundAsset = NodeList[0].ID;
+                            OptimisedBuilder.enabled = true;
+                        }
                         WasLoaded = true;
                     }
                     else
@@ -138,6 +146,7 @@ public class AssetBrowser : UITransition
             UAB.ARDIID = IN.ID;
             UAB.Brw = this;
             UAB.Builder = OptimisedBuilder;
+            UAB.TrainingBuilder = TrainingBuilder;
 
             Btn.SetActive(true);
 

@@ -74,6 +74,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
     public void ReloadAround(string AssetID, string Name)
     {
+        StopAllCoroutines();    // loads still under way belong to the environment being left
         // Reload the Environment
         if (AssetID == string.Empty)
         {
@@ -111,6 +112,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
         EnvLoaded = false;
         
 		Created.Clear();
+        Behaviours.Clear();     // the last environment's behaviours and bindings are not applied again
+        ToBind.Clear();
         ConfigLoaded = false;
         Complete = false;
         Assets.Clear();
