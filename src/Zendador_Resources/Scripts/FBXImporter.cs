@@ -568,6 +568,8 @@ public class FBXImporter {
                     else
                         Console.WriteLine("Unable to deflate compressed stream.");
                 }
+                if (Type < (int)'b' && "YCIFDSL".IndexOf((char)Type) != -1)
+                    continue;
                 Console.WriteLine("ERROR: Unable to interpret binary property type " + Type);
                 S.Seek(ChildPoint + PropertyListLength, System.IO.SeekOrigin.Begin);
                 break;
