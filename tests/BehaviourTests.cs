@@ -1,6 +1,7 @@
 // Dynamic behaviours (issue 9): the builder turns each asset's <effects> into DynamicX behaviours (OptimisedEnvBuild
 // ApplyBehaviours -> Apply()); their responses follow the live values the server pushes.
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +16,14 @@ public class BehaviourTests : SiteTest
             && Asset("Pump P-1").GetComponent<scriptedspin>() != null && Asset("Pump P-1/Motor M-1").GetComponent<PivotResponse>() != null, 25),
             "site not built with its behaviours");
         RunUntil(() => false, 1);   // bindings resolve and the first live values arrive
+    }
+
+    // adds effects to an asset of the site copy before the client builds it
+    void Effects(string asset, string xml)
+    {
+        XmlDocumentFragment f = server.Site.Asset(asset).OwnerDocument.CreateDocumentFragment();
+        f.InnerXml = xml;
+        server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
     }
 
     void Set(string code, string value)
@@ -91,5 +100,113 @@ public class BehaviourTests : SiteTest
         sv.Value = "30";
         InteractionSystem.ISys.UpdateList();
         Assert.True(RunUntil(() => tankB.GetComponent<PivotResponse>().amount == 30f, 5), "late property not bound");
+    }
+
+    [Fact]
+    public void MotionFamiliesFollowTheirValues()
+    {
+        Effects("2", "<VibratePos amount='1' speed='4' axis='0,1,0' enabled='[Level&lt;50]' />");
+        Effects("5", "<HoverEffect Amount='[Level]' Axis='0,0,1' />");
+        Effects("4", "<Bounce Amount='0.5' Speed='2' Axis='0,1,0' />");
+        Effects("6", "<Parent asset='3' offset='0,0,3' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), motor = Asset("Pump P-1/Motor M-1"), tankB = Asset("Tank B");
+        GameObject sensor = tankA.GetComponentsInChildren<Identity>().First(i => i.Name == "Level Sensor LT-1").gameObject;
+
+        // VibratePos: off while Level 65 is not below 50
+        Assert.False(tankA.GetComponent<VibratePosResponse>().enabled);
+        Vector3 a = tankA.transform.localPosition, b = tankB.transform.localPosition, m = motor.transform.localPosition;
+        RunUntil(() => false, 0.3);
+        Assert.Equal(a, tankA.transform.localPosition);
+        Assert.NotEqual(m, motor.transform.localPosition);                                              // Bounce
+        Assert.True(Vector3.Distance(pump.transform.localToWorldMatrix.MultiplyPoint(new Vector3(0, 0, 3)), sensor.transform.position) < 0.01f);
+        Vector3 s = sensor.transform.position;
+        RunUntil(() => false, 0.3);
+        Assert.NotEqual(s, sensor.transform.position);                                                  // carried round by the spinning pump
+
+        Set("2:4:measurement", "40");
+        Set("5:4:measurement", "80");
+        Set("3:2:state", "0");
+        Assert.True(RunUntil(() => tankA.GetComponent<VibratePosResponse>().enabled && !pump.GetComponent<scriptedspin>().enabled
+            && tankB.GetComponent<Hover>().Amount == 80f, 10), "values not applied");
+        RunUntil(() => false, 0.3);
+        Assert.NotEqual(a, tankA.transform.localPosition);                                              // shaking
+        Assert.True(Vector3.Distance(b + new Vector3(0, 0, 50), tankB.transform.localPosition) < 0.01f); // hover 30 -> 80
+        s = sensor.transform.position;
+        RunUntil(() => false, 0.3);
+        Assert.Equal(s, sensor.transform.position);                                                     // pump stopped
+    }
+
+    [Fact]
+    public void AppearanceFamiliesFollowTheirValues()
+    {
+        Effects("5", "<VisibleInRange Property='Level' />");
+        Effects("3", "<Lightup colour='0,1,0,1' enabled='[Running]' />");
+        Effects("2", "<TextureMove speed='[Temperature]' direction='1,0' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), tankB = Asset("Tank B");
+        Material tex = tankA.GetComponent<MeshRenderer>().material;
+
+        Assert.True(tankB.GetComponent<MeshRenderer>().enabled);                                        // Level 30 in 0..100
+        Assert.Equal(1f, pump.GetComponent<MeshRenderer>().material.GetColor("_Paint").a);              // lit while running
+        Vector2 o = tex.GetTextureOffset("_MainTex");
+        RunUntil(() => false, 0.3);
+        Assert.True(tex.GetTextureOffset("_MainTex").x > o.x + 5);                                      // 42.5 per second
+
+        Set("5:4:measurement", "150");
+        Set("3:2:state", "0");
+        Set("2:1:measurement", "0");
+        Assert.True(RunUntil(() => !tankB.GetComponent<MeshRenderer>().enabled
+            && pump.GetComponent<MeshRenderer>().material.GetColor("_Paint").a == 0f, 10), "values not applied");
+        RunUntil(() => false, 0.3);
+        o = tex.GetTextureOffset("_MainTex");
+        RunUntil(() => false, 0.3);
+        Assert.Equal(o, tex.GetTextureOffset("_MainTex"));                                              // stopped at speed 0
+    }
+
+    [Fact]
+    public void ShapeAndDerivedFamilies()
+    {
+        Effects("2", "<Math name='Margin' pointa='[Level]' pointb='[Temperature]' function='-' />");
+        Effects("5", "<HoverEffect Amount='[Level]' Axis='0,0,1' /><Trace updaterate='30' />");
+        Effects("6", "<OffsetModel PositionOffset='0,0,1' />");
+        Effects("3", "<Stretch axis='1,0,0' points='10,4,0|20,4,0' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), tankB = Asset("Tank B");
+        GameObject sensor = tankA.GetComponentsInChildren<Identity>().First(i => i.Name == "Level Sensor LT-1").gameObject;
+
+        SharedVariable margin = tankA.GetComponents<SharedVariable>().First(v => v.Name == "Margin");
+        Assert.Equal(22.5f, margin.AsFloat);                                                            // Level 65 - Temperature 42.5
+        Assert.True(Vector3.Distance(sensor.transform.InverseTransformVector(new Vector3(0, 0, 1)),
+            sensor.GetComponent<MeshFilter>().mesh.bounds.center) < 0.01f);                              // model offset 1 along z inside its asset
+        Assert.Equal(10, pump.GetComponent<MeshFilter>().mesh.bounds.size.x, 1);                        // stretched over the 10 between its points
+
+        tankB.GetComponent<ToggleEffects>().Interact(null);                                             // "Show Trails"
+        Mesh trail = GameObject.Find("Tank B Trail").GetComponent<MeshFilter>().mesh;
+        int before = trail.vertexCount;
+        Set("2:4:measurement", "80");
+        Set("5:4:measurement", "80");
+        Assert.True(RunUntil(() => margin.AsFloat == 37.5f && tankB.GetComponent<Hover>().Amount == 80f, 10), "values not applied");
+        RunUntil(() => false, 0.5);
+        Assert.True(trail.vertexCount > before, "trail " + before + " -> " + trail.vertexCount);
+    }
+
+    [Fact]
+    public void AnimateScrubsTheModelAnimationByValue()
+    {
+        BuildSite();
+        GameObject tankB = Asset("Tank B");
+        float z = tankB.transform.localPosition.z;
+        // a model animation as the FBX creator leaves it: a Laminator with a translation over z by 10
+        var anim = new Lamination.LanimBuilder();
+        Lamination.ChannelBuilder ch = anim.AddChannel("Translate:Z");
+        ch.Keyframes.Add(0, z);
+        ch.Keyframes.Add(1, z + 10);
+        tankB.AddComponent<Laminator>().anim = anim.Create();
+        new DynamicAnimate { gameObject = tankB, amount = "[Level]" }.Apply();
+
+        Assert.True(RunUntil(() => Mathf.Abs(tankB.transform.localPosition.z - (z + 3)) < 0.01f, 5), "Level 30: " + tankB.transform.localPosition);
+        Set("5:4:measurement", "80");
+        Assert.True(RunUntil(() => Mathf.Abs(tankB.transform.localPosition.z - (z + 8)) < 0.01f, 5), "Level 80: " + tankB.transform.localPosition);
     }
 }

@@ -338,13 +338,13 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 						BER.Compare = BehaviourEnabledResponse.ComparisonType.greater;
 						break;
 					case ">=":
-						BER.Compare = BehaviourEnabledResponse.ComparisonType.greater;
+						BER.Compare = BehaviourEnabledResponse.ComparisonType.geq;
 						break;
 					case "<":
-						BER.Compare = BehaviourEnabledResponse.ComparisonType.greater;
+						BER.Compare = BehaviourEnabledResponse.ComparisonType.less;
 						break;
 					case "<=":
-						BER.Compare = BehaviourEnabledResponse.ComparisonType.greater;
+						BER.Compare = BehaviourEnabledResponse.ComparisonType.leq;
 						break;
 				}
 
