@@ -58,6 +58,9 @@ public static class StartScene
         new[] { "Main Camera/Canvas", "Canvas" }, new[] { "Main Camera/Canvas/Selection Panel", "NewUIMode" },   // VEMouseUI's selection panel
         new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetName", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/NameTag/AssetTag", "Text" },
         new[] { "Main Camera/Canvas/Selection Panel/ViewOptions" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Empty" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/CollapseSection", "CollapsibleSet" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/CollapseSection/Text", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert", "Animator" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/FieldName", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/Origin", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/URLButton", "URLButton" },
         new[] { "Main Camera/Canvas/Selection Panel/Values/ScrollRegion", "UIVerticalManager" },
         // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
         new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
@@ -67,7 +70,11 @@ public static class StartScene
         new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton/Name", "Text" }, new[] { "DataCore/Questionnaire/Popup/Panel/Heading", "Text" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Image Heading", "Text" }, new[] { "DataCore/Questionnaire/Popup/ScrollBar", "Scrollbar" },
-        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" } };
+        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" },
+        // the search panel (SearchUI in the toggle set): its field, the result list and the result button template (path, name labels)
+        new[] { "DataCore/Toggles/Search/SearchIn", "InputField" }, new[] { "DataCore/Toggles/Search/ScrollRect", "ScrollRect" },
+        new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton" }, new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result/FullName", "Text" },
+        new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result/Path", "Text" }, new[] { "DataCore/Toggles/Search", "SearchUI", "Animator" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -94,7 +101,12 @@ public static class StartScene
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
         new[] { "DataCore/Questionnaire", "Questionnaire.Popup", "DataCore/Questionnaire/Popup" },
-        new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" } };
+        new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" },
+        new[] { "DataCore/Toggles/Search", "SearchUI.ToDuplicate", "DataCore/Toggles/Search/ScrollRect/Content/Result" },
+        new[] { "DataCore/Toggles/Search", "SearchUI.SearchIn", "DataCore/Toggles/Search/SearchIn" },
+        new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Parent", "DataCore/Toggles/Search" } };
+    // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
+    public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
@@ -104,7 +116,8 @@ public static class StartScene
         new[] { "ServerBrowser/ServerButton", "UIServerButton.OpenServer", "" }, new[] { "ServerBrowser/DeleteButton", "UIServerButton.DeleteServer", "" },
         new[] { "ServerCreator/ConnectButton", "ServerCreator.Connect", "ServerCreator" },
         new[] { "ServerCreator/CancelButton", "ServerCreator.CloseCreator", "ServerCreator" },
-        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" } };
+        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" },
+        new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Activate", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -326,6 +339,13 @@ public static class StartScene
             }
             InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
             click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
+        }
+        foreach (string[] e in Edits)
+        {
+            if (kept != null && e[0].StartsWith("DataCore/")) continue;
+            string[] m = e[1].Split('.');
+            Component c = Program.Resolve(e[2]).GetComponent(Find(m[0]));
+            Program.Resolve(e[0]).GetComponent<UnityEngine.UI.InputField>().onValueChanged.AddListener(s => c.GetType().GetMethod(m[1]).Invoke(c, new object[] { s }));
         }
         foreach (string[] o in Off) if (o.Length == 1) { if (kept == null) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first

@@ -2,6 +2,7 @@
 // and relationships (RelationshipVis, RelationshipList) on the built sample site.
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -49,5 +50,37 @@ public class SearchFilterTests : SiteTest
         Assert.Equal(new[] { "Tank A", "Tank B" }, InputHost.LastFrameGUI.Where(g => g.kind == "Button" && g.text.StartsWith("Tank")).Select(g => g.text).ToArray());
         InputHost.TypeText("\b\b\b\bzzz"); RunUntil(() => false, 0.3);
         Assert.DoesNotContain(InputHost.LastFrameGUI, g => g.kind == "Button" && g.text.StartsWith("Tank"));
+    }
+    [Fact]
+    public void SearchPanelListsServerMatchesAndChoosingOneFocusesTheCamera()
+    {
+        GameObject Base = Built();
+        Program.Resolve("DataCore/Toggles/Search/SearchIn").GetComponent<InputField>().HostType("Tank", true);
+        Transform list = Program.Resolve("DataCore/Toggles/Search/ScrollRect/Content").transform;
+        Assert.True(RunUntil(() => list.childCount == 3, 5), "no results");
+        Assert.Equal(new[] { "Tank A", "Tank B" }, Enumerable.Range(1, 2).Select(i => list.GetChild(i).Find("FullName").GetComponent<Text>().text).ToArray());
+        Vector3 tank = Asset(Base, "Tank B").transform.position;
+        ExecuteEvents.Execute(list.GetChild(2).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Transform pivot = Camera.main.transform.parent;
+        Assert.True(RunUntil(() => (pivot.position - tank).magnitude < 5, 5), "camera not on Tank B: " + pivot.position);
+        Assert.Equal("Tank B", Camera.main.GetComponent<VEMouseUI>().SelectedAsset.Name);
+    }
+    [Fact]
+    public void ShowTaggedHighlightsFadesAndHidesTheTaggedAssetAndRestoresIt()
+    {
+        Renderer tank = Asset(Built(), "Tank A").GetComponent<Renderer>();   // tagged "Critical" on the site
+        ShowTagged st = DataCore.GetCore().GetComponent<ShowTagged>();
+        string own = tank.sharedMaterial.name; Material highlight = st.HighlightMaterial, fade = st.OtherObjectMaterial;
+        foreach (var (mode, shown) in new[] { (TagVis.VisMode.faded, fade), (TagVis.VisMode.highlighted, highlight) })
+        {
+            st.Add("Critical", mode);   // as the script step "tag" does
+            Assert.True(RunUntil(() => tank.sharedMaterial == shown, 3), mode + " not applied");
+            st.Remove("Critical");      // "untag"
+            Assert.True(RunUntil(() => tank.sharedMaterial.name.StartsWith(own), 3), mode + " not restored");
+        }
+        st.Add("Critical", TagVis.VisMode.disabled); RunUntil(() => false, 0.2);
+        Assert.False(tank.enabled);
+        st.Remove("Critical");
+        Assert.True(tank.enabled);
     }
 }

@@ -302,7 +302,7 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
             {
                 if (T.IsTagged(TV.Tag))
                 {
-                    if (TV.Mode == TagVis.VisMode.highlighted)
+                    if (TV.Mode == TagVis.VisMode.highlighted || TV.Mode == TagVis.VisMode.faded)
                     {
                         Restore(T.gameObject);
                     }
@@ -336,6 +336,12 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
             if (OtherObjectMaterial != null)
             {
                 Monitor.ResetEverything();
+            }
+            if (BackupMaterial != null)
+            {
+                OtherObjectMaterial = HighlightMaterial;
+                HighlightMaterial = BackupMaterial;
+                BackupMaterial = null;
             }
 
             Escapable.RemoveEscapable(this);
