@@ -2,9 +2,7 @@
 // locks it, sub-cameras added and removed by script steps, and a local image feed shown in a sub-camera window.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -85,6 +83,44 @@ public class CameraTests : SiteTest
     }
 
     [Fact]
+    public void MouseOrbitsPansAndZoomsTheOrbitalCamera()
+    {
+        Site();
+        Transform pivot = GameObject.Find("Camera Pivot").transform, cam = Camera.main.transform;
+        void Drag(int button, float dx, float dy)
+        {
+            InputHost.SetMousePosition(Screen.width / 2f, Screen.height / 2f);
+            Frames(1);
+            InputHost.MouseDown(button);
+            Frames(1);
+            for (int i = 1; i <= 5; i++) { InputHost.SetMousePosition(Screen.width / 2f + dx * i, Screen.height / 2f + dy * i); Frames(1); }
+            InputHost.MouseUp(button);
+            Frames(2);
+        }
+
+        // left drag to the right orbits: the pivot turns about the vertical, the camera keeps its distance from it
+        Vector3 at = pivot.position;
+        float yaw = pivot.eulerAngles.y, distance = Vector3.Distance(cam.position, pivot.position);
+        Drag(0, 20, 0);
+        Assert.True(Mathf.DeltaAngle(yaw, pivot.eulerAngles.y) > 5, "orbit turned " + Mathf.DeltaAngle(yaw, pivot.eulerAngles.y));
+        Assert.Equal(at, pivot.position);
+        Assert.Equal(distance, Vector3.Distance(cam.position, pivot.position), 3);
+
+        // right drag to the right pans: the view slides to the left (the ground is dragged with the mouse)
+        at = pivot.position;
+        Vector3 right = cam.right;
+        Drag(1, 20, 0);
+        Assert.True(Vector3.Dot(pivot.position - at, right) < -0.1f, "pan moved " + (pivot.position - at));
+
+        // the wheel zooms: the camera comes closer to the pivot along its view
+        Vector3 local = cam.localPosition;
+        InputHost.Scroll(1);
+        Frames(2);
+        Assert.True(cam.localPosition.magnitude < local.magnitude - 0.1f, "zoom " + local + " -> " + cam.localPosition);
+        Assert.True(Vector3.Cross(cam.localPosition - local, local).magnitude < 0.01f, "zoomed off the view line");
+    }
+
+    [Fact]
     public void ScriptStepsAddAndRemoveSubCameras()
     {
         Transform tank = Site().transform.Find("Tank A");
@@ -119,11 +155,7 @@ public class CameraTests : SiteTest
     [Fact]
     public void LocalFeedShowsTheFolderImagesInASubCameraWindow()
     {
-        // the server offers a video feed service: the local test feed on a folder, frame1.jpg 2x2, frame2.jpg 16x16
-        XmlElement feed = server.Site.Doc.CreateElement("service");
-        feed.SetAttribute("name", "videofeed");
-        feed.SetAttribute("connect", "local;" + Path.Combine(AppContext.BaseDirectory, "data", "feed") + ";10");
-        server.Site.Root.SelectSingleNode("services").AppendChild(feed);
+        // the site offers a video feed service: the local test feed on its folder feed/, frame1.jpg 2x2, frame2.jpg 16x16, 2 a second
         Site();
         CameraSystem cams = DataCore.GetCore().GetComponent<CameraSystem>();
         Assert.True(cams.enabled, string.Join("\n", log.Where(l => l.Contains("Video"))));
@@ -136,9 +168,9 @@ public class CameraTests : SiteTest
         RawImage image = roaming.cameras[0].Cam.GetComponent<RawImage>();
         Assert.Equal("Yard", image.name);
 
-        // the frames come in turn, at 10 a second
+        // the frames come in turn
         var sizes = new List<int>();
-        RunUntil(() => { int w = image.texture.width; if (sizes.Count == 0 || sizes[sizes.Count - 1] != w) sizes.Add(w); return sizes.Count >= 3; }, 3);
+        RunUntil(() => { int w = image.texture.width; if (sizes.Count == 0 || sizes[sizes.Count - 1] != w) sizes.Add(w); return sizes.Count >= 3; }, 5);
         Assert.Equal(new[] { 16, 2, 16 }, sizes.Take(3).ToArray());
         Assert.True(image.GetComponent<CameraSystemTexture>().Playing);
 

@@ -72,7 +72,13 @@ namespace ArdiServer
             sb.Append(X.El("name", Site.Root.GetAttribute("name"))).Append(X.El("authrequired", "no"));
             sb.Append("<service name=\"web\" port=\"80\"/>"); // the client appends a non-80 web port to a host that already has it
             sb.Append("<service name=\"data\"" + X.A("port", LivePort.ToString()) + "/>");
-            foreach (XmlElement s in Site.All("services/service")) sb.Append(s.OuterXml);
+            foreach (XmlElement s in Site.All("services/service"))
+            {
+                XmlElement c = (XmlElement)s.CloneNode(true);
+                string[] p = c.GetAttribute("connect").Split(';');
+                if (p[0] == "local" && p.Length > 1) { p[1] = Path.Combine(Site.Dir, p[1]); c.SetAttribute("connect", string.Join(";", p)); }   // a local feed's folder: relative to the site
+                sb.Append(c.OuterXml);
+            }
             sb.Append("<setting name=\"license_error\">No licence: ARDI replacement server</setting>");
             foreach (XmlElement s in Site.All("settings/setting")) sb.Append(s.OuterXml);
             return Reply.Text(sb.Append("</ardi>").ToString());
