@@ -238,7 +238,10 @@ public static class Program
 
     static void Screen()
     {
-        foreach (GUIRecord r in InputHost.LastFrameGUI) Console.WriteLine("  " + r);
+        // icon buttons have no text: their style, texture and tooltip name them
+        foreach (GUIRecord r in InputHost.LastFrameGUI)
+            Console.WriteLine("  " + r + (r.style != null && r.style != r.kind.ToLower() ? " style " + r.style : "")
+                + (string.IsNullOrEmpty(r.image) ? "" : " image " + r.image) + (string.IsNullOrEmpty(r.tooltip) ? "" : " tooltip \"" + r.tooltip + "\""));
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) Console.WriteLine("  text \"" + t.text + "\" at " + Path(t.transform));
     }

@@ -34,7 +34,8 @@ public static class StartScene
             "ShareSuggestion", "ShareRemoveCamera", "ShareLevels", "ShareAttachSubCamera", "ShareAddFeedCamera", "ShareCloseSelected",
             "ShareRunScript", "ShareCancelBroadcast", "ShareIconToolbar" },
         new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
-        new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" } };
+        new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
+        new[] { "SiteBrowser", "SiteBrowser" } };   // the sub-site list of a server that has several
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -67,7 +68,13 @@ public static class StartScene
         new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton/Name", "Text" }, new[] { "DataCore/Questionnaire/Popup/Panel/Heading", "Text" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Image Heading", "Text" }, new[] { "DataCore/Questionnaire/Popup/ScrollBar", "Scrollbar" },
-        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" } };
+        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" },
+        // the sub-site list (its button template with a label), the server list's options window, PerspectiveUI's camera name popup
+        new[] { "SiteBrowser", "Animator" }, new[] { "SiteBrowser/ServerButton", "UISiteButton" }, new[] { "SiteBrowser/ServerButton/Label", "Text" },
+        new[] { "ServerBrowser/ConfigWindow", "OptionsPage" }, new[] { "Camera Pivot/PerspUI/PopupText", "PopupTextEntry" },
+        new[] { "Camera Pivot/PerspUI/PopupText/Heading", "Text" }, new[] { "Camera Pivot/PerspUI/PopupText/Placeholder", "Text" },
+        new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera" }, new[] { "Camera Pivot/PerspUI/CameraChooseButton/Label", "Text" },
+        new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -83,7 +90,7 @@ public static class StartScene
         new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "DisplayModeLegend.LegendBase", "LegendItem" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
-        new[] { "MapSceneButton.ML", "MapLoader" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -94,7 +101,9 @@ public static class StartScene
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
         new[] { "DataCore/Questionnaire", "Questionnaire.Popup", "DataCore/Questionnaire/Popup" },
-        new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" } };
+        new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" },
+        new[] { "ServerBrowser", "ServerBrowser.ConfigWindow", "ServerBrowser/ConfigWindow" },
+        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
@@ -104,12 +113,21 @@ public static class StartScene
         new[] { "ServerBrowser/ServerButton", "UIServerButton.OpenServer", "" }, new[] { "ServerBrowser/DeleteButton", "UIServerButton.DeleteServer", "" },
         new[] { "ServerCreator/ConnectButton", "ServerCreator.Connect", "ServerCreator" },
         new[] { "ServerCreator/CancelButton", "ServerCreator.CloseCreator", "ServerCreator" },
-        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" } };
+        new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton.SelectAsset", "" }, new[] { "DataCore/ChooseAssetUI/CancelButton", "AssetBrowser.Cancel", "DataCore/ChooseAssetUI" },
+        new[] { "SiteBrowser/ServerButton", "UISiteButton.OpenServer", "" }, new[] { "SiteBrowser/CloseButton", "SiteBrowser.CloseBrowser", "SiteBrowser" },
+        new[] { "ServerBrowser/ConfigButton", "ServerBrowser.ToggleConfig", "ServerBrowser" },
+        new[] { "ServerBrowser/ConfigWindow/TouchOption", "OptionsPage.ToggleTouchControls", "ServerBrowser/ConfigWindow" },
+        new[] { "Camera Pivot/PerspUI/SaveCamButton", "PerspectiveUI.SaveCamera", "Camera Pivot/PerspUI" },
+        new[] { "Camera Pivot/PerspUI/PopupText/CommitButton", "PopupTextEntry.Commit", "Camera Pivot/PerspUI/PopupText" },
+        new[] { "Camera Pivot/PerspUI/PopupText/CancelButton", "PopupTextEntry.Cancel", "Camera Pivot/PerspUI/PopupText" },
+        new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
     // alone: an object hidden in the scene (TimeControlUI's time editor and keypad, opened by its buttons).
-    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" } };
+    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" },
+        new[] { "ServerBrowser/ConfigWindow" }, new[] { "Camera Pivot/PerspUI/PopupText" },
+        new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -200,7 +218,7 @@ public static class StartScene
                 v = skin;
             }
             else if ((t == typeof(Texture2D) || t == typeof(Texture)) && Array.IndexOf(ScaleTextures, f.Name) >= 0) v = Scale();
-            else if (t == typeof(Texture2D) || t == typeof(Texture)) v = new Texture2D(2, 2);
+            else if (t == typeof(Texture2D) || t == typeof(Texture)) v = new Texture2D(2, 2) { name = f.Name };   // named as its field
             else if (t == typeof(Material)) v = new Material(Shader.Find("Standard"));
             else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
                 && (t.Assembly == typeof(GameObject).Assembly || (depth == 0 && Array.IndexOf(WiredScripts, t.Name) >= 0))))
@@ -327,7 +345,7 @@ public static class StartScene
             InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
             click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
         }
-        foreach (string[] o in Off) if (o.Length == 1) { if (kept == null) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
+        foreach (string[] o in Off) if (o.Length == 1) { if (kept == null || !o[0].StartsWith("DataCore/")) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);

@@ -1,6 +1,7 @@
 // Menus and panels (issue 16): the connection screens from the server list to a built site, a popup answering its
-// caller, and ToggleSet keeping one panel open.
+// caller, ToggleSet keeping one panel open, the sub-site list, the camera name popup and the options window.
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -101,5 +102,70 @@ public class MenuTests : SiteTest
         Assert.True(set.Escape());   // Escape closes the open one, then has nothing left
         Assert.Equal(new[] { false, false, false }, Open());
         Assert.False(set.Escape());
+    }
+
+    [Fact]
+    public void SiteBrowserListsTheSubSitesAndConnectsTheChosenOne()
+    {
+        XmlElement sites = server.Site.Doc.CreateElement("sites");
+        sites.InnerXml = "<site url=\"north\">North Plant</site><site url=\"south\">South Plant</site>";
+        server.Site.Root.AppendChild(sites);
+        server.Site.Save();
+        ARDIServer Srv = StartClient("ardi-admin");
+        Transform list = null;   // the scene reloads around the new server: the list is the reloaded one
+        Assert.True(RunUntil(() => Status() == "You need to choose a site" && (list = Program.Resolve("SiteBrowser/ServerList").transform).childCount == 2, 10), Status());
+        Assert.Equal(new[] { "North Plant", "South Plant" }, list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray());
+
+        ExecuteEvents.Execute(list.GetChild(1).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= 5, 30), "chosen site not built");
+        Assert.Equal(ARDIServer.ConnectionStatus.connected, Srv.Connection);
+        Assert.EndsWith("/s/south", Srv.WebServerURL);
+    }
+
+    [Fact]
+    public void CameraNamePopupSavesTheTypedNameAndItsCancelSavesNothing()
+    {
+        StartClient("ardi-admin");
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= 5 && log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
+        const string UI = "Camera Pivot/PerspUI";
+        GameObject popup = Program.Resolve(UI + "/PopupText");
+        Click(UI + "/SaveCamButton");
+        Assert.True(popup.activeSelf);
+        Assert.Equal("Choose A Name", Program.Resolve(UI + "/PopupText/Heading").GetComponent<Text>().text);
+        Type(UI + "/PopupText/EntryField", "Pump view");
+        Click(UI + "/PopupText/CommitButton");   // the name goes to PerspectiveUI, which saves the view on the server
+        Assert.False(popup.activeSelf);
+        Assert.True(RunUntil(() => server.Site.One("persistent/camera[@name='Pump view']") != null, 5), "camera not saved");
+
+        Click(UI + "/SaveCamButton");
+        Type(UI + "/PopupText/EntryField", "Not saved");
+        Click(UI + "/PopupText/CancelButton");
+        RunUntil(() => false, 1);
+        Assert.False(popup.activeSelf);
+        Assert.DoesNotContain(log, l => l.Contains("Not saved"));
+        Assert.Equal(new[] { "Pump view" }, Program.Resolve(UI).GetComponentsInChildren<Text>()
+            .Where(t => t.transform.parent.name == "CameraChooseButton(Clone)").Select(t => t.text).ToArray());
+    }
+
+    [Fact]
+    public void OptionsWindowSwitchesTouchControlsAndKeepsTheChoice()
+    {
+        Program.Start(null);
+        EngineHost.Step(1f / 30f);
+        GameObject options = Program.Resolve("ServerBrowser/ConfigWindow");
+        Assert.False(options.activeSelf);
+        Click("ServerBrowser/ConfigButton");
+        Assert.True(options.activeSelf);
+        OrbitalCamera orbit = Object.FindObjectOfType<OrbitalCamera>();
+        Click("ServerBrowser/ConfigWindow/TouchOption");
+        Assert.True(orbit.TouchControlsActivated && orbit.TouchControls.activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt("TouchControls"));
+        Click("ServerBrowser/ConfigWindow/TouchOption");
+        Assert.False(orbit.TouchControlsActivated || orbit.TouchControls.activeSelf);
+        Assert.Equal(0, PlayerPrefs.GetInt("TouchControls"));
     }
 }

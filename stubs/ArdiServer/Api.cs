@@ -73,6 +73,7 @@ namespace ArdiServer
             sb.Append("<service name=\"web\" port=\"80\"/>"); // the client appends a non-80 web port to a host that already has it
             sb.Append("<service name=\"data\"" + X.A("port", LivePort.ToString()) + "/>");
             foreach (XmlElement s in Site.All("services/service")) sb.Append(s.OuterXml);
+            foreach (XmlElement s in Site.All("sites")) sb.Append(s.OuterXml);   // sub-sites: <sites><site url="north">North Plant</site></sites>
             sb.Append("<setting name=\"license_error\">No licence: ARDI replacement server</setting>");
             foreach (XmlElement s in Site.All("settings/setting")) sb.Append(s.OuterXml);
             return Reply.Text(sb.Append("</ardi>").ToString());

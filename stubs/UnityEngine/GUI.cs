@@ -7,7 +7,7 @@ namespace UnityEngine
     /// One thing IMGUI drew this frame (read by the host through InputHost.LastFrameGUI).
     public sealed class GUIRecord
     {
-        public string kind, text, style;
+        public string kind, text, style, image, tooltip;
         public Rect rect;
         public bool on;
         public override string ToString() => kind + (on ? "*" : "") + " \"" + text + "\" @ " + rect.x.ToString("0") + "," + rect.y.ToString("0") + " " + rect.width.ToString("0") + "x" + rect.height.ToString("0");
@@ -92,7 +92,8 @@ namespace UnityEngine
         internal static void Record(string kind, GUIContent c, Rect r, GUIStyle style, bool on = false)
         {
             if (!Visible(r)) return;
-            building.Add(new GUIRecord { kind = kind, text = c?.text ?? c?.image?.name, rect = ScreenRect(r), style = style?.name, on = on });
+            building.Add(new GUIRecord { kind = kind, text = c?.text ?? c?.image?.name, rect = ScreenRect(r), style = style?.name, on = on,
+                image = c?.image?.name, tooltip = c?.tooltip });
             if (c != null && !string.IsNullOrEmpty(c.tooltip) && Over(r)) tooltip = c.tooltip;
         }
         static GUIContent C(string t) => new GUIContent(t);
