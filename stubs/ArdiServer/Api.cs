@@ -79,6 +79,7 @@ namespace ArdiServer
                 if (p[0] == "local" && p.Length > 1) { p[1] = Path.Combine(Site.Dir, p[1]); c.SetAttribute("connect", string.Join(";", p)); }   // a local feed's folder: relative to the site
                 sb.Append(c.OuterXml);
             }
+            foreach (XmlElement s in Site.All("sites")) sb.Append(s.OuterXml);   // sub-sites: <sites><site url="north">North Plant</site></sites>
             sb.Append("<setting name=\"license_error\">No licence: ARDI replacement server</setting>");
             foreach (XmlElement s in Site.All("settings/setting")) sb.Append(s.OuterXml);
             return Reply.Text(sb.Append("</ardi>").ToString());
