@@ -23,7 +23,7 @@ public static class StartScene
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
-        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD" };
+        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI" };
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
 
@@ -34,7 +34,8 @@ public static class StartScene
             "ShareSuggestion", "ShareRemoveCamera", "ShareLevels", "ShareAttachSubCamera", "ShareAddFeedCamera", "ShareCloseSelected",
             "ShareRunScript", "ShareCancelBroadcast", "ShareIconToolbar" },
         new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
-        new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" } };
+        new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
+        new[] { "LShaft" } };   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -67,12 +68,18 @@ public static class StartScene
         new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton/Name", "Text" }, new[] { "DataCore/Questionnaire/Popup/Panel/Heading", "Text" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Image Heading", "Text" }, new[] { "DataCore/Questionnaire/Popup/ScrollBar", "Scrollbar" },
-        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" } };
+        new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" },
+        new[] { "LShaft/LightShaft", "LightShaft", "MeshRenderer", "Light" }, new[] { "DataCore/IconToolbar", "IconToolbar" },
+        // LevelUI's per-level button templates (a label first child; the mute button's image)
+        new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
+        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
     public static readonly string[][] Prefabs = { new[] { "Prefabs/TextWorldOverlay", "FaderBillboard" },
-        new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" } };
+        new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" },
+        new[] { "ScriptSystem/Indicators/2D/LargeIndicator" }, new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Foreground", "Image" }, new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem" } };
 
     // Inspector links from a script's field to a scene object: "Script.field", object name.
     public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
@@ -83,7 +90,7 @@ public static class StartScene
         new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "DisplayModeLegend.LegendBase", "LegendItem" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
-        new[] { "MapSceneButton.ML", "MapLoader" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -109,7 +116,8 @@ public static class StartScene
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
     // alone: an object hidden in the scene (TimeControlUI's time editor and keypad, opened by its buttons).
-    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" } };
+    public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" },
+        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -149,6 +157,10 @@ public static class StartScene
     // What else a builder's scene holds on DataCore: builder, components (EnvOnlyBuild places its object with DynamicObjectPlacement).
     public static readonly string[][] BuilderScenes = { new[] { "EnvOnlyBuild", "DynamicObjectPlacement" } };
 
+    // Components on named objects, disabled and without inspector wiring: an unbuilt builder on "Environment" that the
+    // data steps ask for asset ids (setdata, animatedata: it knows none, they find the asset by name).
+    public static readonly string[][] Unwired = { new[] { "Environment", "OptimisedEnvBuild" } };
+
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
 
@@ -165,7 +177,7 @@ public static class StartScene
         {
             Type t = Find(n);
             if (t == null) { Missing.Add(go.name + ":" + n); continue; }
-            if (go.GetComponent(t) == null) go.AddComponent(t);
+            if (go.GetComponent(t) == null && go.AddComponent(t) is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard"));   // with its material
         }
     }
 
@@ -266,11 +278,13 @@ public static class StartScene
             AddAll(t.gameObject, part.Skip(1).ToArray());
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
-        foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts after it
+        List<string> prefabs = new List<string>();
+        foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts (paths below it) after it
         {
-            string[] path = p[0].Split('/');
-            Transform t = ((GameObject)Resources.Load(path[0] + "/" + path[1])).transform;
-            for (int i = 2; i < path.Length; i++)
+            if (prefabs.Count == 0 || !p[0].StartsWith(prefabs.Last() + "/")) prefabs.Add(p[0]);
+            string[] path = p[0].Substring(prefabs.Last().Length).Split('/');
+            Transform t = ((GameObject)Resources.Load(prefabs.Last())).transform;
+            for (int i = 1; i < path.Length; i++)
             {
                 Transform c = t.Find(path[i]);
                 if (c == null) { c = new GameObject(path[i]).transform; c.SetParent(t, false); }
@@ -278,8 +292,8 @@ public static class StartScene
             }
             AddAll(t.gameObject, p.Skip(1).ToArray());
         }
-        foreach (string[] p in Prefabs.Where(p => p[0].Count(ch => ch == '/') == 1))
-            foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p[0])).GetComponents<MonoBehaviour>()) Wire(mb, 1);
+        foreach (string p in prefabs)
+            foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p)).GetComponents<MonoBehaviour>()) Wire(mb, 1);
         GameObject[] all = GameObject.AllSceneObjects();
         foreach (string[] l in Links)
         {
@@ -328,6 +342,7 @@ public static class StartScene
             click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
         }
         foreach (string[] o in Off) if (o.Length == 1) { if (kept == null) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
+        foreach (string[] u in Unwired) ((Behaviour)Program.Resolve(u[0]).AddComponent(Find(u[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);

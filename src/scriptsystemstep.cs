@@ -594,11 +594,11 @@ public class setvalue : ScriptStep
 
     protected BindingReflectionOptions T;
 
-    private string Target = string.Empty;
+    public string Target = string.Empty;
 
-    private string Property = string.Empty;
+    public string Property = string.Empty;
 
-    private string Value = string.Empty;
+    public string Value = string.Empty;
 
     private string OldValue = string.Empty;
 

@@ -13,16 +13,10 @@ public class ScriptSiteTests : SiteTest
     public ScriptSiteTests(ITestOutputHelper output) { this.output = output; }
 
     // Steps that still fail on the sample site's scene (see the issue note): class, what is missing.
+    // Both from older scene layouts: a second PerspectiveUI or DisplayModeBase would fight the scene's own.
     static readonly string[] KnownGaps = {
-        "hideobject", "showobject",   // ShaderHistoryItem: MR.materials[0] out of range once the site's transition ran (cause not found)
-        "scriptaddbeacon",    // scene object "LShaft" with the light-shaft prefab child
-        "scriptindicator",    // Resources prefab ScriptSystem/Indicators/2D/<Style> with a Text child
-        "changecamera",       // "Feature Controls/Perspectives" with PerspectiveUI
-        "setdata", "animatedata",   // OptimisedEnvBuild looked up on "Environment" (the scene has it on DataCore)
-        "scriptsetoption",    // IconToolbar (and its PointerOverlayUI) not in the scene
-        "refreshvision",      // DisplayModeBase looked up on Camera.main (the scene has it on DataCore)
-        "emit", "pulseemitter",   // Resources particle prefabs have no ParticleSystem
-        "scriptshowlevel" };  // LevelUI's list template
+        "changecamera",       // root "UI/Feature Controls/Perspectives" with PerspectiveUI (the scene's is Main Camera/PerspUI)
+        "refreshvision" };    // DisplayModeBase looked up on Camera.main (the scene has it on DataCore)
 
     void ReadySite()
     {
@@ -44,13 +38,46 @@ public class ScriptSiteTests : SiteTest
         var alarms = DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Select(a => a.Name).ToList();
         foreach (ScriptStep st in steps) output.WriteLine(st.GetType().Name + ": " + st.State);
         foreach (string a in alarms) output.WriteLine("alarm: " + a);
-        Assert.Equal(95, steps.Count);   // 93 elements, the for's second pause, the closing block
+        Assert.Equal(103, steps.Count);   // 101 elements, the for's second pause, the closing block
         Assert.Equal(ScriptStep.StepStyle.blocking, steps.Last().State);   // reached the end
         ScriptSystem2.SkipAll();   // the closing block waits on the steps that never finish (magnify, guideto, ...)
         string[] troubled = alarms.Where(a => a.StartsWith("Trouble Running Script: "))
             .Select(a => a.Substring(24, a.IndexOf(':', 24) - 24)).ToArray();
         Assert.Equal(KnownGaps, troubled);
+        Assert.NotNull(GameObject.Find("Mesh1"));   // addmesh built two_parts.obj
+        Assert.Contains(GameObject.Find("Dynamic Object Base/Tank A").GetComponentsInChildren<LightShaft>(), l => l.name.StartsWith("LightShaft"));   // pointat
+        Assert.Contains("Subscript finished", log);   // runscript waited for subscript.xml to run to its end
         // the closing block still waits after SkipAll on the never-finishing steps: the script is not removed (issue note)
+    }
+
+    // A tutorial as the inspector sets one up (BeginTutorial on a Scenario): a key press, a camera turn, a look at Tank A.
+    [Fact]
+    public void ScenarioAdvancesOnKeyRotationAndLook()
+    {
+        ReadySite();
+        GameObject go = new GameObject("Tutorial");
+        Scenario sc = go.AddComponent<Scenario>();
+        sc.KeyCheck = go.AddComponent<KeyPressCheck>(); sc.KeyCheck.enabled = false;
+        sc.RotCheck = go.AddComponent<RotateCheck>(); sc.RotCheck.enabled = false;
+        sc.IndicatorPrefab = new GameObject("Indicator", typeof(Canvas));
+        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.KeyPress, WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.Space }, Action = "Pressed", Text = "Press space" });
+        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.Rotation, value = 10, Action = "Rotated", Text = "Turn" });
+        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.description, Action = "Looked", Text = "Look at Tank A" });
+        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.EndOfTutorial });
+        BeginTutorial bt = go.AddComponent<BeginTutorial>(); bt.Tut = sc;
+        RunUntil(() => Scenario.Instance == sc, 2);
+        bt.Begin();
+        Assert.True(RunUntil(() => sc.KeyCheck.enabled, 5), "key step not started");
+        InputHost.TapKey(KeyCode.Space);
+        Assert.True(RunUntil(() => sc.CurrentStep == 1 && sc.RotCheck.enabled, 5), "key press not taken");
+        Camera.main.transform.Rotate(0, 30, 0, Space.World);
+        Assert.True(RunUntil(() => sc.CurrentStep == 2, 5), "turn not taken");
+        GameObject eye = new GameObject("Eye"), tank = GameObject.Find("Dynamic Object Base/Tank A");
+        eye.transform.position = tank.transform.position + new Vector3(0, 0, -20); eye.transform.LookAt(tank.transform);
+        CheckRaycast look = tank.AddComponent<CheckRaycast>(); look.Origin = eye; look.ActionComplete = "Looked";
+        Assert.True(RunUntil(() => sc.CurrentStep == 3, 5), "look not taken");
+        // the end step then calls ScriptSystemNewUI.NextButtonPressed, which needs Scenario.Audio; with an AudioSource and no
+        // Translation (VO loading) the scenario waits on audio from the start: that ending is not run here (issue note)
     }
 
     [Fact]

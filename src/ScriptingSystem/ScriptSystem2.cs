@@ -118,6 +118,7 @@ public class ScriptSystem2 : MonoBehaviour
         {
             Debug.LogError("Unable to download external resource " + Folder + SR.URL + " : " + SR.Content.error);
             AlarmManager.AddError("Unable to download external resource " + SR.URL + " : " + SR.Content.error, Color.red, true, AlarmDetail.AlarmPriority.ErrorCritical);
+            SR.State = ScriptResource.DownloadState.failed;
         }
     }
 
