@@ -23,7 +23,7 @@ public static class StartScene
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
-        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD" };
+        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI" };
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls", "Point light" };
 
@@ -35,7 +35,8 @@ public static class StartScene
             "ShareRunScript", "ShareCancelBroadcast", "ShareIconToolbar" },
         new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
         new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
-        new[] { "SiteBrowser", "SiteBrowser" } };   // the sub-site list of a server that has several
+        new[] { "SiteBrowser", "SiteBrowser" },   // the sub-site list of a server that has several
+        new[] { "LShaft" } };   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -81,12 +82,18 @@ public static class StartScene
         new[] { "ServerBrowser/ConfigWindow", "OptionsPage" }, new[] { "Camera Pivot/PerspUI/PopupText", "PopupTextEntry" },
         new[] { "Camera Pivot/PerspUI/PopupText/Heading", "Text" }, new[] { "Camera Pivot/PerspUI/PopupText/Placeholder", "Text" },
         new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera" }, new[] { "Camera Pivot/PerspUI/CameraChooseButton/Label", "Text" },
-        new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera" } };
+        new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera" },
+        new[] { "LShaft/LightShaft", "LightShaft", "MeshRenderer", "Light" }, new[] { "DataCore/IconToolbar", "IconToolbar" },
+        // LevelUI's per-level button templates (a label first child; the mute button's image)
+        new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
+        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
     public static readonly string[][] Prefabs = { new[] { "Prefabs/TextWorldOverlay", "FaderBillboard" },
-        new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" } };
+        new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" },
+        new[] { "ScriptSystem/Indicators/2D/LargeIndicator" }, new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Foreground", "Image" }, new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem" } };
 
     // Inspector links from a script's field to a scene object: "Script.field", object name.
     public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
@@ -97,7 +104,8 @@ public static class StartScene
         new[] { "VRCameraState.mainCam", "Main Camera" }, new[] { "DisplayModeLegend.LegendBase", "LegendItem" }, new[] { "VRCameraState.VRCamera", "VRCamera" },
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
-        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -142,7 +150,8 @@ public static class StartScene
     // alone: an object hidden in the scene (TimeControlUI's time editor and keypad, opened by its buttons).
     public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" },
         new[] { "ServerBrowser/ConfigWindow" }, new[] { "Camera Pivot/PerspUI/PopupText" },
-        new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" } };
+        new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
+        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -186,6 +195,10 @@ public static class StartScene
         new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Front", "Camera" }, new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Side", "Camera" },
         new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Perspective", "Camera" } };
 
+    // Components on named objects, disabled and without inspector wiring: an unbuilt builder on "Environment" that the
+    // data steps ask for asset ids (setdata, animatedata: it knows none, they find the asset by name).
+    public static readonly string[][] Unwired = { new[] { "Environment", "OptimisedEnvBuild" } };
+
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
 
@@ -202,7 +215,7 @@ public static class StartScene
         {
             Type t = Find(n);
             if (t == null) { Missing.Add(go.name + ":" + n); continue; }
-            if (go.GetComponent(t) == null) go.AddComponent(t);
+            if (go.GetComponent(t) == null && go.AddComponent(t) is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard"));   // with its material
         }
     }
 
@@ -305,11 +318,13 @@ public static class StartScene
         }
         if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
             foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>()) c.rect = new Rect(0, 0, 0, 0);
-        foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts after it
+        List<string> prefabs = new List<string>();
+        foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts (paths below it) after it
         {
-            string[] path = p[0].Split('/');
-            Transform t = ((GameObject)Resources.Load(path[0] + "/" + path[1])).transform;
-            for (int i = 2; i < path.Length; i++)
+            if (prefabs.Count == 0 || !p[0].StartsWith(prefabs.Last() + "/")) prefabs.Add(p[0]);
+            string[] path = p[0].Substring(prefabs.Last().Length).Split('/');
+            Transform t = ((GameObject)Resources.Load(prefabs.Last())).transform;
+            for (int i = 1; i < path.Length; i++)
             {
                 Transform c = t.Find(path[i]);
                 if (c == null) { c = new GameObject(path[i]).transform; c.SetParent(t, false); }
@@ -317,8 +332,8 @@ public static class StartScene
             }
             AddAll(t.gameObject, p.Skip(1).ToArray());
         }
-        foreach (string[] p in Prefabs.Where(p => p[0].Count(ch => ch == '/') == 1))
-            foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p[0])).GetComponents<MonoBehaviour>()) Wire(mb, 1);
+        foreach (string p in prefabs)
+            foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p)).GetComponents<MonoBehaviour>()) Wire(mb, 1);
         GameObject[] all = GameObject.AllSceneObjects();
         foreach (string[] l in Links)
         {
@@ -374,6 +389,7 @@ public static class StartScene
             Program.Resolve(e[0]).GetComponent<UnityEngine.UI.InputField>().onValueChanged.AddListener(s => c.GetType().GetMethod(m[1]).Invoke(c, new object[] { s }));
         }
         foreach (string[] o in Off) if (o.Length == 1) { if (kept == null || !o[0].StartsWith("DataCore/")) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
+        foreach (string[] u in Unwired) ((Behaviour)Program.Resolve(u[0]).AddComponent(Find(u[1]))).enabled = false;
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);
