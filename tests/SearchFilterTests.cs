@@ -40,16 +40,19 @@ public class SearchFilterTests : SiteTest
         Built();
         foreach (float x in new[] { 198f, 230f })
         {
-            InputHost.ClickGUI(x, 12); RunUntil(() => false, 0.3);
-            if (InputHost.LastFrameGUI.Any(g => g.text == "Search For:")) break;
+            InputHost.ClickGUI(x, 12);
+            if (RunUntil(() => InputHost.LastFrameGUI.Any(g => g.text == "Search For:"), 2)) break;
             InputHost.ClickGUI(x, 12); RunUntil(() => false, 0.3);
         }
         Assert.Contains(InputHost.LastFrameGUI, g => g.text == "Search For:");
+        int frames = 0; RunUntil(() => ++frames > 30, 10);   // the panel slides in over a second of frames
         InputHost.ClickGUI(20, 40); RunUntil(() => false, 0.2);
-        InputHost.TypeText("Tank"); RunUntil(() => false, 0.3);
-        Assert.Equal(new[] { "Tank A", "Tank B" }, InputHost.LastFrameGUI.Where(g => g.kind == "Button" && g.text.StartsWith("Tank")).Select(g => g.text).ToArray());
-        InputHost.TypeText("\b\b\b\bzzz"); RunUntil(() => false, 0.3);
-        Assert.DoesNotContain(InputHost.LastFrameGUI, g => g.kind == "Button" && g.text.StartsWith("Tank"));
+        InputHost.TypeText("Tank");
+        string[] Found() => InputHost.LastFrameGUI.Where(g => g.kind == "Button" && g.text.StartsWith("Tank")).Select(g => g.text).ToArray();
+        RunUntil(() => Found().Length == 2, 5);
+        Assert.Equal(new[] { "Tank A", "Tank B" }, Found());
+        InputHost.TypeText("\b\b\b\bzzz");
+        Assert.True(RunUntil(() => Found().Length == 0, 5), "no-match still lists tanks");
     }
     [Fact]
     public void SearchPanelListsServerMatchesAndChoosingOneFocusesTheCamera()
