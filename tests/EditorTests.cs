@@ -1,9 +1,11 @@
-// The in-app editors (issue 15): EditorTwo places an unplaced asset and saves it to the server, a pipe built from
+// The in-app editors (issue 15): EditorTwo places an unplaced asset, tweaks a child asset with the keys and places an
+// AR tag, saving to the server; MoveObject's edit rig; F6's stretch editor; the appearance editor; a pipe built from
 // a point string (EditorMode.GeneratePipeFromString, as DynamicPipework calls it).
-// No refusal test: nothing in src reads ARDIServer.IsEditor, EditorTwo posts no credentials (no refusal path).
+// No refusal test: nothing in src reads ARDIServer.IsEditor, the savers post no credentials and only log the answer.
 using System.Linq;
 using System.Xml;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class EditorTests : SiteTest
@@ -17,6 +19,8 @@ public class EditorTests : SiteTest
         RunUntil(() => false, 1);
         return Base.GetComponentsInChildren<Identity>().First(i => i.Name == name).gameObject;
     }
+
+    static void Frames(int n) { for (int i = 0; i < n; i++) EngineHost.Step(1f / 30f); }
 
     // EditorTwo as the editing scene holds it: on the main camera, an ortho camera, placing onto the ground floor.
     EditorTwo AddEditor()
@@ -72,6 +76,172 @@ public class EditorTests : SiteTest
         GameObject rebuilt = Built("Valve V-1");
         Assert.True((rebuilt.transform.position - ground).magnitude < 0.5f, "saved " + saved + ", rebuilt at " + rebuilt.transform.position);
         Assert.True(Quaternion.Angle(turned, rebuilt.transform.rotation) < 1, "rotation " + server.Site.Asset("7").GetAttribute("rotation"));
+    }
+
+    [Fact]
+    public void ChildAssetTweakedWithKeysKeepsItsPlaceUnderItsParent()
+    {
+        StartClient("ardi-admin");
+        GameObject sensor = Built("Level Sensor LT-1");   // child of Tank A (relativeto): site position is local to the tank
+        EditorTwo ed = AddEditor();
+        RunUntil(() => false, 0.2);
+        ed.Select(sensor);
+        RunUntil(() => false, 0.2);
+        // Move: the arrow keys push it along its right/up; Rotate: turns it about its up axis; a save 0.5 s after the last key.
+        // Whole frames: the pose is posted as Unity's one-decimal ToString, a 1 degree check needs a turn that rounds well.
+        Assert.True(InputHost.ClickGUI("Move"));
+        InputHost.SetMousePosition(Screen.width / 2, Screen.height / 2);   // keys act while the mouse is off the panel
+        InputHost.KeyDown(KeyCode.RightArrow); Frames(15); InputHost.KeyUp(KeyCode.RightArrow);
+        Assert.True(InputHost.ClickGUI("Rotate"));
+        InputHost.SetMousePosition(Screen.width / 2, Screen.height / 2);
+        InputHost.KeyDown(KeyCode.UpArrow); Frames(30); InputHost.KeyUp(KeyCode.UpArrow);   // 12 degrees
+        Vector3 moved = sensor.transform.position;
+        Quaternion turned = sensor.transform.rotation;
+        Assert.True((moved - new Vector3(4, 3, -1)).magnitude > 0.2f && Quaternion.Angle(turned, Quaternion.identity) > 5, "not tweaked: " + moved + " " + turned.eulerAngles);
+        float keysUp = Time.time;   // the last save answered, 0.5 s after the keys
+        Assert.True(RunUntil(() => Time.time > keysUp + 0.6f && log.Count(l => l == "Saving Position Information") == log.Count(l => l.StartsWith("Saved Item Position - ")), 5), "not saved");
+        Assert.Contains("Saved Item Position - OK", log);
+
+        EngineHost.Reset(); DataCore.Core = null; InterScene.Core = null;
+        StartClient("ardi-admin");
+        GameObject rebuilt = Built("Level Sensor LT-1");
+        Assert.Equal("Tank A", rebuilt.transform.parent.name);
+        Assert.True((rebuilt.transform.position - moved).magnitude < 0.01f, "saved " + server.Site.Asset("6").GetAttribute("position") + ", moved to " + moved + ", rebuilt at " + rebuilt.transform.position);
+        Assert.True(Quaternion.Angle(turned, rebuilt.transform.rotation) < 1, "rotation " + server.Site.Asset("6").GetAttribute("rotation"));
+        Assert.True((rebuilt.transform.lossyScale - new Vector3(0.4f, 0.4f, 0.6f)).magnitude < 0.01f, "scale " + server.Site.Asset("6").GetAttribute("scale"));
+    }
+
+    [Fact]
+    public void MoveObjectOpensTheEditRigPlacesAndEscapeEndsIt()
+    {
+        StartClient("ardi-admin");
+        GameObject tankB = Built("Tank B");
+        // the edit rig as the editing scene holds it: four view cameras (Perspective first), the selection UI and its placer
+        GameObject rig = new GameObject("Edit Mode Base");
+        Camera[] views = new Camera[4];
+        Rect[] rects = { new Rect(0.5f, 0.5f, 0.5f, 0.5f), new Rect(0, 0.5f, 0.5f, 0.5f), new Rect(0.5f, 0, 0.5f, 0.5f), new Rect(0, 0, 0.5f, 0.5f) };
+        for (int i = 0; i < 4; i++) { views[i] = new GameObject("View " + i).AddComponent<Camera>(); views[i].rect = rects[i]; views[i].transform.parent = rig.transform; }
+        views[0].transform.position = new Vector3(0, 10, -10); views[0].transform.LookAt(Vector3.zero);
+        views[0].tag = "MainCamera";   // the main camera while the rig is on (the placer falls back to Camera.main)
+        DynamicObjectPlacement placer = rig.AddComponent<DynamicObjectPlacement>();
+        placer.EditorCameraParent = rig;
+        placer.CollideWith = 1 << 8;
+        GameObject.Find("Ground Floor").layer = 8;
+        rig.AddComponent<ObjectSelectionUI>().ObjectPlacer = placer;
+        rig.SetActive(false);
+        DataCore.GetCore().GetComponent<EditMode>().EditModeBase = rig;
+        GameObject mainCam = Camera.main.gameObject;
+        tankB.AddComponent<MoveObject>().Name = "Move Object";
+
+        Interactor menu = new Interactor(tankB);
+        Assert.Contains("Move Object", menu.Interactions);
+        menu.Interact("Move Object");
+        RunUntil(() => false, 0.2);
+        Assert.True(rig.activeSelf && !mainCam.activeSelf, "edit rig not in place of the main camera");
+        Assert.True(InputHost.ClickGUI("Move"), string.Join(" / ", InputHost.LastFrameGUI.Select(g => g.text)));
+        RunUntil(() => false, 0.1);
+        Vector3 ground = new Vector3(0.3f, 0.5f, -0.2f);
+        Vector3 sp = views[0].WorldToScreenPoint(ground);
+        InputHost.SetMousePosition(sp.x, sp.y);
+        RunUntil(() => false, 0.2);
+        Assert.True((tankB.transform.position - ground).magnitude < 0.05f, "follows the mouse: " + tankB.transform.position);
+        InputHost.MouseDown(0); InputHost.MouseUp(0);
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Saved Item Position - ")), 5), "not saved");
+        Assert.Contains("Saved Item Position - OK", log);
+        Assert.Equal("0.3,0.2,0.5", server.Site.Asset("5").GetAttribute("position"));
+
+        InputHost.TapKey(KeyCode.Escape);
+        RunUntil(() => false, 0.2);
+        Assert.True(!rig.activeSelf && mainCam.activeSelf, "Escape leaves the edit rig on");
+    }
+
+    [Fact]
+    public void ARTagPlacedWithEditorTwoIsSavedBySetARLocation()
+    {
+        StartClient("ardi-admin");
+        GameObject tankA = Built("Tank A");
+        tankA.AddComponent<HasARTag>().Position = tankA.transform.position;   // as FullEnvBuild adds it for an ARTAG property
+        EditorTwo ed = AddEditor();
+        RunUntil(() => false, 0.2);
+        ed.Select(tankA);
+        RunUntil(() => false, 0.2);
+        Assert.NotNull(tankA.transform.Find("AR Tag"));
+        Assert.True(InputHost.ClickGUI("Place AR Tag"));
+        Camera.main.transform.position = new Vector3(0, 10, -10); Camera.main.transform.LookAt(Vector3.zero);
+        Vector3 ground = new Vector3(0.3f, 0.5f, -0.2f);
+        RunUntil(() => false, 0.1);
+        Vector3 sp = Camera.main.WorldToScreenPoint(ground);
+        InputHost.SetMousePosition(sp.x, sp.y);
+        RunUntil(() => false, 0.2);
+        InputHost.MouseDown(0); InputHost.MouseUp(0);
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Saved AR Tag Position - ")), 5), "not saved");
+        Assert.Contains("Saved AR Tag Position - OK", log);
+        Assert.Equal("0.3,0.5,-0.2", server.Site.Asset("2").GetAttribute("arposition"));   // the marker's Unity pose, as HasARTag holds it
+        Assert.Equal("4,4,0", server.Site.Asset("2").GetAttribute("position"));          // the asset stays where it is
+    }
+
+    [Fact]
+    public void AppearanceEditorListsTheAssetsModelAndSavesAColour()
+    {
+        StartClient("ardi-admin");
+        Built("Tank A");
+        InterScene.Core.FocusAsset = 2;
+        // the appearance scene's inspector: five dropdowns, the model's stage, the colour button and picker
+        AppearanceEditor ae = new GameObject("Appearance Editor").AddComponent<AppearanceEditor>();
+        Dropdown[] drops = new[] { "Category", "Type", "Style", "Model", "Skin" }.Select(n => new GameObject(n).AddComponent<Dropdown>()).ToArray();
+        ae.CategoryDrop = drops[0]; ae.TypeDrop = drops[1]; ae.StyleDrop = drops[2]; ae.ModelDrop = drops[3]; ae.SkinDrop = drops[4];
+        ae.Base = new GameObject("Base").transform; ae.Container = new GameObject("Container"); ae.Placeholder = new GameObject("Placeholder");
+        ae.ColourButton = new GameObject("Colour").AddComponent<Image>().gameObject;
+        ae.ColourEditor = new GameObject("Picker").AddComponent<ColorPicker>().gameObject;
+        ae.AssetMaterial = new Material(Shader.Find("Standard"));
+        Assert.True(RunUntil(() => ae.Container.transform.childCount > 0, 5), "model not loaded");
+        Assert.Equal("Basic", drops[0].options[drops[0].value].text);
+        Assert.Equal("Cube", drops[3].options[drops[3].value].text);
+        Assert.Equal("Steel", drops[4].options[drops[4].value].text);
+        ae.ColourEditor.GetComponent<ColorPicker>().CurrentColor = Color.red;
+        ae.ColourUpdated();
+        ae.SaveChanges();
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Saved: ")), 5), "not saved");
+        Assert.Equal("#FF0000", server.Site.Asset("2").GetAttribute("colour"));
+        Assert.Equal("1", server.Site.Asset("2").GetAttribute("model"));
+    }
+
+    [Fact]
+    public void F6EditsTheSelectedAssetsStretchPointsByDragging()
+    {
+        XmlElement stretch = server.Site.Doc.CreateElement("Stretch");
+        stretch.SetAttribute("axis", "1,0,0"); stretch.SetAttribute("point1", "14,4,1"); stretch.SetAttribute("point2", "18,4,1");
+        server.Site.Asset("5")["effects"].AppendChild(stretch);
+        server.Site.Save();
+        StartClient("ardi-admin");
+        GameObject tankB = Built("Tank B");
+        GameObject holder = new GameObject("Shortcuts");
+        StretchEditor editor = holder.AddComponent<StretchEditor>();
+        holder.AddComponent<KeyboardShortcuts>().Stretch = editor;
+        Camera.main.GetComponent<VEMouseUI>().Select(tankB);
+        InputHost.TapKey(KeyCode.F6);
+        RunUntil(() => false, 0.2);
+        GameObject handle = GameObject.Find("Stretch Point 2");   // 0 is the asset itself, then the site's points
+        Assert.NotNull(handle);
+        Assert.True((handle.transform.position - new Vector3(18, 1, -4)).magnitude < 0.01f, handle.transform.position.ToString());
+
+        // the orbit camera held still: it turns with the same left drag (StretchEditor does not consume the mouse)
+        Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;
+        Assert.True(RunUntil(() => log.Contains("Transition Finished"), 10), "START script's camera move not over");
+        Camera.main.transform.position = new Vector3(18, 1, -14); Camera.main.transform.LookAt(new Vector3(18, 1, -4));
+        RunUntil(() => false, 0.1);
+        Vector3 from = Camera.main.WorldToScreenPoint(handle.transform.position), to = Camera.main.WorldToScreenPoint(new Vector3(20, 2, -4));
+        InputHost.SetMousePosition(from.x, from.y); RunUntil(() => false, 0.1);
+        InputHost.MouseDown(0); RunUntil(() => false, 0.1);
+        InputHost.SetMousePosition(to.x, to.y); RunUntil(() => false, 0.1);
+        InputHost.MouseUp(0); RunUntil(() => false, 0.1);
+        Vector3 end = editor.Target.StretchPoints[2];
+        Assert.True((end - new Vector3(20, 2, -4)).magnitude < 0.05f, "dragged to " + end);
+        Assert.True((editor.Target.transform.Find("Front").position - end).magnitude < 0.05f, "model not re-stretched");
+
+        InputHost.TapKey(KeyCode.Escape);
+        RunUntil(() => false, 0.2);
+        Assert.Null(GameObject.Find("Stretch Point 2"));
     }
 
     [Fact]

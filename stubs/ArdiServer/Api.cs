@@ -253,6 +253,8 @@ namespace ArdiServer
             StringBuilder sb = new StringBuilder("<asset>" + X.El("name", a.GetAttribute("name")) + X.El("id", Id(a)) + X.El("description", a.GetAttribute("description")) + "<properties>");
             if (a.HasAttribute("position"))
                 sb.Append("<location type=\"LOCATION\">" + X.E(a.GetAttribute("position") + "|" + Or(a.GetAttribute("scale"), "1,1,1") + "|" + Quat(a.GetAttribute("rotation"))) + "</location>");
+            if (a.HasAttribute("arposition"))   // the AR tag EditorTwo saved (setarlocation): FullEnvBuild's HasARTag
+                sb.Append("<artag type=\"ARTAG\">" + X.El("position", a.GetAttribute("arposition")) + X.El("scale", Or(a.GetAttribute("arscale"), "0.2,0.2,0.2")) + X.El("rotation", Quat(a.GetAttribute("arrotation"))) + "</artag>");
             if (a.HasAttribute("model"))
                 sb.Append("<model type=\"MODEL\">" + X.El("modelid", a.GetAttribute("model")) + X.El("skinid", a.GetAttribute("skin")) + X.El("colour", a.GetAttribute("colour")) + "</model>");
             foreach (XmlElement v in a.SelectNodes("value"))
@@ -366,25 +368,67 @@ namespace ArdiServer
             return Reply.Text("OK", "text/plain");
         }
 
-        // The client posts a top-level asset's Unity world pose: back into the site's frame as OptimisedEnvBuild reads it
-        // (Unity = (x - minx, z, +-(y - miny)), minus when yaxis="down"; rotation Euler x,y,z in Unity's Z, X, Y order).
+        // The client posts an asset's Unity world pose: back into the site's frame as OptimisedEnvBuild reads it
+        // (Unity = (x - minx, z, +-(y - miny)), minus when yaxis="down"; rotation Euler x,y,z in Unity's Z, X, Y order);
+        // a child (relativeto) is read as local pose under its parent: (x, z, y), Euler, scale.
         void ToSiteFrame(XmlElement a, Request q)
         {
             XmlElement env = Site.EnvOf(Id(a)), e = env == null ? null : env["environment"];
-            if (e == null || Site.Parent(a) != Id(env)) return;   // a child's pose is relative to its parent asset
+            if (e == null) return;
             Func<string, double> num = s => s == "" ? 0 : double.Parse(s, CultureInfo.InvariantCulture);
             Func<IEnumerable<double>, string> join = v => string.Join(",", v.Select(d => d.ToString("0.###", CultureInfo.InvariantCulture)));
             double[] p = a.GetAttribute("position").Split(',').Select(num).ToArray();
-            if (q["position"] != null && p.Length == 3)
-                a.SetAttribute("position", join(new[] { p[0] + num(e.GetAttribute("minx")), (e.GetAttribute("yaxis") == "down" ? -p[2] : p[2]) + num(e.GetAttribute("miny")), p[1] }));
             double[] r = a.GetAttribute("rotation").Split(',').Select(num).ToArray();
+            if (Site.Parent(a) != Id(env))
+            {
+                double[][] w = World(Site.Asset(Site.Parent(a)), e);
+                double[] inv = { -w[1][0], -w[1][1], -w[1][2], w[1][3] };
+                if (q["position"] != null && p.Length == 3)
+                {
+                    double[] l = QRot(inv, new[] { p[0] - w[0][0], p[1] - w[0][1], p[2] - w[0][2] });
+                    a.SetAttribute("position", join(new[] { l[0] / w[2][0], l[2] / w[2][2], l[1] / w[2][1] }));
+                }
+                double[] s = a.GetAttribute("scale").Split(',').Select(num).ToArray();
+                if (q["scale"] != null && s.Length == 3) a.SetAttribute("scale", join(new[] { s[0] / w[2][0], s[1] / w[2][1], s[2] / w[2][2] }));
+                if (q["rotation"] != null && r.Length == 4) r = QMul(inv, r);
+            }
+            else if (q["position"] != null && p.Length == 3)
+                a.SetAttribute("position", join(new[] { p[0] + num(e.GetAttribute("minx")), (e.GetAttribute("yaxis") == "down" ? -p[2] : p[2]) + num(e.GetAttribute("miny")), p[1] }));
             if (q["rotation"] == null || r.Length != 4) return;
-            double n = Math.Sqrt(r.Sum(c => c * c)), x = r[0] / n, y = r[1] / n, z = r[2] / n, w = r[3] / n;
-            double r12 = 2 * (y * z - w * x), r02 = 2 * (x * z + w * y), r22 = 1 - 2 * (x * x + y * y), r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z);
+            double n = Math.Sqrt(r.Sum(c => c * c)), x = r[0] / n, y = r[1] / n, z = r[2] / n, ww = r[3] / n;
+            double r12 = 2 * (y * z - ww * x), r02 = 2 * (x * z + ww * y), r22 = 1 - 2 * (x * x + y * y), r10 = 2 * (x * y + ww * z), r11 = 1 - 2 * (x * x + z * z);
             double cx = Math.Sqrt(r10 * r10 + r11 * r11);
             double[] eu = cx > 1e-6 ? new[] { Math.Atan2(-r12, cx), Math.Atan2(r02, r22), Math.Atan2(r10, r11) }
-                : new[] { Math.Atan2(-r12, cx), Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z)), 0 };
+                : new[] { Math.Atan2(-r12, cx), Math.Atan2(-2 * (x * z - ww * y), 1 - 2 * (y * y + z * z)), 0 };
             a.SetAttribute("rotation", join(eu.Select(d => Math.Round((d * 180 / Math.PI + 360) % 360, 3) % 360)));
+        }
+
+        // An asset's Unity world pose from the site data as the builder places it: { position, rotation (x,y,z,w), scale }.
+        double[][] World(XmlElement a, XmlElement e)
+        {
+            Func<string, double[]> vec = s => s.Split(',').Select(c => double.Parse(c, CultureInfo.InvariantCulture)).ToArray();
+            double[] p = vec(Or(a.GetAttribute("position"), "0,0,0")), r = vec(Quat(a.GetAttribute("rotation"))), s = vec(Or(a.GetAttribute("scale"), "1,1,1"));
+            XmlElement parent = Site.Asset(Site.Parent(a));
+            if (parent == null || parent["environment"] != null)
+            {
+                double y = p[1] - (e.GetAttribute("miny") == "" ? 0 : vec(e.GetAttribute("miny"))[0]);
+                return new[] { new[] { p[0] - (e.GetAttribute("minx") == "" ? 0 : vec(e.GetAttribute("minx"))[0]), p[2], e.GetAttribute("yaxis") == "down" ? -y : y }, r, s };
+            }
+            double[][] w = World(parent, e);
+            double[] l = QRot(w[1], new[] { p[0] * w[2][0], p[2] * w[2][1], p[1] * w[2][2] });
+            return new[] { new[] { w[0][0] + l[0], w[0][1] + l[1], w[0][2] + l[2] }, QMul(w[1], r), new[] { w[2][0] * s[0], w[2][1] * s[1], w[2][2] * s[2] } };
+        }
+
+        static double[] QMul(double[] a, double[] b)
+        {
+            return new[] { a[3] * b[0] + a[0] * b[3] + a[1] * b[2] - a[2] * b[1], a[3] * b[1] - a[0] * b[2] + a[1] * b[3] + a[2] * b[0],
+                a[3] * b[2] + a[0] * b[1] - a[1] * b[0] + a[2] * b[3], a[3] * b[3] - a[0] * b[0] - a[1] * b[1] - a[2] * b[2] };
+        }
+
+        static double[] QRot(double[] q, double[] v)
+        {
+            double[] r = QMul(QMul(q, new[] { v[0], v[1], v[2], 0 }), new[] { -q[0], -q[1], -q[2], q[3] });
+            return new[] { r[0], r[1], r[2] };
         }
 
         Reply Additional(string env)

@@ -72,7 +72,7 @@ public class StretchModel : MonoBehaviour
             StretchModel SM = transform.GetChild(i).gameObject.GetComponent<StretchModel>();
             if (SM != null)
             {
-                SM.StretchPoints = StretchPoints;
+                SM.StretchPoints = new List<Vector3>(StretchPoints);
                 SM.Redraw();
             }
         }
