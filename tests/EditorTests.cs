@@ -16,7 +16,7 @@ public class EditorTests : SiteTest
         Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
             && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, seconds),
             "site not built");
-        RunUntil(() => false, 1);
+        RunUntil(StartScriptFramed, 10);   // the START script's camera move is over
         return Base.GetComponentsInChildren<Identity>().First(i => i.Name == name).gameObject;
     }
 
@@ -227,7 +227,6 @@ public class EditorTests : SiteTest
 
         // the orbit camera held still: it turns with the same left drag (StretchEditor does not consume the mouse)
         Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;
-        Assert.True(RunUntil(() => log.Contains("Transition Finished"), 10), "START script's camera move not over");
         Camera.main.transform.position = new Vector3(18, 1, -14); Camera.main.transform.LookAt(new Vector3(18, 1, -4));
         RunUntil(() => false, 0.1);
         Vector3 from = Camera.main.WorldToScreenPoint(handle.transform.position), to = Camera.main.WorldToScreenPoint(new Vector3(20, 2, -4));

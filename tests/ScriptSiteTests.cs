@@ -23,7 +23,7 @@ public class ScriptSiteTests : SiteTest
         StartClient("ardi-admin");
         GameObject Base = null;
         Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
-            && Base.GetComponentsInChildren<Identity>().Length >= 5 && log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
+            && Base.GetComponentsInChildren<Identity>().Length >= 5 && StartScriptFramed(), 30), "site not built");
         VRCameraState.VREnabled = false;
     }
 

@@ -14,7 +14,7 @@ public class SearchFilterTests : SiteTest
         GameObject Base = null;
         Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
             && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, 20), "site not built");
-        RunUntil(() => false, 1);
+        RunUntil(StartScriptFramed, 10);   // the START script has framed the camera
         return Base;
     }
 

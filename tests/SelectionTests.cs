@@ -18,7 +18,7 @@ public class SelectionTests : SiteTest
         StartClient("ardi-admin");
         GameObject t = null;
         Assert.True(RunUntil(() => (t = GameObject.Find("Dynamic Object Base/Tank A")) != null
-            && log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built and framed");
+            && StartScriptFramed(), 30), "site not built and framed");
         tank = t;
         Vector3 s = Camera.main.WorldToScreenPoint(t.transform.position);
         return new Vector2(s.x, Screen.height - s.y);
@@ -37,8 +37,7 @@ public class SelectionTests : SiteTest
         Assert.Equal(new[] { "Focus", "Show Dashboard", "Cancel / Close" },
             drawn.SkipWhile(d => d != "Focus").Take(3).ToArray());
 
-        Assert.True(InputHost.ClickGUI("Show Dashboard"));
-        Frames(2);
+        Click(InputHost.LastFrameGUI.First(g => g.text == "Show Dashboard").rect.center);
         Assert.Contains(log, l => l.StartsWith("OpenURL: ") && l.EndsWith("/dashboard/2"));
         Assert.DoesNotContain("Show Dashboard", Drawn());   // the menu closed after running it
     }

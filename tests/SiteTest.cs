@@ -60,13 +60,23 @@ public class SiteTest : IDisposable
     protected static bool RunUntil(Func<bool> done, double seconds = 10)
     {
         DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        while (DateTime.UtcNow < end)
+        do   // at least one frame, however busy the machine
         {
             EngineHost.Step(1f / 30f);
             if (done()) return true;
             Thread.Sleep(10);
-        }
+        } while (DateTime.UtcNow < end);
         return done();
+    }
+
+    // The site's START script has framed the camera: its move's "Transition Finished" follows the script's content.
+    protected bool StartScriptFramed()
+    {
+        lock (log)
+        {
+            int script = log.FindIndex(l => l.StartsWith("Script Content"));
+            return script >= 0 && log.FindLastIndex(l => l.StartsWith("Transition Finished")) > script;
+        }
     }
 
     // Starts the program the way the player does: the server details in InterScene, then the startup scene.

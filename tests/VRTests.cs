@@ -16,7 +16,7 @@ public class VRTests : SiteTest, IDisposable
     {
         StartClient("ardi-admin");
         Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
-            && Base.GetComponentsInChildren<Identity>().Length >= 5 && log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
+            && Base.GetComponentsInChildren<Identity>().Length >= 5 && StartScriptFramed(), 30), "site not built");
         if (!vr) return;
         foreach (string c in new[] { "vr on", "vr connect 1 left", "vr connect 2 right" }) Program.Run(c);
         Settle(Program.Resolve("VR Camera Rig").transform);
