@@ -3,6 +3,7 @@
 using System.Linq;
 using System.Xml;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class BehaviourTests : SiteTest
@@ -62,7 +63,7 @@ public class BehaviourTests : SiteTest
             && tankA.GetComponent<TintResponse>().enabled && sensor.GetComponent<InvisibleResponse>().enabled, 10), "values not applied");
         RunUntil(() => false, 0.5);
 
-        // Tint: the response is on; its colour does not reach the renderer yet (ShaderHistory, see the issue note)
+        Assert.Equal(Color.red, tankA.GetComponent<MeshRenderer>().sharedMaterial.color);                // Tint: colour A
         Assert.True(tankA.GetComponent<VibrateResponse>().enabled);
         Assert.NotEqual(0f, tankA.transform.localEulerAngles.z);                                          // shaken about z
         Assert.False(pump.GetComponent<scriptedspin>().enabled);
@@ -208,5 +209,158 @@ public class BehaviourTests : SiteTest
         Assert.True(RunUntil(() => Mathf.Abs(tankB.transform.localPosition.z - (z + 3)) < 0.01f, 5), "Level 30: " + tankB.transform.localPosition);
         Set("5:4:measurement", "80");
         Assert.True(RunUntil(() => Mathf.Abs(tankB.transform.localPosition.z - (z + 8)) < 0.01f, 5), "Level 80: " + tankB.transform.localPosition);
+    }
+
+    static System.Collections.Generic.List<AlarmDetail> Alarms() { return DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms; }
+
+    [Fact]
+    public void VisibilityAlertAndAnimationFollowTheirValues()
+    {
+        Effects("5", "<Visibility Invert='true' enabled='[Level&gt;50]' />");
+        Effects("3", "<PropertyAlert property='Speed' comparison='more' value='1500' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), tankB = Asset("Tank B");
+        float z = tankA.transform.localPosition.z;
+        var anim = new Lamination.LanimBuilder();   // a model animation: translation over z by 10
+        Lamination.ChannelBuilder ch = anim.AddChannel("Translate:Z");
+        ch.Keyframes.Add(0, z);
+        ch.Keyframes.Add(1, z + 10);
+        tankA.AddComponent<Laminator>().anim = anim.Create();
+        new DynamicAnimateOneShot { gameObject = tankA, speed = "100", EnabledValue = "[Level>90]" }.Apply();
+
+        Assert.False(tankB.GetComponent<MeshRenderer>().enabled);                 // inverted: hidden while Level 30 is not above 50
+        Assert.DoesNotContain(Alarms(), a => a.Name == "Alarm on Pump P-1");     // Speed 1450
+        Assert.True(RunUntil(() => Mathf.Abs(tankA.transform.localPosition.z - z) < 0.01f, 5), "not at rest");   // one-shot off: runs back to the start
+
+        Set("5:4:measurement", "80");
+        Set("3:5:measurement", "1600");
+        Set("2:4:measurement", "95");
+        Assert.True(RunUntil(() => tankB.GetComponent<MeshRenderer>().enabled && Alarms().Any(a => a.Name == "Alarm on Pump P-1")
+            && Mathf.Abs(tankA.transform.localPosition.z - (z + 10)) < 0.01f, 10), "values not applied: " + tankA.transform.localPosition);
+        Set("2:4:measurement", "50");
+        Assert.True(RunUntil(() => Mathf.Abs(tankA.transform.localPosition.z - z) < 0.01f, 10), "not played back: " + tankA.transform.localPosition);
+    }
+
+    [Fact]
+    public void ActionFamiliesAddWhatTheyAct()
+    {
+        Effects("2", "<LockLayer layername='Dynamic Object Base/Tank B' /><Canopen OpenText='Open lid' CloseText='Close lid' /><AutoFocus />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), tankB = Asset("Tank B");
+        OpenClose oc = tankA.GetComponent<OpenClose>();
+
+        Assert.Contains(tankA, DataCore.GetCore().GetComponent<AutoFocusRegister>().Objects);
+        tankA.transform.position += new Vector3(0, 3, 0);
+        RunUntil(() => false, 0.2);
+        Assert.Equal(tankA.transform.position.y, tankB.transform.position.y, 3);      // layer locked to the asset's height
+
+        Assert.Equal("Open lid", oc.Name);                                             // no model animation: opens by fading
+        oc.Interact(null);
+        Assert.True(RunUntil(() => tankA.GetComponent<MeshRenderer>().material.color.a < 0.25f, 5), "not faded");
+        Assert.Equal("Close lid", oc.Name);
+        oc.Interact(null);
+        Assert.True(RunUntil(() => tankA.GetComponent<MeshRenderer>().material.color.a > 0.99f, 5), "not restored");
+        Assert.Equal("Open lid", oc.Name);
+    }
+
+    [Fact]
+    public void MarkerAndPipeFamiliesBuildTheirObjects()
+    {
+        Effects("2", "<ShowSequenceMarkers Relationship='Pipe' Frequency='1' />");
+        Effects("5", "<Pipework rel='Pipe' point1='16,4,0' point2='16,10,0' point3='4,10,0' />");
+        BuildSite();
+
+        // numbered markers over the pipe chain Tank A -> Pump P-1 -> Tank B, the first then every other one
+        TextMesh[] numbers = Object.FindObjectsOfType<TextMesh>().Where(t => t.transform.parent.name == "AssetPointer(Clone)").ToArray();
+        Assert.Equal(new[] { "Tank A:1", "Pump P-1:2" }, numbers.Select(t => t.transform.parent.parent.name + ":" + t.text).OrderBy(n => n.Substring(n.Length - 1)));
+        // a pipe through the three site points, placed as the builder places assets
+        Assert.Equal(new[] { new Vector3(16, 0, -4), new Vector3(16, 0, -10), new Vector3(4, 0, -10) },
+            Object.FindObjectsOfType<PipeSystem.PipeSystem_SuperpipeElement>().Select(p => p.transform.position).OrderByDescending(p => p.x).ThenByDescending(p => p.z));
+    }
+
+    [Fact]
+    public void ModeFamiliesDrawInTheirModes()
+    {
+        Effects("2", "<Gradient Axis='0,1,0' Properties='Temperature,Level' /><ShowProperty asset='5' property='4' />");
+        Effects("5", "<TranslucentInVisionMode mode='Temperature' colour='0,1,0,0.5' />");
+        BuildSite();
+        DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        GameObject tankA = Asset("Tank A"), tankB = Asset("Tank B");
+
+        // Gradient: vertex colours along y, the lower half by Temperature 42.5 (the lowest: black), the upper by Level 65 (white)
+        Mesh mesh = tankA.GetComponent<MeshFilter>().mesh;
+        for (int v = 0; v < mesh.vertexCount; v++)
+            Assert.Equal(mesh.vertices[v].y < 0 ? 0f : 1f, mesh.colors[v].r);
+        ShowPropertyInMode sp = tankA.GetComponent<ShowPropertyInMode>();
+        Assert.Equal(tankB, sp.Obj);
+        Assert.Equal("Level", sp.Property.Name);
+
+        // TranslucentInVisionMode: Tank B (no temperature) is drawn in its own translucent colour in the Temperature mode
+        DisplayMode dm = tankB.GetComponent<DisplayMode>();
+        Renderer r = tankB.GetComponent<Renderer>();
+        ScriptSystem2.Run(null, "<script><visionmode name=\"Temperature\"/></script>");
+        RunUntil(() => false, 0.2);
+        Assert.Same(dm.Mat, r.sharedMaterial);
+        Assert.Equal(new Color(0, 1, 0, 0.5f), r.sharedMaterial.GetColor("_Paint"));
+        DMB.ModeName = "None";
+        Assert.NotSame(dm.Mat, r.sharedMaterial);
+    }
+
+    [Fact]
+    public void IndicatorFamiliesShowTheirValues()
+    {
+        XmlElement running = server.Site.PropType("2");
+        running.SetAttribute("iconzero", "/tools/digitaltexture/gettexture?property=2&value=0");
+        running.SetAttribute("iconone", "/tools/digitaltexture/gettexture?property=2&value=1");
+        Effects("3", "<Icon property='[Running]' offset='0,2,0' />");
+        Effects("5", "<FlatIndicator Text='[Mode]' Colour='1,0,0' /><IconTexture property='[Mode]' />");
+        BuildSite();
+        GameObject tankB = Asset("Tank B");
+        var icon = GameObject.Find("Pump P-1 Property Icon").GetComponent<FaderBillboardImage>();
+        Text text = tankB.GetComponentInChildren<Text>();
+        Material tex = tankB.GetComponent<MeshRenderer>().material;
+        Assert.Equal(Asset("Pump P-1").transform.position + new Vector3(0, 2, 0), icon.transform.position);   // billboard over the pump
+        Assert.Equal("Auto", text.text);                                                                     // 2D indicator: the text of Mode
+        Assert.Equal(Color.red, tankB.GetComponentsInChildren<Image>().First(i => i.name == "Foreground").color);
+
+        Set("3:2:state", "0");
+        Set("5:3:text", "/tools/digitaltexture/gettexture?property=2&value=1");   // IconTexture: Mode names a texture
+        Assert.True(RunUntil(() => icon.Img.material.GetTexture("_MainTex") != null && tex.GetTexture("_MainTex").width == 16, 10), "values not applied");
+        Assert.Same(icon.Tbl.GetTexture(0), icon.Img.material.GetTexture("_MainTex"));                     // the Running mode's icon for 0
+        Assert.Equal("/tools/digitaltexture/gettexture?property=2&value=1", text.text);
+    }
+
+    [Fact]
+    public void PlacementFamiliesMoveAndGroupAssets()
+    {
+        Effects("3", "<Measure name='Gap' pointb='Tank B' units='m' /><FollowARelationship StartingAsset='2' Relationship='Pipe' BasedOnProperty='[Speed]' />");
+        Effects("5", "<CrawlWithProperty PropertyName='Level' Multiplier='1' Inverted='0' /><AddToLevel LevelName='Upper' />");
+        Effects("2", "<LightingFollow Offset='0,0,5' Colour='1,0,0,1' Range='7' /><Level LevelName='Upper' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), tankB = Asset("Tank B");
+        SharedVariable gap = pump.GetComponents<SharedVariable>().First(v => v.Name == "Gap");
+        Light light = GameObject.Find("Point light").GetComponent<Light>();
+        LevelUI levels = Object.FindObjectOfType<LevelUI>();
+
+        Assert.Equal(Vector3.Distance(pump.transform.position, tankB.transform.position), gap.AsFloat, 3); // Measure: pump to Tank B
+        Assert.Equal(new[] { "Tank A", "Pump P-1", "Tank B" }, pump.GetComponent<DynamicPath>().Points.Select(p => p.RelativeTo.name));
+        Assert.Equal(tankA.transform, light.transform.parent);                                           // LightingFollow
+        Assert.Equal(new Vector3(0, 5, 0), light.transform.localPosition);
+        Assert.Equal(7f, light.range);
+        Assert.Equal(new[] { tankA, tankB }, levels.LevelDict.First(l => l.Name == "Upper").Objects.Select(o => o.Obj));
+        Vector3 b = tankB.transform.position;
+
+        Set("5:4:measurement", "10");      // crawls forward by the fall of 20 in Level
+        Set("3:5:measurement", "3000");    // at full Speed the pump reaches the end of the pipe chain
+        Assert.True(RunUntil(() => Vector3.Distance(tankB.transform.position, b + new Vector3(0, 0, 20)) < 0.01f
+            && Vector3.Distance(pump.transform.position, tankB.transform.position) < 0.01f && gap.AsFloat < 0.01f, 10),
+            "values not applied: " + tankB.transform.position + " " + pump.transform.position + " " + gap.Value);
+
+        levels.RefreshList();   // the level panel opens: a solo and a mute button per level
+        LevelUIButton mute = levels.LevelDict.First(l => l.Name == "Upper").MuteButton.GetComponent<LevelUIButton>();
+        mute.MuteLevel();
+        Assert.True(RunUntil(() => tankB.GetComponent<MeshRenderer>().material.color.a < 0.01f, 5), "level not faded");
+        mute.MuteLevel();
+        Assert.True(RunUntil(() => tankB.GetComponent<MeshRenderer>().material.color.a > 0.99f, 5), "level not restored");
     }
 }

@@ -109,6 +109,8 @@ namespace ArdiServer
                 sb.Append(">");
                 if (p.HasAttribute("min") && p.HasAttribute("max"))
                     sb.Append("<display><range type=\"fixed\"" + X.Opt(p, "min") + X.Opt(p, "max") + "/></display>");
+                if (p.HasAttribute("iconzero") || p.HasAttribute("iconone"))   // a STATUS property's icons: texture paths per state
+                    sb.Append("<display><icons" + X.A("zero", p.GetAttribute("iconzero")) + X.A("one", p.GetAttribute("iconone")) + "/></display>");
                 sb.Append("</property>");
             }
             foreach (XmlElement r in Site.All("relationshiptypes/relationship"))

@@ -66,7 +66,8 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
-            string key = path.ToLowerInvariant().Replace('\\', '/') + "|" + systemTypeInstance?.FullName;
+            // Load(path) and Load<T>(path) of the type the path stands for give the same asset (as in Unity)
+            string key = path.ToLowerInvariant().Replace('\\', '/') + "|" + (systemTypeInstance ?? GuessType(path))?.FullName;
             if (s_Cache.TryGetValue(key, out var cached) && cached) return cached;
             Object o = null;
             try
