@@ -105,7 +105,8 @@ public static class StartScene
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
         new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
-        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
+        new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" } };   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -140,9 +141,9 @@ public static class StartScene
         new[] { "SiteBrowser/ServerButton", "UISiteButton.OpenServer", "" }, new[] { "SiteBrowser/CloseButton", "SiteBrowser.CloseBrowser", "SiteBrowser" },
         new[] { "ServerBrowser/ConfigButton", "ServerBrowser.ToggleConfig", "ServerBrowser" },
         new[] { "ServerBrowser/ConfigWindow/TouchOption", "OptionsPage.ToggleTouchControls", "ServerBrowser/ConfigWindow" },
-        new[] { "Camera Pivot/PerspUI/SaveCamButton", "PerspectiveUI.SaveCamera", "Camera Pivot/PerspUI" },
-        new[] { "Camera Pivot/PerspUI/PopupText/CommitButton", "PopupTextEntry.Commit", "Camera Pivot/PerspUI/PopupText" },
-        new[] { "Camera Pivot/PerspUI/PopupText/CancelButton", "PopupTextEntry.Cancel", "Camera Pivot/PerspUI/PopupText" },
+        new[] { "Camera Pivot/PerspUI/SaveCamButton", "PerspectiveUI.SaveCamera", "UI/Feature Controls/Perspectives" },
+        new[] { "Camera Pivot/PerspUI/PopupText/CommitButton", "PopupTextEntry.Commit", "UI/Feature Controls/Perspectives/PopupText" },
+        new[] { "Camera Pivot/PerspUI/PopupText/CancelButton", "PopupTextEntry.Cancel", "UI/Feature Controls/Perspectives/PopupText" },
         new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
@@ -198,6 +199,12 @@ public static class StartScene
     // Components on named objects, disabled and without inspector wiring: an unbuilt builder on "Environment" that the
     // data steps ask for asset ids (setdata, animatedata: it knows none, they find the asset by name).
     public static readonly string[][] Unwired = { new[] { "Environment", "OptimisedEnvBuild" } };
+
+    // Objects the scene holds elsewhere than the tables build them (moved last; clicks name the new path): path, new parent
+    // (a new root when missing), new name.
+    // changecamera finds the scene's PerspectiveUI at the root "UI" under "Feature Controls" as "Perspectives".
+    public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
+        new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -390,6 +397,12 @@ public static class StartScene
         }
         foreach (string[] o in Off) if (o.Length == 1) { if (kept == null || !o[0].StartsWith("DataCore/")) Program.Resolve(o[0]).SetActive(false); } else ((Behaviour)Program.Resolve(o[0]).GetComponent(Find(o[1]))).enabled = false;
         foreach (string[] u in Unwired) ((Behaviour)Program.Resolve(u[0]).AddComponent(Find(u[1]))).enabled = false;
+        foreach (string[] m in Moves)
+        {
+            GameObject g = Program.Resolve(m[0]);
+            if (!GameObject.AllSceneObjects().Any(o => o.transform.parent == null && o.name == m[1].Split('/')[0])) new GameObject(m[1].Split('/')[0]);
+            g.transform.SetParent(Program.Resolve(m[1]).transform, false); g.name = m[2];
+        }
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);
         MainCamera.SetActive(true);

@@ -131,7 +131,7 @@ public class MenuTests : SiteTest
         GameObject Base = null;
         Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
             && Base.GetComponentsInChildren<Identity>().Length >= 5 && log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
-        const string UI = "Camera Pivot/PerspUI";
+        const string UI = "UI/Feature Controls/Perspectives";
         GameObject popup = Program.Resolve(UI + "/PopupText");
         Click(UI + "/SaveCamButton");
         Assert.True(popup.activeSelf);

@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -11,12 +12,6 @@ public class ScriptSiteTests : SiteTest
 {
     readonly ITestOutputHelper output;
     public ScriptSiteTests(ITestOutputHelper output) { this.output = output; }
-
-    // Steps that still fail on the sample site's scene (see the issue note): class, what is missing.
-    // Both from older scene layouts: a second PerspectiveUI or DisplayModeBase would fight the scene's own.
-    static readonly string[] KnownGaps = {
-        "changecamera",       // root "UI/Feature Controls/Perspectives" with PerspectiveUI (the scene's is Main Camera/PerspUI)
-        "refreshvision" };    // DisplayModeBase looked up on Camera.main (the scene has it on DataCore)
 
     void ReadySite()
     {
@@ -30,6 +25,10 @@ public class ScriptSiteTests : SiteTest
     [Fact]
     public void SiteScriptRunsEachStep()
     {
+        XmlElement saved = server.Site.Doc.CreateElement("persistent");   // a saved camera "Default" for changecamera
+        saved.SetAttribute("user", "admin");
+        saved.InnerXml = "<camera name=\"Default\" parent=\"0\" distance=\"20\" position=\"10,0,4\" rotation=\"45,0,0\"/>";
+        server.Site.Root.AppendChild(saved);
         ReadySite();
         string file = Path.Combine(AppContext.BaseDirectory, "data", "sitescript.xml");
         ScriptSystem2 S = ScriptSystem2.RunFile(DataCore.GetCore(), file);
@@ -41,10 +40,10 @@ public class ScriptSiteTests : SiteTest
         Assert.Equal(103, steps.Count);   // 101 elements, the for's second pause, the closing block
         Assert.Equal(ScriptStep.StepStyle.blocking, steps.Last().State);   // reached the end
         ScriptSystem2.SkipAll();   // the closing block waits on the steps that never finish (magnify, guideto, ...)
-        string[] troubled = alarms.Where(a => a.StartsWith("Trouble Running Script: "))
-            .Select(a => a.Substring(24, a.IndexOf(':', 24) - 24)).ToArray();
-        Assert.Equal(KnownGaps, troubled);
-        Assert.NotNull(GameObject.Find("Mesh1"));   // addmesh built two_parts.obj
+        Assert.DoesNotContain(alarms, a => a.StartsWith("Trouble Running Script: "));   // changecamera, refreshvision included
+        Assert.DoesNotContain(alarms, a => a.Contains("Box1"));   // remove found the shape addshape put on Tank A
+        Assert.Null(GameObject.Find("Dynamic Object Base/Tank A/Box1"));
+        Assert.Single(GameObject.Find("Mesh1").GetComponents<MeshRenderer>());   // addmesh built two_parts.obj (its second AddComponent refused)
         Assert.Contains(GameObject.Find("Dynamic Object Base/Tank A").GetComponentsInChildren<LightShaft>(), l => l.name.StartsWith("LightShaft"));   // pointat
         Assert.Contains("Subscript finished", log);   // runscript waited for subscript.xml to run to its end
         // the closing block still waits after SkipAll on the never-finishing steps: the script is not removed (issue note)
@@ -60,14 +59,18 @@ public class ScriptSiteTests : SiteTest
         sc.KeyCheck = go.AddComponent<KeyPressCheck>(); sc.KeyCheck.enabled = false;
         sc.RotCheck = go.AddComponent<RotateCheck>(); sc.RotCheck.enabled = false;
         sc.IndicatorPrefab = new GameObject("Indicator", typeof(Canvas));
-        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.KeyPress, WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.Space }, Action = "Pressed", Text = "Press space" });
-        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.Rotation, value = 10, Action = "Rotated", Text = "Turn" });
-        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.description, Action = "Looked", Text = "Look at Tank A" });
-        sc.Steps.Add(new Scenario.Step { Style = Scenario.Step.StepType.EndOfTutorial });
+        sc.Audio = go.AddComponent<AudioSource>();   // with voice-over audio the steps wait for the translation (by StepName; its clips) to load
+        sc.TranslationManager = go.AddComponent<Translation>();
+        sc.TranslationManager.URLBase = "file://" + Path.Combine(AppContext.BaseDirectory, "data", "ARDI");   // en/translation.txt, no clips
+        sc.Steps.Add(new Scenario.Step { StepName = "Key", Style = Scenario.Step.StepType.KeyPress, WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.Space }, Action = "Pressed", Text = "Press space" });
+        sc.Steps.Add(new Scenario.Step { StepName = "Turn", Style = Scenario.Step.StepType.Rotation, value = 10, Action = "Rotated", Text = "Turn" });
+        sc.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.description, Action = "Looked", Text = "Look at Tank A" });
+        sc.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
         BeginTutorial bt = go.AddComponent<BeginTutorial>(); bt.Tut = sc;
         RunUntil(() => Scenario.Instance == sc, 2);
         bt.Begin();
-        Assert.True(RunUntil(() => sc.KeyCheck.enabled, 5), "key step not started");
+        Assert.True(RunUntil(() => sc.KeyCheck.enabled && sc.Steps[0].Text == "Press space now" && sc.Steps[0].CL == null, 5), "translation not loaded");
+        RunUntil(() => false, 0.2);   // its clip failed to load (no .ogg/.mp3/.wav): the audio wait ends the frame after
         InputHost.TapKey(KeyCode.Space);
         Assert.True(RunUntil(() => sc.CurrentStep == 1 && sc.RotCheck.enabled, 5), "key press not taken");
         Camera.main.transform.Rotate(0, 30, 0, Space.World);
@@ -76,8 +79,7 @@ public class ScriptSiteTests : SiteTest
         eye.transform.position = tank.transform.position + new Vector3(0, 0, -20); eye.transform.LookAt(tank.transform);
         CheckRaycast look = tank.AddComponent<CheckRaycast>(); look.Origin = eye; look.ActionComplete = "Looked";
         Assert.True(RunUntil(() => sc.CurrentStep == 3, 5), "look not taken");
-        // the end step then calls ScriptSystemNewUI.NextButtonPressed, which needs Scenario.Audio; with an AudioSource and no
-        // Translation (VO loading) the scenario waits on audio from the start: that ending is not run here (issue note)
+        Assert.True(RunUntil(() => !sc.enabled, 5), "tutorial not ended");   // the end step presses Next (stops the audio), then ends
     }
 
     [Fact]

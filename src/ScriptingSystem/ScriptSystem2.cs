@@ -832,7 +832,8 @@ public class ScriptSystem2 : MonoBehaviour
 
     public static void SkipAll() //fast forwards (skips) everything. in essence invokes skip for every running step
     {
-        foreach(ScriptStep S in Instance.Steps)
+        foreach (ScriptSystem2 SS in FindObjectsOfType<ScriptSystem2>())   // Instance is the last started: after a runscript, the subscript
+        foreach(ScriptStep S in SS.Steps)
         {
             if(S.State == ScriptStep.StepStyle.blocking || S.State == ScriptStep.StepStyle.running)
             {

@@ -130,6 +130,9 @@ namespace UnityEngine
                 nt.m_GameObject = this; m_Components[idx] = nt; m_Transform.m_Destroyed = true; m_Transform = nt;
                 return nt;
             }
+            Type single = typeof(Renderer).IsAssignableFrom(type) ? typeof(Renderer) : type == typeof(MeshFilter) ? type : null;   // one per object
+            if (single != null && GetComponent(single) != null)
+            { Debug.LogError("Can't add component '" + type.Name + "' to " + name + " because such a component is already added to the game object!"); return null; }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);

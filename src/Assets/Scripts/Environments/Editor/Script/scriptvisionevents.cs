@@ -93,7 +93,7 @@ public class refreshvision : ScriptStep
 
 	public override void Begin() 
 	{
-		DisplayModeBase dmb = Camera.main.GetComponent<DisplayModeBase>();
+		DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		dmb.RefreshVisible();
 
 		Finished ();
