@@ -86,7 +86,8 @@ public static class StartScene
         new[] { "LShaft/LightShaft", "LightShaft", "MeshRenderer", "Light" }, new[] { "DataCore/IconToolbar", "IconToolbar" },
         // LevelUI's per-level button templates (a label first child; the mute button's image)
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
-        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" } };
+        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" },
+        new[] { "DataCore/VEUI/LoadingText", "Text" } };   // the builder's loading text, on the veil it fades away
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -105,15 +106,17 @@ public static class StartScene
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
         new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
-        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
+        new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
         new[] { "OrbitalCamera.Movement", "Free" },   // OrbitalCamera flies on arrows/WASD (as PointOfInterest hands it back)
         new[] { "FaderSystem.DefaultAlphaColour", "_Color" },   // the fader's alpha colour property
         new[] { "MapSceneButton.ARDIID", "1" },   // the map button shows the site's environment
-        // EnvOnlyBuild: the environment on the Default layer, the object to place on layer 8; placing follows the environment
-        new[] { "EnvOnlyBuild.ObjectCollisionLayer", "8" }, new[] { "DynamicObjectPlacement.CollideWith", "1" }, new[] { "DynamicObjectPlacement.AdjustWith", "512" } };
+        // EnvOnlyBuild: the environment and the placed object on layer 8 (the object is on Default while placed); placing follows layer 8
+        new[] { "EnvOnlyBuild.ObjectCollisionLayer", "8" }, new[] { "DynamicObjectPlacement.CollideWith", "256" }, new[] { "DynamicObjectPlacement.AdjustWith", "512" },
+        new[] { "EnvOnlyBuild.CollisionLayerNumber", "8" } };
     // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
@@ -317,7 +320,10 @@ public static class StartScene
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
         if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
-            foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>()) c.rect = new Rect(0, 0, 0, 0);
+        {
+            foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>(true)) c.rect = new Rect(0, 0, 0, 0);
+            if (kept == null) Core.GetComponent<DynamicObjectPlacement>().ToPosition = null;   // nothing to place until the builder hands its object
+        }
         List<string> prefabs = new List<string>();
         foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts (paths below it) after it
         {

@@ -53,8 +53,28 @@ public class BuilderTests : SiteTest
         Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
     }
 
-    // ReloadAround (a "modelchange" of the environment, a chosen asset) rebuilds the site again and again; the
-    // behaviours and bindings of the last build are not applied a second time.
+    // The AppearanceEditor's save makes the live service send "modelchange": the builder replaces the asset in place
+    // (getvedetail of that asset) with its behaviours applied again.
+    [Fact]
+    public void ModelChangeReloadsTheAssetInPlace()
+    {
+        StartClient("ardi-admin");
+        GameObject tank = Built("Tank A");
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
+        Vector3 at = tank.transform.position;
+        string reply = new HttpClient().GetStringAsync("http://127.0.0.1:" + server.Port + "/api/getmodels?asset=2&value=||%23FF0000").Result;
+        Assert.Equal("OK", reply);
+        Assert.True(RunUntil(() => log.Any(l => l == "Placement Complete"), 10), "not reloaded");
+        Assert.True(tank == null);
+        GameObject again = Object.FindObjectsOfType<Identity>().Single(i => i.Name == "Tank A").gameObject;
+        Assert.Equal(at, again.transform.position);
+        Assert.Single(again.GetComponents<VibrateResponse>());
+        Assert.Single(again.GetComponents<TintResponse>());
+    }
+
+    // ReloadAround (a "modelchange" of the environment, a chosen asset) rebuilds the site again and again, also
+    // right after "Ready for display" (a fade still waiting for live data); the behaviours and bindings of the
+    // last build are not applied a second time.
     [Fact]
     public void ReloadAroundRebuildsWithoutRepeatingBehaviours()
     {
@@ -62,7 +82,6 @@ public class BuilderTests : SiteTest
         Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 20));
         for (int i = 1; i <= 2; i++)
         {
-            RunUntil(() => false, 3);   // the build's last steps (the START script, 360 scenes, collaboration) done
             int ready = log.Count(l => l.StartsWith("Ready for display"));
             DataCore.GetCore().GetComponent<OptimisedEnvBuild>().ReloadAround("1", "Sample Plant");
             Assert.True(RunUntil(() => log.Count(l => l.StartsWith("Ready for display")) > ready, 20), "reload " + i + " not built");
@@ -70,6 +89,36 @@ public class BuilderTests : SiteTest
         GameObject tank = Built("Tank A");
         Assert.Single(tank.GetComponents<VibrateResponse>());
         Assert.Single(tank.GetComponents<TintResponse>());
+    }
+
+    // EnvOnlyBuild hands its object to DynamicObjectPlacement: a click on the environment puts it there, the next click
+    // sets its size on the adjustment plane, then it turns toward the pointer. (The third click's PlaceComplete reads an
+    // Identity that EnvOnlyBuild never gives the object.)
+    [Fact]
+    public void EnvOnlyBuildPlacesItsObjectByClicks()
+    {
+        StartScene.Builder = "EnvOnlyBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            DynamicObjectPlacement place = DataCore.GetCore().GetComponent<DynamicObjectPlacement>();
+            Assert.True(RunUntil(() => place.ToPosition != null, 10), "nothing to place");
+            GameObject obj = place.ToPosition, env = obj.transform.parent.gameObject;
+            Vector3 at = Camera.main.WorldToScreenPoint(env.transform.position);
+            System.Action<float, float> click = (x, y) => { InputHost.SetMousePosition(x, y); RunUntil(() => false, 0.1); InputHost.MouseDown(0); InputHost.MouseUp(0); RunUntil(() => false, 0.1); };
+            click(at.x, at.y);
+            RaycastHit h; bool hh = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out h, 100, place.CollideWith);
+            Assert.Equal(9.5f, obj.transform.position.z, 2);   // on the environment cube's face toward the camera (z 10 - 0.5)
+            Assert.True(obj.GetComponent<Renderer>().enabled);
+            click(at.x + 150, at.y);
+            float size = obj.transform.localScale.x;
+            Assert.True(size > 1, "scale " + size);
+            Quaternion turned = obj.transform.rotation;
+            InputHost.SetMousePosition(at.x, at.y + 150); RunUntil(() => false, 0.1);
+            Assert.NotEqual(turned, obj.transform.rotation);
+            Assert.Equal(size, obj.transform.localScale.x);
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
     // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.

@@ -103,6 +103,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         EnvBoundMin = Vector3.zero;
         EnvBoundSize = Vector3.zero;
         Faded = false;
+        AwaitingFade = false;   // a fade still waiting for the left environment's live data
         Reloaded = true;
         AllDone = false;
 

@@ -277,7 +277,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                 GameObject NewCreation = Created[Created.Count - 1].G;
 
-                ApplyBehaviours();
+                yield return StartCoroutine(ApplyBehaviours());
                 Relations.Clear();
 
                 Reloaded = true;
