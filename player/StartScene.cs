@@ -43,7 +43,7 @@ public static class StartScene
         new[] { "ServerBrowser/ServerButton", "UIServerButton" }, new[] { "ServerBrowser/ServerButton/Label", "Text" },
         new[] { "ServerBrowser/DeleteButton", "UIServerButton" }, new[] { "ServerCreator/URL", "InputField" }, new[] { "ServerCreator/Username", "InputField" },
         new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton" }, new[] { "DataCore/UIPlayList/VMButton/FullName", "Text" }, new[] { "DataCore/UIPlayList/VMButton/Icon", "Image" },
-        new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI" },
+        new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI", "Animator" },
         new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" },
         new[] { "DataCore", "Animator" }, new[] { "DataCore/BufferOverlay", "Animator" },
         new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
@@ -69,10 +69,11 @@ public static class StartScene
         new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" },
         new[] { "DataCore/YearButton", "Text" }, new[] { "DataCore/MonthButton", "Text" },   // TimeControlUI's calendar heading
         // the script questionnaire and its answer popup (heading, the answer button template with its Name label)
-        new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
+        new[] { "DataCore/Questionnaire", "Questionnaire" }, new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "Button", "PopupChoiceButton" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton/Name", "Text" }, new[] { "DataCore/Questionnaire/Popup/Panel/Heading", "Text" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Image Heading", "Text" }, new[] { "DataCore/Questionnaire/Popup/ScrollBar", "Scrollbar" },
         new[] { "DataCore/Questionnaire/Popup/Canvas", "ScrollRect" }, new[] { "DataCore/Questionnaire/Popup", "PopupChoice" },
+        new[] { "DataCore/ScriptPanel", "PlayScriptButton" },   // the script panel: a typed fragment run by its Play button
         // the search panel (SearchUI in the toggle set): its field, the result list and the result button template (path, name labels)
         new[] { "DataCore/Toggles/Search/SearchIn", "InputField" }, new[] { "DataCore/Toggles/Search/ScrollRect", "ScrollRect" },
         new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton" }, new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result/FullName", "Text" },
@@ -105,7 +106,8 @@ public static class StartScene
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
         new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
-        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
+        new[] { "LevelUIButton.UI", "LevelControl" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -119,6 +121,8 @@ public static class StartScene
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
         new[] { "DataCore/Questionnaire", "Questionnaire.Popup", "DataCore/Questionnaire/Popup" },
         new[] { "DataCore/Questionnaire/Popup", "PopupChoice.ListItem", "DataCore/Questionnaire/Popup/Panel/Content/StyleButton" },
+        new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "PopupChoiceButton.Menu", "DataCore/Questionnaire/Popup" },
+        new[] { "DataCore/ScriptPanel/Fld", "InputField.textComponent", "DataCore/ScriptPanel/Fld" },
         new[] { "DataCore/Toggles/Search", "SearchUI.ToDuplicate", "DataCore/Toggles/Search/ScrollRect/Content/Result" },
         new[] { "DataCore/Toggles/Search", "SearchUI.SearchIn", "DataCore/Toggles/Search/SearchIn" },
         new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Parent", "DataCore/Toggles/Search" },
@@ -143,7 +147,10 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/SaveCamButton", "PerspectiveUI.SaveCamera", "Camera Pivot/PerspUI" },
         new[] { "Camera Pivot/PerspUI/PopupText/CommitButton", "PopupTextEntry.Commit", "Camera Pivot/PerspUI/PopupText" },
         new[] { "Camera Pivot/PerspUI/PopupText/CancelButton", "PopupTextEntry.Cancel", "Camera Pivot/PerspUI/PopupText" },
-        new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" } };
+        new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" },
+        new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "PopupChoiceButton.ButtonPressed", "" },
+        new[] { "DataCore/ScriptPanel/PlayButton", "PlayScriptButton.RunScript", "DataCore/ScriptPanel" },
+        new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton.SoloLevel", "" }, new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton.MuteLevel", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path

@@ -1,5 +1,6 @@
 // Menus and panels (issue 16): the connection screens from the server list to a built site, a popup answering its
-// caller, ToggleSet keeping one panel open, the sub-site list, the camera name popup and the options window.
+// caller, ToggleSet keeping one panel open, the sub-site list, the camera name popup, the options window, and the script
+// panel with the questionnaire answered through its buttons.
 using System.Linq;
 using System.Xml;
 using UnityEngine;
@@ -167,5 +168,40 @@ public class MenuTests : SiteTest
         Click("ServerBrowser/ConfigWindow/TouchOption");
         Assert.False(orbit.TouchControlsActivated || orbit.TouchControls.activeSelf);
         Assert.Equal(0, PlayerPrefs.GetInt("TouchControls"));
+    }
+
+    [Fact]
+    public void ScriptPanelRunsATypedQuestionnaireAnsweredByItsButtons()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
+        Type("DataCore/ScriptPanel/Fld", "<addquestion question=\"Hot?\" answers=\"Tank A,Tank B\" correctanswer=\"1\"/><startquestionnaire showscore=\"true\"/>");
+        Click("DataCore/ScriptPanel/PlayButton");
+        PopupChoice P = Questionnaire.Instance.Popup;
+        Assert.True(RunUntil(() => P.gameObject.activeSelf, 5), "question not shown");
+        Click("DataCore/Questionnaire/Popup/Panel/Content/StyleButton(Clone)");   // the answer button reaches its PopupChoice: Tank A, wrong
+        Assert.EndsWith("You scored 0 out of 1", P.GetComponentsInChildren<Text>().First(t => t.name == "Heading").text);
+        Click("DataCore/Questionnaire/Popup/Panel/Content/StyleButton(Clone)");
+        Assert.True(RunUntil(() => !Questionnaire.Running, 5), "questionnaire did not end");
+    }
+
+    [Fact]
+    public void LevelPanelMutesALevelMadeOfAssetsAndItsAssetsMoveOut()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Transition Finished")), 30), "site not built");
+        GameObject control = Program.Resolve("DataCore/LevelControl"), tankA = GameObject.Find("Tank A"), tankB = GameObject.Find("Tank B");
+        Vector3 a = tankA.transform.localPosition, b = tankB.transform.localPosition;
+        tankA.AddComponent<CreateLevel>().AddAsLevel("Tanks", control);
+        tankB.AddComponent<AddAssetToLevel>().AddToLevel("Tanks", control);
+        control.GetComponent<LevelUI>().TotalTravel = 200;   // the builder sets it to the site's height: the sample site's bounds have none
+        control.GetComponent<LevelUI>().ToggleUI();   // the panel lists the levels, each with its solo and mute buttons
+        EngineHost.Step(1f / 30f);
+        GameObject mute = control.GetComponentsInChildren<LevelUIButton>().First(l => l.LevelName == "Tanks" && l.name.StartsWith("MuteButton")).gameObject;
+        ExecuteEvents.Execute(mute, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(">", mute.GetComponentInChildren<Text>().text);
+        Assert.True(RunUntil(() => tankA.transform.localPosition.y < a.y - 199 && tankB.transform.localPosition.y < b.y - 199, 5), "level did not move out");
+        ExecuteEvents.Execute(mute, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);   // again: back in
+        Assert.True(RunUntil(() => Vector3.Distance(tankA.transform.localPosition, a) < 0.01f, 5), "level did not come back");
     }
 }

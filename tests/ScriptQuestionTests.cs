@@ -32,7 +32,7 @@ public class ScriptQuestionTests : SiteTest
         PopupChoice P = Questionnaire.Instance.Popup;
         Assert.True(RunUntil(() => P.gameObject.activeSelf && Heading(P) == "Which tank is hotter?", 10), "first question not shown");
         Assert.Equal(new[] { "Tank A", "Tank B" }, P.Items);   // the cleared question is gone
-        Assert.Equal(2, P.GetComponentsInChildren<PopupMenuButton>().Count(b => b.gameObject.activeSelf));
+        Assert.Equal(2, P.GetComponentsInChildren<PopupChoiceButton>().Count(b => b.gameObject.activeSelf));
         P.ButtonPressed(0, "");   // right
         Assert.Equal("Which pump?", Heading(P));
         P.ButtonPressed(0, "");   // wrong

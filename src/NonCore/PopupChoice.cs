@@ -92,7 +92,7 @@ public class PopupChoice : MonoBehaviour
             Go.SetActive(true);
             var Its = Items[i].Split(SplitChar);
             Button B = Go.GetComponent<Button>();
-            PopupMenuButton Pmb = Go.GetComponent<PopupMenuButton>();
+            PopupChoiceButton Pmb = Go.GetComponent<PopupChoiceButton>();
             Pmb.ID = i;
             Pmb.Code = i.ToString();
 
