@@ -18,6 +18,7 @@ public static class Program
     public static int Main(string[] args)
     {
         string server = null, user = "", pass = "", commands = null;
+        StartScene.Walk = args.Contains("--walk");
         for (int i = 0; i < args.Length - 1; i++)
         {
             if (args[i] == "--server") server = args[++i];
@@ -73,7 +74,9 @@ public static class Program
         {
             case "frames": Frames(int.Parse(w[1])); break;
             case "wait": Frames((int)Math.Ceiling(float.Parse(w[1]) / FrameTime), true); break;
-            case "key": InputHost.TapKey(w[1]); Frames(2); break;
+            case "key":   // key NAME [FRAMES]: held for that many frames
+                if (w.Length > 2) { InputHost.KeyDown(w[1]); Frames(int.Parse(w[2])); InputHost.KeyUp(w[1]); } else InputHost.TapKey(w[1]);
+                Frames(2); break;
             case "click":   // the pointer gets there first (a frame), as a hand on the mouse does: no drag on the press
                 InputHost.SetMouseGUIPosition(float.Parse(w[1]), float.Parse(w[2])); Frames(1);
                 InputHost.ClickGUI(float.Parse(w[1]), float.Parse(w[2]));

@@ -195,6 +195,11 @@ public static class StartScene
         new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Front", "Camera" }, new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Side", "Camera" },
         new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Perspective", "Camera" } };
 
+    // The walk scene (player option --walk): the main camera walks (CameraAndMovement on the Standard Assets motor, inspector
+    // defaults: it takes over from OrbitalCamera) and holds the IMGUI side menu, whose modules look for the walker there.
+    public static bool Walk;
+    public static readonly string[] WalkCamera = { "CharacterMotor", "CameraAndMovement" }, WalkWired = { "SideSlideMenu" };
+
     // Components on named objects, disabled and without inspector wiring: an unbuilt builder on "Environment" that the
     // data steps ask for asset ids (setdata, animatedata: it knows none, they find the asset by name).
     public static readonly string[][] Unwired = { new[] { "Environment", "OptimisedEnvBuild" } };
@@ -302,6 +307,8 @@ public static class StartScene
         for (int i = 0; i < held.Count; i++) AddAll(held[i], Holders[i].Skip(1).ToArray());
         foreach (GameObject g in held.Concat(kept == null ? new[] { Core, MainCamera } : new[] { MainCamera }))
             foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>()) Wire(mb);
+        if (Walk) { AddAll(MainCamera, WalkWired); foreach (string n in WalkWired) Wire((MonoBehaviour)MainCamera.GetComponent(Find(n))); AddAll(MainCamera, WalkCamera);
+            MainCamera.GetComponent<CameraAndMovement>().FlightMode = true; MainCamera.GetComponent<CharacterMotor>().movement.gravity = 0f; }   // it starts in flight (no floor before the site is built): LeftControl lands it
         foreach (string[] part in Parts.Concat(BuilderParts.Where(b => b[0] == Builder).Select(b => b.Skip(1).ToArray())))
         {
             string[] path = part[0].Split('/');

@@ -1,5 +1,5 @@
 // Camera control on the built sample site (issue 12): the orbital camera flown by keys, a scripted move that
-// locks it, sub-cameras added and removed by script steps, and a local image feed shown in a sub-camera window.
+// locks it, sub-cameras added and removed by script steps, and a local image feed shown in a sub-camera window. The walk controller and the walk scene's side menu.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -178,5 +178,66 @@ public class CameraTests : SiteTest
         RunScript("<removesubcamera name=\"Yard\"/>");
         Frames(1);
         Assert.Empty(roaming.cameras);
+    }
+
+    [Fact]
+    public void WalkControllerOnTheCameraTakesOverWalksTurnsAndHoldsStillWhenLockedOrTabbedOff()
+    {
+        Site();
+        Transform cam = Camera.main.transform;
+        OrbitalCamera orbit = GameObject.Find("Camera Pivot").GetComponent<OrbitalCamera>();
+        cam.gameObject.AddComponent<CharacterMotor>();   // as the walk rig holds it (with its CharacterController)
+        CameraAndMovement walk = cam.gameObject.AddComponent<CameraAndMovement>();
+        Frames(2);
+        Assert.Same(walk, ControlSystem.GetActiveControlMethod());
+        Assert.False(orbit.enabled);
+        InputHost.TapKey(KeyCode.LeftControl);   // flight: no gravity
+        Frames(2);
+        Assert.True(walk.FlightMode);
+
+        Vector3 Walked(KeyCode k) { Vector3 at = cam.position; InputHost.KeyDown(k); Frames(10); InputHost.KeyUp(k); Frames(10); return cam.position - at; }
+        Vector3 forward = cam.forward; forward.y = 0;
+        Assert.True(Vector3.Dot(Walked(KeyCode.W), forward.normalized) > 0.5f, "W did not walk forward");
+        Assert.True(Vector3.Dot(Walked(KeyCode.LeftArrow), cam.right) < -0.5f, "left arrow did not walk left");
+
+        // the mouse moved to the right turns to the right
+        InputHost.SetMousePosition(100, 100); Frames(1);
+        float yaw = cam.localEulerAngles.y;
+        InputHost.SetMousePosition(150, 100); Frames(1);
+        Assert.True(Mathf.DeltaAngle(yaw, cam.localEulerAngles.y) > 5, "turned " + Mathf.DeltaAngle(yaw, cam.localEulerAngles.y));
+
+        // a lock, and Tab, hold it still; unlocked and tabbed back it walks again
+        ControlSystem.LockControl(cam.gameObject);
+        Assert.True(Walked(KeyCode.W).magnitude < 0.01f, "walked while locked");
+        ControlSystem.UnlockControl(cam.gameObject);
+        InputHost.TapKey(KeyCode.Tab); Frames(2);
+        Assert.True(Walked(KeyCode.W).magnitude < 0.01f, "walked after Tab");
+        InputHost.TapKey(KeyCode.Tab); Frames(2);
+        Assert.True(Walked(KeyCode.W).magnitude > 0.5f, "did not walk after the second Tab");
+    }
+
+    [Fact]
+    public void WalkSceneSideMenuSearchGoesToTheChosenAsset()
+    {
+        StartScene.Walk = true;   // player --walk
+        try
+        {
+            Transform pump = Site().transform.Find("Pump P-1"), cam = Camera.main.transform;
+            Assert.IsType<CameraAndMovement>(ControlSystem.GetActiveControlMethod());
+            void Click(Func<GUIRecord, bool> which, int frames = 3) { InputHost.ClickGUI(InputHost.LastFrameGUI.Last(which).rect); Frames(frames); }
+            Click(g => g.style == "TabButtonOpen", 30);   // the tab slides the menu in
+            Click(g => g.text == "Search", 20);
+            Click(g => g.kind == "TextField");
+            InputHost.TypeText("Pump");
+            Frames(2);
+            Click(g => g.text == "Pump P-1");
+            Click(g => g.text == "Find");
+            Click(g => g.text == "Go To");
+            // the screen fades, the camera is put above the asset's point on the (stand-in, everywhere walkable) NavMesh
+            Assert.True(RunUntil(() => Vector3.Distance(cam.position, pump.position + 2 * Vector3.up) < 0.01f, 3), "camera at " + cam.position);
+            Frames(2);
+            Assert.True(Vector3.Angle(cam.forward, pump.position - cam.position) < 1, "does not look at the pump: " + cam.forward);   // Tare kept the look
+        }
+        finally { StartScene.Walk = false; }
     }
 }

@@ -34,7 +34,7 @@ public class Teleport : MonoBehaviour
 					float magnitude = (vector - vector2).magnitude;
 					float num = 2.5f / magnitude;
 					vector += (vector - vector2) * num;
-					if (NavMesh.SamplePosition(vector, out navMeshHit, 1f, 1))
+					if (magnitude > 0f && NavMesh.SamplePosition(vector, out navMeshHit, 1f, 1))
 					{
 						Camera.main.transform.position = new Vector3(navMeshHit.position.x, navMeshHit.position.y + 2f, navMeshHit.position.z);
 					}

@@ -12,7 +12,7 @@ public class MenuOverview : MenuModule
         Timer.State = global::Timer.TimerState.high;
 
         AD = Camera.main.GetComponent<ActivityDisplay>();
-        IS = Camera.main.GetComponent<InteractionSystem>();
+        IS = DataCore.GetCore().GetComponent<InteractionSystem>();
     }
 
 

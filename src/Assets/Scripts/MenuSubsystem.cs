@@ -32,12 +32,12 @@ public class MenuSubsystem :MenuModule
 	}
 	public override float GetHeight()
 	{
-		if(Base==null){Base=Camera.main.GetComponent<DisplayModeBase>();}
+		if(Base==null){Base=DataCore.GetCore().GetComponent<DisplayModeBase>();}
 		return 30*Base.Regions.Count;
 	}
 	public override bool IsActive ()
 	{
-		if(Base==null){Base=Camera.main.GetComponent<DisplayModeBase>();}
+		if(Base==null){Base=DataCore.GetCore().GetComponent<DisplayModeBase>();}
 		if(Base!=null && Base.Regions.Count>1)
 		{return  true;}
 		return false;

@@ -30,7 +30,7 @@ public class MenuView : MenuModule
 
         GUIStyle style = GUI.skin.button;
 
-        DisplayModeBase dmb = Camera.main.GetComponent<DisplayModeBase>();
+        DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
         if (dmb.ModeName == "None" || dmb.ModeName == string.Empty)
             style = GUI.skin.GetStyle("ActiveButton");
 

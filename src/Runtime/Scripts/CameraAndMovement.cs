@@ -530,7 +530,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
         }
         else
         {
-            rotationY = transform.localEulerAngles.x;
+            rotationY = -transform.localEulerAngles.x;
         }
 
         if (rotationY > maximumY || rotationY < minimumY)
