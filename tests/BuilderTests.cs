@@ -23,7 +23,7 @@ public class BuilderTests : SiteTest
     {
         StartClient("ardi-admin");
         GameObject tank = Built("Tank A");
-        RunUntil(() => false, 1);
+        RunUntil(StartScriptFramed, 10);   // subscribed to the live service by then
         Vector3 before = tank.transform.position;
         // as EditorTwo.SavePosition posts it: the Unity world position, rotation (quaternion) and lossyScale as ToString()
         // without brackets; Tank A (site 4,4,0, yaxis down) is at Unity (4, 0, -4): moved 3 along x, the server stores site 7,4,0
@@ -60,7 +60,7 @@ public class BuilderTests : SiteTest
     {
         StartClient("ardi-admin");
         GameObject tank = Built("Tank A");
-        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
+        Assert.True(RunUntil(StartScriptFramed, 10));   // subscribed to the live service by then
         Vector3 at = tank.transform.position;
         string reply = new HttpClient().GetStringAsync("http://127.0.0.1:" + server.Port + "/api/getmodels?asset=2&value=||%23FF0000").Result;
         Assert.Equal("OK", reply);
