@@ -173,6 +173,7 @@ public static class Program
             return t == typeof(Vector3) ? (object)new Vector3(f[0], f[1], f.Length > 2 ? f[2] : 0) : new Vector2(f[0], f[1]);
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(t)) return t == typeof(GameObject) ? Resolve(s) : (object)Resolve(s).GetComponent(t);
+        if (t == typeof(LayerMask)) return (LayerMask)int.Parse(s);   // a layer mask as its bits
         return System.Convert.ChangeType(s, t, System.Globalization.CultureInfo.InvariantCulture);
     }
 

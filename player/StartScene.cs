@@ -36,7 +36,8 @@ public static class StartScene
         new[] { "ServerStatus", "ServerStatus" }, new[] { "ConnectionDetails", "ConnectionDetails" },   // the connection screens
         new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
         new[] { "SiteBrowser", "SiteBrowser" },   // the sub-site list of a server that has several
-        new[] { "LShaft" } };   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
+        new[] { "LShaft" },   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
+        new[] { "Shortcuts", "KeyboardShortcuts", "StretchEditor" } };   // F-key shortcuts, F6's stretch editor
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -86,7 +87,15 @@ public static class StartScene
         new[] { "LShaft/LightShaft", "LightShaft", "MeshRenderer", "Light" }, new[] { "DataCore/IconToolbar", "IconToolbar" },
         // LevelUI's per-level button templates (a label first child; the mute button's image)
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
-        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" } };
+        new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" },
+        // EditMode's edit rig (MoveObject): four views (the first the perspective one), the selection UI and its placer
+        new[] { "DataCore/EditModeBase/Perspective", "Camera" }, new[] { "DataCore/EditModeBase/Above", "Camera" },
+        new[] { "DataCore/EditModeBase/Front", "Camera" }, new[] { "DataCore/EditModeBase/Left", "Camera" },
+        new[] { "DataCore/EditModeBase", "DynamicObjectPlacement", "ObjectSelectionUI" } };
+    // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
+    public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
+        new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
+        new[] { "DataCore/EditModeBase/Left", "0 0 0.5 0.5", "-20 0 -10", "10 0 -10", "true" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -105,7 +114,8 @@ public static class StartScene
         new[] { "FilterSystem.Toggler", "Toggles" }, new[] { "FilterUI.Toggler", "Toggles" }, new[] { "FilterUI.ToDuplicate", "FilterButton" },
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
         new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
-        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" } };
+        new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
+        new[] { "KeyboardShortcuts.Options", "ConfigWindow" }, new[] { "KeyboardShortcuts.ScriptUI", "ScriptUI" } };
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -123,7 +133,10 @@ public static class StartScene
         new[] { "DataCore/Toggles/Search", "SearchUI.SearchIn", "DataCore/Toggles/Search/SearchIn" },
         new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Parent", "DataCore/Toggles/Search" },
         new[] { "ServerBrowser", "ServerBrowser.ConfigWindow", "ServerBrowser/ConfigWindow" },
-        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" } };
+        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" },
+        new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.EditorCameraParent", "DataCore/EditModeBase" } };
+    // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
+    public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" } };
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
@@ -151,7 +164,8 @@ public static class StartScene
     public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" },
         new[] { "ServerBrowser/ConfigWindow" }, new[] { "Camera Pivot/PerspUI/PopupText" },
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
-        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" } };
+        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
+        new[] { "DataCore/EditModeBase" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -318,6 +332,15 @@ public static class StartScene
         }
         if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
             foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>()) c.rect = new Rect(0, 0, 0, 0);
+        foreach (string[] v in Views)
+        {
+            if (kept != null) break;
+            Func<string, float[]> nums = x => x.Split(' ').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            float[] r = nums(v[1]), p = nums(v[2]), at = nums(v[3]);
+            Camera c = Program.Resolve(v[0]).GetComponent<Camera>();
+            c.rect = new Rect(r[0], r[1], r[2], r[3]); c.orthographic = bool.Parse(v[4]);
+            c.transform.position = new Vector3(p[0], p[1], p[2]); c.transform.LookAt(new Vector3(at[0], at[1], at[2]));
+        }
         List<string> prefabs = new List<string>();
         foreach (string[] p in Prefabs)   // the prefab itself comes first in the table, its parts (paths below it) after it
         {
@@ -366,6 +389,13 @@ public static class StartScene
             FieldInfo field = c.GetType().GetField(f[1]);
             GameObject target = Program.Resolve(l[2]);
             field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+        }
+        foreach (string[] u in Unset)
+        {
+            if (kept != null && u[0].StartsWith("DataCore/")) continue;
+            string[] f = u[1].Split('.');
+            Component c = Program.Resolve(u[0]).GetComponent(Find(f[0]));
+            c.GetType().GetField(f[1]).SetValue(c, null);
         }
         foreach (string[] k in Clicks)
         {

@@ -215,9 +215,7 @@ public class EditorTests : SiteTest
         server.Site.Save();
         StartClient("ardi-admin");
         GameObject tankB = Built("Tank B");
-        GameObject holder = new GameObject("Shortcuts");
-        StretchEditor editor = holder.AddComponent<StretchEditor>();
-        holder.AddComponent<KeyboardShortcuts>().Stretch = editor;
+        StretchEditor editor = StretchEditor.Instance;   // the scene's, beside its KeyboardShortcuts
         Camera.main.GetComponent<VEMouseUI>().Select(tankB);
         InputHost.TapKey(KeyCode.F6);
         RunUntil(() => false, 0.2);
@@ -261,5 +259,185 @@ public class EditorTests : SiteTest
         Assert.NotNull(mesh);
         Assert.True(mesh.vertexCount > 0);
         Assert.Empty(em.GeneratePipeFromString("nothing here"));
+    }
+
+    [Fact]
+    public void SceneEditRigSelectsByClickThenScalesAndRotatesWithTheMouse()
+    {
+        StartClient("ardi-admin");
+        GameObject tankA = Built("Tank A");
+        // the startup scene's edit rig, opened empty; ObjectSelection on its perspective view picks what is clicked
+        EditMode em = DataCore.GetCore().GetComponent<EditMode>();
+        Camera view = em.EditModeBase.transform.GetChild(0).GetComponent<Camera>();
+        ObjectSelection pick = view.gameObject.AddComponent<ObjectSelection>();
+        pick.GUICamera = em.EditModeBase.GetComponent<ObjectSelectionUI>(); pick.HitMask = 1;
+        em.Begin();
+        RunUntil(() => false, 0.1);
+        void MouseAt(Vector3 world) { Vector3 sp = view.WorldToScreenPoint(world); InputHost.SetMousePosition(sp.x, sp.y); RunUntil(() => false, 0.1); }
+        void Click() { InputHost.MouseDown(0); InputHost.MouseUp(0); }
+        MouseAt(tankA.transform.position + new Vector3(0, 0.4f, 0));
+        Click();
+        Assert.True(RunUntil(() => InputHost.LastFrameGUI.Any(g => g.text == "Tank A"), 1), "not selected");
+        // Scale: the distance from the asset to the mouse on the adjustment plane; Rotate: faces the mouse's point
+        // (below the menu: IMGUI takes the same clicks)
+        Assert.True(InputHost.ClickGUI("Scale"));
+        MouseAt(tankA.transform.position + new Vector3(0, 0, -5));
+        Click(); Frames(2);
+        Assert.True((tankA.transform.localScale - new Vector3(5, 5, 5)).magnitude < 0.05f, "scale " + tankA.transform.localScale);
+        Assert.True(RunUntil(() => log.Contains("Saved Item Position - OK"), 5), "not saved");
+        Assert.Equal("5.0,5.0,5.0", server.Site.Asset("2").GetAttribute("scale"));   // as posted (Unity's one-decimal ToString)
+        Assert.Equal("4,4,0", server.Site.Asset("2").GetAttribute("position"));
+        Assert.True(InputHost.ClickGUI("Rotate"));
+        MouseAt(tankA.transform.position + new Vector3(0, 0, -5));
+        Click(); Frames(2);
+        Assert.True(Vector3.Angle(tankA.transform.forward, Vector3.back) < 2, "facing " + tankA.transform.forward);
+        Assert.True(RunUntil(() => log.Count(l => l == "Saved Item Position - OK") == 2, 5), "not saved");
+        Assert.Equal("0,180,0", server.Site.Asset("2").GetAttribute("rotation"));
+    }
+
+    [Fact]
+    public void ObjectMenuStartsTheStretchEditorAndARTaggerSwapsColliders()
+    {
+        XmlElement stretch = server.Site.Doc.CreateElement("Stretch");
+        stretch.SetAttribute("axis", "1,0,0"); stretch.SetAttribute("point1", "14,4,1"); stretch.SetAttribute("point2", "18,4,1");
+        server.Site.Asset("5")["effects"].AppendChild(stretch);
+        server.Site.Save();
+        PlayerPrefs.SetInt("TouchControls", 1);   // KeyboardShortcuts.Start hands the stored option to the options page
+        StartClient("ardi-admin");
+        GameObject tankB = Built("Tank B"), tankA = Built("Tank A");
+        Assert.True(Object.FindObjectOfType<OrbitalCamera>().TouchControlsActivated);
+        tankB.AddComponent<StretchEditInteraction>();
+        RunUntil(() => false, 0.1);
+        new Interactor(tankB).Interact("Edit Stretch");
+        Assert.NotNull(GameObject.Find("Stretch Point 2"));
+        Assert.Same(tankB.GetComponentInChildren<StretchModel>(), StretchEditor.Instance.Target);
+
+        // the AR tagger picks on the mesh while it is on, and Escape gives the box collider back
+        ARTagger tagger = new GameObject("AR Tagger").AddComponent<ARTagger>();
+        tagger.TagObject(tankA);
+        RunUntil(() => false, 0.1);
+        Assert.NotNull(tankA.GetComponent<MeshCollider>());
+        Assert.Null(tankA.GetComponent<BoxCollider>());
+        InputHost.TapKey(KeyCode.Escape);
+        RunUntil(() => false, 0.1);
+        Assert.Null(tankA.GetComponent<MeshCollider>());
+        Assert.NotNull(tankA.GetComponent<BoxCollider>());
+    }
+
+    [Fact]
+    public void ConnectorGridFacesTheCameraAtTheSelectionAndEditorButtonsShowTooltips()
+    {
+        // DRASARO's editor grid: the panel turns to the axis the camera looks along and sits on the selection's plane
+        Camera cam = new GameObject("Editor Camera").AddComponent<Camera>();
+        ConnectorGrid grid = new GameObject("Grid").AddComponent<ConnectorGrid>();
+        grid.Panel = GameObject.CreatePrimitive(PrimitiveType.Plane); grid.Panel.transform.parent = grid.transform;
+        grid.PanelCollider = new GameObject("Panel Collider");
+        grid.Cam = cam; grid.GridSize = 2;
+        grid.SelectedObject = new GameObject("Selected");
+        grid.SelectedObject.transform.position = new Vector3(3, 4, 5);
+        cam.transform.position = new Vector3(0, 10, -1); cam.transform.LookAt(Vector3.zero);   // looking down
+        Frames(2);
+        Assert.Equal(ConnectorGrid.Orientation.Y, grid.Direction);
+        Assert.Equal(new Vector3(0, 4, 0), grid.Panel.transform.position);
+        Assert.Equal(new Vector3(2, 2, 2), grid.transform.localScale);
+        cam.transform.position = new Vector3(-10, 1, 0); cam.transform.LookAt(Vector3.zero);   // looking along x
+        Frames(2);
+        Assert.Equal(ConnectorGrid.Orientation.X, grid.Direction);
+        Assert.Equal(new Vector3(3, 0, 0), grid.Panel.transform.position);
+        Assert.True(Vector3.Angle(grid.Panel.transform.up, Vector3.right) < 1, "panel up " + grid.Panel.transform.up);
+        Assert.Equal(grid.Panel.transform.rotation, grid.PanelCollider.transform.rotation);
+
+        // an editor button's tooltip shows in its panel while the pointer is on it
+        EditPanel panel = new GameObject("Edit Panel").AddComponent<EditPanel>();
+        panel.TooltipBox = new GameObject("Tooltip");
+        panel.TooltipText = panel.TooltipBox.AddComponent<Text>();
+        EditorButton button = new GameObject("Move Button").AddComponent<EditorButton>();
+        button.EditorPanel = panel; button.ToolTipText = "Move the asset";
+        var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        Assert.Equal("Move the asset", panel.TooltipText.text);
+        Assert.True(panel.TooltipBox.activeSelf);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerExitHandler);
+        Assert.False(panel.TooltipBox.activeSelf);
+    }
+
+    [Fact]
+    public void ConnectionEditorPicksSizedPointsAndThePathEditorRoutesTheLink()
+    {
+        StartClient("ardi-admin");
+        GameObject tankA = Built("Tank A"), pump = Built("Pump P-1");
+        Assert.True(RunUntil(() => log.Contains("Transition Finished"), 10), "START script's camera move not over");
+        // the editing scene's connection editor, its point marker and the path editor with its views and UI
+        GameObject marker = GameObject.CreatePrimitive(PrimitiveType.Cube); marker.SetActive(false);
+        ConnectionEditor ce = new GameObject("Connection Editor").AddComponent<ConnectionEditor>();
+        ce.ConPointModel = marker; ce.EditorMask = 1 << 27;
+        GameObject router = new GameObject("Path Editor"); router.SetActive(false);
+        PathEditorControl pe = ce.PathEditor = router.AddComponent<PathEditorControl>();
+        pe.DisableWhenActive = new GameObject[0];
+        pe.EditorCamera = new GameObject("Editor Camera").AddComponent<Camera>(); pe.EditorCamera.orthographic = true;
+        pe.EditorCamera.transform.parent = new GameObject("Editor Pivot").transform;
+        pe.EditorCamera2 = new GameObject("Editor Camera 2").AddComponent<Camera>();
+        Image[] dirs = new[] { "Left", "Top", "Right", "Front", "Bottom" }.Select(n => new GameObject(n).AddComponent<Image>()).ToArray();
+        pe.UILeft = dirs[0]; pe.UITop = dirs[1]; pe.UIRight = dirs[2]; pe.UIFront = dirs[3]; pe.UIBottom = dirs[4];
+        pe.UIDirName = new GameObject("Direction", typeof(RectTransform)).AddComponent<Text>();
+        pe.UIMouseText = new GameObject("Mouse Text", typeof(RectTransform)).AddComponent<Text>();
+        pe.UICanvas = new GameObject("Canvas", typeof(RectTransform)).GetComponent<RectTransform>();
+        pe.GridPlane = new GameObject("Grid Plane"); pe.PointIndicator = marker; pe.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pe.LEA = new GameObject("Route").AddComponent<LinkEditorAdjustable>();
+        void MouseAt(Camera cam, Vector3 world) { Vector3 sp = cam.WorldToScreenPoint(world); InputHost.SetMousePosition(sp.x, sp.y); Frames(3); }
+        void Click() { InputHost.MouseDown(0); InputHost.MouseUp(0); Frames(3); }
+
+        ce.StartConnecting(tankA);
+        ce.RelSelected(0);   // Pipe
+        // ConnectionPointEditor: click the asset's surface, move the mouse to size the connector, click, Continue
+        foreach (GameObject end in new[] { tankA, pump })
+        {
+            InputHost.SetMousePosition(2, 2);   // off the asset meanwhile
+            Frames(240);   // the camera frames the asset
+            Bounds box = end.GetComponent<Collider>().bounds;
+            Vector3 sp = Camera.main.WorldToScreenPoint(box.center + new Vector3(0, -box.extents.y / 2, 0));   // below the sensor
+            InputHost.SetMousePosition(sp.x, sp.y); Click();   // picked where the mouse lands: the marker, revealed by the fader, gets a collider too
+            InputHost.SetMousePosition(sp.x + 30, sp.y); Frames(3);
+            Click();
+            ce.Continue();
+            Frames(3);
+            if (end == tankA)
+            {
+                Assert.True(ConnectionEditor.Stage.destination == ce.CurrentStage, "DBG " + tankA.GetComponent<ConnectionPointEditor>()?.Mode + " " + string.Join("|", log.Where(l => l.Contains("xception") && !l.Contains("Socket") && !l.Contains("VRCamera")).Take(2)) + " hits " + string.Join(",", Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition), 1000, 1 << 27).Select(h => h.collider.name)) + Camera.main.transform.position + " layer " + tankA.layer + Camera.main.GetComponent<EditorMode>().PipeStart);
+                MouseAt(Camera.main, pump.transform.position); Click();   // the asset to connect to
+                Assert.Same(pump, ce.Destination);
+            }
+        }
+        Assert.Equal(ConnectionEditor.Stage.routing, ce.CurrentStage);
+        Bounds a = tankA.GetComponent<Collider>().bounds, b = pump.GetComponent<Collider>().bounds;
+        a.Expand(0.01f); b.Expand(0.01f);
+        Assert.True(a.Contains(ce.SourcePoint.Position - ce.SourcePoint.Normal * 0.05f) && !a.Contains(ce.SourcePoint.Position + ce.SourcePoint.Normal * 0.05f), "source point " + ce.SourcePoint.Position + " " + ce.SourcePoint.Normal + " not on the surface");
+        Assert.True(b.Contains(ce.DestinationPoint.Position), "destination point " + ce.DestinationPoint.Position);
+        Assert.True(ce.SourcePoint.Radius > 0.1f, "connector not sized: " + ce.SourcePoint.Radius);
+        Assert.True(router.activeSelf && pe.LEA.WorldPoints[0].transform.position == ce.SourcePoint.Position, "routing not started");
+        Assert.Null(Camera.main);   // the path editor's views in place of the main camera
+        InputHost.TapKey(KeyCode.Escape);   // cancelled: the main camera is back
+        Frames(3);
+        Assert.False(router.activeSelf);
+        Assert.NotNull(Camera.main);
+
+        // PathEditorTest's button routes between chosen points: along Tank A's +x, then turning into the pump's side
+        PathEditorTest pt = new GameObject("Path Test").AddComponent<PathEditorTest>();
+        pt.Editor = pe; pt.C = tankA; pt.D = pump;
+        pt.CPoint = new GameObject("C Point"); pt.CPoint.transform.position = new Vector3(5, 0, -4); pt.CPoint.transform.up = Vector3.right;
+        pt.DPoint = new GameObject("D Point"); pt.DPoint.transform.position = new Vector3(10, 0, -3.3f); pt.DPoint.transform.up = Vector3.forward;
+        pt.CDCon();
+        Frames(45);   // the top view's camera move
+        MouseAt(pe.EditorCamera, new Vector3(10, 0, -4)); Click();
+        Assert.Equal(2, pe.LEA.WorldPoints.Length);
+        Assert.True(pe.LEA.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0, "route tube not rebuilt");   // LinkEditorAdjustable
+        MouseAt(pe.EditorCamera, new Vector3(10, 0, -3.3f)); Click();   // snaps to the destination: the link is made
+        Assert.False(router.activeSelf);
+        CosmeticLinks link = Assert.Single(ce.Links).GetComponent<CosmeticLinks>();
+        Assert.Same(tankA.transform, link.transform.parent);
+        Vector3[] route = { new Vector3(5, 0, -4), new Vector3(10, 0, -4), new Vector3(10, 0, -3.3f) };
+        Assert.True(link.Points.Count == 3 && link.Points.Zip(route, (p, q) => (p - q).magnitude).All(d => d < 0.01f), string.Join(" ", link.Points));
+        Assert.True(link.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+        Assert.Contains("Connected Tank A to Pump P-1 (Pipe)", log);
     }
 }

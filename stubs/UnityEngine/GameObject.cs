@@ -348,7 +348,7 @@ namespace UnityEngine
             if (ct != null)
             {
                 var cc = go.AddComponent(ct);
-                if (col == "MeshCollider") cc.GetType().GetProperty("sharedMesh")?.SetValue(cc, mesh);
+                if (col == "MeshCollider") cc.GetType().GetField("sharedMesh")?.SetValue(cc, mesh);   // a field on MeshCollider
             }
             return go;
         }

@@ -346,6 +346,10 @@ public class PathEditorControl : MonoBehaviour
             catch { }
         }
 
+        //The view that was turned off for the editor's cameras
+        if (DisabledCam != null)
+            DisabledCam.gameObject.SetActive(true);
+
         if (ConnectingA != null)
         {
             if (OriginalLayer == EditorLayerID)

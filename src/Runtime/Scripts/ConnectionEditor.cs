@@ -199,6 +199,12 @@ public class ConnectionEditor : MonoBehaviour
 
     void EditPoint(GameObject Asset)
     {
+        //The point editor picks on the parts of the assets at the ends of the connection
+        EditorMode EM = Camera.main.GetComponent<EditorMode>();
+        if (EM != null)
+        {
+            if (Asset == Source) EM.PipeStart = Asset; else EM.PipeEnd = Asset;
+        }
         ConnectionPointEditor CPE = Asset.AddComponent<ConnectionPointEditor>();
         CPE.ConEditor = this;
         CPE.EditorLayer = EditorLayer;
