@@ -37,7 +37,8 @@ public static class StartScene
         new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
         new[] { "SiteBrowser", "SiteBrowser" },   // the sub-site list of a server that has several
         new[] { "LShaft" },   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
-        new[] { "Point light", "Light" } };   // the scene light LightingFollow carries
+        new[] { "Point light", "Light" },   // the scene light LightingFollow carries
+        new[] { "Grid", "GridCreator" } };   // the site grid ShowGrid sets up, in the camera rig
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -223,7 +224,8 @@ public static class StartScene
     // (a new root when missing), new name.
     // changecamera finds the scene's PerspectiveUI at the root "UI" under "Feature Controls" as "Perspectives".
     public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
-        new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" } };
+        new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
+        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" } };   // ShowGrid looks beside the camera's pivot
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;

@@ -363,4 +363,103 @@ public class BehaviourTests : SiteTest
         mute.MuteLevel();
         Assert.True(RunUntil(() => tankB.GetComponent<MeshRenderer>().material.color.a > 0.99f, 5), "level not restored");
     }
+
+    static float Length(GameObject g) { return g.GetComponent<MeshFilter>().sharedMesh.bounds.size.z * g.transform.lossyScale.z; }
+
+    [Fact]
+    public void LoopFollowStretchAndFitFamilies()
+    {
+        Effects("6", "<FollowAsset Asset='5' Offset='0,2,0' />");
+        Effects("2", "<StretchBetween target='Pump P-1' />");
+        Effects("3", "<FitAsset OriginOffset='4,4,0' BackOffset='4,6,0' RightAsset='Tank B' Height='3' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), motor = Asset("Pump P-1/Motor M-1"), tankB = Asset("Tank B");
+        GameObject sensor = Object.FindObjectOfType<FollowPosition>().gameObject;
+        float z = motor.transform.localPosition.z;
+        var anim = new Lamination.LanimBuilder();   // a model animation: translation over z by 10
+        Lamination.ChannelBuilder ch = anim.AddChannel("Translate:Z");
+        ch.Keyframes.Add(0, z);
+        ch.Keyframes.Add(1, z + 10);
+        motor.AddComponent<Laminator>().anim = anim.Create();
+        new DynamicAnimateLoop { gameObject = motor, speed = "[Temperature]", maxspeed = "1" }.Apply();
+
+        // AnimateLoop: Temperature 55 runs the model animation at 55% of maxspeed, round and round
+        Assert.True(RunUntil(() => motor.GetComponent<Laminator>().Speed == 0.55f, 5), "speed " + motor.GetComponent<Laminator>().Speed);
+        float[] zs = Enumerable.Range(0, 90).Select(f => { EngineHost.Step(1f / 30f); return motor.transform.localPosition.z; }).ToArray();
+        Assert.True(zs.Zip(zs.Skip(1), (p, q) => q < p - 5).Any(), "never wrapped round");
+        Assert.All(zs, v => Assert.InRange(v, z - 0.01f, z + 10.01f));
+        // FollowAsset: the sensor sits 2 over Tank B
+        Assert.True(Vector3.Distance(tankB.transform.position + new Vector3(0, 2, 0), sensor.transform.position) < 0.01f);
+        // StretchBetween: Tank A points at the pump, its length the distance there
+        Assert.True(Vector3.Angle(tankA.transform.forward, pump.transform.position - tankA.transform.position) < 0.1f);
+        Assert.Equal(Vector3.Distance(tankA.transform.position, pump.transform.position), Length(tankA), 1);
+        // FitAsset: the pump fills the plane from (4,4) right to Tank B (12 away) and back to (4,6), 3 high
+        Bounds fit = pump.GetComponent<MeshRenderer>().bounds;
+        Assert.True(Vector3.Distance(new Vector3(12, 3, 2), fit.size) < 0.01f, "fitted " + fit.size);
+
+        tankB.transform.position += new Vector3(6, 0, 0);
+        Set("4:1:measurement", "20");
+        Assert.True(RunUntil(() => motor.GetComponent<Laminator>().Speed == 0.2f, 10), "loop speed not following");
+        RunUntil(() => false, 0.2);
+        Assert.True(Vector3.Distance(tankB.transform.position + new Vector3(0, 2, 0), sensor.transform.position) < 0.01f);  // followed
+        Assert.Equal(18f, pump.GetComponent<MeshRenderer>().bounds.size.x, 2);                            // refitted to Tank B
+    }
+
+    [Fact]
+    public void SelectionAndDefaultFamilies()
+    {
+        Effects("2", "<PreventAnimation property='Level' /><Highlight relationship='Pipe' amount='1' />");
+        Effects("5", "<Occluded relationships='Pipe' /><OnlyInVisionModes />");
+        Effects("4", "<SetDefault name='ambient' value='1,0,0,1' /><SetDefault name='fade' value='0.5' /><Measurement name='Depth' pointb='Tank B' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), motor = Asset("Pump P-1/Motor M-1"), tankB = Asset("Tank B");
+        RunUntil(StartScriptFramed, 10);
+        DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+
+        Assert.Equal(Color.red, RenderSettings.ambientLight);                                             // SetDefault
+        Assert.Equal(0.5f, DMB.DefaultOtherAlpha);
+        Assert.Contains(DMB.DisplayModes, m => m.Name == "Depth");                                        // Measurement: a mode and its property
+        Assert.Contains(motor.GetComponents<SharedVariable>(), v => v.Name == "Depth");
+        Assert.False(tankA.GetComponents<SharedProperty>().First(p => p.Name == "Level").Animatable);     // PreventAnimation
+        Assert.False(tankB.GetComponent<Renderer>().enabled);                                             // OnlyInVisionModes: hidden normally
+        DMB.ModeName = "Thermal";                                                                         // its DisplayMode's own (default) mode
+        Assert.True(RunUntil(() => tankB.GetComponent<Renderer>().enabled, 5), "not shown in the vision mode");
+        DMB.ModeName = "None";
+        Assert.True(RunUntil(() => !tankB.GetComponent<Renderer>().enabled, 5), "not hidden again");
+
+        // Occluded: selecting Tank B fades what feeds it
+        foreach (SelectedBehaviour s in tankB.GetComponents<SelectedBehaviour>()) s.AssetSelected();
+        Assert.True(RunUntil(() => pump.GetComponent<Renderer>().material.color.a < 0.3f, 5), "feeder not faded");
+        foreach (SelectedBehaviour s in tankB.GetComponents<SelectedBehaviour>()) s.AssetUnselected();
+        Assert.True(RunUntil(() => pump.GetComponent<Renderer>().material.color.a > 0.99f, 5), "feeder not restored");
+
+        // Highlight: "Show Nearby" keeps Tank A and its pipe neighbour, the rest fade out
+        HighlightNeighbours hn = tankA.GetComponent<HighlightNeighbours>();
+        Assert.Equal("Show Nearby", hn.Name);
+        hn.Interact(null);
+        Renderer floor = GameObject.Find("Ground Floor").GetComponent<Renderer>();
+        Assert.True(RunUntil(() => !floor.enabled, 5), "others not faded out");
+        Assert.True(tankA.GetComponent<Renderer>().enabled && pump.GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void GridAndImobileFamilies()
+    {
+        Effects("2", "<ShowGrid cx='4' cy='4' xax='16' xay='4' yax='4' yay='10' lineevery='2' units='m' />");
+        Effects("5", "<Imobile />");
+        BuildSite();
+        GameObject tankB = Asset("Tank B");
+
+        // ShowGrid: the camera rig's grid over the site, a line every 2 across the 12 by 6 of its axes
+        GridCreator grid = Camera.main.transform.parent.parent.Find("Grid").GetComponent<GridCreator>();
+        Assert.True(grid.gameObject.activeSelf);
+        RunUntil(() => false, 0.2);
+        Mesh lines = grid.transform.Find("Grid Lines").GetComponent<MeshFilter>().mesh;
+        Assert.Equal(2 * (4 + 7), lines.vertexCount);
+        VProp[] at = DataCore.GetCore().GetComponent<GridLocation>().GetVProperty(tankB, 5);
+        Assert.Equal("Grid Y = 12.0m", at[1].Name + " = " + at[1].Value);   // Tank B 12 from the y axis (x = 4); Grid X: see issue note
+        // Imobile: no rigid bodies left on the asset
+        Assert.NotNull(tankB.GetComponent<Imobile>());
+        Assert.Empty(tankB.GetComponentsInChildren<Rigidbody>());
+    }
 }
