@@ -37,7 +37,8 @@ public static class StartScene
         new[] { "ServerBrowser", "ServerBrowser" }, new[] { "ServerCreator", "ServerCreator" },
         new[] { "SiteBrowser", "SiteBrowser" },   // the sub-site list of a server that has several
         new[] { "LShaft" },   // holds the script beacon's light-shaft prefab (scriptaddbeacon)
-        new[] { "Point light", "Light" } };   // the scene light LightingFollow carries
+        new[] { "Point light", "Light" },   // the scene light LightingFollow carries
+        new[] { "Shortcuts", "KeyboardShortcuts" } };   // the F-key shortcuts
     // Parts of the wired placeholders the code reaches into: path below a scene object, components to add.
     public static readonly string[][] Parts = { new[] { "DataCore/NameBar", "Image", "UINameBar", "UIToggleDisplay" },
         new[] { "ConnectionDetails", "Animator" }, new[] { "ServerBrowser", "Animator" }, new[] { "ServerCreator", "Animator" },
@@ -89,7 +90,11 @@ public static class StartScene
         // LevelUI's per-level button templates (a label first child; the mute button's image)
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
         new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" },
-        new[] { "DataCore/VEUI/LoadingText", "Text" } };   // the builder's loading text, on the veil it fades away
+        new[] { "DataCore/VEUI/LoadingText", "Text" },   // the builder's loading text, on the veil it fades away
+        new[] { "ServerCreator", "TabToNextField" } };   // Tab in the server form goes to the field below
+
+    // Laid out in the inspector where the code goes by position: object path, local x, y (the server form: URL above Username).
+    public static readonly string[][] Layout = { new[] { "ServerCreator/URL", "0", "-200" }, new[] { "ServerCreator/Username", "0", "-240" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -114,7 +119,8 @@ public static class StartScene
         new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
         new[] { "LevelUIButton.UI", "LevelControl" },
         new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" },   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
-        new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" } };
+        new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" },
+        new[] { "KeyboardShortcuts.Options", "ConfigWindow" }, new[] { "KeyboardShortcuts.ScriptUI", "ScriptUI" } };   // F-keys: the options window's touch option, F11 the script panel
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -136,6 +142,8 @@ public static class StartScene
         new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Parent", "DataCore/Toggles/Search" },
         new[] { "ServerBrowser", "ServerBrowser.ConfigWindow", "ServerBrowser/ConfigWindow" },
         new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" } };
+    // Sprites set in the inspector (the art is missing: a placeholder named after the field): object path, "Component.field".
+    public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
@@ -344,6 +352,7 @@ public static class StartScene
             AddAll(t.gameObject, part.Skip(1).ToArray());
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
+        foreach (string[] l in Layout) Program.Resolve(l[0]).transform.localPosition = new Vector3(float.Parse(l[1]), float.Parse(l[2]), 0);
         if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
         {
             foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>(true)) c.rect = new Rect(0, 0, 0, 0);
@@ -397,6 +406,13 @@ public static class StartScene
             FieldInfo field = c.GetType().GetField(f[1]);
             GameObject target = Program.Resolve(l[2]);
             field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+        }
+        foreach (string[] sp in Sprites)
+        {
+            if (kept != null && sp[0].StartsWith("DataCore/")) continue;
+            string[] f = sp[1].Split('.');
+            Component c = Program.Resolve(sp[0]).GetComponent(Find(f[0]));
+            c.GetType().GetField(f[1]).SetValue(c, Sprite.Create(new Texture2D(2, 2) { name = f[1] }, new Rect(0, 0, 2, 2), Vector2.zero));
         }
         foreach (string[] k in Clicks)
         {
