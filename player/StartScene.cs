@@ -95,11 +95,15 @@ public static class StartScene
         // EditMode's edit rig (MoveObject): four views (the first the perspective one), the selection UI and its placer
         new[] { "DataCore/EditModeBase/Perspective", "Camera" }, new[] { "DataCore/EditModeBase/Above", "Camera" },
         new[] { "DataCore/EditModeBase/Front", "Camera" }, new[] { "DataCore/EditModeBase/Left", "Camera" },
-        new[] { "DataCore/EditModeBase", "DynamicObjectPlacement", "ObjectSelectionUI" } };
+        new[] { "DataCore/EditModeBase", "DynamicObjectPlacement", "ObjectSelectionUI" },
+        new[] { "ServerCreator", "TabToNextField" } };   // Tab in the server form goes to the field below
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
         new[] { "DataCore/EditModeBase/Left", "0 0 0.5 0.5", "-20 0 -10", "10 0 -10", "true" } };
+
+    // Laid out in the inspector where the code goes by position: object path, local x, y (the server form: URL above Username).
+    public static readonly string[][] Layout = { new[] { "ServerCreator/URL", "0", "-200" }, new[] { "ServerCreator/Username", "0", "-240" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -150,6 +154,8 @@ public static class StartScene
         new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.EditorCameraParent", "DataCore/EditModeBase" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" } };
+    // Sprites set in the inspector (the art is missing: a placeholder named after the field): object path, "Component.field".
+    public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
     // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
@@ -360,6 +366,7 @@ public static class StartScene
             AddAll(t.gameObject, part.Skip(1).ToArray());
             foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>()) Wire(mb, 1);
         }
+        foreach (string[] l in Layout) Program.Resolve(l[0]).transform.localPosition = new Vector3(float.Parse(l[1]), float.Parse(l[2]), 0);
         if (Builder == "EnvOnlyBuild")   // the editor views are not shown: the main camera takes the pointer
         {
             foreach (Camera c in Core.transform.Find("EditorCameraParent").GetComponentsInChildren<Camera>(true)) c.rect = new Rect(0, 0, 0, 0);
@@ -429,6 +436,13 @@ public static class StartScene
             string[] f = u[1].Split('.');
             Component c = Program.Resolve(u[0]).GetComponent(Find(f[0]));
             c.GetType().GetField(f[1]).SetValue(c, null);
+        }
+        foreach (string[] sp in Sprites)
+        {
+            if (kept != null && sp[0].StartsWith("DataCore/")) continue;
+            string[] f = sp[1].Split('.');
+            Component c = Program.Resolve(sp[0]).GetComponent(Find(f[0]));
+            c.GetType().GetField(f[1]).SetValue(c, Sprite.Create(new Texture2D(2, 2) { name = f[1] }, new Rect(0, 0, 2, 2), Vector2.zero));
         }
         foreach (string[] k in Clicks)
         {
