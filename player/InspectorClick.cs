@@ -10,7 +10,7 @@ public class InspectorClick : MonoBehaviour, IPointerClickHandler
     public void OnPointerClick(PointerEventData eventData)
     {
         if (!isActiveAndEnabled) return;
-        Component c = (Target == "" ? gameObject : Program.Resolve(Target)).GetComponent(StartScene.Find(Script));
+        Component c = (Target == "" ? gameObject : Target == ".." ? transform.parent.gameObject : Program.Resolve(Target)).GetComponent(StartScene.Find(Script));
         c.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(c, null);
     }
 }

@@ -65,6 +65,17 @@ public static class StartScene
         new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert", "Animator" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/FieldName", "Text" },
         new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/Origin", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Alert/URLButton", "URLButton" },
         new[] { "Main Camera/Canvas/Selection Panel/Values/ScrollRegion", "UIVerticalManager" },
+        // its value cards: the section heading (local, referenced), a measurement row (name, value, trend button) and a
+        // status row (its background's circle takes the state's colour)
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Section/Text", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/ReferenceSection/Text", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Measurement/FieldName", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Measurement/Value", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Measurement/MoreButton", "MoreButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Status/FieldName", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Status/Value", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/Templates/Status/BGImage/Circle", "Image" }, new[] { "Main Camera/Canvas/Selection Panel/Templates/Status/MoreButton", "MoreButton" },
+        // its popup list (relationship walking): the item button template with its Name label, heading, content box
+        new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton/Name", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Heading", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu" },
         // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
         new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
         new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" },
@@ -89,7 +100,14 @@ public static class StartScene
         // LevelUI's per-level button templates (a label first child; the mute button's image)
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton" }, new[] { "DataCore/LevelControl/SoloButton/Label", "Text" },
         new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton", "Image" }, new[] { "DataCore/LevelControl/MuteButton/Label", "Text" },
-        new[] { "DataCore/VEUI/LoadingText", "Text" } };   // the builder's loading text, on the veil it fades away
+        new[] { "DataCore/VEUI/LoadingText", "Text" },   // the builder's loading text, on the veil it fades away
+        new[] { "DataCore/PanelBase", "DynamicPanel" },   // the script image panel DynamicPanelHandler clones (its close button)
+        // the pinned values panel in the toggle set: its row list (the templates, left active as PinnedUI reads their clones'
+        // texts at once: name (click unpins), asset, live value), apart from the background it watches
+        new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "Text", "PinButton" }, new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Location", "Text" },
+        new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Value", "Text" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "Text", "PinButton" },
+        new[] { "DataCore/Toggles/Pins/List/EnumButton/Location", "Text" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Value", "Text" },
+        new[] { "DataCore/Toggles/Pins", "PinnedUI", "Animator" } };
 
     // Resources prefabs (missing art) with the components the code reaches for on them: Resources path, components.
     // A part below a prefab is a child named after the field that holds it: path below the prefab, components.
@@ -135,10 +153,16 @@ public static class StartScene
         new[] { "DataCore/Toggles/Search", "SearchUI.SearchIn", "DataCore/Toggles/Search/SearchIn" },
         new[] { "DataCore/Toggles/Search/ScrollRect/Content/Result", "UISearchButton.Parent", "DataCore/Toggles/Search" },
         new[] { "ServerBrowser", "ServerBrowser.ConfigWindow", "ServerBrowser/ConfigWindow" },
-        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" } };
+        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupText", "Camera Pivot/PerspUI/PopupText" },
+        new[] { "DataCore/Toggles/Pins", "PinnedUI.Toggle", "DataCore/Toggles" },
+        new[] { "DataCore/Toggles/Pins", "PinnedUI.MeasurementButton", "DataCore/Toggles/Pins/List/MeasurementButton" },
+        new[] { "DataCore/Toggles/Pins", "PinnedUI.EnumButton", "DataCore/Toggles/Pins/List/EnumButton" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel", "NewUIMode.ListMenu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu.ListItem", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" } };
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
-    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button).
+    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button, ".." its parent).
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
         new[] { "ConnectionDetails/CancelButton", "ConnectionDetails.Cancel", "ConnectionDetails" },
@@ -158,7 +182,10 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "PopupChoiceButton.ButtonPressed", "" },
         new[] { "DataCore/ScriptPanel/PlayButton", "PlayScriptButton.RunScript", "DataCore/ScriptPanel" },
-        new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton.SoloLevel", "" }, new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton.MuteLevel", "" } };
+        new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton.SoloLevel", "" }, new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton.MuteLevel", "" },
+        new[] { "DataCore/PanelBase/CloseButton", "DynamicPanel.RemoveThis", ".." },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
+        new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -166,7 +193,7 @@ public static class StartScene
     public static readonly string[][] Off = { new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "DataCore/TimeEditor" }, new[] { "DataCore/Keypad" },
         new[] { "ServerBrowser/ConfigWindow" }, new[] { "Camera Pivot/PerspUI/PopupText" },
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
-        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" } };
+        new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
