@@ -386,6 +386,7 @@ public class EditorTests : SiteTest
         void MouseAt(Camera cam, Vector3 world) { Vector3 sp = cam.WorldToScreenPoint(world); InputHost.SetMousePosition(sp.x, sp.y); Frames(3); }
         void Click() { InputHost.MouseDown(0); InputHost.MouseUp(0); Frames(3); }
 
+        Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;   // held still: a press where the pointer lands drags it by the jump
         ce.StartConnecting(tankA);
         ce.RelSelected(0);   // Pipe
         // ConnectionPointEditor: click the asset's surface, move the mouse to size the connector, click, Continue
@@ -402,7 +403,7 @@ public class EditorTests : SiteTest
             Frames(3);
             if (end == tankA)
             {
-                Assert.True(ConnectionEditor.Stage.destination == ce.CurrentStage, "DBG " + tankA.GetComponent<ConnectionPointEditor>()?.Mode + " " + string.Join("|", log.Where(l => l.Contains("xception") && !l.Contains("Socket") && !l.Contains("VRCamera")).Take(2)) + " hits " + string.Join(",", Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition), 1000, 1 << 27).Select(h => h.collider.name)) + Camera.main.transform.position + " layer " + tankA.layer + Camera.main.GetComponent<EditorMode>().PipeStart);
+                Assert.Equal(ConnectionEditor.Stage.destination, ce.CurrentStage);
                 MouseAt(Camera.main, pump.transform.position); Click();   // the asset to connect to
                 Assert.Same(pump, ce.Destination);
             }
