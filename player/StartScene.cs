@@ -114,7 +114,8 @@ public static class StartScene
         new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
         new[] { "LevelUIButton.UI", "LevelControl" },
         new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" },   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
-        new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" } };
+        new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" },
+        new[] { "DynamicLayoutManager.Objects", "DataCore" } };   // the layout reads the DynamicEnvBuild's objects
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -208,7 +209,8 @@ public static class StartScene
     // Parts only a builder's scene holds: builder, path, components (DynamicObjectPlacement's four editor views, not shown).
     public static readonly string[][] BuilderParts = { new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Top", "Camera" },
         new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Front", "Camera" }, new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Side", "Camera" },
-        new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Perspective", "Camera" } };
+        new[] { "EnvOnlyBuild", "DataCore/EditorCameraParent/Perspective", "Camera" },
+        new[] { "DynamicEnvBuild", "DataCore/Centerpiece", "AngleAlpha" } };   // DynamicLayoutManager's centrepiece fades its pointers
 
     // The walk scene (player option --walk): the main camera walks (CameraAndMovement on the Standard Assets motor, inspector
     // defaults: it takes over from OrbitalCamera) and holds the IMGUI side menu, whose modules look for the walker there.

@@ -376,9 +376,12 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
                                 {
                                     Backup(T.gameObject);
                                     Highs = true;
-                                    BackupMaterial = HighlightMaterial;
-                                    HighlightMaterial = OtherObjectMaterial;
-                                    OtherObjectMaterial = null;
+                                    if (OtherObjectMaterial != null)
+                                    {
+                                        BackupMaterial = HighlightMaterial;
+                                        HighlightMaterial = OtherObjectMaterial;
+                                        OtherObjectMaterial = null;
+                                    }
                                 }
                                 if (TV.Mode == TagVis.VisMode.disabled)
                                 {

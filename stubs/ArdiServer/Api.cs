@@ -317,7 +317,8 @@ namespace ArdiServer
             foreach (IGrouping<string, XmlElement> g in Site.All("relationships/link").Where(l => scope.Contains(l.GetAttribute("to")) || scope.Contains(l.GetAttribute("from"))).GroupBy(l => l.GetAttribute("from")))
             {
                 sb.Append("<asset" + X.A("id", g.Key) + ">");
-                foreach (XmlElement l in g) sb.Append("<relationship" + X.A("from", l.GetAttribute("to")) + X.A("rel", l.GetAttribute("rel")) + "/>");
+                foreach (XmlElement l in g) sb.Append("<relationship" + X.A("from", l.GetAttribute("to")) + X.A("rel", l.GetAttribute("rel")) + ">" + l.InnerXml + "</relationship>");
+                sb.Append(string.Concat(Site.Asset(g.Key)?.SelectNodes("isolationpoint").Cast<XmlElement>().Select(e => e.OuterXml) ?? new string[0]));
                 sb.Append("</asset>");
             }
             return Reply.Text(sb.Append("</relationships>").ToString());
