@@ -100,6 +100,8 @@ public static class StartScene
         new[] { "Prefabs/ImageWorldOverlay", "FaderBillboardImage" }, new[] { "Prefabs/ImageWorldOverlay/BG", "MeshRenderer" },
         new[] { "Prefabs/ImageWorldOverlay/Img", "MeshRenderer" },
         new[] { "Prefabs/AssetPointer", "MeshRenderer" }, new[] { "Prefabs/AssetPointer/Number", "TextMesh" } };
+    // Inspector values on a prefab's component: Resources path, "Component.member", value (particle_gas plays once: emit waits for its end).
+    public static readonly string[][] PrefabValues = { new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem.loop", "false" } };
 
     // Inspector links from a script's field to a scene object: "Script.field", object name.
     public static readonly string[][] Links = { new[] { "PerspectiveUI.CameraPivot", "Camera Pivot" },
@@ -365,6 +367,13 @@ public static class StartScene
         }
         foreach (string p in prefabs)
             foreach (MonoBehaviour mb in ((GameObject)Resources.Load(p)).GetComponents<MonoBehaviour>()) Wire(mb, 1);
+        foreach (string[] v in PrefabValues)
+        {
+            string[] f = v[1].Split('.');
+            Component c = ((GameObject)Resources.Load(v[0])).GetComponent(Find(f[0]));
+            PropertyInfo prop = c.GetType().GetProperty(f[1]);
+            prop.SetValue(c, Convert.ChangeType(v[2], prop.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+        }
         GameObject[] all = GameObject.AllSceneObjects();
         foreach (string[] l in Links)
         {

@@ -34,19 +34,22 @@ public class ScriptSiteTests : SiteTest
         ScriptSystem2 S = ScriptSystem2.RunFile(DataCore.GetCore(), file);
         var steps = new System.Collections.Generic.List<ScriptStep>();
         RunUntil(() => { for (int i = steps.Count; S.GetStep(i) != null; i++) steps.Add(S.GetStep(i)); return steps.Count > 0 && steps.Last().State == ScriptStep.StepStyle.blocking; }, 30);
-        var alarms = DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Select(a => a.Name).ToList();
+        Assert.Equal(ScriptStep.StepStyle.blocking, steps.Last().State);   // reached the closing block: it waits on the running steps
+        RunUntil(() => steps.All(st => st.State != ScriptStep.StepStyle.running || st is pointat), 30);   // all end by themselves but pointat
         foreach (ScriptStep st in steps) output.WriteLine(st.GetType().Name + ": " + st.State);
+        var alarms = DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Select(a => a.Name).ToList();
         foreach (string a in alarms) output.WriteLine("alarm: " + a);
-        Assert.Equal(103, steps.Count);   // 101 elements, the for's second pause, the closing block
-        Assert.Equal(ScriptStep.StepStyle.blocking, steps.Last().State);   // reached the end
-        ScriptSystem2.SkipAll();   // the closing block waits on the steps that never finish (magnify, guideto, ...)
+        Assert.Equal(101, steps.Count);   // 99 elements, the for's second pause, the closing block
+        Assert.Equal(new[] { "pointat" }, steps.Where(st => st.State == ScriptStep.StepStyle.running).Select(st => st.GetType().Name));
+        Assert.Contains(GameObject.Find("Dynamic Object Base/Tank A").GetComponentsInChildren<LightShaft>(), l => l.name.StartsWith("LightShaft"));   // pointat
+        Assert.Contains("Spare", GameObject.Find("Dynamic Object Base/Tank B").GetComponent<Tagged>().Tags);   // tagobject
+        ScriptSystem2.SkipAll();   // pointat stays until skipped
+        Assert.True(RunUntil(() => S == null, 5), "script not removed");   // the closing block ended: the script removed itself
         Assert.DoesNotContain(alarms, a => a.StartsWith("Trouble Running Script: "));   // changecamera, refreshvision included
         Assert.DoesNotContain(alarms, a => a.Contains("Box1"));   // remove found the shape addshape put on Tank A
         Assert.Null(GameObject.Find("Dynamic Object Base/Tank A/Box1"));
         Assert.Single(GameObject.Find("Mesh1").GetComponents<MeshRenderer>());   // addmesh built two_parts.obj (its second AddComponent refused)
-        Assert.Contains(GameObject.Find("Dynamic Object Base/Tank A").GetComponentsInChildren<LightShaft>(), l => l.name.StartsWith("LightShaft"));   // pointat
         Assert.Contains("Subscript finished", log);   // runscript waited for subscript.xml to run to its end
-        // the closing block still waits after SkipAll on the never-finishing steps: the script is not removed (issue note)
     }
 
     // A tutorial as the inspector sets one up (BeginTutorial on a Scenario): a key press, a camera turn, a look at Tank A.

@@ -11,6 +11,7 @@ public class guideto : ScriptStep
 		component.Destinations = new Transform[1];
 		component.Destinations[0] = objectByName.transform;
 		component.Escape(PlayerGuidance.NavMethod.LineFollow);
+		this.Finished();
 	}
 
 	public string target = string.Empty;

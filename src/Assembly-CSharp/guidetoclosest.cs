@@ -18,6 +18,7 @@ public class guidetoclosest : ScriptStep
 			component.Destinations[i] = objectByName.transform;
 		}
 		component.Escape(PlayerGuidance.NavMethod.LineFollow);
+		this.Finished();
 	}
 
 	public string targets = string.Empty;

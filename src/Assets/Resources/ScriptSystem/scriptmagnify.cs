@@ -21,5 +21,6 @@ FaderSystem Fs=DataCore.GetCore().GetComponent<FaderSystem>();
 if (Fs!=null) Fs.MagnifyExcepted(ScriptStep.ParseFloat(Amount));
 	
 	base.Begin();
+	Finished();
 	}
 }

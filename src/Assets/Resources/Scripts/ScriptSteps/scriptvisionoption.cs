@@ -8,6 +8,7 @@ public class scriptvisionoption : ScriptStep {
     public override void Begin()
     {
         IconToolbar.SetOption(Name, ParseBool(Value));
+        Finished();
     }
     public override void Cleanup()
     {

@@ -138,5 +138,6 @@ public class tagobject : ScriptStep {
             }
             T.Tags = S.ToArray();
         }
+        this.Finished();
     }
 }
