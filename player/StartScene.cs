@@ -15,7 +15,7 @@ public static class StartScene
         "RelationshipPathCollection", "RelationshipVis", "PlayerGuidance", "PropertyDisplay", "ShowTagged", "PinSet",
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
         "DateRangeUI", "CameraSystem", "TextureHub", "PeopleList", "OptimisedEnvBuild",
-        "DynamicLayoutManager", "AutoFocusRegister", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",
+        "DynamicLayoutManager", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",   // no AutoFocusRegister: the AutoFocus behaviour adds it, and held empty it leaves "all" nothing to frame
         "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore" };
     // Core components left disabled in the scene (the code enables them: OptimisedEnvBuild.StartFade the collaboration).
     public static readonly string[] DisabledCore = { "CollabConnection" };

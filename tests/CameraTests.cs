@@ -240,4 +240,145 @@ public class CameraTests : SiteTest
         }
         finally { StartScene.Walk = false; }
     }
+
+    [Fact]
+    public void RouteStepsLineToTheClosestTargetAndWalkTheCameraToAnother()
+    {
+        Transform Base = Site().transform, pivot = GameObject.Find("Camera Pivot").transform;
+        PlayerGuidance guide = DataCore.GetCore().GetComponent<PlayerGuidance>();
+        // guidetoclosest: a guide line (NavRoute) to the nearer of the two; Esc takes it away
+        Transform near = new[] { "Tank A", "Tank B" }.Select(n => Base.Find(n)).OrderBy(t => Vector3.Distance(t.position, Camera.main.transform.position)).First();
+        ScriptSystem2.Run(DataCore.GetCore(), "<script><guidetoclosest targets=\"Tank B|Tank A\"/></script>");
+        Assert.True(RunUntil(() => guide.LineObject != null, 5), "no guide line");
+        GameObject line = guide.LineObject;
+        Assert.Same(near.gameObject, UnityEngine.Object.FindObjectOfType<NavRoute>().Target);
+        Assert.Equal(near.position.x, line.GetComponent<LineMarking>().Points.Last().x, 3);
+        ScriptSystem2.SkipAll();
+        InputHost.TapKey(KeyCode.Escape);
+        Frames(2);
+        Assert.True(line == null, "Esc left the guide line");
+
+        // navigateto: the pivot walks (FlyRoute) toward the pump, turned to it; the step ends with the walk
+        Transform pump = Base.Find("Pump P-1");
+        float Flat(Vector3 a) { a -= pump.position; a.y = 0; return a.magnitude; }
+        float from = Flat(Camera.main.transform.position);   // the route starts at the camera, the rig's pivot walks it
+        ScriptSystem2 S = ScriptSystem2.Run(DataCore.GetCore(), "<script><navigateto target=\"Pump P-1\"/></script>");
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FlyRoute>() != null, 5), "no walk");
+        Assert.True(RunUntil(() => S == null || !S.Playing, 20), "the walk did not end");
+        Assert.False(guide.Guiding);
+        Assert.True(Flat(pivot.position) < from - 1, "walked " + from + " -> " + Flat(pivot.position));
+        Vector3 to = pump.position - pivot.position; to.y = 0;
+        Vector3 fwd = pivot.forward; fwd.y = 0;
+        Assert.True(Vector3.Angle(fwd, to) < 5, "not turned to the pump: " + Vector3.Angle(fwd, to));
+    }
+
+    [Fact]
+    public void ScriptedTurnAndFocusedMoveLookAtTheirTargetsAndDropCameraReturnsOnEscape()
+    {
+        Transform Base = Site().transform, pivot = GameObject.Find("Camera Pivot").transform, cam = Camera.main.transform;
+        Transform tankB = Base.Find("Tank B"), pump = Base.Find("Pump P-1");
+        RunScript("<rotatecamera target=\"Tank B\" duration=\"0.3\"/>");
+        Assert.True(Vector3.Angle(cam.forward, tankB.position - cam.position) < 1, "rotatecamera: " + cam.forward);
+
+        // MoveToWithFocus: locked while it goes to the pump looking at Tank B, then unlocked
+        MoveToWithFocus move = pivot.gameObject.AddComponent<MoveToWithFocus>();
+        move.Target = pump; move.LookAtTarget = tankB;
+        move.Go();
+        Assert.True(ControlSystem.isLocked);
+        Assert.True(RunUntil(() => !ControlSystem.isLocked, 20), "the move did not end");
+        Assert.True(Vector3.Distance(pivot.position, pump.position) < 0.01f, "stopped at " + pivot.position);
+        Assert.True(Vector3.Angle(pivot.forward, tankB.position - pivot.position) < 1);
+        UnityEngine.Object.Destroy(move);
+
+        // DropCamera (PositionARTag): the rig drops beside the asset looking at it; Esc puts it back
+        Vector3 at = pivot.position, camAt = cam.position;
+        DropCamera drop = tankB.gameObject.AddComponent<DropCamera>();
+        drop.Target = tankB.gameObject;
+        Frames(2);
+        Assert.True(Vector3.Distance(tankB.GetComponent<Renderer>().bounds.center, pivot.position) < 0.01f);
+        Assert.True(Vector3.Angle(cam.forward, pivot.position - cam.position) < 1);
+        InputHost.TapKey(KeyCode.Escape);
+        Frames(2);
+        Assert.True(Vector3.Distance(at, pivot.position) + Vector3.Distance(camAt, cam.position) < 0.01f, "not put back");
+    }
+
+    [Fact]
+    public void CamTransitionGlidesToTheWalkCameraAndEscapeBringsTheOrbitBack()
+    {
+        Site();
+        Transform pivot = GameObject.Find("Camera Pivot").transform;
+        GameObject walker = new GameObject("Walker");
+        walker.transform.position = new Vector3(10, 2, -10);
+        walker.AddComponent<CharacterMotor>();
+        GameObject eye = new GameObject("Eye");
+        eye.AddComponent<Camera>();
+        eye.transform.SetParent(walker.transform, false);
+        walker.AddComponent<CameraAndMovement>().enabled = false;
+        CamTransition t = new GameObject("Transition").AddComponent<CamTransition>();
+        t.Camera1 = Camera.main.gameObject; t.Camera2 = eye;
+        Vector3 orbitAt = Camera.main.transform.position;
+
+        t.Toggle();
+        Frames(65);   // a 2 s glide
+        Assert.True(t.SecondCamera, "no switch");
+        Assert.Same(walker.GetComponent<CameraAndMovement>(), ControlSystem.GetActiveControlMethod());
+        Assert.True(!pivot.gameObject.activeSelf && eye.activeSelf, "the orbit rig not swapped for the walker");
+        InputHost.TapKey(KeyCode.Escape);
+        Frames(65);
+        Assert.True(!t.SecondCamera && ControlSystem.GetActiveControlMethod() is OrbitalCamera, "Esc did not switch back");
+        Assert.True(pivot.gameObject.activeSelf, "the orbit rig not back");
+        Assert.True(Vector3.Distance(orbitAt, Camera.main.transform.position) < 0.5f, "back at " + Camera.main.transform.position + ", not " + orbitAt);
+    }
+
+    [Fact]
+    public void PerspectiveAllFramesTheSiteAndOnlyTheAutoFocusAssetsWhenSomeAre()
+    {
+        Transform Base = Site().transform, cam = Camera.main.transform;
+        RunScript("<perspective target=\"all\"/>");
+        Vector3 mid = (Base.Find("Tank A").position + Base.Find("Tank B").position) / 2;
+        Assert.True(Vector3.Angle(cam.forward, mid - cam.position) < 10, "all: looks " + cam.forward + " from " + cam.position);
+
+        DataCore.GetCore().AddComponent<AutoFocusRegister>().Register(Base.Find("Tank B").gameObject);   // as the AutoFocus behaviour does
+        RunScript("<perspective target=\"all\"/>");
+        Assert.True(Vector3.Angle(cam.forward, Base.Find("Tank B").position - cam.position) < 5, "autofocus: looks " + cam.forward);
+    }
+
+    [Fact]
+    public void MappingCameraPansByKeysFasterWithShiftAndZoomsItsOrthographicView()
+    {
+        Site();
+        GameObject map = new GameObject("Map");
+        map.SetActive(false);
+        map.AddComponent<OrbitalCamera>().enabled = false;
+        Camera ortho = new GameObject("MapCam").AddComponent<Camera>();
+        ortho.orthographic = true; ortho.orthographicSize = 10;
+        ortho.transform.SetParent(map.transform, false);
+        map.AddComponent<MappingCamera>();
+        map.SetActive(true);
+        Frames(1);
+        float Panned(params KeyCode[] keys) { float x = map.transform.position.x; foreach (var k in keys) InputHost.KeyDown(k); Frames(10); foreach (var k in keys) InputHost.KeyUp(k); Frames(1); return map.transform.position.x - x; }
+        float slow = Panned(KeyCode.RightArrow);
+        Assert.True(slow > 0.5f, "panned " + slow);
+        Assert.True(Panned(KeyCode.RightArrow, KeyCode.LeftShift) > 5 * slow);
+        InputHost.Scroll(1); Frames(1);
+        Assert.True(ortho.orthographicSize < 10, "zoom " + ortho.orthographicSize);
+        // the main camera's orbit locked: the map holds still
+        GameObject.Find("Camera Pivot").GetComponent<OrbitalCamera>().LockControls = true;
+        Assert.Equal(0, Panned(KeyCode.RightArrow));
+    }
+
+    [Fact]
+    public void CameraSystemOnAMilestoneConnectStringListsItsCameras()
+    {
+        Environment.SetEnvironmentVariable("MILESTONE_CAMERAS", "Gate, Dock");   // the stand-in's camera list: no XProtect server here
+        try
+        {
+            CameraSystem cams = new GameObject("Cams").AddComponent<CameraSystem>();
+            cams.ConnectString = "milestonexp;127.0.0.1;user;pass";
+            Frames(2);
+            Assert.True(cams.Connected);
+            Assert.Equal(new[] { "Dock", "Gate" }, cams.Cameras.ToArray());
+        }
+        finally { Environment.SetEnvironmentVariable("MILESTONE_CAMERAS", null); }
+    }
 }
