@@ -205,6 +205,7 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/CameraChooseButton", "PerspectiveCamera.SwitchToCamera", "" }, new[] { "Camera Pivot/PerspUI/CameraDelButton", "PerspectiveCamera.EraseCamera", "" },
         new[] { "DataCore/Questionnaire/Popup/Panel/Content/StyleButton", "PopupChoiceButton.ButtonPressed", "" },
         new[] { "DataCore/ScriptPanel/PlayButton", "PlayScriptButton.RunScript", "DataCore/ScriptPanel" },
+        new[] { "DataCore/Next", "ScriptSystemNewUI.NextButtonPressed", "DataCore" },   // the script's Next (showimagemedia waits on it)
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton.SoloLevel", "" }, new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton.MuteLevel", "" },
         new[] { "DataCore/PanelBase/CloseButton", "DynamicPanel.RemoveThis", ".." },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },

@@ -30,8 +30,19 @@ public class ScriptSiteTests : SiteTest
         saved.InnerXml = "<camera name=\"Default\" parent=\"0\" distance=\"20\" position=\"10,0,4\" rotation=\"45,0,0\"/>";
         server.Site.Root.AppendChild(saved);
         ReadySite();
+        // playanimation needs a legacy Animation on its target: no site model has one (the FBX loader gives a Laminator), the inspector would set it
+        GameObject.Find("Dynamic Object Base/Tank B").AddComponent<Animation>().AddClip(new AnimationClip { name = "Open" }, "Open");
         string file = Path.Combine(AppContext.BaseDirectory, "data", "sitescript.xml");
         ScriptSystem2 S = ScriptSystem2.RunFile(DataCore.GetCore(), file);
+        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
+        ScriptStep image = null;
+        Assert.True(RunUntil(() => (image = Enumerable.Range(0, 10).Select(S.GetStep).OfType<showimagemedia>().FirstOrDefault()) != null
+            && image.State == ScriptStep.StepStyle.blocking && ui.Next.activeSelf, 10), "showimagemedia not waiting");
+        Assert.Equal("Plant overview", ui.Caption.text);
+        RunUntil(() => false, 0.5);
+        Assert.Equal(ScriptStep.StepStyle.blocking, image.State);   // it waits for Next
+        UnityEngine.EventSystems.ExecuteEvents.Execute(ui.Next, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Assert.True(RunUntil(() => image.State == ScriptStep.StepStyle.stopped && !ui.Next.activeSelf, 5), "Next not taken");
         var steps = new System.Collections.Generic.List<ScriptStep>();
         RunUntil(() => { for (int i = steps.Count; S.GetStep(i) != null; i++) steps.Add(S.GetStep(i)); return steps.Count > 0 && steps.Last().State == ScriptStep.StepStyle.blocking; }, 30);
         Assert.Equal(ScriptStep.StepStyle.blocking, steps.Last().State);   // reached the closing block: it waits on the running steps
@@ -39,7 +50,7 @@ public class ScriptSiteTests : SiteTest
         foreach (ScriptStep st in steps) output.WriteLine(st.GetType().Name + ": " + st.State);
         var alarms = DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms.Select(a => a.Name).ToList();
         foreach (string a in alarms) output.WriteLine("alarm: " + a);
-        Assert.Equal(101, steps.Count);   // 99 elements, the for's second pause, the closing block
+        Assert.Equal(103, steps.Count);   // 101 elements, the for's second pause, the closing block
         Assert.Equal(new[] { "pointat" }, steps.Where(st => st.State == ScriptStep.StepStyle.running).Select(st => st.GetType().Name));
         Assert.Contains(GameObject.Find("Dynamic Object Base/Tank A").GetComponentsInChildren<LightShaft>(), l => l.name.StartsWith("LightShaft"));   // pointat
         Assert.Contains("Spare", GameObject.Find("Dynamic Object Base/Tank B").GetComponent<Tagged>().Tags);   // tagobject
@@ -49,7 +60,19 @@ public class ScriptSiteTests : SiteTest
         Assert.DoesNotContain(alarms, a => a.Contains("Box1"));   // remove found the shape addshape put on Tank A
         Assert.Null(GameObject.Find("Dynamic Object Base/Tank A/Box1"));
         Assert.Single(GameObject.Find("Mesh1").GetComponents<MeshRenderer>());   // addmesh built two_parts.obj (its second AddComponent refused)
-        Assert.Contains("Subscript finished", log);   // runscript waited for subscript.xml to run to its end
+        Assert.Contains("Subscript finished", log);
+        Assert.DoesNotContain("Unable To Start Animation!", log);   // playanimation played Tank B's clip to its end   // runscript waited for subscript.xml to run to its end
+    }
+
+    // changecamera to a name the site has not saved: the step hands GetCameraNamed's null on (no check of its own); the
+    // engine's catch reports it and the script goes on.
+    [Fact]
+    public void ChangeCameraToAnUnsavedNameIsReportedAndTheScriptGoesOn()
+    {
+        ReadySite();
+        ScriptSystem2.Run(null, "<script><changecamera name=\"Nowhere\"/><setproperty target=\"Tank A.Temperature\" amount=\"66\"/></script>");
+        Assert.True(RunUntil(() => InteractionSystem.GetProp("Tank A.Temperature").Value == "66", 5), "script stopped at changecamera");
+        Assert.Contains(DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms, a => a.Name.StartsWith("Trouble Running Script: changecamera"));
     }
 
     // A tutorial as the inspector sets one up (BeginTutorial on a Scenario): a key press, a camera turn, a look at Tank A.
