@@ -131,7 +131,8 @@ public static class StartScene
         new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Foreground", "Image" }, new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem" },
         new[] { "Prefabs/ImageWorldOverlay", "FaderBillboardImage" }, new[] { "Prefabs/ImageWorldOverlay/BG", "MeshRenderer" },
         new[] { "Prefabs/ImageWorldOverlay/Img", "MeshRenderer" },
-        new[] { "Prefabs/AssetPointer", "MeshRenderer" }, new[] { "Prefabs/AssetPointer/Number", "TextMesh" } };
+        new[] { "Prefabs/AssetPointer", "MeshRenderer" }, new[] { "Prefabs/AssetPointer/Number", "TextMesh" },
+        new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo" }, new[] { "Prefabs/VideoOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/VideoOverlay/Value", "MeshRenderer" } };
     // Inspector values on a prefab's component: Resources path, "Component.member", value (particle_gas plays once: emit waits for its end).
     public static readonly string[][] PrefabValues = { new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem.loop", "false" } };
 
@@ -180,7 +181,8 @@ public static class StartScene
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu.ListItem", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
-    public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" } };
+    public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
+        new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" } };   // (a Resources prefab) the panel stays where VideoPanel puts it
     // Sprites set in the inspector (the art is missing: a placeholder named after the field): object path, "Component.field".
     public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
@@ -472,7 +474,7 @@ public static class StartScene
         {
             if (kept != null && u[0].StartsWith("DataCore/")) continue;
             string[] f = u[1].Split('.');
-            Component c = Program.Resolve(u[0]).GetComponent(Find(f[0]));
+            Component c = (u[0].StartsWith("Prefabs/") ? (GameObject)Resources.Load(u[0]) : Program.Resolve(u[0])).GetComponent(Find(f[0]));
             c.GetType().GetField(f[1]).SetValue(c, null);
         }
         foreach (string[] sp in Sprites)

@@ -462,4 +462,64 @@ public class BehaviourTests : SiteTest
         Assert.NotNull(tankB.GetComponent<Imobile>());
         Assert.Empty(tankB.GetComponentsInChildren<Rigidbody>());
     }
+
+    [Fact]
+    public void VideoPanelShowsTheCameraFeed()
+    {
+        Effects("5", "<VideoPanel feedname='Gate' offset='0,3,0' size='2,1' />");
+        BuildSite();
+        Transform panel = Asset("Tank B").transform.Find("Tank B Video Panel");
+        Assert.Equal(new Vector3(0, 3, 0), panel.localPosition);
+        Assert.Equal(new Vector3(2, 1, 1), panel.localScale);
+        // the local feed (site folder "feed", 2 frames a second) plays its frames into the panel's texture: 2x2, then 16x16
+        MeshRenderer value = panel.Find("Value").GetComponent<MeshRenderer>();
+        RunUntil(StartScriptFramed, 10);
+        Transform cam = Camera.main.transform;
+        Vector3 sweet = panel.TransformPoint(panel.forward * 2);
+        System.Func<bool> view = () => { cam.position = sweet - panel.forward * 3; cam.rotation = panel.rotation; return false; };   // 3 before it, facing it
+        Assert.True(RunUntil(() => view() || value.GetComponent<CameraSystemTexture>() != null && value.GetComponent<CameraSystemTexture>().Playing, 10), "no feed");
+        Assert.True(value.enabled);
+        System.Collections.Generic.HashSet<int> widths = new System.Collections.Generic.HashSet<int>();
+        RunUntil(() => view() || widths.Add(value.material.GetTexture("_MainTex").width) && widths.Count == 2, 5);
+        Assert.Equal(new[] { 2, 16 }, widths.OrderBy(w => w));
+    }
+
+    [Fact]
+    public void LongwallPushAdvancesTheSupportChain()
+    {
+        XmlElement level = server.Site.Asset("3").OwnerDocument.CreateElement("value");   // the pump too has an extension
+        level.SetAttribute("property", "4"); level.SetAttribute("live", "measurement"); level.SetAttribute("value", "0");
+        server.Site.Asset("3").AppendChild(level);
+        Effects("2", "<LongwallPush Relationship='Pipe' ExtensionPath='Level' Multiplier='0.1' Inverted='0' BasePath='Level Sensor LT-1/Level Sensor LT-1' />");
+        BuildSite();
+        GameObject tankA = Asset("Tank A");
+        LongWallBehaviour3 lw = tankA.GetComponent<LongWallBehaviour3>();
+        Assert.Equal(new[] { "Tank A", "Pump P-1", "Tank B" }, lw.Components.Select(c => c.T.name));   // the chain along the relationship
+        Transform bar = lw.Components[0].Body.transform;
+        Vector3 a = tankA.transform.position, fwd = tankA.transform.forward;
+
+        Set("2:4:measurement", "85");   // extension 65 -> 85: the support steps forward by 20 x 0.1, its relay bar out by 8.5
+        Assert.True(RunUntil(() => Vector3.Distance(a + fwd * 2, tankA.transform.position) < 0.01f, 10), "not advanced: " + tankA.transform.position);
+        Assert.True(Vector3.Distance(bar.parent.TransformPoint(lw.Components[0].BasePosition) - fwd * 8.5f, bar.position) < 0.01f);
+        Set("2:4:measurement", "40");   // retracting pulls the bar back in; the support stays where it is
+        Assert.True(RunUntil(() => Vector3.Distance(bar.parent.TransformPoint(lw.Components[0].BasePosition) - fwd * 4f, bar.position) < 0.01f, 10), "bar not pulled");
+        Assert.True(Vector3.Distance(a + fwd * 2, tankA.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void RepeatChildrenFillsTheAssetWithItsChild()
+    {
+        Effects("5", "<RepeatChildren />");
+        BuildSite();
+        Transform tankB = Asset("Tank B").transform;
+        Transform[] copies = tankB.Cast<Transform>().Where(t => t.name.EndsWith("(Clone)")).ToArray();
+        // its first child (0.4 long) repeated along its longest side (z) from its begin to its end marker (the asset's
+        // extent, re-laid as the builder sizes it): as many copies side by side as fit, the child itself taken out
+        float span = Vector3.Distance(tankB.Find("Begin Marker").position, tankB.Find("End Marker").position);
+        Assert.Equal((int)Mathf.Ceil(span / 0.4f - 1), copies.Length);
+        Assert.Equal(tankB.Find("Begin Marker").position, copies[0].position);
+        Assert.All(copies, c => Assert.True(c.gameObject.activeSelf));
+        Assert.All(copies.Skip(1).Zip(copies, (c, p) => c.position - p.position), d => Assert.True(Vector3.Distance(new Vector3(0, 0, 0.4f), d) < 0.01f, d.ToString()));
+        Assert.DoesNotContain(tankB.Cast<Transform>(), t => t.name == "Level Sensor LT-1");
+    }
 }
