@@ -114,7 +114,18 @@ public static class StartScene
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "Text", "PinButton" }, new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Location", "Text" },
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Value", "Text" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "Text", "PinButton" },
         new[] { "DataCore/Toggles/Pins/List/EnumButton/Location", "Text" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Value", "Text" },
-        new[] { "DataCore/Toggles/Pins", "PinnedUI", "Animator" } };
+        new[] { "DataCore/Toggles/Pins", "PinnedUI", "Animator" },
+        // the pins panel PinThis buttons fill (PinList: a row template with its name, live value and unpin button), a pin button
+        new[] { "DataCore/PinList/ScrollList/Interior/Row/FieldName", "Text" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/Value", "Text" },
+        new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "Button", "PinThis" }, new[] { "DataCore/PinList", "PinList", "Animator" },
+        new[] { "DataCore/PinThisButton", "Button", "PinThis" },
+        // F8's binding editor: the model tree (BehaviourModelList, row template with title and icon) beside its binding details,
+        // command tree (its rows under Commands) and language; the step parameters page
+        new[] { "Shortcuts/BindingUI/Models/Content/Row", "Image", "BehaviourModelButton" }, new[] { "Shortcuts/BindingUI/Models/Content/Row/Title", "Text" },
+        new[] { "Shortcuts/BindingUI/Models/Content/Row/Icon", "Image", "BehaviourModelButton" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row", "Image", "TreeButton" },
+        new[] { "Shortcuts/BindingUI/Models/Commands/Row/Title", "Text" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row/Icon", "Image", "TreeButton" },
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" } };
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -150,7 +161,7 @@ public static class StartScene
         new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" },   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
         new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" },
         new[] { "KeyboardShortcuts.Options", "ConfigWindow" }, new[] { "KeyboardShortcuts.ScriptUI", "ScriptUI" },
-        new[] { "DynamicLayoutManager.Objects", "DataCore" } };   // the layout reads the DynamicEnvBuild's objects
+        new[] { "DynamicLayoutManager.Objects", "DataCore" }, new[] { "PinList.Toggles", "Toggles" } };   // the layout reads the DynamicEnvBuild's objects
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -178,9 +189,14 @@ public static class StartScene
         new[] { "DataCore/Toggles/Pins", "PinnedUI.EnumButton", "DataCore/Toggles/Pins/List/EnumButton" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel", "NewUIMode.ListMenu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu.ListItem", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton" },
-        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" } };
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
+        new[] { "DataCore/PinList", "PinList.ToDuplicate", "DataCore/PinList/ScrollList/Interior/Row" },
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.ToInstance", "Shortcuts/BindingUI/Models/Content/Row" },
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
-    public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" } };
+    public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.baseObject" } };   // the binding editor lists the scene until F8 gives it a selection
     // Sprites set in the inspector (the art is missing: a placeholder named after the field): object path, "Component.field".
     public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
@@ -208,7 +224,9 @@ public static class StartScene
         new[] { "DataCore/LevelControl/SoloButton", "LevelUIButton.SoloLevel", "" }, new[] { "DataCore/LevelControl/MuteButton", "LevelUIButton.MuteLevel", "" },
         new[] { "DataCore/PanelBase/CloseButton", "DynamicPanel.RemoveThis", ".." },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
-        new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" } };
+        new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" },
+        new[] { "DataCore/PinThisButton", "PinThis.PinProperty", "" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "PinThis.UnpinProperty", "" },
+        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -217,7 +235,8 @@ public static class StartScene
         new[] { "ServerBrowser/ConfigWindow" }, new[] { "Camera Pivot/PerspUI/PopupText" },
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
-        new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" } };
+        new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
+        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" } };   // F8 opens the binding editor
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the

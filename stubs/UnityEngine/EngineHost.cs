@@ -229,6 +229,7 @@ namespace UnityEngine
             Object.ClearPendingDestroys();
             s_Coroutines.Clear(); s_Invokes.Clear(); s_PendingStart.Clear(); s_Behaviours.Clear(); s_BehaviourSet.Clear();
             s_PendingScene = null; s_PendingSceneIndex = -1; QuitRequested = false;
+            Resources.ClearCache();
         }
     }
 }

@@ -34,6 +34,7 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
+        internal static void ClearCache() { s_Cache.Clear(); }   // a new run (EngineHost.Reset) loads afresh
         static string Root
         {
             get

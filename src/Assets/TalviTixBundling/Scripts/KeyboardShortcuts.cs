@@ -135,7 +135,7 @@ public class KeyboardShortcuts : MonoBehaviour
         {
             VEMouseUI V = Camera.main.GetComponent<VEMouseUI>();
             GameObject G = V.GetSelection();
-            BehaviourModelList F = BindingUI.GetComponentInChildren<BehaviourModelList>();
+            BehaviourModelList F = BindingUI.GetComponentInChildren<BehaviourModelList>(true);
             if (G != null)
             {
                 F.baseObject = G;
@@ -146,7 +146,7 @@ public class KeyboardShortcuts : MonoBehaviour
                 F.baseObject = null;
             }
 
-            StepParameters SP = BindingUI.GetComponentInChildren<StepParameters>();
+            StepParameters SP = BindingUI.GetComponentInChildren<StepParameters>(true);
             SP.PathRoot = GameObject.Find("Dynamic Object Base");
 
             if (!BindingUI.activeSelf)
