@@ -27,6 +27,8 @@ public static class Program
             else if (args[i] == "--commands") commands = args[++i];
             else if (args[i] == "--builder") StartScene.Builder = args[++i];
         }
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_RESOURCES")))   // the project's Resources folder, as Unity serves it
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES", System.IO.Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Resources"));
         Start(server, user, pass);
         TextReader input = commands != null ? new StreamReader(commands) : Console.In;
         string line;
