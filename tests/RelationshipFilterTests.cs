@@ -7,18 +7,6 @@ using Xunit;
 
 public class RelationshipFilterTests : SiteTest
 {
-    GameObject Built()
-    {
-        StartClient("ardi-admin");
-        GameObject Base = null;
-        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
-            && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, 20), "site not built");
-        RunUntil(StartScriptFramed, 10);   // the START script has framed the camera
-        return Base;
-    }
-
-    static GameObject Asset(GameObject Base, string name) => Base.GetComponentsInChildren<Identity>(true).First(i => i.Name == name).gameObject;
-
     // The visible texts of the relationship list, top to bottom (the clones the list made, not its templates).
     static string[] ListTexts(RelationshipList list) => Enumerable.Range(0, list.transform.childCount).Select(i => list.transform.GetChild(i))
         .Where(t => t.gameObject.activeSelf && t.name.EndsWith("(Clone)")).Select(t => t.Find("PointName").GetComponent<Text>().text).ToArray();

@@ -8,17 +8,6 @@ using Xunit;
 
 public class RelationshipPathTests : SiteTest
 {
-    GameObject Built()
-    {
-        StartClient("ardi-admin");
-        GameObject Base = null;
-        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
-            && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, 20), "site not built");
-        RunUntil(StartScriptFramed, 10);
-        return Base;
-    }
-
-    static GameObject Asset(GameObject Base, string name) => Base.GetComponentsInChildren<Identity>(true).First(i => i.Name == name).gameObject;
     static void Frames(int n) { for (int i = 0; i < n; i++) EngineHost.Step(1f / 30f); }
     void AddXml(XmlElement to, string xml) { XmlDocumentFragment f = to.OwnerDocument.CreateDocumentFragment(); f.InnerXml = xml; to.AppendChild(f); }
 

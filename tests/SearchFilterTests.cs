@@ -8,18 +8,6 @@ using Xunit;
 
 public class SearchFilterTests : SiteTest
 {
-    GameObject Built()
-    {
-        StartClient("ardi-admin");
-        GameObject Base = null;
-        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
-            && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, 20), "site not built");
-        RunUntil(StartScriptFramed, 10);   // the START script has framed the camera
-        return Base;
-    }
-
-    static GameObject Asset(GameObject Base, string name) => Base.GetComponentsInChildren<Identity>().First(i => i.Name == name).gameObject;
-
     [Fact]
     public void SearchFindsAssetsByNameDescriptionIdAndTag()
     {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -68,6 +69,19 @@ public class SiteTest : IDisposable
         } while (DateTime.UtcNow < end);
         return done();
     }
+
+    // Starts the program and waits for the sample site under "Dynamic Object Base" and the START script's framing.
+    protected GameObject Built()
+    {
+        StartClient("ardi-admin");
+        GameObject Base = null;
+        Assert.True(RunUntil(() => (Base = GameObject.Find("Dynamic Object Base")) != null
+            && Base.GetComponentsInChildren<Identity>().Length >= 5 && Base.transform.GetChild(0).gameObject.activeSelf, 20), "site not built");
+        RunUntil(StartScriptFramed, 10);
+        return Base;
+    }
+
+    protected static GameObject Asset(GameObject Base, string name) => Base.GetComponentsInChildren<Identity>(true).First(i => i.Name == name).gameObject;
 
     // The site's START script has framed the camera: its move's "Transition Finished" follows the script's content.
     protected bool StartScriptFramed()
