@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -83,6 +84,16 @@ public static class Program
                 InputHost.SetMouseGUIPosition(float.Parse(w[1]), float.Parse(w[2])); Frames(1);
                 InputHost.ClickGUI(float.Parse(w[1]), float.Parse(w[2]));
                 Frames(2); break;
+            case "drag":   // drag X1 Y1 X2 Y2 [BUTTON]: pressed at the first point, moved to the second in ten frames, released
+                {
+                    float x1 = float.Parse(w[1]), y1 = float.Parse(w[2]), x2 = float.Parse(w[3]), y2 = float.Parse(w[4]);
+                    int button = w.Length > 5 ? int.Parse(w[5]) : 0;
+                    InputHost.SetMouseGUIPosition(x1, y1); Frames(1);
+                    InputHost.MouseDown(button); Frames(1);
+                    for (int i = 1; i <= 10; i++) { InputHost.SetMouseGUIPosition(x1 + (x2 - x1) * i / 10f, y1 + (y2 - y1) * i / 10f); Frames(1); }
+                    InputHost.MouseUp(button); Frames(2); break;
+                }
+            case "wheel": InputHost.Scroll(float.Parse(w[1])); Frames(2); break;   // wheel N: N notches, > 0 away from the user
             case "ui":
                 {
                     GameObject go = Resolve(w[1]);
@@ -172,6 +183,14 @@ public static class Program
         if (t == typeof(string)) return s;
         if (s == "null" && !t.IsValueType) return null;
         if (t.IsEnum) return Enum.Parse(t, s, true);
+        if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))   // a list: a,b,c (commas inside brackets stay)
+        {
+            Type e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+            object[] items = s == "" ? new object[0] : Regex.Split(s, @",(?![^(]*\))").Select(x => Convert(x.Trim(), e)).ToArray();
+            Array a = Array.CreateInstance(e, items.Length);
+            Array.Copy(items, a, items.Length);
+            return t.IsArray ? a : Activator.CreateInstance(t, new object[] { a });
+        }
         if (t == typeof(Vector3) || t == typeof(Vector2))
         {
             float[] f = s.Trim('(', ')').Split(',').Select(x => float.Parse(x)).ToArray();

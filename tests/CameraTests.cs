@@ -87,21 +87,13 @@ public class CameraTests : SiteTest
     {
         Site();
         Transform pivot = GameObject.Find("Camera Pivot").transform, cam = Camera.main.transform;
-        void Drag(int button, float dx, float dy)
-        {
-            InputHost.SetMousePosition(Screen.width / 2f, Screen.height / 2f);
-            Frames(1);
-            InputHost.MouseDown(button);
-            Frames(1);
-            for (int i = 1; i <= 5; i++) { InputHost.SetMousePosition(Screen.width / 2f + dx * i, Screen.height / 2f + dy * i); Frames(1); }
-            InputHost.MouseUp(button);
-            Frames(2);
-        }
+        // the player's drag command, from the middle of the screen
+        void Drag(int button, float dx, float dy) => Program.Run($"drag {Screen.width / 2} {Screen.height / 2} {Screen.width / 2 + dx} {Screen.height / 2 + dy} {button}");
 
         // left drag to the right orbits: the pivot turns about the vertical, the camera keeps its distance from it
         Vector3 at = pivot.position;
         float yaw = pivot.eulerAngles.y, distance = Vector3.Distance(cam.position, pivot.position);
-        Drag(0, 20, 0);
+        Drag(0, 100, 0);
         Assert.True(Mathf.DeltaAngle(yaw, pivot.eulerAngles.y) > 5, "orbit turned " + Mathf.DeltaAngle(yaw, pivot.eulerAngles.y));
         Assert.Equal(at, pivot.position);
         Assert.Equal(distance, Vector3.Distance(cam.position, pivot.position), 3);
@@ -109,13 +101,12 @@ public class CameraTests : SiteTest
         // right drag to the right pans: the view slides to the left (the ground is dragged with the mouse)
         at = pivot.position;
         Vector3 right = cam.right;
-        Drag(1, 20, 0);
+        Drag(1, 100, 0);
         Assert.True(Vector3.Dot(pivot.position - at, right) < -0.1f, "pan moved " + (pivot.position - at));
 
         // the wheel zooms: the camera comes closer to the pivot along its view
         Vector3 local = cam.localPosition;
-        InputHost.Scroll(1);
-        Frames(2);
+        Program.Run("wheel 1");
         Assert.True(cam.localPosition.magnitude < local.magnitude - 0.1f, "zoom " + local + " -> " + cam.localPosition);
         Assert.True(Vector3.Cross(cam.localPosition - local, local).magnitude < 0.01f, "zoomed off the view line");
     }
