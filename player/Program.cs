@@ -105,7 +105,10 @@ public static class Program
                 else { Resolve(w[1]).GetComponent<InputField>().HostType(string.Join(" ", w.Skip(2)), true); Frames(1); }
                 break;
             case "call": Console.WriteLine("= " + Call(Component(w[1], w[2]), w[3], w.Skip(4).ToArray())); Frames(1); break;
-            case "add": Resolve(w[1]).AddComponent(StartScene.Find(w[2])); break;
+            case "add":   // as the inspector adds it: Unity's defaults in its serialized fields
+                EngineHost.Deserializing = true;
+                try { Resolve(w[1]).AddComponent(StartScene.Find(w[2])); } finally { EngineHost.Deserializing = false; }
+                break;
             case "set":
                 {
                     int dot = w[2].IndexOf('.');

@@ -5,7 +5,7 @@ using UnityEngine;
 using PipeSystem;
 using Xunit;
 
-// Geometry and importers: OBJ, PLY, FBX, SVG files to meshes; AdvancedLOD level switch; pipe tube over control points.
+// Geometry and importers: OBJ, PLY, FBX, SVG files to meshes; AdvancedLOD level switch and hide rules; pipe tube over control points.
 public class GeometryTests
 {
     // The small input files kept in tests/data.
@@ -169,6 +169,26 @@ public class GeometryTests
         cam.transform.position = new Vector3(0, 0, -2);
         EngineHost.Step(1 / 30f);
         Assert.Same(detailed, MeshOf(pump));
+    }
+
+    [Fact]
+    public void LodHideSpecifiedPlacedByTheInspectorRegistersItsObjects()
+    {
+        // placed and given its list with the player's add/set; ObjectsToExcept left empty, as the inspector leaves it
+        EngineHost.Reset();
+        var cam = new GameObject("Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+        new GameObject("LOD").AddComponent<AdvancedLOD>();
+        var tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        tank.name = "Tank";
+        foreach (string n in new[] { "Gauge", "Valve" }) GameObject.CreatePrimitive(PrimitiveType.Cube).name = n;
+        Program.Run("add Tank LODHideSpecified");
+        Program.Run("set Tank LODHideSpecified.ObjectsToHide Gauge,Valve");
+        EngineHost.Step(1 / 30f);
+        Assert.Null(tank.GetComponent<LODHideSpecified>());   // done: it removes itself
+        foreach (string n in new[] { "Gauge", "Valve" })
+            Assert.Contains("Hide ( hidecontents )", UnityEngine.Object.FindObjectOfType<AdvancedLOD>().GetSummary(GameObject.Find(n)));
     }
 
     [Fact]

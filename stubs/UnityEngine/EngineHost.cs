@@ -43,6 +43,10 @@ namespace UnityEngine
         public static Action<string> SceneLoader;
         /// Set by Application.Quit.
         public static bool QuitRequested;
+        /// Set by the host while it places components as a loaded scene or the inspector does (Unity deserializes them):
+        /// AddComponent then gives their serialized fields Unity's defaults before Awake. A script's own AddComponent at
+        /// run time leaves them as the constructor does, as a Unity player does.
+        public static bool Deserializing;
         /// Every line Debug writes goes here too (type, text) if set.
         public static Action<LogType, string> Log;
 

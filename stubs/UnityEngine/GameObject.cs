@@ -137,6 +137,7 @@ namespace UnityEngine
                 foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
+            if (EngineHost.Deserializing) FillSerializedDefaults(c, 0);
             AttachRaw(c);
             if (m_IsAsset) return c;
             if (c is Behaviour b)

@@ -225,6 +225,31 @@ namespace UnityEngine
             }
         }
 
+        // Unity's serializer on a new script component: its serialized fields (public or [SerializeField], of a serializable
+        // type) that are still null get their defaults: "" for a string, an empty array or list, a new [Serializable] class
+        // (whose own fields get the same).
+        internal static void FillSerializedDefaults(object obj, int depth)
+        {
+            for (Type t = obj.GetType(); t != null && t != typeof(object) && !IsEngineType(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type ft = f.FieldType;
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || !IsSerializableType(ft, 0)) continue;
+                    object v = f.GetValue(obj);
+                    if (v == null)
+                    {
+                        bool list = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
+                        if (ft == typeof(string)) v = "";
+                        else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
+                        else if (list || (depth < 7 && ft.IsSerializable && !ft.IsGenericType && ft.GetConstructor(Type.EmptyTypes) != null)) v = Activator.CreateInstance(ft);
+                        else continue;
+                        f.SetValue(obj, v);
+                    }
+                    if (depth < 7 && !(v is string) && !(v is IList)) FillSerializedDefaults(v, depth + 1);
+                }
+        }
+
         static bool IsSerializableType(Type t, int nest)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
