@@ -41,6 +41,7 @@ public static class Program
             try { if (!Run(line)) break; }
             catch (Exception e) { Exception x = e.InnerException ?? e; Console.WriteLine("command failed: " + x.Message + " " + (x.StackTrace ?? "").Split('\n')[0].Trim()); }
         }
+        Environment.Exit(0);   // Unity ends the process, whatever threads the scripts started
         return 0;
     }
 
