@@ -1,5 +1,6 @@
 // Collaboration (issue 13): the program's CollabConnection over a real Mumble server (Debian's murmurd, started
 // per test in a temporary folder), Mumble's framing over TLS and its varints, command dispatch and the refused login.
+// The Cloudbase client (Collaboration) logging into the replacement collaboration service (stubs/CollabService).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -124,6 +125,27 @@ public class CollabTests : SiteTest
         if (Cli == null) return -1;
         foreach (CollabClient.User U in Cli.Users.ToArray()) if (U.ID == Session) return U.ChannelID;
         return -1;
+    }
+
+    [Fact]
+    public void CloudbaseClientLogsIntoTheCollaborationService()
+    {
+        // the replacement service on 5225; the client placed and pointed at it with the player's add/set, as the inspector does
+        CollabService.Service service = new CollabService.Service();
+        service.Start();
+        try
+        {
+            Program.Start(null);
+            Program.Run("add DataCore Collaboration");
+            Program.Run("set DataCore Collaboration.Address 127.0.0.1");
+            Assert.True(RunUntil(() => { lock (log) return log.Contains("Got New User List"); }, 10), "no user list");
+            lock (log)
+            {
+                Assert.Contains("Logged Into ARDI Collaboration version 1.0", log);
+                Assert.Contains(log, l => l.StartsWith("USER|127.0.0.1:"));   // itself, the one user
+            }
+        }
+        finally { service.Stop(); }
     }
 
     [Fact]
