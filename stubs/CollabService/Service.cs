@@ -39,7 +39,7 @@ namespace CollabService
                         new Thread(() => Watch(c)) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException) { }   // stopped
+                catch (Exception) { }   // stopped: the listener is closed
             }) { IsBackground = true }.Start();
         }
 
