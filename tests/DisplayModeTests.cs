@@ -3,6 +3,7 @@
 // and fills the legends. The sample-site run is DisplayModeSiteTests; the rules are checked on small scenes here.
 using System;
 using System.Net.Http;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -49,6 +50,27 @@ public class DisplayModeSiteTests : SiteTest
         DMB.ModeName = "None";
         Assert.False(DMB.Active);
         Assert.Equal(1f, Colour("Dynamic Object Base/Tank B").a);
+    }
+
+    // adds effects to an asset of the site copy before the client builds it
+    void Effects(string asset, string xml)
+    {
+        XmlDocumentFragment f = server.Site.Asset(asset).OwnerDocument.CreateDocumentFragment();
+        f.InnerXml = xml;
+        server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
+    }
+
+    [Fact]
+    public void ModeAppliesTheVisionEffectsOfItsAssetsAndUndoesThem()
+    {
+        Effects("3", "<Magnify amount='2' />");
+        GameObject pump = Asset(Built(), "Pump P-1");
+        DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        Vector3 own = pump.transform.localScale;
+        DMB.ModeName = "Speed";          // Pump P-1 carries Speed: magnified
+        Assert.Equal(2 * own, pump.transform.localScale);
+        DMB.ModeName = "Temperature";    // it has none
+        Assert.Equal(own, pump.transform.localScale);
     }
 }
 

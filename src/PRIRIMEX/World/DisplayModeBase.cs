@@ -71,6 +71,7 @@ public class DisplayModeBase : MonoBehaviour
     private List<Renderer> ShownByMode = new List<Renderer>();
     private List<MonoBehaviour> EnabledByMode = new List<MonoBehaviour>();
     private List<DisplayComplexData> ActiveComplex = new List<DisplayComplexData>();
+    private List<VisionModeEffect> AppliedEffects = new List<VisionModeEffect>();
     private List<GameObject> RegionsOff = new List<GameObject>();
     private float NextRefresh;
 
@@ -532,6 +533,16 @@ public class DisplayModeBase : MonoBehaviour
             }
         }
 
+        //the bound assets' vision mode effects (Magnification...)
+        foreach (BoundAsset B in Bound)
+        {
+            foreach (VisionModeEffect E in B.Asset.GetComponents<VisionModeEffect>())
+            {
+                E.Apply();
+                AppliedEffects.Add(E);
+            }
+        }
+
         //fade the rest
         if (Current == null || Current.ReplaceOthers)
             FadeOthers(Mine, DefaultOtherAlpha);
@@ -659,6 +670,9 @@ public class DisplayModeBase : MonoBehaviour
         foreach (DisplayComplexData DCD in ActiveComplex)
             if (DCD != null) DCD.Deactivate();
         ActiveComplex.Clear();
+        foreach (VisionModeEffect E in AppliedEffects)
+            if (E != null) E.Unapply();
+        AppliedEffects.Clear();
         Bound.Clear();
         m_Active = false;
     }
