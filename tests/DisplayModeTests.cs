@@ -2,6 +2,7 @@
 // their live values along the mode's scale (the startup scene's scale runs blue, low, to red, high), fades the rest,
 // and fills the legends. The sample-site run is DisplayModeSiteTests; the rules are checked on small scenes here.
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Xml;
 using UnityEngine;
@@ -71,6 +72,21 @@ public class DisplayModeSiteTests : SiteTest
         Assert.Equal(2 * own, pump.transform.localScale);
         DMB.ModeName = "Temperature";    // it has none
         Assert.Equal(own, pump.transform.localScale);
+    }
+
+    [Fact]
+    public void GradientFollowsLiveValuesInTheModesOfItsProperties()
+    {
+        Effects("2", "<Gradient properties='Temperature,Level' axis='0,1,0' />");
+        Mesh mesh = Asset(Built(), "Tank A").GetComponent<MeshFilter>().mesh;
+        Vector3[] v = mesh.vertices;
+        int bottom = Array.IndexOf(v, v.OrderBy(p => p.y).First()), top = Array.IndexOf(v, v.OrderBy(p => p.y).Last());
+        DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName = "Temperature";
+        // the lower half shows Temperature, the upper Level, each on the span of the two: 42.5 lowest, 65 highest
+        Assert.Equal(0f, mesh.colors[bottom].r);
+        Assert.Equal(1f, mesh.colors[top].r);
+        Assert.True(server.Site.SetLive("2:1:measurement", "90"));
+        Assert.True(RunUntil(() => mesh.colors[bottom].r == 1f && mesh.colors[top].r == 0f, 5), "gradient not following: " + mesh.colors[bottom]);
     }
 }
 

@@ -13,7 +13,10 @@ public class DynamicGradient : DynamicBehaviour
         DisplayGradient dg = gameObject.AddComponent<DisplayGradient>();
         dg.Axis = ParseVector3(Axis);
         foreach (string Pe in P)
+        {
             dg.Properties.Add(Pe);
+            dg.PropertiesAvailable.Add(Pe);   // DisplayModeBase activates and updates it in the modes of these
+        }
 
         dg.Activate();
 

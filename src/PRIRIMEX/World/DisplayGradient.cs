@@ -44,7 +44,7 @@ public class DisplayGradient : DisplayComplexData
             foreach (string S in Properties)
             {
                 if (SP.Name == S)
-                    Values.Add(S, SP.AsFloat);
+                    Values[S] = SP.AsFloat;
             }
         }
 
@@ -86,6 +86,11 @@ public class DisplayGradient : DisplayComplexData
     Bounds theBounds;
     public override void UpdateRequired()
     {
+        //the live values now
+        foreach (SharedProperty SP in GetComponents<SharedProperty>())
+            if (Properties.Contains(SP.Name))
+                Values[SP.Name] = SP.AsFloat;
+
         foreach (MeshFilter MF in MFs)
         {
             Mesh M = MF.mesh;
