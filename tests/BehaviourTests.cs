@@ -73,6 +73,8 @@ public class BehaviourTests : SiteTest
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 10, 0) * motor.GetComponent<PivotResponse>().Initial,
             motor.transform.localRotation) < 0.01f);                                                      // pivoted by 10 about y
         Assert.Equal(90f, tankB.GetComponent<AnalogueTintResponse>().Value);
+        Color tint = tankB.GetComponent<MeshRenderer>().sharedMaterial.color;                          // AnalogueTint: 4/5 from mid (white) to high (red)
+        Assert.True(Mathf.Abs(tint.g - 0.2f) < 0.01f && tint.r == 1f && tint.b == tint.g, "tint " + tint);
         Assert.False(sensor.GetComponent<MeshRenderer>().enabled);                                        // hidden
     }
 

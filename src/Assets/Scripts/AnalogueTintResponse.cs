@@ -74,7 +74,7 @@ public class AnalogueTintResponse : MonoBehaviour
             SH = gameObject.GetComponent<ShaderHistory>();
         }
 
-        ShaderHistory.AssignColour(gameObject, CalcColour(), this, 0, true);
+        ShaderHistory.AssignColour(gameObject, CalcColour(), this, 8, true);
     }
 
     private Color CalcColour()
