@@ -224,7 +224,7 @@ public static class Program
         foreach (Component c in g.GetComponents<Component>())
         {
             if (c == null) continue;
-            Console.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
+            Console.WriteLine("  " + c.GetType().Name + ((c is Behaviour b && !b.enabled) || (c is Collider cl && !cl.enabled) ? " (disabled)" : ""));
             if (c is Transform) continue;
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 Console.WriteLine("    " + f.Name + " = " + Text(f.GetValue(c)));

@@ -445,6 +445,16 @@ public class BehaviourTests : SiteTest
     }
 
     [Fact]
+    public void UnselectableStaysUnselectableOnceLoaded()
+    {
+        Effects("4", "<Unselectable />");
+        GameObject motor = Asset(Built(), "Motor M-1");
+        // after the builder's last step (StartFade's base colliders) a click on it still passes it by
+        Ray click = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(motor.transform.position));
+        Assert.False(Physics.Raycast(click, out RaycastHit hit) && hit.collider.gameObject == motor, "a click on it hits it");
+    }
+
+    [Fact]
     public void GridAndImobileFamilies()
     {
         Effects("2", "<ShowGrid cx='4' cy='4' xax='16' xay='4' yax='4' yay='10' lineevery='2' units='m' />");

@@ -93,6 +93,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         foreach (ObjectIndex Index in Created)
         {
             SetChildLayers(Index.G, LayerNumber);
+            AddBaseCollider(Index.G);   // before the effects, which may turn it off (Unselectable); StartFade adds none then
         }
         if (!Reloaded)
         {
