@@ -32,6 +32,19 @@ public class ServerTests : SiteTest
     }
 
     [Fact]
+    public void StatusPropertyModeHasTheSiteStateNamesAndColours()
+    {
+        Connected();
+        DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        DisplayModeInfo running = null;
+        Assert.True(RunUntil(() => (running = Array.Find(DMB.DisplayModes, m => m.Name == "Running")) != null, 20), "no Running mode");
+        ColourLookupTable states = running.ColourLookup;   // what the legend shows: off "Stopped" #808080, on "Running" #00C000
+        Assert.Equal(new[] { "Stopped", "Running" }, new[] { states.m_Names[states.Get(0)], states.m_Names[states.Get(1)] });
+        Assert.Equal(new Color(128 / 255f, 128 / 255f, 128 / 255f), states.Get(0));
+        Assert.Equal(new Color(0, 192 / 255f, 0), states.Get(1));
+    }
+
+    [Fact]
     public void LiveValueChangedOnServerReachesSharedProperty()
     {
         Connected();

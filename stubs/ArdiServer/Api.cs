@@ -103,12 +103,15 @@ namespace ArdiServer
             foreach (XmlElement p in Site.All("propertytypes/property"))
             {
                 sb.Append("<property" + X.A("id", Id(p)) + X.A("name", p.GetAttribute("name")) + X.A("type", p.GetAttribute("type")));
-                foreach (string a in new[] { "group", "style", "enum", "zero", "one" }) sb.Append(X.Opt(p, a));
+                foreach (string a in new[] { "group", "style", "enum" }) sb.Append(X.Opt(p, a));
+                sb.Append(X.Opt(p, "off", "zero") + X.Opt(p, "on", "one"));   // a STATUS property's state names
                 if (p.GetAttribute("energy") == "yes") sb.Append(" energy=\"yes\"");
                 if (p.GetAttribute("aoe") == "yes") sb.Append(" aoe=\"yes\"");
                 sb.Append(">");
                 if (p.HasAttribute("min") && p.HasAttribute("max"))
                     sb.Append("<display><range type=\"fixed\"" + X.Opt(p, "min") + X.Opt(p, "max") + "/></display>");
+                if (p.HasAttribute("zero") && p.HasAttribute("one"))   // its colours (#RRGGBB)
+                    sb.Append("<display><colours" + X.Opt(p, "zero") + X.Opt(p, "one") + "/></display>");
                 if (p.HasAttribute("iconzero") || p.HasAttribute("iconone"))   // a STATUS property's icons: texture paths per state
                     sb.Append("<display><icons" + X.A("zero", p.GetAttribute("iconzero")) + X.A("one", p.GetAttribute("iconone")) + "/></display>");
                 sb.Append("</property>");
