@@ -46,8 +46,12 @@ public class SearchFilterTests : SiteTest
     public void SearchPanelListsServerMatchesAndChoosingOneFocusesTheCamera()
     {
         GameObject Base = Built();
-        Program.Resolve("DataCore/Toggles/Search/SearchIn").GetComponent<InputField>().HostType("Tank", true);
+        InputField search = Program.Resolve("DataCore/Toggles/Search/SearchIn").GetComponent<InputField>();
         Transform list = Program.Resolve("DataCore/Toggles/Search/ScrollRect/Content").transform;
+        search.HostType("T-200", true);     // a tag finds its asset
+        Assert.True(RunUntil(() => list.childCount == 2, 5), "no result for the tag");
+        Assert.Equal("Tank B", list.GetChild(1).Find("FullName").GetComponent<Text>().text);
+        search.HostType("Tank", true);
         Assert.True(RunUntil(() => list.childCount == 3, 5), "no results");
         Assert.Equal(new[] { "Tank A", "Tank B" }, Enumerable.Range(1, 2).Select(i => list.GetChild(i).Find("FullName").GetComponent<Text>().text).ToArray());
         Vector3 tank = Asset(Base, "Tank B").transform.position;

@@ -337,7 +337,8 @@ namespace ArdiServer
 
         Reply Search(string text)
         {
-            return Wrap("results", Site.All("assets/asset").Where(a => a.GetAttribute("name").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).Select(a =>
+            return Wrap("results", Site.All("assets/asset").Where(a => a.GetAttribute("name").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
+                || a.GetAttribute("tag").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).Select(a =>   // by name or tag ("T-200")
             {
                 List<string> path = new List<string>();
                 for (XmlElement p = a; p != null; p = Site.Asset(Site.Parent(p))) path.Insert(0, p.GetAttribute("name"));
