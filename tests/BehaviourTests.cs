@@ -73,6 +73,8 @@ public class BehaviourTests : SiteTest
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 10, 0) * motor.GetComponent<PivotResponse>().Initial,
             motor.transform.localRotation) < 0.01f);                                                      // pivoted by 10 about y
         Assert.Equal(90f, tankB.GetComponent<AnalogueTintResponse>().Value);
+        Color tint = tankB.GetComponent<MeshRenderer>().sharedMaterial.color;                          // AnalogueTint: 4/5 from mid (white) to high (red)
+        Assert.True(Mathf.Abs(tint.g - 0.2f) < 0.01f && tint.r == 1f && tint.b == tint.g, "tint " + tint);
         Assert.False(sensor.GetComponent<MeshRenderer>().enabled);                                        // hidden
     }
 
@@ -440,6 +442,16 @@ public class BehaviourTests : SiteTest
         Renderer floor = GameObject.Find("Ground Floor").GetComponent<Renderer>();
         Assert.True(RunUntil(() => !floor.enabled, 5), "others not faded out");
         Assert.True(tankA.GetComponent<Renderer>().enabled && pump.GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void UnselectableStaysUnselectableOnceLoaded()
+    {
+        Effects("4", "<Unselectable />");
+        GameObject motor = Asset(Built(), "Motor M-1");
+        // after the builder's last step (StartFade's base colliders) a click on it still passes it by
+        Ray click = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(motor.transform.position));
+        Assert.False(Physics.Raycast(click, out RaycastHit hit) && hit.collider.gameObject == motor, "a click on it hits it");
     }
 
     [Fact]
