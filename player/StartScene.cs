@@ -125,7 +125,8 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models/Content/Row/Icon", "Image", "BehaviourModelButton" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models/Commands/Row/Title", "Text" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row/Icon", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
-        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" } };
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" },
+        new[] { "DataCore/FadeCanvas", "Canvas" } };   // the script fade's own canvas (fadefrom turns the fade image's parent off)
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -239,7 +240,8 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" } };   // F8 opens the binding editor
+        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
+        new[] { "DataCore/FadeCanvas" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -298,7 +300,8 @@ public static class StartScene
     // changecamera finds the scene's PerspectiveUI at the root "UI" under "Feature Controls" as "Perspectives".
     public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
         new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
-        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" } };   // ShowGrid looks beside the camera's pivot
+        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" },   // ShowGrid looks beside the camera's pivot
+        new[] { "DataCore/FadeTo", "DataCore/FadeCanvas", "FadeTo" } };   // ScriptSystemNewUI's fade image, on its own canvas
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -529,6 +532,7 @@ public static class StartScene
         foreach (string[] u in Unwired) ((Behaviour)Program.Resolve(u[0]).AddComponent(Find(u[1]))).enabled = false;
         foreach (string[] m in Moves)
         {
+            if (kept != null && m[0].StartsWith("DataCore/")) continue;
             GameObject g = Program.Resolve(m[0]);
             if (!GameObject.AllSceneObjects().Any(o => o.transform.parent == null && o.name == m[1].Split('/')[0])) new GameObject(m[1].Split('/')[0]);
             g.transform.SetParent(Program.Resolve(m[1]).transform, false); g.name = m[2];

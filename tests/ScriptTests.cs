@@ -166,6 +166,17 @@ public class ScriptTests : IDisposable
         Assert.DoesNotContain(log, e => e.Contains("ScriptSystem"));
     }
 
+    // fadefrom turns the fade image's parent off: the scene gives the image a canvas of its own, not DataCore
+    [Fact]
+    public void FadeToAndFadeFromLeaveTheUIOnAndTheScriptGoesOn()
+    {
+        var a = Objects("A")[0];
+        Start("<script><fadeto/><fadefrom/><disable target=\"A\"/></script>");
+        Frames(80);
+        Assert.True(DataCore.GetCore().activeSelf);
+        Assert.False(a.activeSelf);
+    }
+
     [Fact]
     public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
     {
