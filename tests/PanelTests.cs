@@ -77,6 +77,17 @@ public class PanelTests : SiteTest
         Assert.True(RunUntil(() => DynamicPanelHandler.FindPanelByName("Fixed") == null, 5), "removeimage left the panel");
     }
 
+    // viewmedia shows the downloaded image in the RawImage of the script image panel
+    [Fact]
+    public void ViewMediaShowsTheImageInTheScriptImagePanel()
+    {
+        Program.Start(null);   // the scene; the image from the site's web server
+        RunScript("<viewmedia media=\"http://127.0.0.1:" + server.Port + "/media/images/steel.png\"/>");
+        RawImage image = null;
+        Assert.True(RunUntil(() => (image = Program.Resolve("DataCore/ScriptImagePanel").GetComponentInChildren<RawImage>()) != null
+            && image.texture.width == 8, 10), "no image shown");   // steel.png
+    }
+
     [Fact]
     public void WalkingDownARelationshipWithTwoTargetsAsksInAPopupListAndSelectsTheChosenOne()
     {
