@@ -16,7 +16,8 @@ public static class StartScene
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
         "DateRangeUI", "CameraSystem", "TextureHub", "PeopleList", "OptimisedEnvBuild",
         "DynamicLayoutManager", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",   // no AutoFocusRegister: the AutoFocus behaviour adds it, and held empty it leaves "all" nothing to frame
-        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore" };
+        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore",
+        "VariableSmoother" };   // drains the queue setsmooth fills
     // Core components left disabled in the scene (the code enables them: OptimisedEnvBuild.StartFade the collaboration).
     public static readonly string[] DisabledCore = { "CollabConnection" };
     // Components fetched through Camera.main.GetComponent<T>().

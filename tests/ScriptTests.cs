@@ -177,6 +177,16 @@ public class ScriptTests : IDisposable
         Assert.False(a.activeSelf);
     }
 
+    // setsmooth queues the change; the scene's VariableSmoother moves the property to it
+    [Fact]
+    public void SetSmoothMovesThePropertyToItsAmount()
+    {
+        SharedVariable level = PropertyTests.Asset("Tank", "Level", "0");
+        Start("<script><setsmooth property=\"Tank.Level\" amount=\"50\" rate=\"100\"/></script>");
+        Frames(30);
+        Assert.Equal("50", level.Value);
+    }
+
     [Fact]
     public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
     {
