@@ -24,7 +24,8 @@ public static class StartScene
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
-        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI" };
+        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI",
+        "PropertyRecorder" };   // the chart DisplayRecording draws samples it
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls" };
 

@@ -42,6 +42,19 @@ public class SelectionTests : SiteTest
         Assert.DoesNotContain("Show Dashboard", Drawn());   // the menu closed after running it
     }
 
+    // an asset's property interaction: a property, then Show Chart: the recorder samples it and the chart is labelled
+    [Fact]
+    public void ShowChartLabelsTheChartOfThePickedProperty()
+    {
+        Vector2 at = ReadySite(out GameObject tank);
+        tank.AddComponent<PropertyInteraction>().Name = "Chart";
+        Click(at);
+        foreach (string item in new[] { "Chart", "Temperature", "Show Chart" })
+            Click(InputHost.LastFrameGUI.Last(g => g.text == item).rect.center);
+        Frames(1);
+        Assert.Contains("Tank A Temperature (0.0C - 120.0C)", Drawn());
+    }
+
     [Fact]
     public void EscapeClosesTheMenuAndADoubleClickRunsTheFirstInteraction()
     {
