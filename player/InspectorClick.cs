@@ -5,12 +5,13 @@ using UnityEngine.EventSystems;
 
 public class InspectorClick : MonoBehaviour, IPointerClickHandler
 {
-    public string Target = "", Script = "", Method = "";
+    public string Target = "", Script = "", Method = "", Arg = "";   // Arg: the call's string argument, if it takes one
 
     public void OnPointerClick(PointerEventData eventData)
     {
         if (!isActiveAndEnabled) return;
         Component c = (Target == "" ? gameObject : Target == ".." ? transform.parent.gameObject : Program.Resolve(Target)).GetComponent(StartScene.Find(Script));
-        c.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(c, null);
+        if (Arg == "") c.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(c, null);
+        else c.GetType().GetMethod(Method, new[] { typeof(string) }).Invoke(c, new object[] { Arg });
     }
 }

@@ -128,7 +128,9 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models/Commands/Row/Title", "Text" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row/Icon", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
         new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" },
-        new[] { "DataCore/FadeCanvas", "Canvas" } };   // the script fade's own canvas (fadefrom turns the fade image's parent off)
+        new[] { "DataCore/FadeCanvas", "Canvas" },   // the script fade's own canvas (fadefrom turns the fade image's parent off)
+        // the toggle set's buttons (their images take the active and passive colours)
+        new[] { "DataCore/Toggles/Buttons/Search", "Image", "Button" }, new[] { "DataCore/Toggles/Buttons/Pins", "Image", "Button" } };
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -206,7 +208,8 @@ public static class StartScene
     public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
-    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button, ".." its parent).
+    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button, ".." its parent)
+    // [, a string argument].
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
         new[] { "ConnectionDetails/CancelButton", "ConnectionDetails.Cancel", "ConnectionDetails" },
@@ -232,7 +235,9 @@ public static class StartScene
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" },
         new[] { "DataCore/PinThisButton", "PinThis.PinProperty", "" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "PinThis.UnpinProperty", "" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" } };
+        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" },
+        new[] { "DataCore/Toggles/Buttons/Search", "ToggleSet.ToggleTo", "DataCore/Toggles", "Search" },   // with its string argument
+        new[] { "DataCore/Toggles/Buttons/Pins", "ToggleSet.ToggleTo", "DataCore/Toggles", "Pins" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -304,6 +309,9 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
         new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" },   // ShowGrid looks beside the camera's pivot
         new[] { "DataCore/FadeTo", "DataCore/FadeCanvas", "FadeTo" } };   // ScriptSystemNewUI's fade image, on its own canvas
+    // ToggleSet's list as the inspector fills it: toggle set, name, panel (a UITransition), button (its Image); after the moves.
+    public static readonly string[][] ToggleButtons = { new[] { "DataCore/Toggles", "Search", "DataCore/Toggles/Search", "DataCore/Toggles/Buttons/Search" },
+        new[] { "DataCore/Toggles", "Pins", "DataCore/Toggles/Pins", "DataCore/Toggles/Buttons/Pins" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -521,7 +529,7 @@ public static class StartScene
                 t = c;
             }
             InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
-            click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
+            click.Target = k[2]; click.Script = m[0]; click.Method = m[1]; if (k.Length > 3) click.Arg = k[3];
         }
         foreach (string[] e in Edits)
         {
@@ -538,6 +546,12 @@ public static class StartScene
             GameObject g = Program.Resolve(m[0]);
             if (!GameObject.AllSceneObjects().Any(o => o.transform.parent == null && o.name == m[1].Split('/')[0])) new GameObject(m[1].Split('/')[0]);
             g.transform.SetParent(Program.Resolve(m[1]).transform, false); g.name = m[2];
+        }
+        foreach (IGrouping<string, string[]> set in ToggleButtons.GroupBy(t => t[0]))
+        {
+            if (kept != null) break;
+            Program.Resolve(set.Key).GetComponent<ToggleSet>().Toggles = set.Select(t => new ToggleSet.ToggleButton { Name = t[1],
+                UIElement = Program.Resolve(t[2]).GetComponent<UITransition>(), Img = Program.Resolve(t[3]).GetComponent<UnityEngine.UI.Image>() }).ToArray();
         }
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);

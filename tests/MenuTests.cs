@@ -105,6 +105,21 @@ public class MenuTests : SiteTest
         Assert.False(set.Escape());
     }
 
+    // the scene's toggle set lists the panels it holds: its buttons open one at a time, Escape closes the open one
+    [Fact]
+    public void TheScenesToggleButtonsOpenOnePanelAtATimeAndEscapeClosesIt()
+    {
+        Program.Start(null);
+        EngineHost.Step(1f / 30f);
+        UITransition search = Program.Resolve("DataCore/Toggles/Search").GetComponent<UITransition>(), pins = Program.Resolve("DataCore/Toggles/Pins").GetComponent<UITransition>();
+        Click("DataCore/Toggles/Buttons/Search");
+        Assert.True(search.IsOpen);
+        Click("DataCore/Toggles/Buttons/Pins");
+        Assert.Equal(new[] { false, true }, new[] { search.IsOpen, pins.IsOpen });
+        Assert.True(Program.Resolve("DataCore/Toggles").GetComponent<ToggleSet>().Escape());
+        Assert.False(pins.IsOpen);
+    }
+
     [Fact]
     public void SiteBrowserListsTheSubSitesAndConnectsTheChosenOne()
     {
