@@ -129,8 +129,11 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
         new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" },
         new[] { "DataCore/FadeCanvas", "Canvas" },   // the script fade's own canvas (fadefrom turns the fade image's parent off)
+        // the play list (PlayUI, "Playback" in the toggle set, whichever builder): its rows in a scroll view
+        new[] { "DataCore/UIPlayList", "PlayUI", "Animator" }, new[] { "DataCore/UIPlayList/ScrollRect", "ScrollRect" }, new[] { "DataCore/UIPlayList/ScrollRect/Content" },
         // the toggle set's buttons (their images take the active and passive colours)
-        new[] { "DataCore/Toggles/Buttons/Search", "Image", "Button" }, new[] { "DataCore/Toggles/Buttons/Pins", "Image", "Button" } };
+        new[] { "DataCore/Toggles/Buttons/Search", "Image", "Button" }, new[] { "DataCore/Toggles/Buttons/Pins", "Image", "Button" },
+        new[] { "DataCore/Toggles/Buttons/Playback", "Image", "Button" } };
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -236,8 +239,10 @@ public static class StartScene
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" },
         new[] { "DataCore/PinThisButton", "PinThis.PinProperty", "" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "PinThis.UnpinProperty", "" },
         new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" },
+        new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton.Activate", "" },
         new[] { "DataCore/Toggles/Buttons/Search", "ToggleSet.ToggleTo", "DataCore/Toggles", "Search" },   // with its string argument
-        new[] { "DataCore/Toggles/Buttons/Pins", "ToggleSet.ToggleTo", "DataCore/Toggles", "Pins" } };
+        new[] { "DataCore/Toggles/Buttons/Pins", "ToggleSet.ToggleTo", "DataCore/Toggles", "Pins" },
+        new[] { "DataCore/Toggles/Buttons/Playback", "ToggleSet.ToggleTo", "DataCore/Toggles", "Playback" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -248,7 +253,7 @@ public static class StartScene
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
         new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
-        new[] { "DataCore/FadeCanvas" } };
+        new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -308,10 +313,15 @@ public static class StartScene
     public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
         new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
         new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" },   // ShowGrid looks beside the camera's pivot
-        new[] { "DataCore/FadeTo", "DataCore/FadeCanvas", "FadeTo" } };   // ScriptSystemNewUI's fade image, on its own canvas
+        new[] { "DataCore/FadeTo", "DataCore/FadeCanvas", "FadeTo" },   // ScriptSystemNewUI's fade image, on its own canvas
+        // the play list's rows go in its scroll view; the play list sits in the toggle set (PlayUI toggles its parent's "Playback")
+        new[] { "DataCore/UIPlayList/VMButton", "DataCore/UIPlayList/ScrollRect/Content", "VMButton" },
+        new[] { "DataCore/UIPlayList/TimeFrameButton", "DataCore/UIPlayList/ScrollRect/Content", "TimeFrameButton" },
+        new[] { "DataCore/UIPlayList", "DataCore/Toggles", "UIPlayList" } };
     // ToggleSet's list as the inspector fills it: toggle set, name, panel (a UITransition), button (its Image); after the moves.
     public static readonly string[][] ToggleButtons = { new[] { "DataCore/Toggles", "Search", "DataCore/Toggles/Search", "DataCore/Toggles/Buttons/Search" },
-        new[] { "DataCore/Toggles", "Pins", "DataCore/Toggles/Pins", "DataCore/Toggles/Buttons/Pins" } };
+        new[] { "DataCore/Toggles", "Pins", "DataCore/Toggles/Pins", "DataCore/Toggles/Buttons/Pins" },
+        new[] { "DataCore/Toggles", "Playback", "DataCore/Toggles/UIPlayList", "DataCore/Toggles/Buttons/Playback" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;

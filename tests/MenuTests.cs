@@ -120,6 +120,23 @@ public class MenuTests : SiteTest
         Assert.False(pins.IsOpen);
     }
 
+    // a site with more than 4 scripts: the play list scrolls, and a row runs its script and closes the list
+    [Fact]
+    public void PlayListOfASiteWithManyScriptsRunsTheClickedScript()
+    {
+        XmlNode scripts = server.Site.Root.SelectSingleNode("scripts");
+        for (int i = 2; i <= 6; i++) scripts.InnerXml += "<script name=\"Tour " + i + "\" file=\"scripts/tour.xml\"/>";
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+        Click("DataCore/Toggles/Buttons/Playback");
+        Text[] rows = Program.Resolve("DataCore/Toggles/UIPlayList/ScrollRect/Content").GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { "Plant Tour", "Tour 2", "Tour 3", "Tour 4", "Tour 5", "Tour 6" }, rows.Select(t => t.text).ToArray());
+        int before = log.Count(l => l.StartsWith("Script Content"));
+        Click("DataCore/Toggles/UIPlayList/ScrollRect/Content/VMButton(Clone)");
+        Assert.True(RunUntil(() => log.Count(l => l.StartsWith("Script Content")) > before, 5), "script not run");
+        Assert.False(Program.Resolve("DataCore/Toggles/UIPlayList").GetComponent<PlayUI>().IsOpen);
+    }
+
     [Fact]
     public void SiteBrowserListsTheSubSitesAndConnectsTheChosenOne()
     {
