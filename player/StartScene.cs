@@ -133,7 +133,15 @@ public static class StartScene
         new[] { "DataCore/UIPlayList", "PlayUI", "Animator" }, new[] { "DataCore/UIPlayList/ScrollRect", "ScrollRect" }, new[] { "DataCore/UIPlayList/ScrollRect/Content" },
         // the toggle set's buttons (their images take the active and passive colours)
         new[] { "DataCore/Toggles/Buttons/Search", "Image", "Button" }, new[] { "DataCore/Toggles/Buttons/Pins", "Image", "Button" },
-        new[] { "DataCore/Toggles/Buttons/Playback", "Image", "Button" } };
+        new[] { "DataCore/Toggles/Buttons/Playback", "Image", "Button" },
+        // the selection panel's relationship and action cards (a row template alone in its scroll region, a scroll bar) and
+        // the values card's single row ("Look Inside")
+        new[] { "Main Camera/Canvas/Selection Panel/RelList/Background/ScrollRegion/SinglePoint/PointName", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/RelList/Scrollbar", "Scrollbar" },
+        new[] { "Main Camera/Canvas/Selection Panel/Actions/Background/ScrollRegion/SinglePoint/PointName", "Text", "Button", "URLButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/Actions/Scrollbar", "Scrollbar" },
+        new[] { "Main Camera/Canvas/Selection Panel/Values/SinglePoint/PointName", "Text", "URLButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/Values/SinglePoint/PointValue", "Text" } };
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -253,7 +261,9 @@ public static class StartScene
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
         new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
-        new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" } };
+        new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Values/SinglePoint" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/RelList/Scrollbar" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Actions/Scrollbar" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the

@@ -88,6 +88,24 @@ public class PanelTests : SiteTest
             && image.texture.width == 8, 10), "no image shown");   // steel.png
     }
 
+    // the selection panel's cards for an asset with "Look Inside": its values row, the actions list, the relationship walker
+    [Fact]
+    public void SelectionPanelCardsListTheValuesActionsAndRelationships()
+    {
+        GameObject tank = Asset(Built(), "Tank A");
+        tank.AddComponent<OpenChildren>().Name = "Look Inside";
+        RunScript("<selectasset target=\"Tank A\"/>");
+        GameObject panel = null;
+        Assert.True(RunUntil(() => (panel = GameObject.Find("Selection Panel(Clone)")) != null, 5), "no selection panel");
+        Assert.Equal("#Look Inside", Row(panel, "SinglePoint", "PointName").GetComponent<URLButton>().URL);
+        panel.GetComponent<NewUIMode>().ChangeUIMode("Actions");
+        Assert.Equal(new[] { "Focus", "Show Dashboard", "Look Inside", "Filter By Type", "Connected Via...", "Downstream Via..." },
+            panel.transform.Find("Actions").GetComponentsInChildren<Text>().Select(t => t.text).ToArray());
+        panel.GetComponent<NewUIMode>().ChangeUIMode("Relationships");
+        EngineHost.Step(1f / 30f);
+        Assert.Equal("Pump P-1", Program.Resolve("DataCore/RelList/Item(Clone)/PointName").GetComponent<Text>().text);
+    }
+
     [Fact]
     public void WalkingDownARelationshipWithTwoTargetsAsksInAPopupListAndSelectsTheChosenOne()
     {
