@@ -127,7 +127,9 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models/Content/Row/Icon", "Image", "BehaviourModelButton" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models/Commands/Row/Title", "Text" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row/Icon", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
-        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" },
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" }, new[] { "Shortcuts/BindingUI", "Animator" },
+        new[] { "Shortcuts/BindingUI/Parameters/Result/Field", "InputField" },   // the written step, and the text parameter's editor
+        new[] { "Shortcuts/BindingUI/Parameters/Content/text/Title", "Text" }, new[] { "Shortcuts/BindingUI/Parameters/Content/text/InputField", "InputField" },
         new[] { "DataCore/FadeCanvas", "Canvas" },   // the script fade's own canvas (fadefrom turns the fade image's parent off)
         // the play list (PlayUI, "Playback" in the toggle set, whichever builder): its rows in a scroll view
         new[] { "DataCore/UIPlayList", "PlayUI", "Animator" }, new[] { "DataCore/UIPlayList/ScrollRect", "ScrollRect" }, new[] { "DataCore/UIPlayList/ScrollRect/Content" },
@@ -210,7 +212,8 @@ public static class StartScene
         new[] { "DataCore/PinList", "PinList.ToDuplicate", "DataCore/PinList/ScrollList/Interior/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.ToInstance", "Shortcuts/BindingUI/Models/Content/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
-        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" } };
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" },
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters.Language", "Shortcuts/BindingUI/Models" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
         new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" },   // (a Resources prefab) the panel stays where VideoPanel puts it
@@ -261,7 +264,7 @@ public static class StartScene
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
         new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
-        new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" },
+        new[] { "Shortcuts/BindingUI/Parameters/Result" }, new[] { "Shortcuts/BindingUI/Parameters/Content/text" }, new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Values/SinglePoint" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/RelList/Scrollbar" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Actions/Scrollbar" } };
 

@@ -67,4 +67,24 @@ public class ShortcutTests : SiteTest
         Assert.True(Logged("Asset Changed - Forcing Reload On 2"));
         Assert.True(RunUntil(() => GameObject.Find("Dynamic Object Base/Tank A") is GameObject g && g != tank, 10), "not rebuilt");
     }
+
+    // the binding editor's parameter page: a command's text parameters get editors, and the step is written in its result
+    [Fact]
+    public void StepParametersWriteTheCommandWithTheTypedParameter()
+    {
+        string old = System.Environment.GetEnvironmentVariable("UNITY_RESOURCES");   // the project's Resources, as the player serves them
+        System.Environment.SetEnvironmentVariable("UNITY_RESOURCES", System.IO.Path.Combine(System.AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Resources"));
+        try
+        {
+            Program.Start(null);
+            EngineHost.Step(1f / 30f);
+            Key(KeyCode.F8);   // the editor opens and reads the script language
+            StepParameters page = Program.Resolve("Shortcuts/BindingUI/Parameters").GetComponent<StepParameters>();
+            Assert.True(page.Refresh("changecamera"));
+            Program.Resolve("Shortcuts/BindingUI/Parameters/Content/text(Clone)/InputField").GetComponent<InputField>().HostType("Top", true);
+            page.ShowResult();
+            Assert.Equal("<changecamera name=\"Top\"/>", Program.Resolve("Shortcuts/BindingUI/Parameters/Result/Field").GetComponent<InputField>().text);
+        }
+        finally { System.Environment.SetEnvironmentVariable("UNITY_RESOURCES", old); }
+    }
 }
