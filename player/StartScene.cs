@@ -16,14 +16,16 @@ public static class StartScene
         "FilterSystem", "PropertyFlowManager", "AlertOverlayCamera", "WebProbePeopleUnifi", "EnvironmentConstraints",
         "DateRangeUI", "CameraSystem", "TextureHub", "PeopleList", "OptimisedEnvBuild",
         "DynamicLayoutManager", "SceneBuilder360", "EvacuationPoints", "EditMode", "LocalIPCServer", "ShaderHistory", "ScriptQueue",   // no AutoFocusRegister: the AutoFocus behaviour adds it, and held empty it leaves "all" nothing to frame
-        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore" };
+        "TimeControlUI", "CollabConnection", "DataChangeRecorder", "RoamingCameras", "SubCameraUI", "IndicatorVis", "DynamicPanelHandler", "DataCore",
+        "VariableSmoother" };   // drains the queue setsmooth fills
     // Core components left disabled in the scene (the code enables them: OptimisedEnvBuild.StartFade the collaboration).
     public static readonly string[] DisabledCore = { "CollabConnection" };
     // Components fetched through Camera.main.GetComponent<T>().
     public static readonly string[] CameraComponents = {
         "VEMouseUI", "IndustrialUI", "EditorMode", "PointerOverlay", "DisplayUI", "Skybox",
         "RelationshipOverlay", "OrbitalUI", "InteractionMenu", "DisplayRecording", "ControlledBy", "ScriptSystemNewUI",
-        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI" };
+        "RecentScans", "PointChooser", "MapUI", "ChoosePipe", "AudioSequencePlayer", "ActivityDisplay", "AdvancedLOD", "PointerOverlayUI",
+        "PropertyRecorder" };   // the chart DisplayRecording draws samples it
     // Objects found by name.
     public static readonly string[] NamedObjects = { "TrailBaseObject", "Environment", "Plant Rules", "ScriptUI", "Feature Controls" };
 
@@ -49,7 +51,7 @@ public static class StartScene
         new[] { "DataCore/Centerpiece/Circle" }, new[] { "DataCore/Centerpiece/Pointer/Arrow" }, new[] { "DataCore/LevelControl", "LevelUI", "Animator" },
         new[] { "DataCore/ChooseAssetUI/AssetButton", "UIAssetButton" }, new[] { "DataCore/ChooseAssetUI/AssetButton/Label", "Text" }, new[] { "DataCore/Lightbulb", "Light" },
         new[] { "DataCore", "Animator" }, new[] { "DataCore/BufferOverlay", "Animator" },
-        new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
+        new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer", "RawImage" },   // viewmedia shows its image or film in the RawImage
         new[] { "DataCore/POC/Heading", "Text" },
         new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
         new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" },
@@ -125,7 +127,23 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models/Content/Row/Icon", "Image", "BehaviourModelButton" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models/Commands/Row/Title", "Text" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row/Icon", "Image", "TreeButton" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList", "AssetBindingDetails", "BehaviourTreeList", "LanguageTree" },
-        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" } };
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters" }, new[] { "Shortcuts/BindingUI", "Animator" },
+        new[] { "Shortcuts/BindingUI/Parameters/Result/Field", "InputField" },   // the written step, and the text parameter's editor
+        new[] { "Shortcuts/BindingUI/Parameters/Content/text/Title", "Text" }, new[] { "Shortcuts/BindingUI/Parameters/Content/text/InputField", "InputField" },
+        new[] { "DataCore/FadeCanvas", "Canvas" },   // the script fade's own canvas (fadefrom turns the fade image's parent off)
+        // the play list (PlayUI, "Playback" in the toggle set, whichever builder): its rows in a scroll view
+        new[] { "DataCore/UIPlayList", "PlayUI", "Animator" }, new[] { "DataCore/UIPlayList/ScrollRect", "ScrollRect" }, new[] { "DataCore/UIPlayList/ScrollRect/Content" },
+        // the toggle set's buttons (their images take the active and passive colours)
+        new[] { "DataCore/Toggles/Buttons/Search", "Image", "Button" }, new[] { "DataCore/Toggles/Buttons/Pins", "Image", "Button" },
+        new[] { "DataCore/Toggles/Buttons/Playback", "Image", "Button" },
+        // the selection panel's relationship and action cards (a row template alone in its scroll region, a scroll bar) and
+        // the values card's single row ("Look Inside")
+        new[] { "Main Camera/Canvas/Selection Panel/RelList/Background/ScrollRegion/SinglePoint/PointName", "Text" },
+        new[] { "Main Camera/Canvas/Selection Panel/RelList/Scrollbar", "Scrollbar" },
+        new[] { "Main Camera/Canvas/Selection Panel/Actions/Background/ScrollRegion/SinglePoint/PointName", "Text", "Button", "URLButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/Actions/Scrollbar", "Scrollbar" },
+        new[] { "Main Camera/Canvas/Selection Panel/Values/SinglePoint/PointName", "Text", "URLButton" },
+        new[] { "Main Camera/Canvas/Selection Panel/Values/SinglePoint/PointValue", "Text" } };
     // The edit rig's views: camera path, viewport rect (x y w h, the quarter ObjectSelectionUI labels), position, looking at, orthographic.
     public static readonly string[][] Views = { new[] { "DataCore/EditModeBase/Perspective", "0.5 0.5 0.5 0.5", "10 12 -26", "10 0 -10", "false" },
         new[] { "DataCore/EditModeBase/Above", "0 0.5 0.5 0.5", "10 30 -9.99", "10 0 -10", "true" }, new[] { "DataCore/EditModeBase/Front", "0.5 0 0.5 0.5", "10 0 -40", "10 0 -10", "true" },
@@ -194,7 +212,8 @@ public static class StartScene
         new[] { "DataCore/PinList", "PinList.ToDuplicate", "DataCore/PinList/ScrollList/Interior/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.ToInstance", "Shortcuts/BindingUI/Models/Content/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
-        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" } };
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" },
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters.Language", "Shortcuts/BindingUI/Models" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
         new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" },   // (a Resources prefab) the panel stays where VideoPanel puts it
@@ -203,7 +222,8 @@ public static class StartScene
     public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
     public static readonly string[][] Edits = { new[] { "DataCore/Toggles/Search/SearchIn", "SearchUI.SetSearch", "DataCore/Toggles/Search" } };
-    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button, ".." its parent).
+    // Buttons' inspector onClick calls: button path, "Script.Method", object holding the script ("" = the button, ".." its parent)
+    // [, a string argument].
     public static readonly string[][] Clicks = { new[] { "ServerStatus/Button", "ServerStatus.OpenServerList", "ServerStatus" },
         new[] { "ConnectionDetails/ServerListButton", "ConnectionDetails.OpenList", "ConnectionDetails" },
         new[] { "ConnectionDetails/CancelButton", "ConnectionDetails.Cancel", "ConnectionDetails" },
@@ -229,7 +249,11 @@ public static class StartScene
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" },
         new[] { "DataCore/PinThisButton", "PinThis.PinProperty", "" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "PinThis.UnpinProperty", "" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" } };
+        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" },
+        new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton.Activate", "" },
+        new[] { "DataCore/Toggles/Buttons/Search", "ToggleSet.ToggleTo", "DataCore/Toggles", "Search" },   // with its string argument
+        new[] { "DataCore/Toggles/Buttons/Pins", "ToggleSet.ToggleTo", "DataCore/Toggles", "Pins" },
+        new[] { "DataCore/Toggles/Buttons/Playback", "ToggleSet.ToggleTo", "DataCore/Toggles", "Playback" } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -239,7 +263,10 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" } };   // F8 opens the binding editor
+        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
+        new[] { "Shortcuts/BindingUI/Parameters/Result" }, new[] { "Shortcuts/BindingUI/Parameters/Content/text" }, new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Values/SinglePoint" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/RelList/Scrollbar" },
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Actions/Scrollbar" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
@@ -298,7 +325,16 @@ public static class StartScene
     // changecamera finds the scene's PerspectiveUI at the root "UI" under "Feature Controls" as "Perspectives".
     public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
         new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
-        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" } };   // ShowGrid looks beside the camera's pivot
+        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" },   // ShowGrid looks beside the camera's pivot
+        new[] { "DataCore/FadeTo", "DataCore/FadeCanvas", "FadeTo" },   // ScriptSystemNewUI's fade image, on its own canvas
+        // the play list's rows go in its scroll view; the play list sits in the toggle set (PlayUI toggles its parent's "Playback")
+        new[] { "DataCore/UIPlayList/VMButton", "DataCore/UIPlayList/ScrollRect/Content", "VMButton" },
+        new[] { "DataCore/UIPlayList/TimeFrameButton", "DataCore/UIPlayList/ScrollRect/Content", "TimeFrameButton" },
+        new[] { "DataCore/UIPlayList", "DataCore/Toggles", "UIPlayList" } };
+    // ToggleSet's list as the inspector fills it: toggle set, name, panel (a UITransition), button (its Image); after the moves.
+    public static readonly string[][] ToggleButtons = { new[] { "DataCore/Toggles", "Search", "DataCore/Toggles/Search", "DataCore/Toggles/Buttons/Search" },
+        new[] { "DataCore/Toggles", "Pins", "DataCore/Toggles/Pins", "DataCore/Toggles/Buttons/Pins" },
+        new[] { "DataCore/Toggles", "Playback", "DataCore/Toggles/UIPlayList", "DataCore/Toggles/Buttons/Playback" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -516,7 +552,7 @@ public static class StartScene
                 t = c;
             }
             InspectorClick click = t.gameObject.AddComponent<InspectorClick>();
-            click.Target = k[2]; click.Script = m[0]; click.Method = m[1];
+            click.Target = k[2]; click.Script = m[0]; click.Method = m[1]; if (k.Length > 3) click.Arg = k[3];
         }
         foreach (string[] e in Edits)
         {
@@ -529,9 +565,16 @@ public static class StartScene
         foreach (string[] u in Unwired) ((Behaviour)Program.Resolve(u[0]).AddComponent(Find(u[1]))).enabled = false;
         foreach (string[] m in Moves)
         {
+            if (kept != null && m[0].StartsWith("DataCore/")) continue;
             GameObject g = Program.Resolve(m[0]);
             if (!GameObject.AllSceneObjects().Any(o => o.transform.parent == null && o.name == m[1].Split('/')[0])) new GameObject(m[1].Split('/')[0]);
             g.transform.SetParent(Program.Resolve(m[1]).transform, false); g.name = m[2];
+        }
+        foreach (IGrouping<string, string[]> set in ToggleButtons.GroupBy(t => t[0]))
+        {
+            if (kept != null) break;
+            Program.Resolve(set.Key).GetComponent<ToggleSet>().Toggles = set.Select(t => new ToggleSet.ToggleButton { Name = t[1],
+                UIElement = Program.Resolve(t[2]).GetComponent<UITransition>(), Img = Program.Resolve(t[3]).GetComponent<UnityEngine.UI.Image>() }).ToArray();
         }
         DataCore.Core = Core;    // both exist from the start in a loaded scene, whichever wakes first
         foreach (GameObject g in held) g.SetActive(true);

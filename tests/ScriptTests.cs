@@ -166,6 +166,27 @@ public class ScriptTests : IDisposable
         Assert.DoesNotContain(log, e => e.Contains("ScriptSystem"));
     }
 
+    // fadefrom turns the fade image's parent off: the scene gives the image a canvas of its own, not DataCore
+    [Fact]
+    public void FadeToAndFadeFromLeaveTheUIOnAndTheScriptGoesOn()
+    {
+        var a = Objects("A")[0];
+        Start("<script><fadeto/><fadefrom/><disable target=\"A\"/></script>");
+        Frames(80);
+        Assert.True(DataCore.GetCore().activeSelf);
+        Assert.False(a.activeSelf);
+    }
+
+    // setsmooth queues the change; the scene's VariableSmoother moves the property to it
+    [Fact]
+    public void SetSmoothMovesThePropertyToItsAmount()
+    {
+        SharedVariable level = PropertyTests.Asset("Tank", "Level", "0");
+        Start("<script><setsmooth property=\"Tank.Level\" amount=\"50\" rate=\"100\"/></script>");
+        Frames(30);
+        Assert.Equal("50", level.Value);
+    }
+
     [Fact]
     public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
     {
