@@ -189,8 +189,6 @@ public class lookat : ScriptStep
 
     public override void Begin()
     {
-        Start = Camera.main.transform.rotation;
-
         Debug.Log("Looking At " + Target);
 
         GameObject Trg = Parent.GetObjectByName(Target);
@@ -201,6 +199,7 @@ public class lookat : ScriptStep
             return;
         }
         Ob = Parent.GetObjectByName(Obj);
+        Start = Ob.transform.rotation;
         Ob.transform.LookAt(Trg.transform);
         End = Ob.transform.rotation;
 

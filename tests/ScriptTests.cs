@@ -166,6 +166,21 @@ public class ScriptTests : IDisposable
         Assert.DoesNotContain(log, e => e.Contains("ScriptSystem"));
     }
 
+    // lookat turns its object towards the target and, cleaned up at the script's end, back to its own rotation (not the camera's)
+    [Fact]
+    public void LookAtTurnsTheObjectAndRestoresItsOwnRotation()
+    {
+        GameObject[] g = Objects("Tank", "Pump");
+        g[0].transform.position = new Vector3(10, 0, 0);
+        Camera.main.transform.rotation = Quaternion.Euler(45, 225, 0);
+        ScriptSystem2.Run(null, "<script><lookat target=\"Tank\" obj=\"Pump\"/></script>");
+        Frames(30);
+        Assert.InRange(g[1].transform.eulerAngles.y, 10f, 90f);   // turning towards +x, from its own rotation
+        Frames(60);
+        Assert.Null(DataCore.GetCore().GetComponent<ScriptSystem2>());
+        Assert.Equal(Quaternion.identity, g[1].transform.rotation);
+    }
+
     [Fact]
     public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
     {
