@@ -108,6 +108,16 @@ public class ScriptSiteTests : SiteTest
         Assert.True(RunUntil(() => !sc.enabled, 5), "tutorial not ended");   // the end step presses Next (stops the audio), then ends
     }
 
+    // setdata injects the value and finishes: the script ends and removes itself
+    [Fact]
+    public void SetDataSetsTheValueAndTheScriptEnds()
+    {
+        ReadySite();
+        ScriptSystem2 S = ScriptSystem2.Run(null, "<script><setdata asset=\"Tank A\" property=\"Temperature\" value=\"40\"/></script>");
+        Assert.True(RunUntil(() => S == null, 5), "script not ended");
+        Assert.Equal("40", InteractionSystem.GetProp("Tank A.Temperature").Value);
+    }
+
     [Fact]
     public void SelectAssetOpensThePanelAndSetPropertyKeepsItsValue()
     {

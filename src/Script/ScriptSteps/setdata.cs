@@ -169,6 +169,7 @@ public class setdata : ScriptStep
         
         string result = ID.ToString() + ":" + PID + ":" + Node;
         DSS.Inject(result, Value);
+        Finished();
 
     }
 }
