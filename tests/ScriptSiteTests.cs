@@ -118,6 +118,16 @@ public class ScriptSiteTests : SiteTest
         Assert.Equal("40", InteractionSystem.GetProp("Tank A.Temperature").Value);
     }
 
+    // unpinproperty takes the "Asset.Property" it was pinned by
+    [Fact]
+    public void UnpinPropertyRemovesThePinItNames()
+    {
+        ReadySite();
+        ScriptSystem2.Run(null, "<script><pinproperty target=\"Tank B.Level\"/><pinproperty target=\"Tank A.Temperature\"/>"
+            + "<unpinproperty target=\"Tank B.Level\"/></script>");
+        Assert.Equal(new[] { InteractionSystem.GetProp("Tank A.Temperature") }, DataCore.GetCore().GetComponent<PinSet>().Pins);
+    }
+
     [Fact]
     public void SelectAssetOpensThePanelAndSetPropertyKeepsItsValue()
     {

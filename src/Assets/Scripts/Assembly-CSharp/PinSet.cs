@@ -50,7 +50,7 @@ public class PinSet : MonoBehaviour {
 
 	private void RemovePin(string PName) {
 		for(int i = 0; i < Pins.Count; i++) {
-			if(Pins[i].Name == PName) {
+			if(Pins[i] == InteractionSystem.GetProp(PName)) {
 				Pins.RemoveAt(i);
 				return;
 			}
