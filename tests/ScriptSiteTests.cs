@@ -128,6 +128,17 @@ public class ScriptSiteTests : SiteTest
         Assert.Equal(new[] { InteractionSystem.GetProp("Tank A.Temperature") }, DataCore.GetCore().GetComponent<PinSet>().Pins);
     }
 
+    // perspective "*name" finds a nested asset by its name and frames it
+    [Fact]
+    public void PerspectiveFindsANestedAssetByName()
+    {
+        ReadySite();
+        ScriptSystem2.Run(null, "<script><perspective target=\"*Motor M-1\"/></script>");
+        Vector3 motor = GameObject.Find("Dynamic Object Base/Pump P-1/Motor M-1").transform.position;
+        Assert.True(RunUntil(() => (Camera.main.transform.parent.position - motor).magnitude < 0.5f, 5), "camera at " + Camera.main.transform.parent.position);
+        Assert.Empty(DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms);
+    }
+
     [Fact]
     public void SelectAssetOpensThePanelAndSetPropertyKeepsItsValue()
     {

@@ -271,7 +271,10 @@ public class scriptperspective : ScriptStep
 					}
 				}
 			}
-			gameObject = VEAssetHierarchy.Find(target);
+			if (!flag)
+			{
+				gameObject = VEAssetHierarchy.Find(target);
+			}
 			if (gameObject != null)
 			{
 				flag = true;
