@@ -156,6 +156,16 @@ public class DisplayModeTests : IDisposable
         Assert.Same(Out, DMB.GetHighestValue());
     }
 
+    // the T key (DisplayModeSwitch) toggles the thermal mode on DataCore's DisplayModeBase
+    [Fact]
+    public void TKeyTogglesTheThermalMode()
+    {
+        new GameObject("Switch").AddComponent<DisplayModeSwitch>();
+        InputHost.TapKey(KeyCode.T);
+        EngineHost.Step(1 / 30f);
+        Assert.Equal("Thermal", DMB.ModeName);
+    }
+
     [Fact]
     public void RegionsAreListedAndToggled()
     {

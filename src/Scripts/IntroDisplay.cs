@@ -87,7 +87,7 @@ static IntroDisplay()
 				Mode=5;
 				ControlSystem.LockControl(gameObject);
 
-					DisplayModeBase Base = Camera.main.GetComponent<DisplayModeBase>();
+					DisplayModeBase Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 					if(Base.ModeName!="None")
 					{
 						Base.ModeName="None";
@@ -108,7 +108,7 @@ static IntroDisplay()
 			Sys=null;
 			ControlSystem.UnlockControl(gameObject);
 			PlantRuleObject.active=true;
-			DisplayModeBase Base = Camera.main.GetComponent<DisplayModeBase>();
+			DisplayModeBase Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 			if(Base.ModeName!="None")
 			{
 				Base.ModeName="None";

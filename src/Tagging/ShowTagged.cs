@@ -216,7 +216,7 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
         if (OtherObjectMaterial != null)
         {
             
-            DisplayModeBase DMB = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
             if (DMB != null)
             {
                 DMB.ResetEverything();

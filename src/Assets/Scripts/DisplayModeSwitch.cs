@@ -19,7 +19,7 @@ public class DisplayModeSwitch : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.T))
         {
-            DisplayModeBase dmb = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
             if (dmb.ModeName == "Thermal")
                 dmb.ModeName = "None";
             else

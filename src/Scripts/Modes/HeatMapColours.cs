@@ -76,7 +76,7 @@ public class HeatMapColours : DisplayComplexData
 
     void Start()
     {
-        DM = Camera.main.GetComponent<DisplayModeBase>();
+        DM = DataCore.GetCore().GetComponent<DisplayModeBase>();
 
         MeshFilter MF = GetComponent<MeshFilter>();
         Msh = MF.mesh;

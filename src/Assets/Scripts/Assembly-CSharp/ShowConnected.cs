@@ -191,7 +191,7 @@ public class ShowConnected : Interaction, EscapableAction
 	{
 		if (OtherObjectMaterial != null)
 		{
-			DisplayModeBase component = Camera.main.GetComponent<DisplayModeBase>();
+			DisplayModeBase component = DataCore.GetCore().GetComponent<DisplayModeBase>();
 			if (component != null)
 			{
 				component.ResetEverything();
@@ -201,7 +201,7 @@ public class ShowConnected : Interaction, EscapableAction
 
 	private void Display()
 	{
-		Monitor = Camera.main.gameObject.GetComponent<DisplayModeBase>();
+		Monitor = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		if (Active)
 		{
 			Active = false;
