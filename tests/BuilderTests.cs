@@ -121,6 +121,24 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    static string Value(string asset, string prop) => Object.FindObjectsOfType<Identity>().FirstOrDefault(i => i.Name == asset && !i.Secondary)
+        ?.GetComponents<SharedVariable>().FirstOrDefault(v => v.Name == prop)?.Value;
+
+    // TrainingEnvBuild: each asset gets its own values (the components of the model it copies are gone before they are set)
+    [Fact]
+    public void TrainingEnvBuildGivesEachAssetItsOwnValues()
+    {
+        StartScene.Builder = "TrainingEnvBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            string[] values = null;
+            RunUntil(() => !(values = new[] { Value("Motor M-1", "Temperature"), Value("Tank B", "Level"), Value("Level Sensor LT-1", "Level") }).Contains(null), 20);
+            Assert.Equal(new[] { "55", "30", "65" }, values);
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.
     [Theory]
     [InlineData("DynamicEnvBuild")]

@@ -695,7 +695,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         SharedVariable[] SVs = G.GetComponents<SharedVariable>();
         foreach (SharedVariable SV in SVs)
         {
-            Destroy(SV);
+            DestroyImmediate(SV);
         }
         Interaction[] Ints = G.GetComponents<Interaction>();
         foreach (Interaction i in Ints)
