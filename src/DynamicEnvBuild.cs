@@ -1685,7 +1685,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 									{
 								string[] bits = Val.Split(new char[] {':'});
 								
-								DSS.AddData(V, Data.Attributes["id"].Value + ":" + N.Attributes["id"].Value + ":" + bits[0].Substring(1), true);
+								DSS.AddData(V, Data.Attributes["id"].Value + ":" + N.Attributes["id"].Value + ":" + bits[2], true);
 								
 									
 								if(bits.Length > 3)
@@ -2728,7 +2728,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 								{
 								string[] bits = Val.Split(new char[] {':'});
 								
-								DSS.AddData(V, Data.Attributes["id"].Value + ":" + N.Attributes["id"].Value + ":" + bits[0].Substring(1), true);
+								DSS.AddData(V, Data.Attributes["id"].Value + ":" + N.Attributes["id"].Value + ":" + bits[2], true);
 								
 								if(bits.Length > 3)
 									V.Value = bits[3];

@@ -139,6 +139,21 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // DynamicEnvBuild subscribes its measurements to "asset:property:measurement": a live change arrives
+    [Fact]
+    public void DynamicEnvBuildFollowsLiveMeasurements()
+    {
+        StartScene.Builder = "DynamicEnvBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(() => Value("Tank A", "Temperature") == "42.5", 20), "not built");
+            Assert.True(server.Site.SetLive("2:1:measurement", "63"));
+            Assert.True(RunUntil(() => Value("Tank A", "Temperature") == "63", 5), "live value not received");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.
     [Theory]
     [InlineData("DynamicEnvBuild")]
