@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -124,6 +125,20 @@ public class CollabTests : SiteTest
         if (Cli == null) return -1;
         foreach (CollabClient.User U in Cli.Users.ToArray()) if (U.ID == Session) return U.ChannelID;
         return -1;
+    }
+
+    // The level shares reach a user who never opened the level panel: SELECTLEVEL solos a level, TOGGLELEVEL brings another back.
+    [Fact]
+    public void LevelSharesWorkWithoutTheLevelPanelOpened()
+    {
+        Built();
+        GameObject Handlers = GameObject.Find("Share Handlers");
+        LevelUI Levels = Handlers.GetComponent<ShareSelectLevel>().Levels;
+        LevelUI.LevelDetail Other = Levels.LevelDict.First(l => l.Name != "Ground Floor");
+        Handlers.GetComponent<ShareSelectLevel>().HandleShare("Ground Floor");
+        Assert.Equal(LevelUI.LevelDetail.StateName.movingout, Other.State);
+        Handlers.GetComponent<ShareLevels>().HandleShare(Other.Name);
+        Assert.Equal(LevelUI.LevelDetail.StateName.movingin, Other.State);
     }
 
     [Fact]

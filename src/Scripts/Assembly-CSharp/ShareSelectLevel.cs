@@ -33,6 +33,7 @@ public class ShareSelectLevel : MonoBehaviour, IShareHandler {
 
     public void HandleShare(string Payload)
     {
+        Levels.RefreshList();
         Levels.SoloLevel(Payload);
     }
 

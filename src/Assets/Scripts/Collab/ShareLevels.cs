@@ -38,6 +38,7 @@ public class ShareLevels : MonoBehaviour, IShareHandler {
 
     public void HandleShare(string Payload)
     {
+        Levels.RefreshList();
         Levels.MuteLevel(Payload);
     }
 

@@ -626,7 +626,7 @@ public class LevelUI : UITransition
             {
                 TT = Added.transform.GetChild(0).GetComponent<Text>();
                 TT.text = "<";
-                Image BB = Added.transform.GetComponentInChildren<Image>();
+                Image BB = Added.transform.GetComponentInChildren<Image>(true);
                 BB.color = Color.red;
             }
             LUI = Added.GetComponent<LevelUIButton>();
