@@ -108,6 +108,37 @@ public class ScriptSiteTests : SiteTest
         Assert.True(RunUntil(() => !sc.enabled, 5), "tutorial not ended");   // the end step presses Next (stops the audio), then ends
     }
 
+    // setdata injects the value and finishes: the script ends and removes itself
+    [Fact]
+    public void SetDataSetsTheValueAndTheScriptEnds()
+    {
+        ReadySite();
+        ScriptSystem2 S = ScriptSystem2.Run(null, "<script><setdata asset=\"Tank A\" property=\"Temperature\" value=\"40\"/></script>");
+        Assert.True(RunUntil(() => S == null, 5), "script not ended");
+        Assert.Equal("40", InteractionSystem.GetProp("Tank A.Temperature").Value);
+    }
+
+    // unpinproperty takes the "Asset.Property" it was pinned by
+    [Fact]
+    public void UnpinPropertyRemovesThePinItNames()
+    {
+        ReadySite();
+        ScriptSystem2.Run(null, "<script><pinproperty target=\"Tank B.Level\"/><pinproperty target=\"Tank A.Temperature\"/>"
+            + "<unpinproperty target=\"Tank B.Level\"/></script>");
+        Assert.Equal(new[] { InteractionSystem.GetProp("Tank A.Temperature") }, DataCore.GetCore().GetComponent<PinSet>().Pins);
+    }
+
+    // perspective "*name" finds a nested asset by its name and frames it
+    [Fact]
+    public void PerspectiveFindsANestedAssetByName()
+    {
+        ReadySite();
+        ScriptSystem2.Run(null, "<script><perspective target=\"*Motor M-1\"/></script>");
+        Vector3 motor = GameObject.Find("Dynamic Object Base/Pump P-1/Motor M-1").transform.position;
+        Assert.True(RunUntil(() => (Camera.main.transform.parent.position - motor).magnitude < 0.5f, 5), "camera at " + Camera.main.transform.parent.position);
+        Assert.Empty(DataCore.GetCore().GetComponent<AlarmManager>().CurrentAlarms);
+    }
+
     [Fact]
     public void SelectAssetOpensThePanelAndSetPropertyKeepsItsValue()
     {
