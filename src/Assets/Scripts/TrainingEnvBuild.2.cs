@@ -644,10 +644,6 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
             G.SetActive(false);
             Created.Add(new ObjectIndex(OB.ID, G));
-            for (int t = OB.Temporary.transform.childCount - 1; t >= 0; t--)
-                OB.Temporary.transform.GetChild(t).transform.parent = G.transform;
-
-            Destroy(OB.Temporary);
             Debug.Log("Model Load Complete - " + Created.Count + " Items In Queue");
         }
 
@@ -711,6 +707,10 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 catch { }
             }
         }
+        for (int t = OB.Temporary.transform.childCount - 1; t >= 0; t--)   // the child assets join the model once it is copied for the others
+            OB.Temporary.transform.GetChild(t).transform.parent = G.transform;
+
+        Destroy(OB.Temporary);
 
         Loading = false;
 
