@@ -188,7 +188,8 @@ public class FullEnvBuild : MonoBehaviour {
 		yield return www;
 		if (www.responseHeaders["CONTENT-TYPE"]=="text/plain") {
 			GameObject G = LoadObject(www.text);
-			
+			G = OBJCreator.CreateFromText(www.text, "AssetInfo");	// the bare model for the other assets: the built one carries its components
+			G.SetActive(false);
 			CachedModels.Add(IDn, new ModelCacheDetail(G, false));
 		} else {
 			GameObject G = LoadBundleObject(www.assetBundle);
@@ -760,6 +761,7 @@ public class FullEnvBuild : MonoBehaviour {
 			Ob = OBJCreator.CreateFromText(S, "AssetInfo");
 		} else {
 			Ob = Instantiate(CloneFrom) as GameObject;
+			Ob.SetActive(true);
 		}
 
 		Ob.GetComponent<Renderer>().material = Asset;
