@@ -121,6 +121,39 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // Tank A, Pump P-1, Motor M-1, Tank B and Level Sensor LT-1 (a child of Tank A) share model 1: each asset is a copy of
+    // the bare model with its own parts only: no copy of LT-1 (moved under the first loaded model before it was copied),
+    // no Identity or values of another asset (FullEnvBuild kept the built Tank A as the model).
+    [Theory]
+    [InlineData("OptimisedEnvBuild")]
+    [InlineData("TrainingEnvBuild")]
+    [InlineData("FullEnvBuild")]
+    public void AssetsOfOneModelHaveOnlyTheirOwnParts(string builder)
+    {
+        StartScene.Builder = builder;
+        try
+        {
+            StartClient("ardi-admin");
+            Identity[] ids = null;
+            Assert.True(RunUntil(() => (ids = Object.FindObjectsOfType<Identity>()).Length >= 5, 20), "not built");
+            Assert.All(ids, i => Assert.Equal(new[] { i.Name }, i.GetComponents<Identity>().Select(o => o.Name)));
+            Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Level Sensor LT-1");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
+    // A script's "#ID" path reaches the built asset: deactivate turns off Pump P-1 (id 3), not "Dynamic Object Base".
+    [Fact]
+    public void ScriptIdPathReachesTheBuiltAsset()
+    {
+        StartClient("ardi-admin");
+        GameObject pump = Built("Pump P-1");
+        RunUntil(StartScriptFramed, 10);
+        ScriptSystem2.Run(null, "<script><deactivate Target=\"#3\"/></script>");
+        Assert.True(RunUntil(() => !pump.activeSelf, 5), "Pump P-1 still active");
+        Assert.True(pump.transform.parent.gameObject.activeSelf);
+    }
+
     // The other builders, chosen at start (player --builder), build the sample site's assets with their Identity.
     [Theory]
     [InlineData("DynamicEnvBuild")]

@@ -47,8 +47,7 @@ public class VEAssetHierarchy
             if (split[0] != string.Empty && split[0][0] == '#')
             {
                 int ID = int.Parse(split[0].Substring(1));
-                GameObject E = GameObject.Find("Environment");
-                OptimisedEnvBuild EBuild = E.GetComponent<OptimisedEnvBuild>();
+                OptimisedEnvBuild EBuild = OptimisedEnvBuild.Bob;   // the builder that built the site ("Environment" holds an unbuilt one)
                 Current = EBuild.GetObjectForID(ID);
                 start++;
             }
