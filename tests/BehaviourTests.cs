@@ -27,6 +27,14 @@ public class BehaviourTests : SiteTest
         server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
     }
 
+    // adds a child asset to an asset of the site copy: a copy of Level Sensor LT-1 (model 1, scale 0.2) without its values
+    void Child(string id, string name, string parent)
+    {
+        XmlElement a = (XmlElement)server.Site.Asset("6").CloneNode(false);
+        a.SetAttribute("id", id); a.SetAttribute("name", name); a.SetAttribute("parent", parent); a.SetAttribute("tag", name);
+        server.Site.Asset("6").ParentNode.AppendChild(a);
+    }
+
     void Set(string code, string value)
     {
         Assert.True(server.Site.SetLive(code, value), code);
@@ -490,7 +498,8 @@ public class BehaviourTests : SiteTest
         XmlElement level = server.Site.Asset("3").OwnerDocument.CreateElement("value");   // the pump too has an extension
         level.SetAttribute("property", "4"); level.SetAttribute("live", "measurement"); level.SetAttribute("value", "0");
         server.Site.Asset("3").AppendChild(level);
-        Effects("2", "<LongwallPush Relationship='Pipe' ExtensionPath='Level' Multiplier='0.1' Inverted='0' BasePath='Level Sensor LT-1/Level Sensor LT-1' />");
+        Child("7", "Relay Bar", "6"); Child("8", "Support", "5");   // the relay bar under Tank A's sensor; Tank B's first child
+        Effects("2", "<LongwallPush Relationship='Pipe' ExtensionPath='Level' Multiplier='0.1' Inverted='0' BasePath='Level Sensor LT-1/Relay Bar' />");
         BuildSite();
         GameObject tankA = Asset("Tank A");
         LongWallBehaviour3 lw = tankA.GetComponent<LongWallBehaviour3>();
@@ -509,6 +518,7 @@ public class BehaviourTests : SiteTest
     [Fact]
     public void RepeatChildrenFillsTheAssetWithItsChild()
     {
+        Child("7", "Rung", "5");
         Effects("5", "<RepeatChildren />");
         BuildSite();
         Transform tankB = Asset("Tank B").transform;
@@ -520,6 +530,6 @@ public class BehaviourTests : SiteTest
         Assert.Equal(tankB.Find("Begin Marker").position, copies[0].position);
         Assert.All(copies, c => Assert.True(c.gameObject.activeSelf));
         Assert.All(copies.Skip(1).Zip(copies, (c, p) => c.position - p.position), d => Assert.True(Vector3.Distance(new Vector3(0, 0, 0.4f), d) < 0.01f, d.ToString()));
-        Assert.DoesNotContain(tankB.Cast<Transform>(), t => t.name == "Level Sensor LT-1");
+        Assert.DoesNotContain(tankB.Cast<Transform>(), t => t.name == "Rung");
     }
 }
