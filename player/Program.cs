@@ -112,10 +112,11 @@ public static class Program
     }
 
     // The VR devices: `vr on` (headset present: SteamVR objects), `vr connect I left|right`, `vr button I NAME down|up`
-    // (Grip, ApplicationMenu, Axis0 = touchpad press...), `vr axis I NAME X Y` (Axis0 touchpad, Axis1 trigger), `vr pose I X Y Z`.
+    // (Grip, ApplicationMenu, Axis0 = touchpad press...), `vr axis I NAME X Y` (Axis0 touchpad, Axis1 trigger), `vr pose I X Y Z`,
+    // `vr area W L` (the calibrated play area, metres).
     static void Vr(string[] w)
     {
-        uint i = w.Length > 2 ? uint.Parse(w[2]) : 0;
+        uint i = w.Length > 2 && uint.TryParse(w[2], out uint n) ? n : 0;
         Valve.VR.EVRButtonId B(string n) => (Valve.VR.EVRButtonId)Enum.Parse(typeof(Valve.VR.EVRButtonId), "k_EButton_" + n, true);
         switch (w[1])
         {
@@ -124,6 +125,7 @@ public static class Program
             case "button": SteamVR_Controller.HostSetButton(i, B(w[3]), w[4] == "down"); break;
             case "axis": SteamVR_Controller.HostSetAxis(i, B(w[3]), new Vector2(float.Parse(w[4]), float.Parse(w[5]))); break;
             case "pose": SteamVR_Controller.HostSetPose(i, new Vector3(float.Parse(w[3]), float.Parse(w[4]), float.Parse(w[5])), Quaternion.identity); break;
+            case "area": SteamVR_PlayArea.HostSetCalibratedArea(float.Parse(w[2]), float.Parse(w[3])); break;
             default: Console.WriteLine("unknown vr command: " + w[1]); break;
         }
     }

@@ -52,7 +52,7 @@ public static class StartScene
         new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer" },
         new[] { "DataCore/POC/Heading", "Text" },
         new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
-        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" },
+        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "VR Camera Rig/SteamVRObjects" },
         new[] { "DataCore/DisplayLegend/LegendBox/LegendItem", "Image" }, new[] { "DataCore/DisplayLegend/LegendBox/LegendItem/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" },
         new[] { "DataCore/Toggles", "ToggleSet" }, new[] { "DataCore/FilterUIControl/ScrollRect", "ScrollRect" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton", "UIFilterButton" },
@@ -78,6 +78,33 @@ public static class StartScene
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton/Name", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Heading", "Text" },
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu" },
+        // the main UI's popup list (time control, perspectives, display modes): the same parts as the selection panel's
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "Button", "PopupMenuButton" }, new[] { "DataCore/PopupMenu/Panel/Content/StyleButton/Name", "Text" },
+        new[] { "DataCore/PopupMenu/Panel/Heading", "Text" }, new[] { "DataCore/PopupMenu", "PopupListMenu" },
+        new[] { "DataCore/Aggregator/Label", "Text" },   // TimeControlUI's aggregator button and its label
+        // the collaboration's text chat (TextChatSession: the chat line, offered share (with its accept button) and share
+        // command templates), its contact list and contact template (name; message and share buttons)
+        new[] { "DataCore/TextChat/ChatObjectPrefab/Text", "Text" }, new[] { "DataCore/TextChat/ShareObjectPrefab/Text", "Text" },
+        new[] { "DataCore/TextChat/ShareObjectPrefab/Accept", "Button" }, new[] { "DataCore/TextChat/ShareButtonPrefab", "Button" },
+        new[] { "DataCore/TextChat/ShareButtonPrefab/Text", "Text" }, new[] { "DataCore/TextChat", "TextChatSession" },
+        new[] { "DataCore/Contacts" }, new[] { "DataCore/ContactPrefab/Name", "Text" },
+        new[] { "DataCore/ChooseAssetUI", "Animator" },   // the environment list's transition
+        new[] { "DataCore/IconToolbar", "ChangeOverlay" },   // the toolbar's change monitor (off until its button)
+        // the toolbar's icons, in the group its button opens and closes
+        new[] { "DataCore/IconToolbar/Icons/ToggleVoxel", "Image" }, new[] { "DataCore/IconToolbar/Icons/ToggleBarChart", "Image" },
+        new[] { "DataCore/IconToolbar/Icons/ToggleChanceNotice", "Image" }, new[] { "DataCore/IconToolbar/Icons/TogglePictureInPicture", "Image" },
+        new[] { "DataCore/IconToolbar/Icons/ToggleAlarms", "Image" },
+        // the perspective panel's confirmation (erase a camera: heading, yes and no buttons), and the panel set over
+        // "Feature Controls" with its buttons (Camera: the perspectives; Display Mode: VisionModeUI)
+        new[] { "Camera Pivot/PerspUI/PopupConf/Heading", "Text" }, new[] { "Camera Pivot/PerspUI/PopupConf", "PopupConfirm" }, new[] { "Camera Pivot/PerspUI", "Animator" },
+        new[] { "Feature Controls", "ToggleSet" }, new[] { "Feature Controls/CameraButton", "Image", "Button" },
+        new[] { "Feature Controls/DisplayModeButton", "Image", "Button" },
+        // VisionModeUI: its mode tree's button template (name, compare button, branch toggle) in a scrolled list
+        new[] { "Feature Controls/Display Mode/ModeList", "ScrollRect" }, new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton", "Image", "UIVMButton" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Name", "Text" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Compare", "UIVMButton" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Toggle", "Image" },
+        new[] { "Feature Controls/Display Mode", "VisionModeUI", "Animator" },
         // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
         new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
         new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" },
@@ -140,6 +167,13 @@ public static class StartScene
         new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" },
         new[] { "ScriptSystem/Indicators/2D/LargeIndicator" }, new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Label", "Text" },
         new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Foreground", "Image" }, new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem" },
+        // the FlatIndicator's other styles (smalltop, smallmid, speechmid), with the same label and foreground
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop" }, new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop/Foreground", "Image" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid" }, new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid/Foreground", "Image" },
+        new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom" }, new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom/Foreground", "Image" },
         new[] { "Prefabs/ImageWorldOverlay", "FaderBillboardImage" }, new[] { "Prefabs/ImageWorldOverlay/BG", "MeshRenderer" },
         new[] { "Prefabs/ImageWorldOverlay/Img", "MeshRenderer" },
         new[] { "Prefabs/AssetPointer", "MeshRenderer" }, new[] { "Prefabs/AssetPointer/Number", "TextMesh" },
@@ -162,7 +196,14 @@ public static class StartScene
         new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" },   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
         new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" },
         new[] { "KeyboardShortcuts.Options", "ConfigWindow" }, new[] { "KeyboardShortcuts.ScriptUI", "ScriptUI" },
-        new[] { "DynamicLayoutManager.Objects", "DataCore" }, new[] { "PinList.Toggles", "Toggles" } };   // the layout reads the DynamicEnvBuild's objects
+        new[] { "DynamicLayoutManager.Objects", "DataCore" }, new[] { "PinList.Toggles", "Toggles" },   // the layout reads the DynamicEnvBuild's objects
+        // the collaboration's handlers reach the level panel and the icon toolbar; its chat and contact list
+        new[] { "ShareSelectLevel.Levels", "LevelControl" }, new[] { "ShareLevels.Levels", "LevelControl" }, new[] { "ShareIconToolbar.ICT", "IconToolbar" },
+        new[] { "CollabConnection.TextChatUI", "TextChat" }, new[] { "CollabConnection.ContactList", "Contacts" },
+        new[] { "TimeControlUI.PopupUI", "PopupMenu" }, new[] { "TimeControlUI.PopupList", "PopupMenu" }, new[] { "PerspectiveUI.PopupUI", "PopupMenu" },
+        new[] { "VisionModeUI.PopupUI", "PopupMenu" }, new[] { "UIVMButton.VMUI", "Display Mode" }, new[] { "KeyboardShortcuts.VModes", "Display Mode" },
+        new[] { "PropertyDisplay.Overlay", "Main Camera" },   // the main camera's PointerOverlayUI
+        new[] { "ARDIServer.Browser", "ServerBrowser" } };   // the recent-server list ARDIServer writes
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -171,7 +212,12 @@ public static class StartScene
         new[] { "MapSceneButton.ARDIID", "1" },   // the map button shows the site's environment
         // EnvOnlyBuild: the environment and the placed object on layer 8 (the object is on Default while placed); placing follows layer 8
         new[] { "EnvOnlyBuild.ObjectCollisionLayer", "8" }, new[] { "DynamicObjectPlacement.CollideWith", "256" }, new[] { "DynamicObjectPlacement.AdjustWith", "512" },
-        new[] { "EnvOnlyBuild.CollisionLayerNumber", "8" } };
+        new[] { "EnvOnlyBuild.CollisionLayerNumber", "8" },
+        // the builders put the assets on layer 8, "Interactive" (VRControls takes a hit on 256 as an asset; unhighlight returns
+        // an asset from "Unfaded" to "Interactive"); highlights go to "Unfaded" (14); the mouse UI picks assets on layer 8
+        new[] { "OptimisedEnvBuild.LayerNumber", "8" }, new[] { "DynamicEnvBuild.LayerNumber", "8" }, new[] { "FullEnvBuild.LayerNumber", "8" },
+        new[] { "TrainingEnvBuild.LayerNumber", "8" }, new[] { "OptimisedEnvBuild.UnfadedLayer", "14" }, new[] { "TrainingEnvBuild.UnfadedLayer", "14" },
+        new[] { "VEMouseUI.ColliderLayer", "256" } };
     // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
@@ -194,7 +240,20 @@ public static class StartScene
         new[] { "DataCore/PinList", "PinList.ToDuplicate", "DataCore/PinList/ScrollList/Interior/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.ToInstance", "Shortcuts/BindingUI/Models/Content/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
-        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" } };
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" },
+        new[] { "DataCore/PopupMenu", "PopupListMenu.ListItem", "DataCore/PopupMenu/Panel/Content/StyleButton" },
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "DataCore/PopupMenu" },
+        new[] { "DataCore/IconToolbar", "ChangeOverlay.ToggleButton", "DataCore/IconToolbar/Icons/ToggleChanceNotice" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleVoxel", "DataCore/IconToolbar/Icons/ToggleVoxel" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleBarChart", "DataCore/IconToolbar/Icons/ToggleBarChart" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleChanceNotice", "DataCore/IconToolbar/Icons/ToggleChanceNotice" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.TogglePictureInPicture", "DataCore/IconToolbar/Icons/TogglePictureInPicture" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleAlarms", "DataCore/IconToolbar/Icons/ToggleAlarms" },
+        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupConf", "Camera Pivot/PerspUI/PopupConf" },
+        new[] { "Feature Controls/Display Mode", "VisionModeUI.VMButton", "Feature Controls/Display Mode/ModeList/Content/VMButton" } };
+    // ToggleSets' buttons as the inspector lists them: toggle set path, name, panel (UITransition) path, button image path.
+    public static readonly string[][] ToggleButtons = { new[] { "Feature Controls", "Camera", "Camera Pivot/PerspUI", "Feature Controls/CameraButton" },
+        new[] { "Feature Controls", "Display Mode", "Feature Controls/Display Mode", "Feature Controls/DisplayModeButton" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
         new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" },   // (a Resources prefab) the panel stays where VideoPanel puts it
@@ -229,7 +288,15 @@ public static class StartScene
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
         new[] { "DataCore/Toggles/Pins/List/MeasurementButton/Name", "PinButton.PinToggle", "" }, new[] { "DataCore/Toggles/Pins/List/EnumButton/Name", "PinButton.PinToggle", "" },
         new[] { "DataCore/PinThisButton", "PinThis.PinProperty", "" }, new[] { "DataCore/PinList/ScrollList/Interior/Row/InfoButton", "PinThis.UnpinProperty", "" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" } };
+        new[] { "Shortcuts/BindingUI/Models/Content/Row", "BehaviourModelButton.Toggle", "" },
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
+        new[] { "DataCore/ContactPrefab/MessageButton", "CollabContactUI.MessageUser", ".." }, new[] { "DataCore/ContactPrefab/ShareButton", "CollabContactUI.ShareWithUser", ".." },
+        new[] { "DataCore/TextChat/SendButton", "TextChatSession.SendChat", "DataCore/TextChat" }, new[] { "DataCore/TextChat/CloseButton", "TextChatSession.Close", "DataCore/TextChat" },
+        new[] { "Camera Pivot/PerspUI/PopupConf/YesButton", "PopupConfirm.Commit", "UI/Feature Controls/Perspectives/PopupConf" },
+        new[] { "Camera Pivot/PerspUI/PopupConf/NoButton", "PopupConfirm.Cancel", "UI/Feature Controls/Perspectives/PopupConf" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton", "UIVMButton.Activate", "" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Compare", "UIVMButton.Activate", "" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Toggle", "UIVMButton.Toggle", ".." } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -239,21 +306,30 @@ public static class StartScene
         new[] { "Camera Pivot/PerspUI/CameraChooseButton" }, new[] { "Camera Pivot/PerspUI/CameraDelButton" },
         new[] { "LShaft/LightShaft" }, new[] { "DataCore/LevelControl/SoloButton" }, new[] { "DataCore/LevelControl/MuteButton" },
         new[] { "DataCore/EditModeBase" }, new[] { "DataCore/PanelBase" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/ListMenu" },
-        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" } };   // F8 opens the binding editor
+        new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
+        new[] { "DataCore/PopupMenu" }, new[] { "DataCore/TextChat" }, new[] { "DataCore/IconToolbar/Icons" }, new[] { "DataCore/IconToolbar", "ChangeOverlay" }, new[] { "Camera Pivot/PerspUI/PopupConf" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
     // hand menu (VRUIPanel with its VRUI controller): menu item, focus canvas, handler ("Component.Method" on DataCore).
     public static readonly string[][] VRMenuItems = { new[] { "Display Mode", "VR Camera Rig/VRPanels/Display Mode", "" },
         new[] { "Time Control", "DataCore/SpanEditor", "TimeControlUI.ShowSpanEditor" } };
+    // As SteamVR's Player prefab holds them, the camera (with VRSupport, which hands it to the code as VR.Cam) and the hands
+    // share a node under the rig root: the builder looks for the VRNavigation beside the camera, and the rig root (the
+    // camera's parent's parent) takes VRRestoreLost's scale, off until the builder starts it. The hand menu's canvas
+    // has a CanvasScaler (VRUIRect sizes the cloned panels by its reference resolution).
     public static void BuildVRRig()
     {
-        GameObject rig = Program.Resolve("VR Camera Rig"), cam = Program.Resolve("VR Camera Rig/VRCamera");
+        GameObject rig = Program.Resolve("VR Camera Rig"), objects = Program.Resolve("VR Camera Rig/SteamVRObjects"), cam = Program.Resolve("VR Camera Rig/SteamVRObjects/VRCamera");
         rig.AddComponent<Valve.VR.InteractionSystem.Player>();
         rig.AddComponent<VROriginPoint>().OriginScale = Vector3.one;
         rig.AddComponent<VRTrackToObject>();
+        VRRestoreLost lost = rig.AddComponent<VRRestoreLost>(); Wire(lost); lost.enabled = false;
+        cam.AddComponent<VRSupport>().Mode = VR.VRMode.steamvr;
         GameObject right = new GameObject("RightHand"), left = new GameObject("LeftHand"), panels = new GameObject("VRPanels");
-        foreach (GameObject g in new[] { right, left, panels }) g.transform.SetParent(rig.transform, false);
+        foreach (GameObject g in new[] { right, left }) g.transform.SetParent(objects.transform, false);
+        panels.transform.SetParent(rig.transform, false);
         new GameObject("Display Mode", typeof(RectTransform)).transform.SetParent(panels.transform, false);
         panels.SetActive(false);
         var rh = right.AddComponent<Valve.VR.InteractionSystem.Hand>(); rh.startingHandType = Valve.VR.InteractionSystem.Hand.HandType.Right;
@@ -263,6 +339,7 @@ public static class StartScene
         GameObject menu = new GameObject("VRUI", typeof(RectTransform)); menu.transform.SetParent(left.transform, false);
         VRUI ui = menu.AddComponent<VRUI>(); Wire(ui);
         VRUIPanel panel = left.AddComponent<VRUIPanel>(); Wire(panel);
+        panel.VRUICanvas.AddComponent<Canvas>(); panel.VRUICanvas.AddComponent<UnityEngine.UI.CanvasScaler>();
         panel.currentHand = lh; panel.VRUIController = ui;
         foreach (string[] it in VRMenuItems)
         {
@@ -298,7 +375,8 @@ public static class StartScene
     // changecamera finds the scene's PerspectiveUI at the root "UI" under "Feature Controls" as "Perspectives".
     public static readonly string[][] Moves = { new[] { "Feature Controls", "UI", "Feature Controls" },
         new[] { "Camera Pivot/PerspUI", "UI/Feature Controls", "Perspectives" },
-        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" } };   // ShowGrid looks beside the camera's pivot
+        new[] { "Camera Pivot", "Camera Rig", "Camera Pivot" }, new[] { "Grid", "Camera Rig", "Grid" },   // ShowGrid looks beside the camera's pivot
+        new[] { "VR Camera Rig/VRCamera", "VR Camera Rig/SteamVRObjects", "VRCamera" } };   // the VR camera two levels below the rig root (BuildVRRig)
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -409,7 +487,7 @@ public static class StartScene
         {
             string[] path = part[0].Split('/');
             if (kept != null && path[0] == "DataCore") continue;
-            Transform t = (path[0] == "DataCore" ? Core : held.Concat(new[] { MainCamera }).First(g => g.name == path[0])).transform;
+            Transform t = (path[0] == "DataCore" ? Core : held.Concat(new[] { MainCamera }).FirstOrDefault(g => g.name == path[0]) ?? GameObject.Find(path[0])).transform;   // or a named object
             for (int i = 1; i < path.Length; i++)
             {
                 Transform c = t.Find(path[i]);
@@ -489,6 +567,13 @@ public static class StartScene
             FieldInfo field = c.GetType().GetField(f[1]);
             GameObject target = Program.Resolve(l[2]);
             field.SetValue(c, field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType));
+        }
+        foreach (string[] tb in ToggleButtons)
+        {
+            if (kept != null && tb[0].StartsWith("DataCore")) continue;
+            ToggleSet set = Program.Resolve(tb[0]).GetComponent<ToggleSet>();
+            set.Toggles = set.Toggles.Concat(new[] { new ToggleSet.ToggleButton { Name = tb[1], UIElement = Program.Resolve(tb[2]).GetComponent<UITransition>(),
+                Img = Program.Resolve(tb[3]).GetComponent<UnityEngine.UI.Image>() } }).ToArray();
         }
         foreach (string[] u in Unset)
         {

@@ -314,7 +314,13 @@ public class BehaviourTests : SiteTest
         running.SetAttribute("iconone", "/tools/digitaltexture/gettexture?property=2&value=1");
         Effects("3", "<Icon property='[Running]' offset='0,2,0' />");
         Effects("5", "<FlatIndicator Text='[Mode]' Colour='1,0,0' /><IconTexture property='[Mode]' />");
+        // the other styles' prefabs
+        Effects("2", "<FlatIndicator Text='[Level]' Style='smalltop' />");
+        Effects("3", "<FlatIndicator Text='[Speed]' Style='Small Mid 2D' />");
+        Effects("4", "<FlatIndicator Text='[Temperature]' Style='speechmid' />");
         BuildSite();
+        foreach (var (asset, prefab) in new[] { ("Tank A", "SmallIndicatorTop"), ("Pump P-1", "SmallIndicatorMid"), ("Pump P-1/Motor M-1", "BubbleIndicatorBottom") })
+            Assert.NotEmpty(Asset(asset).transform.Find(prefab + "(Clone)/Label").GetComponent<Text>().text);
         GameObject tankB = Asset("Tank B");
         var icon = GameObject.Find("Pump P-1 Property Icon").GetComponent<FaderBillboardImage>();
         Text text = tankB.GetComponentInChildren<Text>();

@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -12,6 +13,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using ColabClient;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class CollabTests : SiteTest
@@ -114,6 +117,40 @@ public class CollabTests : SiteTest
             RunUntil(() => false, 2);      // murmur's flood limit (messagelimit=1/s after a burst of 5) drops faster text
             Bob.IsBroadcasting = false;
             Assert.True(RunUntil(() => Me.BroadcasterID == -1, 10), "CANCELBROADCAST not handled");
+        }
+    }
+
+    [Fact]
+    public void SharesAndChatReachTheScenesLevelPanelToolbarAndChat()
+    {
+        using (Murmur m = new Murmur())
+        {
+            ARDIServer S = StartWithCollab(m);
+            CollabConnection Bob = Peer(S, "bob");
+            CollabConnection Me = Collab();
+            GameObject Contacts = Program.Resolve("DataCore/Contacts"), Chat = Program.Resolve("DataCore/TextChat");
+            // the other user is listed under the contact list, by name
+            Assert.True(RunUntil(() => Contacts.GetComponentsInChildren<Text>().Any(t => t.text == "bob"), 20), "bob not listed");
+            Program.Resolve("DataCore/LevelControl").GetComponent<LevelUI>().ToggleUI();   // the level panel lists its levels
+            EngineHost.Step(1f / 30f);
+
+            // a broadcast level toggle reaches the level panel (ShareLevels.Levels)
+            Bob.IsBroadcasting = true;
+            Bob.BroadcastToGroup("TOGGLELEVEL^Ground Floor");
+            Text Mute = Program.Resolve("DataCore/LevelControl/MuteButton(Clone)/Label").GetComponent<Text>();
+            Assert.True(RunUntil(() => Mute.text == ">", 10), "level not toggled");
+            // a private share is offered in the chat and runs when accepted (ShareIconToolbar.ICT); private text is chat
+            RunUntil(() => false, 2);   // murmur's flood limit
+            Bob.SendChat(Me.SessionID, "TOGGLETOOLBAR^0");
+            Assert.True(RunUntil(() => Chat.activeSelf && Chat.GetComponentsInChildren<Text>().Any(t => t.text == "bob would like to toggle the Icon Toolbar"), 10), "share not offered");
+            GameObject Icons = Program.Resolve("DataCore/IconToolbar/Icons");
+            Assert.False(Icons.activeSelf);
+            ExecuteEvents.Execute(Program.Resolve("DataCore/TextChat/ChatContent/ShareObjectPrefab(Clone)/Accept"),
+                new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Icons.activeSelf);
+            RunUntil(() => false, 1);
+            Bob.SendChat(Me.SessionID, "hello");
+            Assert.True(RunUntil(() => Chat.GetComponentsInChildren<Text>().Any(t => t.text == "bob: hello"), 10), "chat not shown");
         }
     }
 

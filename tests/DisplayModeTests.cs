@@ -2,6 +2,7 @@
 // their live values along the mode's scale (the startup scene's scale runs blue, low, to red, high), fades the rest,
 // and fills the legends. The sample-site run is DisplayModeSiteTests; the rules are checked on small scenes here.
 using System;
+using System.Linq;
 using System.Net.Http;
 using UnityEngine;
 using Xunit;
@@ -49,6 +50,24 @@ public class DisplayModeSiteTests : SiteTest
         DMB.ModeName = "None";
         Assert.False(DMB.Active);
         Assert.Equal(1f, Colour("Dynamic Object Base/Tank B").a);
+    }
+
+    [Fact]
+    public void DisplayModePanelListsTheSitesModesAndSwitchesToTheChosenOne()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+        // VisionModeUI, "Display Mode" in the ToggleSet over "Feature Controls": its tree lists the modes the site's assets carry
+        Program.Resolve("UI/Feature Controls").GetComponent<ToggleSet>().ToggleTo("Display Mode");
+        VisionModeUI ui = Program.Resolve("UI/Feature Controls/Display Mode").GetComponent<VisionModeUI>();
+        Assert.True(ui.IsOpen);
+        UnityEngine.UI.Text[] names = ui.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.name == "Name").ToArray();
+        Assert.Equal(new[] { "Level", "Running", "Speed", "Temperature" }, names.Select(t => t.text).ToArray());
+        // a mode's button switches to it and closes the panel
+        UnityEngine.EventSystems.ExecuteEvents.Execute(names[3].transform.parent.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Assert.Equal("Temperature", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+        Assert.False(ui.IsOpen);
     }
 }
 

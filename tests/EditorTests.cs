@@ -269,7 +269,7 @@ public class EditorTests : SiteTest
         EditMode em = DataCore.GetCore().GetComponent<EditMode>();
         Camera view = em.EditModeBase.transform.GetChild(0).GetComponent<Camera>();
         ObjectSelection pick = view.gameObject.AddComponent<ObjectSelection>();
-        pick.GUICamera = em.EditModeBase.GetComponent<ObjectSelectionUI>(); pick.HitMask = 1;
+        pick.GUICamera = em.EditModeBase.GetComponent<ObjectSelectionUI>(); pick.HitMask = 1 << 8;   // the assets' layer
         em.Begin();
         RunUntil(() => false, 0.1);
         void MouseAt(Vector3 world) { Vector3 sp = view.WorldToScreenPoint(world); InputHost.SetMousePosition(sp.x, sp.y); RunUntil(() => false, 0.1); }

@@ -153,6 +153,50 @@ public class MenuTests : SiteTest
     }
 
     [Fact]
+    public void PerspectivePanelOpensInItsSetAsksADirectionAndConfirmsAnErase()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+        const string UI = "UI/Feature Controls/Perspectives";
+        PerspectiveUI persp = Program.Resolve(UI).GetComponent<PerspectiveUI>();
+        bool pip = persp.PIP.activeSelf;
+        persp.ShowPIP();   // picture in picture switched; the panel opens through the ToggleSet over "Feature Controls"
+        Assert.True(persp.PIP.activeSelf != pip && persp.IsOpen);
+        // a direction for the view from the main popup list: the camera script runs and the panel closes
+        persp.Set("all", "", Program.Resolve(UI + "/SaveCamButton"));
+        Assert.Equal("Choose A Direction", Program.Resolve("DataCore/PopupMenu/Panel/Heading").GetComponent<Text>().text);
+        Click("DataCore/PopupMenu/Panel/Content/StyleButton(Clone)");   // Automatic
+        Assert.Contains("Applying Camera Script", log);
+        Assert.False(persp.IsOpen);
+        // a saved camera is erased once its confirmation is answered yes
+        Click(UI + "/SaveCamButton");
+        Type(UI + "/PopupText/EntryField", "Pump view");
+        Click(UI + "/PopupText/CommitButton");
+        Assert.True(RunUntil(() => server.Site.One("persistent/camera[@name='Pump view']") != null, 5), "camera not saved");
+        Click(UI + "/CameraDelButton(Clone)");
+        Assert.Equal("Are you sure you want to delete the 'Pump view' camera?", Program.Resolve(UI + "/PopupConf/Heading").GetComponent<Text>().text);
+        Click(UI + "/PopupConf/YesButton");
+        Assert.True(RunUntil(() => server.Site.One("persistent/camera[@name='Pump view']") == null, 5), "camera not erased");
+    }
+
+    [Fact]
+    public void WithTwoEnvironmentsTheChosenOneIsLoaded()
+    {
+        XmlElement yard = (XmlElement)server.Site.One("assets").AppendChild(server.Site.Doc.CreateElement("asset"));
+        yard.SetAttribute("id", "20"); yard.SetAttribute("name", "North Yard");
+        yard.InnerXml = "<environment extents=\"10,10,4\" minx=\"0\" miny=\"0\" width=\"10\" height=\"10\" yaxis=\"down\">"
+            + "<level id=\"1\" z=\"0\" options=\"obj\" model=\"models/cube.obj\">Yard</level></environment>";
+        server.Site.Save();
+        ARDIServer Srv = StartClient("ardi-admin");
+        Transform list = null;   // the environment list (AssetBrowser) opens with both
+        Assert.True(RunUntil(() => (list = DataCore.GetCore().transform.Find("ChooseAssetUI/AssetList")) != null && list.childCount == 2, 20), "not listed");
+        Assert.Equal(new[] { "Sample Plant", "North Yard" }, list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray());
+        Assert.True(list.parent.GetComponent<AssetBrowser>().IsOpen);
+        ExecuteEvents.Execute(list.GetChild(1).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.True(RunUntil(() => { lock (log) return log.Contains("Loading Environment for Asset ID 20"); }, 10), "chosen environment not loaded");
+    }
+
+    [Fact]
     public void OptionsWindowSwitchesTouchControlsAndKeepsTheChoice()
     {
         Program.Start(null);

@@ -43,6 +43,33 @@ public class SelectionTests : SiteTest
     }
 
     [Fact]
+    public void AClickAlsoSelectsTheAssetForTheShortcutKeys()
+    {
+        Vector2 at = ReadySite(out GameObject tank);
+        Click(at);   // VEMouseUI picks the asset on its layer as IndustrialUI opens its menu
+        Assert.Same(tank, Camera.main.GetComponent<VEMouseUI>().GetSelection());
+        InputHost.TapKey("F6"); Frames(2);
+        Assert.Contains("No stretch model on Tank A", log);
+        InputHost.TapKey("F8"); Frames(2);
+        Assert.True(Program.Resolve("Shortcuts/BindingUI").activeSelf);
+    }
+
+    [Fact]
+    public void AnUnhighlightedAssetIsBackOnTheBuildersLayer()
+    {
+        Vector2 at = ReadySite(out GameObject tank);
+        Assert.Equal(DataCore.GetCore().GetComponent<OptimisedEnvBuild>().LayerNumber, tank.layer);
+        ScriptSystem2.Run(null, "<script><highlight target=\"Tank A\"/></script>");
+        Frames(3);
+        Assert.Equal(LayerMask.NameToLayer("Unfaded"), tank.layer);
+        ScriptSystem2.Run(null, "<script><unhighlight target=\"Tank A\"/></script>");
+        Frames(3);
+        Assert.Equal(DataCore.GetCore().GetComponent<OptimisedEnvBuild>().LayerNumber, tank.layer);   // "Interactive"
+        Click(at);   // still picked by the mouse
+        Assert.Same(tank, Camera.main.GetComponent<VEMouseUI>().GetSelection());
+    }
+
+    [Fact]
     public void EscapeClosesTheMenuAndADoubleClickRunsTheFirstInteraction()
     {
         Vector2 at = ReadySite(out GameObject tank);

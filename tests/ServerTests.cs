@@ -29,6 +29,8 @@ public class ServerTests : SiteTest
         Assert.Equal("MEASUREMENT", srv.GetPropertyFromName("Temperature").Type);
         Assert.Equal(2, srv.GetPropertyFromName("Running").ID);
         Assert.Equal("Feeds", srv.GetRelationshipFromName("Pipe").Downstream);
+        // the server is named in the server browser's recent list (ARDIServer.Browser)
+        Assert.Equal("127.0.0.1:" + server.Port + "|Sample Plant", PlayerPrefs.GetString("AddressList0"));
     }
 
     [Fact]

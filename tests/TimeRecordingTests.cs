@@ -107,6 +107,7 @@ public class TimeRecordingTests : SiteTest
             Assert.True(RunUntil(() => h.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value == "20", 10),
                 "recording not played back: " + temp.Value + " " + h.Status);
             Assert.Equal(new DateTime(2024, 5, 1, 8, 0, 0), h.CurrentViewTime);
+            Assert.Equal("Instant", DataCore.GetCore().GetComponent<TimeControlUI>().Aggregator.GetComponentInChildren<UnityEngine.UI.Text>()?.text);   // the time control's range set to the recording's
         }
         finally
         {

@@ -51,6 +51,27 @@ public class UIToolSiteTests : SiteTest
         Assert.StartsWith("1 / ", d.FrameRate.text);
         Assert.Equal("3, -2, -3", d.Txt.text);
     }
+
+    [Fact]
+    public void ChangeMonitorPointsAtAChangedValueAndTheAlarmsOptionSetsTheOverlay()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(() => InteractionSystem.GetProp("Tank A.Temperature")?.Value == "42.5", 20), "values not bound");
+        IconToolbar bar = Program.Resolve("DataCore/IconToolbar").GetComponent<IconToolbar>();
+        PointerOverlayUI overlay = Camera.main.GetComponent<PointerOverlayUI>();
+        bar.ChangeMonitor();   // the toolbar's change monitor (ChangeOverlay) on
+        Assert.Equal(Color.green, bar.ToggleChanceNotice.color);
+        RunUntil(() => false, 0.5);
+        using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+            http.GetStringAsync("http://127.0.0.1:" + server.Port + "/test/set?code=2:1:measurement&value=77.25").Wait();
+        Assert.True(RunUntil(() => overlay.Pointers.Any(p => p.Style == PointerOverlayUI.PointerDetail.PointerStyle.evt
+            && p.Obj.name == "Tank A" && p.Value.StartsWith("77")), 10), "no change pointer");
+        // the alarms vision option sets the same overlay's alarm mode (PropertyDisplay.Overlay)
+        PropertyDisplay display = DataCore.GetCore().GetComponent<PropertyDisplay>();
+        display.DisableVisionOption(PropertyDisplay.VisionOption.alarms);
+        Assert.Equal(2, display.ToggleVisionOption(PropertyDisplay.VisionOption.alarms));
+        Assert.Equal(PointerOverlayUI.AlarmMode.normalonly, overlay.Alarms);
+    }
 }
 
 public class UIToolTests

@@ -60,11 +60,11 @@ public class VRTests : SiteTest, IDisposable
         Program.Run("vr axis 2 Axis0 0 1");
         Program.Frames(30);
         Vector3 slow = rig.position - start;
-        Assert.True(Vector3.Angle(slow, Program.Resolve("VR Camera Rig/RightHand").transform.forward) < 1, "rig moved " + slow);
+        Assert.True(Vector3.Angle(slow, Program.Resolve("VR Camera Rig/SteamVRObjects/RightHand").transform.forward) < 1, "rig moved " + slow);
         Program.Run("vr axis 2 Axis0 0 0");
         Program.Run("vr button 2 Axis0 up");
 
-        VRUI menu = Program.Resolve("VR Camera Rig/LeftHand/VRUI").GetComponent<VRUI>();
+        VRUI menu = Program.Resolve("VR Camera Rig/SteamVRObjects/LeftHand/VRUI").GetComponent<VRUI>();
         GameObject span = Program.Resolve("DataCore/SpanEditor");
         bool shown = span.activeSelf;
         Assert.Equal("Display Mode", menu.GetActiveMenuItem());
@@ -75,10 +75,13 @@ public class VRTests : SiteTest, IDisposable
         Assert.NotEqual(shown, span.activeSelf);
 
         // right (OK): the item is invoked again and its panel opens; up is ignored while it is open
-        VRUIPanel panel = Program.Resolve("VR Camera Rig/LeftHand").GetComponent<VRUIPanel>();
+        VRUIPanel panel = Program.Resolve("VR Camera Rig/SteamVRObjects/LeftHand").GetComponent<VRUIPanel>();
         Touchpad(1, "1", "0");
         Assert.Equal(shown, span.activeSelf);
         Assert.True(panel.VRUICanvas.activeSelf);
+        // the span editor closed with no span: the range type popup (TimeControlUI.PopupUI); panels fit the rig's canvas
+        Assert.Equal("Select Range Type", Program.Resolve("DataCore/PopupMenu/Panel/Heading").GetComponent<UnityEngine.UI.Text>().text);
+        lock (log) Assert.DoesNotContain(log, l => l.StartsWith("Problem with the TO transform"));
         Touchpad(1, "0", "1");
         Assert.Equal("Time Control", menu.GetActiveMenuItem());
         // left (back) closes it; up then navigates again
@@ -96,7 +99,7 @@ public class VRTests : SiteTest, IDisposable
         GameObject tank = Base.GetComponentsInChildren<Identity>().First(i => i.Name == "Tank A").gameObject;
         VRGrabbableAsset grab = tank.AddComponent<VRGrabbableAsset>();
         Transform rig = Program.Resolve("VR Camera Rig").transform;
-        Hand hand = Program.Resolve("VR Camera Rig/RightHand").GetComponent<Hand>();
+        Hand hand = Program.Resolve("VR Camera Rig/SteamVRObjects/RightHand").GetComponent<Hand>();
         void Pose(Vector3 world) { Vector3 l = rig.InverseTransformPoint(world); Program.Run($"vr pose 2 {l.x} {l.y} {l.z}"); Program.Frames(5); }
 
         // the hand reaches the tank: hover highlights it
@@ -129,23 +132,19 @@ public class VRTests : SiteTest, IDisposable
     [Fact]
     public void RegainedTrackingFitsTheSiteIntoThePlayArea()
     {
-        ReadySiteInVR();
-        // SteamVR's Player prefab: the camera two levels below the rig root that VRRestoreLost scales and moves
-        GameObject root = new GameObject("Player"), objects = new GameObject("SteamVRObjects"), eye = new GameObject("VRCamera");
-        objects.transform.SetParent(root.transform, false);
-        eye.transform.SetParent(objects.transform, false);
-        VR.EnableVR(VR.VRMode.steamvr, eye.AddComponent<Camera>());
-        root.AddComponent<VROriginPoint>();
-        SteamVR_PlayArea.HostSetCalibratedArea(4, 3);
+        // the headset on while the site loads (after the program's reload around its server), out of range at first
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(() => { lock (log) return log.Contains("Reloading!"); }, 20), "no reload");
         SteamVR.HostSetOutOfRange(true);
-        VRRestoreLost lost = root.AddComponent<VRRestoreLost>();
-        lost.Builder = DataCore.GetCore().GetComponent<OptimisedEnvBuild>();
-        lost.EnvironmentSize = Vector3.one * 1000;
-
-        // out of range: the world is left alone
+        foreach (string c in new[] { "vr on", "vr area 4 3" }) Program.Run(c);
+        Transform root = Program.Resolve("VR Camera Rig").transform;
+        VRRestoreLost lost = root.GetComponent<VRRestoreLost>();
+        // SteamVR's Player prefab: the camera two levels below the rig root that VRRestoreLost scales and moves
+        Assert.Same(root, VR.Cam.transform.parent.parent);
+        // the builder, done in VR mode, starts VRRestoreLost; out of range the world is left alone
+        Assert.True(RunUntil(() => lost.enabled, 20), "not started by the builder");
         Program.Frames(5);
-        Assert.True(lost.enabled);
-        Assert.Equal(Vector3.one, root.transform.localScale);
+        Assert.Equal(Vector3.one, root.localScale);
 
         // tracking regained: scaled so the site's bounds fit the play area's diagonal (5 m), centred over it, once
         SteamVR.HostSetOutOfRange(false);
@@ -153,9 +152,9 @@ public class VRTests : SiteTest, IDisposable
         Assert.False(lost.enabled);
         Bounds site = scriptperspective.GetAssetBounds();
         float scale = Mathf.Min(site.size.magnitude, lost.Builder.GetEnvironmentObjectBounds().size.magnitude) / 5f;
-        Assert.Equal(scale, root.transform.localScale.x, 3);
-        Assert.Equal(root.transform.localScale, root.GetComponent<VROriginPoint>().OriginScale);
-        Assert.Equal(root.transform.position, root.GetComponent<VROriginPoint>().OriginPosition);
+        Assert.Equal(scale, root.localScale.x, 3);
+        Assert.Equal(root.localScale, root.GetComponent<VROriginPoint>().OriginScale);
+        Assert.Equal(root.position, root.GetComponent<VROriginPoint>().OriginPosition);
     }
 
     [Fact]

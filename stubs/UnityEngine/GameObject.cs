@@ -359,8 +359,9 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // Built-in layers plus the project's named layers (indices as the scripts' literals suggest: Unfaded 14, Editor 27).
-        static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "PostProcessing", "Interactive",
+        // Built-in layers plus the project's named layers (indices as the scripts' literals suggest: Interactive 8, where the
+        // builders put the assets and VRControls hits them; Unfaded 14, Editor 27).
+        static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Interactive", "",
             "", "", "", "", "Unfaded", "", "", "", "", "", "", "", "", "", "", "", "", "Editor", "", "", "", "" };
         int m_Mask;
         public int value { get { return m_Mask; } set { m_Mask = value; } }
