@@ -54,7 +54,7 @@ public static class StartScene
         new[] { "DataCore/UI", "Animator" }, new[] { "DataCore/ScriptImagePanel", "Animator" }, new[] { "DataCore/ScriptImagePanel/Player", "UniversalMediaPlayer", "RawImage" },   // viewmedia shows its image or film in the RawImage
         new[] { "DataCore/POC/Heading", "Text" },
         new[] { "DataCore/UIPersp/LockButton/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockButton/Label", "Text" },
-        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" },
+        new[] { "DataCore/UIPersp/LockedHalo", "Animator" }, new[] { "VR Camera Rig/VRCamera", "Camera" }, new[] { "VR Camera Rig/SteamVRObjects" },
         new[] { "DataCore/DisplayLegend/LegendBox/LegendItem", "Image" }, new[] { "DataCore/DisplayLegend/LegendBox/LegendItem/Label", "Text" }, new[] { "Camera Pivot/PerspUI/LockedHalo", "Animator" },
         new[] { "DataCore/Toggles", "ToggleSet" }, new[] { "DataCore/FilterUIControl/ScrollRect", "ScrollRect" },
         new[] { "DataCore/FilterUIControl/ScrollRect/Content/FilterButton", "UIFilterButton" },
@@ -80,6 +80,33 @@ public static class StartScene
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton", "Button", "PopupMenuButton" },
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Content/StyleButton/Name", "Text" }, new[] { "Main Camera/Canvas/Selection Panel/ListMenu/Panel/Heading", "Text" },
         new[] { "Main Camera/Canvas/Selection Panel/ListMenu", "PopupListMenu" },
+        // the main UI's popup list (time control, perspectives, display modes): the same parts as the selection panel's
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "Button", "PopupMenuButton" }, new[] { "DataCore/PopupMenu/Panel/Content/StyleButton/Name", "Text" },
+        new[] { "DataCore/PopupMenu/Panel/Heading", "Text" }, new[] { "DataCore/PopupMenu", "PopupListMenu" },
+        new[] { "DataCore/Aggregator/Label", "Text" },   // TimeControlUI's aggregator button and its label
+        // the collaboration's text chat (TextChatSession: the chat line, offered share (with its accept button) and share
+        // command templates), its contact list and contact template (name; message and share buttons)
+        new[] { "DataCore/TextChat/ChatObjectPrefab/Text", "Text" }, new[] { "DataCore/TextChat/ShareObjectPrefab/Text", "Text" },
+        new[] { "DataCore/TextChat/ShareObjectPrefab/Accept", "Button" }, new[] { "DataCore/TextChat/ShareButtonPrefab", "Button" },
+        new[] { "DataCore/TextChat/ShareButtonPrefab/Text", "Text" }, new[] { "DataCore/TextChat", "TextChatSession" },
+        new[] { "DataCore/Contacts" }, new[] { "DataCore/ContactPrefab/Name", "Text" },
+        new[] { "DataCore/ChooseAssetUI", "Animator" },   // the environment list's transition
+        new[] { "DataCore/IconToolbar", "ChangeOverlay" },   // the toolbar's change monitor (off until its button)
+        // the toolbar's icons, in the group its button opens and closes
+        new[] { "DataCore/IconToolbar/Icons/ToggleVoxel", "Image" }, new[] { "DataCore/IconToolbar/Icons/ToggleBarChart", "Image" },
+        new[] { "DataCore/IconToolbar/Icons/ToggleChanceNotice", "Image" }, new[] { "DataCore/IconToolbar/Icons/TogglePictureInPicture", "Image" },
+        new[] { "DataCore/IconToolbar/Icons/ToggleAlarms", "Image" },
+        // the perspective panel's confirmation (erase a camera: heading, yes and no buttons), and the panel set over
+        // "Feature Controls" with its buttons (Camera: the perspectives; Display Mode: VisionModeUI)
+        new[] { "Camera Pivot/PerspUI/PopupConf/Heading", "Text" }, new[] { "Camera Pivot/PerspUI/PopupConf", "PopupConfirm" }, new[] { "Camera Pivot/PerspUI", "Animator" },
+        new[] { "Feature Controls", "ToggleSet" }, new[] { "Feature Controls/CameraButton", "Image", "Button" },
+        new[] { "Feature Controls/DisplayModeButton", "Image", "Button" },
+        // VisionModeUI: its mode tree's button template (name, compare button, branch toggle) in a scrolled list
+        new[] { "Feature Controls/Display Mode/ModeList", "ScrollRect" }, new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton", "Image", "UIVMButton" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Name", "Text" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Compare", "UIVMButton" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Toggle", "Image" },
+        new[] { "Feature Controls/Display Mode", "VisionModeUI", "Animator" },
         // 360 sphere prefab (SceneBuilder360), person marker (PeopleList), the floor map panel and its button
         new[] { "DataCore/ThreeSixtyPrefab", "Scene360", "MeshRenderer" }, new[] { "DataCore/TrackerPrefab", "TrackTarget", "MeshRenderer" },
         new[] { "DataCore/MapLoader", "MapLoader", "Animator" }, new[] { "DataCore/MapLoader/LoadingPanel/Label", "Text" }, new[] { "DataCore/MapButton", "MapSceneButton" },
@@ -158,6 +185,13 @@ public static class StartScene
         new[] { "Prefabs/TextWorldOverlay/BG", "MeshRenderer" }, new[] { "Prefabs/TextWorldOverlay/Value", "TextMesh", "MeshRenderer" },
         new[] { "ScriptSystem/Indicators/2D/LargeIndicator" }, new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Label", "Text" },
         new[] { "ScriptSystem/Indicators/2D/LargeIndicator/Foreground", "Image" }, new[] { "prefabs/particle_prefabs/particle_gas", "ParticleSystem" },
+        // the FlatIndicator's other styles (smalltop, smallmid, speechmid), with the same label and foreground
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop" }, new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorTop/Foreground", "Image" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid" }, new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/SmallIndicatorMid/Foreground", "Image" },
+        new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom" }, new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom/Label", "Text" },
+        new[] { "ScriptSystem/Indicators/2D/BubbleIndicatorBottom/Foreground", "Image" },
         new[] { "Prefabs/ImageWorldOverlay", "FaderBillboardImage" }, new[] { "Prefabs/ImageWorldOverlay/BG", "MeshRenderer" },
         new[] { "Prefabs/ImageWorldOverlay/Img", "MeshRenderer" },
         new[] { "Prefabs/AssetPointer", "MeshRenderer" }, new[] { "Prefabs/AssetPointer/Number", "TextMesh" },
@@ -176,11 +210,18 @@ public static class StartScene
         new[] { "ControlledBy.Obj", "PerspUI" }, new[] { "RelationshipVis.RelList", "RelList" }, new[] { "VEMouseUI.UI_Mouse_Selection", "Selection Panel" },
         new[] { "MapSceneButton.ML", "MapLoader" }, new[] { "ConnectionDetails.SiteList", "SiteBrowser" }, new[] { "UISiteButton.Brw", "SiteBrowser" }, new[] { "PerspectiveCamera.UI", "PerspUI" },
         new[] { "IconToolbar.Pointers", "Main Camera" }, new[] { "IconToolbar.Perspective", "PerspUI" },
-        new[] { "LevelUIButton.UI", "LevelControl" }, new[] { "ShareSelectLevel.Levels", "LevelControl" }, new[] { "ShareLevels.Levels", "LevelControl" },
+        new[] { "LevelUIButton.UI", "LevelControl" },
         new[] { "OptimisedEnvBuild.UIPersp", "PerspUI" },   // the builder activates the saved "Default" camera on the scene's PerspectiveUI
         new[] { "OptimisedEnvBuild.VEText", "LoadingText" }, new[] { "TrainingEnvBuild.VEText", "LoadingText" },
         new[] { "KeyboardShortcuts.Options", "ConfigWindow" }, new[] { "KeyboardShortcuts.ScriptUI", "ScriptUI" },
-        new[] { "DynamicLayoutManager.Objects", "DataCore" }, new[] { "PinList.Toggles", "Toggles" } };   // the layout reads the DynamicEnvBuild's objects
+        new[] { "DynamicLayoutManager.Objects", "DataCore" }, new[] { "PinList.Toggles", "Toggles" },   // the layout reads the DynamicEnvBuild's objects
+        // the collaboration's handlers reach the level panel and the icon toolbar; its chat and contact list
+        new[] { "ShareSelectLevel.Levels", "LevelControl" }, new[] { "ShareLevels.Levels", "LevelControl" }, new[] { "ShareIconToolbar.ICT", "IconToolbar" },
+        new[] { "CollabConnection.TextChatUI", "TextChat" }, new[] { "CollabConnection.ContactList", "Contacts" },
+        new[] { "TimeControlUI.PopupUI", "PopupMenu" }, new[] { "TimeControlUI.PopupList", "PopupMenu" }, new[] { "PerspectiveUI.PopupUI", "PopupMenu" },
+        new[] { "VisionModeUI.PopupUI", "PopupMenu" }, new[] { "UIVMButton.VMUI", "Display Mode" }, new[] { "KeyboardShortcuts.VModes", "Display Mode" },
+        new[] { "PropertyDisplay.Overlay", "Main Camera" },   // the main camera's PointerOverlayUI
+        new[] { "ARDIServer.Browser", "ServerBrowser" } };   // the recent-server list ARDIServer writes
     // Inspector values of scripts' fields: "Script.field", value (IndustrialUI: the click popup, picking on every layer).
     public static readonly string[][] Values = { new[] { "IndustrialUI.Mode", "click" }, new[] { "IndustrialUI.ColliderLayer", "-1" },
         new[] { "ServerStatus.OpenByDefault", "true" },   // the server button opens the connection details while unconnected
@@ -189,7 +230,12 @@ public static class StartScene
         new[] { "MapSceneButton.ARDIID", "1" },   // the map button shows the site's environment
         // EnvOnlyBuild: the environment and the placed object on layer 8 (the object is on Default while placed); placing follows layer 8
         new[] { "EnvOnlyBuild.ObjectCollisionLayer", "8" }, new[] { "DynamicObjectPlacement.CollideWith", "256" }, new[] { "DynamicObjectPlacement.AdjustWith", "512" },
-        new[] { "EnvOnlyBuild.CollisionLayerNumber", "8" } };
+        new[] { "EnvOnlyBuild.CollisionLayerNumber", "8" },
+        // the builders put the assets on layer 8, "Interactive" (VRControls takes a hit on 256 as an asset; unhighlight returns
+        // an asset from "Unfaded" to "Interactive"); highlights go to "Unfaded" (14); the mouse UI picks assets on layer 8
+        new[] { "OptimisedEnvBuild.LayerNumber", "8" }, new[] { "DynamicEnvBuild.LayerNumber", "8" }, new[] { "FullEnvBuild.LayerNumber", "8" },
+        new[] { "TrainingEnvBuild.LayerNumber", "8" }, new[] { "OptimisedEnvBuild.UnfadedLayer", "14" }, new[] { "TrainingEnvBuild.UnfadedLayer", "14" },
+        new[] { "VEMouseUI.ColliderLayer", "256" } };
     // Inspector links on one object: object path, "Component.field", target path (an input field's own text).
     public static readonly string[][] ObjectLinks = { new[] { "ServerCreator/URL", "InputField.textComponent", "ServerCreator/URL" },
         new[] { "ServerCreator/Username", "InputField.textComponent", "ServerCreator/Username" },
@@ -213,7 +259,17 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.ToInstance", "Shortcuts/BindingUI/Models/Content/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" },
-        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters.Language", "Shortcuts/BindingUI/Models" } };
+        new[] { "Shortcuts/BindingUI/Parameters", "StepParameters.Language", "Shortcuts/BindingUI/Models" },
+        new[] { "DataCore/PopupMenu", "PopupListMenu.ListItem", "DataCore/PopupMenu/Panel/Content/StyleButton" },
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "DataCore/PopupMenu" },
+        new[] { "DataCore/IconToolbar", "ChangeOverlay.ToggleButton", "DataCore/IconToolbar/Icons/ToggleChanceNotice" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleVoxel", "DataCore/IconToolbar/Icons/ToggleVoxel" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleBarChart", "DataCore/IconToolbar/Icons/ToggleBarChart" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleChanceNotice", "DataCore/IconToolbar/Icons/ToggleChanceNotice" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.TogglePictureInPicture", "DataCore/IconToolbar/Icons/TogglePictureInPicture" },
+        new[] { "DataCore/IconToolbar", "IconToolbar.ToggleAlarms", "DataCore/IconToolbar/Icons/ToggleAlarms" },
+        new[] { "Camera Pivot/PerspUI", "PerspectiveUI.PopupConf", "Camera Pivot/PerspUI/PopupConf" },
+        new[] { "Feature Controls/Display Mode", "VisionModeUI.VMButton", "Feature Controls/Display Mode/ModeList/Content/VMButton" } };
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
         new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" },   // (a Resources prefab) the panel stays where VideoPanel puts it
@@ -253,7 +309,15 @@ public static class StartScene
         new[] { "DataCore/UIPlayList/VMButton", "UIPlayButton.Activate", "" },
         new[] { "DataCore/Toggles/Buttons/Search", "ToggleSet.ToggleTo", "DataCore/Toggles", "Search" },   // with its string argument
         new[] { "DataCore/Toggles/Buttons/Pins", "ToggleSet.ToggleTo", "DataCore/Toggles", "Pins" },
-        new[] { "DataCore/Toggles/Buttons/Playback", "ToggleSet.ToggleTo", "DataCore/Toggles", "Playback" } };
+        new[] { "DataCore/Toggles/Buttons/Playback", "ToggleSet.ToggleTo", "DataCore/Toggles", "Playback" },
+        new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "PopupMenuButton.ButtonPressed", "" },
+        new[] { "DataCore/ContactPrefab/MessageButton", "CollabContactUI.MessageUser", ".." }, new[] { "DataCore/ContactPrefab/ShareButton", "CollabContactUI.ShareWithUser", ".." },
+        new[] { "DataCore/TextChat/SendButton", "TextChatSession.SendChat", "DataCore/TextChat" }, new[] { "DataCore/TextChat/CloseButton", "TextChatSession.Close", "DataCore/TextChat" },
+        new[] { "Camera Pivot/PerspUI/PopupConf/YesButton", "PopupConfirm.Commit", "UI/Feature Controls/Perspectives/PopupConf" },
+        new[] { "Camera Pivot/PerspUI/PopupConf/NoButton", "PopupConfirm.Cancel", "UI/Feature Controls/Perspectives/PopupConf" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton", "UIVMButton.Activate", "" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Compare", "UIVMButton.Activate", "" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton/Toggle", "UIVMButton.Toggle", ".." } };
     // Heights of the project's GUISkin styles the code sizes buttons by: style, fixedHeight.
     public static readonly string[][] SkinStyles = { new[] { "BubbleButton", "25" } };
     // Components left disabled in the scene: object path, component (the VR rig's camera without a headset); a path
@@ -266,21 +330,30 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models/Content/Row" }, new[] { "Shortcuts/BindingUI/Models/Commands/Row" }, new[] { "Shortcuts/BindingUI" },   // F8 opens the binding editor
         new[] { "Shortcuts/BindingUI/Parameters/Result" }, new[] { "Shortcuts/BindingUI/Parameters/Content/text" }, new[] { "DataCore/FadeCanvas" }, new[] { "DataCore/UIPlayList/VMButton" },
         new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Values/SinglePoint" }, new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/RelList/Scrollbar" },
-        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Actions/Scrollbar" } };
+        new[] { "Camera Pivot/Main Camera/Canvas/Selection Panel/Actions/Scrollbar" },
+        new[] { "DataCore/PopupMenu" }, new[] { "DataCore/TextChat" }, new[] { "DataCore/IconToolbar/Icons" }, new[] { "DataCore/IconToolbar", "ChangeOverlay" }, new[] { "Camera Pivot/PerspUI/PopupConf" },
+        new[] { "Feature Controls/Display Mode/ModeList/Content/VMButton" } };
 
     // The VR rig's SteamVR objects, there only with a headset (player command `vr on`): the rig root takes the VR
     // player (origin point, track-to-object); the right hand moves the rig (touchpad, grip), the left hand holds the
     // hand menu (VRUIPanel with its VRUI controller): menu item, focus canvas, handler ("Component.Method" on DataCore).
     public static readonly string[][] VRMenuItems = { new[] { "Display Mode", "VR Camera Rig/VRPanels/Display Mode", "" },
         new[] { "Time Control", "DataCore/SpanEditor", "TimeControlUI.ShowSpanEditor" } };
+    // As SteamVR's Player prefab holds them, the camera (with VRSupport, which hands it to the code as VR.Cam) and the hands
+    // share a node under the rig root: the builder looks for the VRNavigation beside the camera, and the rig root (the
+    // camera's parent's parent) takes VRRestoreLost's scale, off until the builder starts it. The hand menu's canvas
+    // has a CanvasScaler (VRUIRect sizes the cloned panels by its reference resolution).
     public static void BuildVRRig()
     {
-        GameObject rig = Program.Resolve("VR Camera Rig"), cam = Program.Resolve("VR Camera Rig/VRCamera");
+        GameObject rig = Program.Resolve("VR Camera Rig"), objects = Program.Resolve("VR Camera Rig/SteamVRObjects"), cam = Program.Resolve("VR Camera Rig/SteamVRObjects/VRCamera");
         rig.AddComponent<Valve.VR.InteractionSystem.Player>();
         rig.AddComponent<VROriginPoint>().OriginScale = Vector3.one;
         rig.AddComponent<VRTrackToObject>();
+        VRRestoreLost lost = rig.AddComponent<VRRestoreLost>(); Wire(lost); lost.enabled = false;
+        cam.AddComponent<VRSupport>().Mode = VR.VRMode.steamvr;
         GameObject right = new GameObject("RightHand"), left = new GameObject("LeftHand"), panels = new GameObject("VRPanels");
-        foreach (GameObject g in new[] { right, left, panels }) g.transform.SetParent(rig.transform, false);
+        foreach (GameObject g in new[] { right, left }) g.transform.SetParent(objects.transform, false);
+        panels.transform.SetParent(rig.transform, false);
         new GameObject("Display Mode", typeof(RectTransform)).transform.SetParent(panels.transform, false);
         panels.SetActive(false);
         var rh = right.AddComponent<Valve.VR.InteractionSystem.Hand>(); rh.startingHandType = Valve.VR.InteractionSystem.Hand.HandType.Right;
@@ -290,6 +363,7 @@ public static class StartScene
         GameObject menu = new GameObject("VRUI", typeof(RectTransform)); menu.transform.SetParent(left.transform, false);
         VRUI ui = menu.AddComponent<VRUI>(); Wire(ui);
         VRUIPanel panel = left.AddComponent<VRUIPanel>(); Wire(panel);
+        panel.VRUICanvas.AddComponent<Canvas>(); panel.VRUICanvas.AddComponent<UnityEngine.UI.CanvasScaler>();
         panel.currentHand = lh; panel.VRUIController = ui;
         foreach (string[] it in VRMenuItems)
         {
@@ -330,11 +404,14 @@ public static class StartScene
         // the play list's rows go in its scroll view; the play list sits in the toggle set (PlayUI toggles its parent's "Playback")
         new[] { "DataCore/UIPlayList/VMButton", "DataCore/UIPlayList/ScrollRect/Content", "VMButton" },
         new[] { "DataCore/UIPlayList/TimeFrameButton", "DataCore/UIPlayList/ScrollRect/Content", "TimeFrameButton" },
-        new[] { "DataCore/UIPlayList", "DataCore/Toggles", "UIPlayList" } };
+        new[] { "DataCore/UIPlayList", "DataCore/Toggles", "UIPlayList" },
+        new[] { "VR Camera Rig/VRCamera", "VR Camera Rig/SteamVRObjects", "VRCamera" } };   // the VR camera two levels below the rig root (BuildVRRig)
     // ToggleSet's list as the inspector fills it: toggle set, name, panel (a UITransition), button (its Image); after the moves.
     public static readonly string[][] ToggleButtons = { new[] { "DataCore/Toggles", "Search", "DataCore/Toggles/Search", "DataCore/Toggles/Buttons/Search" },
         new[] { "DataCore/Toggles", "Pins", "DataCore/Toggles/Pins", "DataCore/Toggles/Buttons/Pins" },
-        new[] { "DataCore/Toggles", "Playback", "DataCore/Toggles/UIPlayList", "DataCore/Toggles/Buttons/Playback" } };
+        new[] { "DataCore/Toggles", "Playback", "DataCore/Toggles/UIPlayList", "DataCore/Toggles/Buttons/Playback" },
+        new[] { "UI/Feature Controls", "Camera", "UI/Feature Controls/Perspectives", "UI/Feature Controls/CameraButton" },
+        new[] { "UI/Feature Controls", "Display Mode", "UI/Feature Controls/Display Mode", "UI/Feature Controls/DisplayModeButton" } };
 
     public static List<string> Missing = new List<string>();
     public static GameObject Core, MainCamera;
@@ -445,7 +522,7 @@ public static class StartScene
         {
             string[] path = part[0].Split('/');
             if (kept != null && path[0] == "DataCore") continue;
-            Transform t = (path[0] == "DataCore" ? Core : held.Concat(new[] { MainCamera }).First(g => g.name == path[0])).transform;
+            Transform t = (path[0] == "DataCore" ? Core : held.Concat(new[] { MainCamera }).FirstOrDefault(g => g.name == path[0]) ?? GameObject.Find(path[0])).transform;   // or a named object
             for (int i = 1; i < path.Length; i++)
             {
                 Transform c = t.Find(path[i]);
@@ -572,7 +649,7 @@ public static class StartScene
         }
         foreach (IGrouping<string, string[]> set in ToggleButtons.GroupBy(t => t[0]))
         {
-            if (kept != null) break;
+            if (kept != null && set.Key.StartsWith("DataCore")) continue;
             Program.Resolve(set.Key).GetComponent<ToggleSet>().Toggles = set.Select(t => new ToggleSet.ToggleButton { Name = t[1],
                 UIElement = Program.Resolve(t[2]).GetComponent<UITransition>(), Img = Program.Resolve(t[3]).GetComponent<UnityEngine.UI.Image>() }).ToArray();
         }

@@ -88,6 +88,24 @@ public class DisplayModeSiteTests : SiteTest
         Assert.True(server.Site.SetLive("2:1:measurement", "90"));
         Assert.True(RunUntil(() => mesh.colors[bottom].r == 1f && mesh.colors[top].r == 0f, 5), "gradient not following: " + mesh.colors[bottom]);
     }
+
+    [Fact]
+    public void DisplayModePanelListsTheSitesModesAndSwitchesToTheChosenOne()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+        // VisionModeUI, "Display Mode" in the ToggleSet over "Feature Controls": its tree lists the modes the site's assets carry
+        Program.Resolve("UI/Feature Controls").GetComponent<ToggleSet>().ToggleTo("Display Mode");
+        VisionModeUI ui = Program.Resolve("UI/Feature Controls/Display Mode").GetComponent<VisionModeUI>();
+        Assert.True(ui.IsOpen);
+        UnityEngine.UI.Text[] names = ui.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.name == "Name").ToArray();
+        Assert.Equal(new[] { "Level", "Running", "Speed", "Temperature" }, names.Select(t => t.text).ToArray());
+        // a mode's button switches to it and closes the panel
+        UnityEngine.EventSystems.ExecuteEvents.Execute(names[3].transform.parent.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Assert.Equal("Temperature", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+        Assert.False(ui.IsOpen);
+    }
 }
 
 public class DisplayModeTests : IDisposable
