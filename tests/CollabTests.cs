@@ -132,14 +132,10 @@ public class CollabTests : SiteTest
             GameObject Contacts = Program.Resolve("DataCore/Contacts"), Chat = Program.Resolve("DataCore/TextChat");
             // the other user is listed under the contact list, by name
             Assert.True(RunUntil(() => Contacts.GetComponentsInChildren<Text>().Any(t => t.text == "bob"), 20), "bob not listed");
-            Program.Resolve("DataCore/LevelControl").GetComponent<LevelUI>().ToggleUI();   // the level panel lists its levels
-            EngineHost.Step(1f / 30f);
-
             // a broadcast level toggle reaches the level panel (ShareLevels.Levels)
             Bob.IsBroadcasting = true;
             Bob.BroadcastToGroup("TOGGLELEVEL^Ground Floor");
-            Text Mute = Program.Resolve("DataCore/LevelControl/MuteButton(Clone)/Label").GetComponent<Text>();
-            Assert.True(RunUntil(() => Mute.text == ">", 10), "level not toggled");
+            Assert.True(RunUntil(() => Program.Resolve("DataCore/LevelControl").transform.Find("MuteButton(Clone)")?.Find("Label").GetComponent<Text>().text == ">", 10), "level not toggled");
             // a private share is offered in the chat and runs when accepted (ShareIconToolbar.ICT); private text is chat
             RunUntil(() => false, 2);   // murmur's flood limit
             Bob.SendChat(Me.SessionID, "TOGGLETOOLBAR^0");
