@@ -50,6 +50,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     public void ReloadAround(string AssetID, string Name)
     {
         StopAllCoroutines();    // loads still under way belong to the environment being left
+        enabled = true;         // and with them the alerts load that turns Update back on once relationships are added
         // Reload the Environment
         if (AssetID == string.Empty)
         {
