@@ -19,14 +19,6 @@ public class BehaviourTests : SiteTest
         RunUntil(() => false, 1);   // bindings resolve and the first live values arrive
     }
 
-    // adds effects to an asset of the site copy before the client builds it
-    void Effects(string asset, string xml)
-    {
-        XmlDocumentFragment f = server.Site.Asset(asset).OwnerDocument.CreateDocumentFragment();
-        f.InnerXml = xml;
-        server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
-    }
-
     // adds a child asset to an asset of the site copy: a copy of Level Sensor LT-1 (model 1, scale 0.2) without its values
     void Child(string id, string name, string parent)
     {

@@ -53,14 +53,6 @@ public class DisplayModeSiteTests : SiteTest
         Assert.Equal(1f, Colour("Dynamic Object Base/Tank B").a);
     }
 
-    // adds effects to an asset of the site copy before the client builds it
-    void Effects(string asset, string xml)
-    {
-        XmlDocumentFragment f = server.Site.Asset(asset).OwnerDocument.CreateDocumentFragment();
-        f.InnerXml = xml;
-        server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
-    }
-
     [Fact]
     public void ModeAppliesTheVisionEffectsOfItsAssetsAndUndoesThem()
     {

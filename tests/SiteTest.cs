@@ -81,6 +81,14 @@ public class SiteTest : IDisposable
         return Base;
     }
 
+    // adds effects to an asset of the site copy before the client builds it
+    protected void Effects(string asset, string xml)
+    {
+        System.Xml.XmlDocumentFragment f = server.Site.Asset(asset).OwnerDocument.CreateDocumentFragment();
+        f.InnerXml = xml;
+        server.Site.Asset(asset).SelectSingleNode("effects").AppendChild(f);
+    }
+
     protected static GameObject Asset(GameObject Base, string name) => Base.GetComponentsInChildren<Identity>(true).First(i => i.Name == name).gameObject;
 
     // The site's START script has framed the camera: its move's "Transition Finished" follows the script's content.
