@@ -317,7 +317,7 @@ public class BehaviourTests : SiteTest
         Effects("3", "<Icon property='[Running]' offset='0,2,0' />");
         Effects("5", "<FlatIndicator Text='[Mode]' Colour='1,0,0' /><IconTexture property='[Mode]' />");
         // the other styles' prefabs
-        Effects("2", "<FlatIndicator Text='[Level]' Style='smalltop' />");
+        Effects("2", "<FlatIndicator Text='HERE' Style='smalltop' />");   // a plain text, shown as it is
         Effects("3", "<FlatIndicator Text='[Speed]' Style='Small Mid 2D' />");
         Effects("4", "<FlatIndicator Text='[Temperature]' Style='speechmid' />");
         BuildSite();
@@ -450,14 +450,21 @@ public class BehaviourTests : SiteTest
         Assert.True(tankA.GetComponent<Renderer>().enabled && pump.GetComponent<Renderer>().enabled);
     }
 
-    [Fact]
-    public void UnselectableStaysUnselectableOnceLoaded()
+    [Theory]
+    [InlineData("OptimisedEnvBuild")]
+    [InlineData("TrainingEnvBuild")]
+    public void UnselectableStaysUnselectableOnceLoaded(string builder)
     {
         Effects("4", "<Unselectable />");
-        GameObject motor = Asset(Built(), "Motor M-1");
-        // after the builder's last step (StartFade's base colliders) a click on it still passes it by
-        Ray click = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(motor.transform.position));
-        Assert.False(Physics.Raycast(click, out RaycastHit hit) && hit.collider.gameObject == motor, "a click on it hits it");
+        StartScene.Builder = builder;
+        try
+        {
+            GameObject motor = Asset(Built(), "Motor M-1");
+            // after the builder's last step (StartFade's base colliders) a click on it still passes it by
+            Ray click = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(motor.transform.position));
+            Assert.False(Physics.Raycast(click, out RaycastHit hit) && hit.collider.gameObject == motor, "a click on it hits it");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
     [Fact]

@@ -197,7 +197,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 			return string.Empty;
 		}
 
-		return string.Empty;
+		return S;
 	}
 
 	public Color ParseColour(string S, string BindPoint = "", MonoBehaviour MB = null)
