@@ -226,6 +226,7 @@ public class MenuTests : SiteTest
         Assert.True(list.parent.GetComponent<AssetBrowser>().IsOpen);
         ExecuteEvents.Execute(list.GetChild(1).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         Assert.True(RunUntil(() => { lock (log) return log.Contains("Loading Environment for Asset ID 20"); }, 10), "chosen environment not loaded");
+        Assert.True(RunUntil(() => { lock (log) return log.Contains("Getting Scenes from 360/GetScenes?environment=20"); }, 10), "360 scenes of another environment");
     }
 
     [Fact]

@@ -697,6 +697,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			if( Nodes.Count > 0 )
 			{
 				EnvironmentAsset = int.Parse ( Nodes[0].Attributes["id"].Value );
+				Srv.EnvironmentAsset = EnvironmentAsset;
 				
 				EnvironmentName = Nodes[0].Attributes["name"].Value;
 				
