@@ -68,7 +68,8 @@ public class ShortcutTests : SiteTest
         Assert.True(RunUntil(() => GameObject.Find("Dynamic Object Base/Tank A") is GameObject g && g != tank, 10), "not rebuilt");
     }
 
-    // the binding editor's parameter page: a command's text parameters get editors, and the step is written in its result
+    // the binding editor's parameter page: a command's text parameters get editors, its context argument takes the
+    // selected asset, and the step is written in its result
     [Fact]
     public void StepParametersWriteTheCommandWithTheTypedParameter()
     {
@@ -76,14 +77,19 @@ public class ShortcutTests : SiteTest
         System.Environment.SetEnvironmentVariable("UNITY_RESOURCES", System.IO.Path.Combine(System.AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Resources"));
         try
         {
-            Program.Start(null);
-            EngineHost.Step(1f / 30f);
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+            ScriptSystem2.Run(null, "<script><selectasset target=\"Tank A\"/></script>");
+            Assert.True(RunUntil(() => Camera.main.GetComponent<VEMouseUI>().GetSelection() != null, 5), "not selected");
             Key(KeyCode.F8);   // the editor opens and reads the script language
             StepParameters page = Program.Resolve("Shortcuts/BindingUI/Parameters").GetComponent<StepParameters>();
+            InputField result = Program.Resolve("Shortcuts/BindingUI/Parameters/Result/Field").GetComponent<InputField>();
+            Assert.False(page.Refresh("activate"));
+            Assert.Equal("<activate target=\"Tank A\"/>", result.text);
             Assert.True(page.Refresh("changecamera"));
             Program.Resolve("Shortcuts/BindingUI/Parameters/Content/text(Clone)/InputField").GetComponent<InputField>().HostType("Top", true);
             page.ShowResult();
-            Assert.Equal("<changecamera name=\"Top\"/>", Program.Resolve("Shortcuts/BindingUI/Parameters/Result/Field").GetComponent<InputField>().text);
+            Assert.Equal("<changecamera name=\"Top\"/>", result.text);
         }
         finally { System.Environment.SetEnvironmentVariable("UNITY_RESOURCES", old); }
     }
