@@ -260,6 +260,7 @@ public static class StartScene
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.ToInstance", "Shortcuts/BindingUI/Models/Commands/Row" },
         new[] { "Shortcuts/BindingUI/Models", "BehaviourTreeList.Content", "Shortcuts/BindingUI/Models/Commands" },
         new[] { "Shortcuts/BindingUI/Parameters", "StepParameters.Language", "Shortcuts/BindingUI/Models" },
+        new[] { "DataCore/UIPlayList/ScrollRect", "ScrollRect.content", "DataCore/UIPlayList/ScrollRect/Content" },   // the rows PlayUI scrolls
         new[] { "DataCore/PopupMenu", "PopupListMenu.ListItem", "DataCore/PopupMenu/Panel/Content/StyleButton" },
         new[] { "DataCore/PopupMenu/Panel/Content/StyleButton", "PopupMenuButton.Menu", "DataCore/PopupMenu" },
         new[] { "DataCore/IconToolbar", "ChangeOverlay.ToggleButton", "DataCore/IconToolbar/Icons/ToggleChanceNotice" },
@@ -273,7 +274,8 @@ public static class StartScene
     // Object fields the scene leaves empty (no placeholder): object path, "Component.field" (the placer's object, set when placing).
     public static readonly string[][] Unset = { new[] { "DataCore/EditModeBase", "DynamicObjectPlacement.ToPosition" },
         new[] { "Prefabs/VideoOverlay", "FaderBillboardVideo.Follow" },   // (a Resources prefab) the panel stays where VideoPanel puts it
-        new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.baseObject" } };   // the binding editor lists the scene until F8 gives it a selection
+        new[] { "Shortcuts/BindingUI/Models", "BehaviourModelList.baseObject" },   // the binding editor lists the scene until F8 gives it a selection
+        new[] { "DataCore/LevelControl", "LevelUI.Notify" } };   // a one-shot target its callers set
     // Sprites set in the inspector (the art is missing: a placeholder named after the field): object path, "Component.field".
     public static readonly string[][] Sprites = { new[] { "DataCore/NameBar", "Image.sprite" }, new[] { "DataCore/NameBar", "UIToggleDisplay.ClosedImage" } };   // the name bar open, closed
     // Input fields' inspector onValueChanged calls: field path, "Script.Method" (takes the text), object holding the script.
@@ -405,6 +407,9 @@ public static class StartScene
         new[] { "DataCore/UIPlayList/VMButton", "DataCore/UIPlayList/ScrollRect/Content", "VMButton" },
         new[] { "DataCore/UIPlayList/TimeFrameButton", "DataCore/UIPlayList/ScrollRect/Content", "TimeFrameButton" },
         new[] { "DataCore/UIPlayList", "DataCore/Toggles", "UIPlayList" },
+        // RelationshipList's templates sit in its Region, whose other children (the rows) Clear destroys
+        new[] { "DataCore/RelList/Header", "DataCore/RelList/Region", "Header" }, new[] { "DataCore/RelList/SubHeader", "DataCore/RelList/Region", "SubHeader" },
+        new[] { "DataCore/RelList/Item", "DataCore/RelList/Region", "Item" },
         new[] { "VR Camera Rig/VRCamera", "VR Camera Rig/SteamVRObjects", "VRCamera" } };   // the VR camera two levels below the rig root (BuildVRRig)
     // ToggleSet's list as the inspector fills it: toggle set, name, panel (a UITransition), button (its Image); after the moves.
     public static readonly string[][] ToggleButtons = { new[] { "DataCore/Toggles", "Search", "DataCore/Toggles/Search", "DataCore/Toggles/Buttons/Search" },
@@ -597,6 +602,7 @@ public static class StartScene
         }
         foreach (string[] l in ObjectLinks)
         {
+            if (kept != null && l[0].StartsWith("DataCore/")) continue;
             string[] f = l[1].Split('.');
             Component c = Program.Resolve(l[0]).GetComponent(Find(f[0]));
             FieldInfo field = c.GetType().GetField(f[1]);

@@ -103,7 +103,13 @@ public class PanelTests : SiteTest
             panel.transform.Find("Actions").GetComponentsInChildren<Text>().Select(t => t.text).ToArray());
         panel.GetComponent<NewUIMode>().ChangeUIMode("Relationships");
         EngineHost.Step(1f / 30f);
-        Assert.Equal("Pump P-1", Program.Resolve("DataCore/RelList/Item(Clone)/PointName").GetComponent<Text>().text);
+        Assert.Equal("Pump P-1", Program.Resolve("DataCore/RelList/Region/Item(Clone)/PointName").GetComponent<Text>().text);
+        RunScript("<selectasset target=\"Tank B\"/>");   // a second asset's list: the first one's rows go, the templates' Region stays
+        Assert.True(RunUntil(() => GameObject.Find("Selection Panel(Clone)") is GameObject p && p != panel, 5), "second asset not selected");
+        GameObject.Find("Selection Panel(Clone)").GetComponent<NewUIMode>().ChangeUIMode("Relationships");
+        EngineHost.Step(1f / 30f);
+        Assert.Equal("Pump P-1", Program.Resolve("DataCore/RelList/Region/Item(Clone)/PointName").GetComponent<Text>().text);
+        Assert.Single(Program.Resolve("DataCore/RelList/Region").transform.Cast<Transform>(), t => t.name == "Item(Clone)");
     }
 
     [Fact]

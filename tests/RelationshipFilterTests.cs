@@ -8,7 +8,7 @@ using Xunit;
 public class RelationshipFilterTests : SiteTest
 {
     // The visible texts of the relationship list, top to bottom (the clones the list made, not its templates).
-    static string[] ListTexts(RelationshipList list) => Enumerable.Range(0, list.transform.childCount).Select(i => list.transform.GetChild(i))
+    static string[] ListTexts(RelationshipList list) => Enumerable.Range(0, list.Region.transform.childCount).Select(i => list.Region.transform.GetChild(i))
         .Where(t => t.gameObject.activeSelf && t.name.EndsWith("(Clone)")).Select(t => t.Find("PointName").GetComponent<Text>().text).ToArray();
 
     [Fact]
@@ -25,7 +25,7 @@ public class RelationshipFilterTests : SiteTest
         // listed: site links Tank A → Pump → Tank B; the item's number and colour come from the pointer overlay and the type
         Assert.True(vis.RelList.gameObject.activeSelf);
         Assert.Equal(new[] { "Pipe", "Is Fed From", "Tank A", "Feeds", "Tank B" }, ListTexts(vis.RelList));
-        Image item = vis.RelList.transform.Cast<Transform>().First(t => t.name == "Item(Clone)").GetComponent<Image>();
+        Image item = vis.RelList.Region.transform.Cast<Transform>().First(t => t.name == "Item(Clone)").GetComponent<Image>();
         Assert.Equal(new Color(0x30 / 255f, 0x70 / 255f, 1f, .85f).ToString(), item.color.ToString());
         // drawn: one conduit per related asset, under the target; walker labels on both tanks
         Assert.Equal(new[] { tankA, tankB }, vis.Links.Select(l => l.transform.parent.gameObject).OrderBy(g => g.name).ToArray());
