@@ -87,8 +87,28 @@ public class BuilderTests : SiteTest
             Assert.True(RunUntil(() => log.Count(l => l.StartsWith("Ready for display")) > ready, 20), "reload " + i + " not built");
         }
         GameObject tank = Built("Tank A");
+        Assert.True(RunUntil(() => tank.GetComponent<VibrateResponse>() != null && tank.GetComponent<TintResponse>() != null, 10), "behaviours not applied");   // after "Ready for display" in a reload
         Assert.Single(tank.GetComponents<VibrateResponse>());
         Assert.Single(tank.GetComponents<TintResponse>());
+    }
+
+    // The site's occluder (Pump P-1) has "Look Inside": it reloads around the pump, built with its child asset only, in its place
+    [Fact]
+    public void LookInsideAnOccluderBuildsItAndItsChildAssets()
+    {
+        StartClient("ardi-admin");
+        GameObject pump = Built("Pump P-1");
+        System.Func<int> placed = () => log.Count(l => l.StartsWith("Rescaling Based On"));   // CorrectPlacement
+        Assert.True(RunUntil(() => placed() > 0 && pump.GetComponent<OpenChildren>() != null, 20), "no Look Inside");
+        Vector3 at = pump.transform.position;
+        int before = placed();
+        pump.GetComponent<OpenChildren>().Interact(null);
+        Identity[] built = null;
+        Assert.True(RunUntil(() => placed() > before && (built = GameObject.Find("Dynamic Object Base")?.GetComponentsInChildren<Identity>()) != null
+            && built.Length == 2 && built[0].GetComponent<OpenChildren>() != null, 20), "not rebuilt around the pump");
+        Assert.Equal(new[] { "Pump P-1", "Motor M-1" }, built.Select(i => i.Name).ToArray());
+        Assert.Equal(at, built[0].transform.position);
+        Assert.Single(built[0].GetComponents<OpenChildren>());
     }
 
     // EnvOnlyBuild hands its object to DynamicObjectPlacement: a click on the environment puts it there, the next click

@@ -130,7 +130,7 @@ public class MenuTests : SiteTest
         Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
         Click("DataCore/Toggles/Buttons/Playback");
         Text[] rows = Program.Resolve("DataCore/Toggles/UIPlayList/ScrollRect/Content").GetComponentsInChildren<Text>();
-        Assert.Equal(new[] { "Plant Tour", "Tour 2", "Tour 3", "Tour 4", "Tour 5", "Tour 6" }, rows.Select(t => t.text).ToArray());
+        Assert.Equal(new[] { "Plant Tour", "Tour 2", "Tour 3", "Tour 4", "Tour 5", "Tour 6", "Pump P-1" }, rows.Select(t => t.text).ToArray());   // and the occluder's row
         int before = log.Count(l => l.StartsWith("Script Content"));
         Click("DataCore/Toggles/UIPlayList/ScrollRect/Content/VMButton(Clone)");
         Assert.True(RunUntil(() => log.Count(l => l.StartsWith("Script Content")) > before, 5), "script not run");

@@ -79,6 +79,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         
 		Environment = null;
 		UIPlayList.Playlist.Clear();
+        VEDetails = string.Empty;   // the left scene's answer is not built again: the new one is asked for
+        Occluders.Clear();          // nor are its occluders' "Look Inside" added again
         ConstructionStarted = false;
 
         Destroy(ObjectBase);
@@ -103,6 +105,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
         EnvBoundMin = Vector3.zero;
         EnvBoundSize = Vector3.zero;
+        PlacementCorrected = false; // the new scene's assets are put into the site's frame too
         Faded = false;
         AwaitingFade = false;   // a fade still waiting for the left environment's live data
         Reloaded = true;

@@ -59,11 +59,15 @@ namespace ArdiServer
         static string Id(XmlElement a) { return a.GetAttribute("id"); }
         static Reply Wrap(string root, IEnumerable<string> items) { return Reply.Text("<" + root + ">" + string.Concat(items) + "</" + root + ">"); }
 
-        // Assets the scene of an asset covers: everything under its environment.
+        // Assets the scene of an asset covers: everything under it, and the asset itself when it is no environment
+        // (the builder's ReloadAround of an occluder asks for the scene, relationships, alerts and tags around it).
         List<XmlElement> InScope(string id)
         {
-            XmlElement env = Site.EnvOf(id);
-            return env == null ? new List<XmlElement>() : Site.Under(Id(env));
+            XmlElement a = Site.Asset(id);
+            if (a == null) return new List<XmlElement>();
+            List<XmlElement> r = Site.Under(id);
+            if (a["environment"] == null) r.Insert(0, a);
+            return r;
         }
 
         Reply Connect()
@@ -222,6 +226,7 @@ namespace ArdiServer
             else list = InScope(q["id"]);
             StringBuilder sb = new StringBuilder("<assets>");
             foreach (XmlElement a in list) sb.Append(SceneAsset(a, q["val"] != "no", noSkin));
+            foreach (XmlElement a in list.Where(a => a.GetAttribute("occluder") == "yes")) sb.Append("<occluder" + X.A("id", Id(a)) + X.A("name", a.GetAttribute("name")) + "/>");   // its "Look Inside"
             return Reply.Text(sb.Append("</assets>").ToString());
         }
 
@@ -448,7 +453,7 @@ namespace ArdiServer
         Reply Additional(string env)
         {
             HashSet<string> names = new HashSet<string>();
-            foreach (XmlElement a in Site.Under(env ?? ""))
+            foreach (XmlElement a in InScope(env))
                 foreach (XmlElement v in a.SelectNodes("value"))
                 {
                     XmlElement t = Site.PropType(v.GetAttribute("property"));
