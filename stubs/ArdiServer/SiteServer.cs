@@ -97,6 +97,7 @@ namespace ArdiServer
                 {
                     ctx.Response.StatusCode = r.Status;
                     ctx.Response.ContentType = r.Type;
+                    ctx.Response.KeepAlive = false;   // HttpListener resets a kept connection 15 s after its last answer, unannounced: a client's pooled connection could be reset under a new request
                     ctx.Response.ContentLength64 = r.Body.Length;
                     ctx.Response.OutputStream.Write(r.Body, 0, r.Body.Length);
                     ctx.Response.Close();
