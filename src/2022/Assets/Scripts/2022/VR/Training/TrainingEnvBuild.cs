@@ -439,6 +439,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         foreach (ObjectIndex o in Created)
         {
             SetChildLayers(o.G, LayerNumber);
+            AddBaseCollider(o.G);   // before the effects, which may turn it off (Unselectable); StartFade adds none then
         }
 
         if (Reloaded == false)
