@@ -139,14 +139,21 @@ public class GeometryTests
         Assert.Equal("Tank A", label.text);
     }
 
-    [Fact]
-    public void CameraMoveSwitchesAdvancedLodLevel()
+    // a fresh scene with the main camera and the LOD system
+    static GameObject CameraWithLod()
     {
         EngineHost.Reset();
         var cam = new GameObject("Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
         new GameObject("LOD").AddComponent<AdvancedLOD>();
+        return cam;
+    }
+
+    [Fact]
+    public void CameraMoveSwitchesAdvancedLodLevel()
+    {
+        var cam = CameraWithLod();
         EngineHost.Step(1 / 30f);
 
         var pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -175,11 +182,7 @@ public class GeometryTests
     public void LodHideSpecifiedPlacedByTheInspectorRegistersItsObjects()
     {
         // placed and given its list with the player's add/set; ObjectsToExcept left empty, as the inspector leaves it
-        EngineHost.Reset();
-        var cam = new GameObject("Camera");
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
-        new GameObject("LOD").AddComponent<AdvancedLOD>();
+        var cam = CameraWithLod();
         var tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
         tank.name = "Tank";
         foreach (string n in new[] { "Gauge", "Valve" }) GameObject.CreatePrimitive(PrimitiveType.Cube).name = n;
