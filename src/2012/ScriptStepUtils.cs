@@ -34,7 +34,9 @@ public static class ScriptStepUtils
 
         if (S[0] == '#')
         {
-            string HEX = (System.Convert.ToInt32(S.Substring(1, 2), 16) / 255.0f).ToString();
+            Color HEX;
+            if (ColorUtility.TryParseHtmlString(S, out HEX)) return HEX;
+            return Color.white;
         }
 
         string[] parts = S.Split(',');

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color and Color32: RGBA colours (float and byte).
+// Stand-in for UnityEngine.Color, Color32 and ColorUtility: RGBA colours (float and byte), read from #RGB[A] / #RRGGBB[AA].
 using System;
 using System.Globalization;
 
@@ -120,5 +120,25 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Color32 c && Equals(c);
         public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;
         public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+    }
+
+    public static class ColorUtility
+    {
+        public static bool TryParseHtmlString(string s, out Color color)
+        {
+            color = new Color();
+            if (string.IsNullOrEmpty(s) || s[0] != '#' || !uint.TryParse(s.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
+            int n = s.Length - 1;
+            if (n == 3 || n == 4)
+            {
+                uint w = 0;
+                for (int k = 0; k < n; k++) w = (w << 8) | ((v >> (4 * (n - 1 - k))) & 0xF) * 0x11;
+                v = w; n *= 2;
+            }
+            if (n == 6) v = (v << 8) | 0xFF;
+            else if (n != 8) return false;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
     }
 }
