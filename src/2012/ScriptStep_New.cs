@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using UnityEngine;
@@ -172,6 +173,8 @@ public class ScriptStep
 
         if (S[0] == '#')
         {
+            Color HexColour;
+            if (ColorUtility.TryParseHtmlString(S, out HexColour)) return HexColour;
             string HEX = ( Convert.ToInt32( S.Substring ( 1, 2 ), 16) / 255.0f).ToString();
         }
 
@@ -223,7 +226,7 @@ public class ScriptStep
                 parts = S.Split(new char[] { ' ' });
 
 
-            Vector3 Vec = new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+            Vector3 Vec = new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
 
             return Vec;
         }
