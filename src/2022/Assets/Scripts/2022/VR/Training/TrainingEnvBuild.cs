@@ -849,7 +849,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             Collider C = target.GetComponent<Collider>();
                             if (C == null)
                             {
-                                C = target.AddComponent<Collider>();
+                                C = target.AddComponent<BoxCollider>();
                             }
                         }
 
