@@ -55,7 +55,7 @@ public class DataChangeRecorder : MonoBehaviour {
                 Wrtr.WriteLine("<animatedata asset=\"" + Tgt[0] + "\" property=\"" + Tgt[1] + "\" value=\"" + Value + "\" duration=\"" + Speed.ToString() + "\"/>\r\n");
             } else {
                 float current = Time.time - RecordingStartedAt;
-                Wrtr.WriteLine(current.ToString() + "," + Name + "," + Value);
+                Wrtr.WriteLine(current.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + Name + "," + Value);
             }
         }
     }
@@ -73,7 +73,7 @@ public class DataChangeRecorder : MonoBehaviour {
                     var now = System.DateTime.Now;
                     Filename =path + Path.DirectorySeparatorChar + SessionName + now.Year.ToString() + "_" + now.Month.ToString() + "_" + now.Day.ToString() + "_" + now.Hour.ToString() + "_" + now.Minute.ToString() + "_" + now.Second.ToString()+ "_History."+txtExt;
                     HistoryWriter = File.CreateText(Filename);
-                    RecordingStartedAt = Time.time;
+                    if (Wrtr == null) RecordingStartedAt = Time.time;
                 }
                 foreach (var pt in Strm.Points) {
                     string Name = pt.Prop.Source.ToString();
