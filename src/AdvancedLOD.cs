@@ -218,7 +218,7 @@ public class AdvancedLOD : MonoBehaviour
         }
 
         if (!G.activeInHierarchy)
-            return false;
+            return true;
 
         Renderer[] ra = null;
         if (!Children)
@@ -232,9 +232,9 @@ public class AdvancedLOD : MonoBehaviour
         foreach(Renderer r in ra)
         {
             if (r.enabled)
-                return true;
+                return false;
         }
-        return false;
+        return true;
     }
 
     public static GameObject DetermineBase(GameObject G)
@@ -766,11 +766,14 @@ public class AdvancedLOD : MonoBehaviour
                     Cam = Camera.allCameras[0];
         }
 
+        if (Cam == null)
+            return;
+
         if (!Cam.enabled)
         {
-            if (AlternateCam.enabled)
+            if (AlternateCam != null && AlternateCam.enabled)
                 Cam = AlternateCam;
-            else
+            else if (Camera.allCamerasCount != 0)
                 Cam = Camera.allCameras[0];
         }
 
@@ -806,7 +809,7 @@ public class AdvancedLOD : MonoBehaviour
 
             try {
                 dir = (First.Base.transform.position - camPos);
-                float sqmag = dir.sqrMagnitude/First.Sz;
+                float sqmag = First.Sz > 0 ? dir.sqrMagnitude/First.Sz : dir.sqrMagnitude;
 
 
                 if (sqmag > Thresholds.z)
