@@ -23,7 +23,7 @@ public class FlyRoute : MonoBehaviour, EscapableAction
 		{
 			this.CreatePath(this.Destination);
 		}
-		if (this.PathToFollow == null)
+		if (this.PathToFollow == null || this.PathToFollow.corners.Length < 2)
 		{
 			return;
 		}
@@ -169,7 +169,7 @@ public class FlyRoute : MonoBehaviour, EscapableAction
 		{
 			if (NavMesh.CalculatePath(Camera.main.transform.position, navMeshHit.position, 1, NMP))
 			{
-				this.Distance = navMeshHit.distance + 1f;
+				this.Distance = 0f;
 				return true;
 			}
 		}
