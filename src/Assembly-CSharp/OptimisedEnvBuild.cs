@@ -107,8 +107,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
         Bounds Extended = scriptperspective.GetAssetBounds();
         if (Extended.size.magnitude > 10)
         {
-            WorldMin = Extended.min;
-            WorldMax = Extended.max;
+            WorldMin = new Vector2(Extended.min.x, Extended.min.z);
+            WorldMax = new Vector2(Extended.max.x, Extended.max.z);
         }
 
         Debug.Log("Total World Size: " + WorldMin + " / " + WorldMax + " = " + (WorldMax - WorldMin).magnitude);
