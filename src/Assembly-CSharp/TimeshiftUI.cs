@@ -91,7 +91,7 @@ public class TimeshiftUI : MonoBehaviour
 
 	public void Reset()
 	{
-		MinRange = DateTime.MinValue;
+		MinRange = DateTime.MaxValue;
 		MaxRange = DateTime.MinValue;
 	}
 
