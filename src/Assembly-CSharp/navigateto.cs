@@ -15,7 +15,10 @@ public class navigateto : ScriptStep
 		GameObject objectByName = this.Parent.GetObjectByName(this.target);
 		this.Guide = DataCore.GetCore().GetComponent<PlayerGuidance>();
 		this.Guide.Destinations = new Transform[1];
-		this.Guide.Destinations[0] = objectByName.transform;
+		this.Marker = new GameObject(this.target + "_offset");
+		this.Marker.transform.position = objectByName.transform.position + vector;
+		this.Marker.transform.SetParent(objectByName.transform, true);
+		this.Guide.Destinations[0] = this.Marker.transform;
 		this.Guide.Escape(PlayerGuidance.NavMethod.Walk);
 	}
 
@@ -27,9 +30,19 @@ public class navigateto : ScriptStep
 		}
 	}
 
+	public override void OnFinish()
+	{
+		if (this.Marker != null)
+		{
+			UnityEngine.Object.Destroy(this.Marker);
+		}
+	}
+
 	public string target = string.Empty;
 
 	public string offset = "0,0,0";
 
 	private PlayerGuidance Guide;
+
+	private GameObject Marker;
 }
