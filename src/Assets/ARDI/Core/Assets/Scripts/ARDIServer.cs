@@ -76,7 +76,7 @@ public class ARDIServer : MonoBehaviour
     {
         get
         {
-            if (WebPortNumber == 80)
+            if (WebPortNumber == 80 || WebServerURL.IndexOf(':') != -1)
                 return WebServerURL;
             return WebServerURL + ":" + WebPortNumber;
         }
@@ -86,7 +86,7 @@ public class ARDIServer : MonoBehaviour
     {
         get
         {
-            if (WebPortNumber == 80)
+            if (WebPortNumber == 80 || WebServerURL.IndexOf(':') != -1)
                 return WebServerURL;
             return WebServerURL + ":" + WebPortNumber;
         }
@@ -1025,6 +1025,8 @@ public class ARDIServer : MonoBehaviour
         try
         {
             Doc.LoadXml(S);
+            ARDIProperties.Clear();
+            ARDIRelationships.Clear();
 
             List<DisplayModeInfo> Values = new List<DisplayModeInfo>();
 
