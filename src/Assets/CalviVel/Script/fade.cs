@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class fade : ScriptStep
@@ -22,7 +23,7 @@ public class fade : ScriptStep
         }
 
 
-        float A = float.Parse(Amount);
+        float A = float.Parse(Amount, CultureInfo.InvariantCulture);
 
         FaderSystem F = DataCore.GetCore().GetComponent<FaderSystem>();
         F.FadeItem(T, A, Recursive, false, 250);
