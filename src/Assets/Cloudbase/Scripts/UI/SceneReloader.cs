@@ -40,6 +40,7 @@ public class SceneReloader : MonoBehaviour
         if (ReloadMode.ToLower() == "never")
         {
             Never = true;
+            PlayerPrefs.SetString("IntervalMode", ReloadMode);
             return;
         }
 
