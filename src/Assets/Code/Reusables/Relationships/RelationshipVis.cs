@@ -169,6 +169,10 @@ public class RelationshipVis : MonoBehaviour, EscapableAction
     /// </summary>
     public void CancelRelationships()
     {
+        foreach (GameObject g in Links)
+        {
+            GameObject.Destroy(g);
+        }
         Links.Clear();
     }
     /// <summary>
