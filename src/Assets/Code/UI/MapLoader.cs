@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
 using System.Xml;
+using System.Globalization;
 using UnityEngine.Networking;
 
 public class MapLoader : MonoBehaviour
@@ -65,6 +66,7 @@ public class MapLoader : MonoBehaviour
     {
         RectTransform RT = MapPanel.GetComponent<RectTransform>();
         RT.sizeDelta = new Vector2(Screen.width, Screen.height);
+        OriginalSize = RT.sizeDelta;
     }
     
     public void Load(bool ClearEverything = true)
@@ -82,6 +84,7 @@ public class MapLoader : MonoBehaviour
             }
         }
         Maps.Clear();
+        CurrentMap = null;
 
         MainMapLoading = false;
         ActiveMapLoading = false;
@@ -104,12 +107,14 @@ public class MapLoader : MonoBehaviour
         TmpServer = Svr.WebServerURL;
         BaseServer = TmpServer;
 
-        int ps = BaseServer.IndexOf(':');
+        int hs = BaseServer.IndexOf("://");
+        hs = hs == -1 ? 0 : hs + 3;
+        int ps = BaseServer.IndexOf(':', hs);
         if (ps != -1)
         {
             BaseServer = BaseServer.Substring(0, ps);
         }
-        ps = BaseServer.IndexOf('/');
+        ps = BaseServer.IndexOf('/', hs);
         if (ps != -1)
         {
             BaseServer = BaseServer.Substring(0, ps);
@@ -167,16 +172,16 @@ public class MapLoader : MonoBehaviour
         }
         else
         {
-            Maps[MapTransDest].Texture = query.texture;
-            if (CurrentMap == Maps[MapTransDest])
+            L.Texture = query.texture;
+            if (CurrentMap == L)
             {
-                MapPanel.sprite = Sprite.Create(Maps[MapTransDest].Texture, new Rect(0, 0, Maps[MapTransDest].Texture.width, Maps[MapTransDest].Texture.height), new Vector2(0.0f, 0.0f));
+                MapPanel.sprite = Sprite.Create(L.Texture, new Rect(0, 0, L.Texture.width, L.Texture.height), new Vector2(0.0f, 0.0f));
             }
 
             LoadingPanel.SetActive(false);
             
             MapPanel.color = new Color(1, 1, 1, 1);
-            float AS = (float)Maps[MapTransDest].Texture.width / Maps[MapTransDest].Texture.height;
+            float AS = (float)L.Texture.width / L.Texture.height;
             RectTransform RT = MapPanel.GetComponent<RectTransform>();
             if (AS > 1)
             {
@@ -208,7 +213,7 @@ public class MapLoader : MonoBehaviour
             }
             OriginalSize = RT.sizeDelta;
         }
-        if (CurrentMap == Maps[MapTransDest])
+        if (CurrentMap == L)
         {
             LevelName.text = CurrentMap.Name;
             Realign();
@@ -229,6 +234,7 @@ public class MapLoader : MonoBehaviour
             PRT.anchoredPosition = V;
             if (A.OnLevel != LevelNumber + 1)
             {
+                A.Ob.SetActive(false);
                 continue;
             }
             A.Ob.SetActive(true);
@@ -253,8 +259,8 @@ public class MapLoader : MonoBehaviour
             Data.LoadXml(S);
 
             XmlNodeList Nl = Data.GetElementsByTagName("bounds");
-            Vector3 Pos = new Vector3(float.Parse(Nl[0].Attributes["minx"].Value), float.Parse(Nl[0].Attributes["miny"].Value), 0.0f);
-            Vector3 Range = new Vector3(float.Parse(Nl[0].Attributes["width"].Value), float.Parse(Nl[0].Attributes["height"].Value), 0.0f);
+            Vector3 Pos = new Vector3(float.Parse(Nl[0].Attributes["minx"].Value, CultureInfo.InvariantCulture), float.Parse(Nl[0].Attributes["miny"].Value, CultureInfo.InvariantCulture), 0.0f);
+            Vector3 Range = new Vector3(float.Parse(Nl[0].Attributes["width"].Value, CultureInfo.InvariantCulture), float.Parse(Nl[0].Attributes["height"].Value, CultureInfo.InvariantCulture), 0.0f);
             Pos = new Vector3(Pos.x + (Range.x / 2), Pos.y + (Range.y / 2), 0.0f);
             Bnds = new Bounds(Pos, Range);
             
@@ -287,8 +293,8 @@ public class MapLoader : MonoBehaviour
                 MapAsset LoadedAsset = new MapAsset();
                 LoadedAsset.Name = Asset.Attributes["name"].Value;
                 LoadedAsset.ID = int.Parse(Asset.Attributes["id"].Value);
-                float X = float.Parse(Asset.Attributes["x"].Value);
-                float Y = float.Parse(Asset.Attributes["y"].Value);
+                float X = float.Parse(Asset.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                float Y = float.Parse(Asset.Attributes["y"].Value, CultureInfo.InvariantCulture);
                 LoadedAsset.Position = new Vector2(X, Y);
                 LoadedAsset.OnLevel = int.Parse(Asset.Attributes["onlevel"].Value);
                 Assets.Add(LoadedAsset);
@@ -437,15 +443,15 @@ public class MapLoader : MonoBehaviour
                     
                     LoadingPanel.SetActive(false);
                     MapPanel.color = new Color(1, 1, 1, 1);
-                    float AS = (float)Maps[MapTransDest].Texture.width / Maps[MapTransDest].Texture.height;
+                    float AS = CurrentMap.Texture != null ? (float)CurrentMap.Texture.width / CurrentMap.Texture.height : (float)Screen.width / Screen.height;
                     RectTransform RT = MapPanel.GetComponent<RectTransform>();
                     if (AS > 1)
                     {
-                        RT.sizeDelta = new Vector3(RT.sizeDelta.x, RT.sizeDelta.x / AS);
+                        RT.sizeDelta = new Vector3(Screen.width, Screen.width / AS);
                     }
                     else
                     {
-                        RT.sizeDelta = new Vector3(RT.sizeDelta.y * AS, RT.sizeDelta.y);
+                        RT.sizeDelta = new Vector3(Screen.height * AS, Screen.height);
                     }
                     LevelName.text = CurrentMap.Name;
 
@@ -618,6 +624,7 @@ public class MapLoader : MonoBehaviour
         {
             LevelNumber = Assets[0].OnLevel - 1;
             CurrentMap = Maps[LevelNumber];
+            MapTransDest = LevelNumber;
 
             if (CurrentMap.Texture == null)
             {
