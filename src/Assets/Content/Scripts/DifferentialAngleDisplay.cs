@@ -29,7 +29,7 @@ public class DifferentialAngleDisplay : MonoBehaviour {
         Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.min.z));
         Verts.Add(new Vector3(Bnd.max.x, Bnd.min.y, Bnd.min.z));
         Verts.Add(new Vector3(Bnd.max.x, Bnd.max.y, Bnd.min.z));
-        Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.min.z));
+        Verts.Add(new Vector3(Bnd.min.x, Bnd.max.y, Bnd.min.z));
         Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.max.z));
         Verts.Add(new Vector3(Bnd.max.x, Bnd.min.y, Bnd.max.z));
         Verts.Add(new Vector3(Bnd.max.x, Bnd.max.y, Bnd.max.z));
