@@ -88,7 +88,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser,INonTrivialHistory
         // Find Appropriate Points
         for (int i = 0; i < Points.Count; i++) {
             if (Points[i].Percentage > P || i == Points.Count - 1) {
-                i--;
+                if (i > 0) i--;
                 // First Calculate Beginning And Terminus 
                 // Translating Into World Space
                 Vector3 Terminus;
@@ -170,7 +170,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser,INonTrivialHistory
     private Vector3 GetPosition(float P) {
         
         for (int i = 0; i < Points.Count; i++) {
-            if (Points[i].Percentage < P) {
+            if (i < Points.Count - 1 && Points[i].Percentage < P && Points[i + 1].Percentage >= P) {
                 float Stage = (P - Points[i].Percentage) / (Points[i + 1].Percentage - Points[i].Percentage);
                 Vector3 Start = Points[i].Position;
                 Vector3 End = Points[i + 1].Position;
