@@ -64,12 +64,12 @@ public class Objective : MonoBehaviour, ISharedPropertyUser {
         }
 
         GUI.Box(new Rect(10, 20, 150, Objectives.Length * 25 + 30), string.Empty);
-        GUIStyle HeadingStyle = Skin.GetStyle("Header");
+        GUIStyle HeadingStyle = GUI.skin.GetStyle("Header");
         GUI.Label(new Rect(10, 10, 150, 30), Heading, HeadingStyle);
         float YCount = 40;
 
-        GUIStyle IncompleteStyle = Skin.GetStyle("Incomplete");
-        GUIStyle CompleteStyle = Skin.GetStyle("Complete");
+        GUIStyle IncompleteStyle = GUI.skin.GetStyle("Incomplete");
+        GUIStyle CompleteStyle = GUI.skin.GetStyle("Complete");
 
         // Display List of Incomplete Things
         foreach (ObjectiveElement O in Objectives) {
@@ -267,6 +267,9 @@ public class Objective : MonoBehaviour, ISharedPropertyUser {
             Elements.Add(Elem);
         }
         Objectives = Elements.ToArray();
+        foreach (ObjectiveElement O in Objectives) {
+            O.Prop = InteractionSystem.Depend(gameObject,this,O.ConditionProperty);
+        }
         Heading = Doc.DocumentElement.Attributes["name"].Value;
 
     }
