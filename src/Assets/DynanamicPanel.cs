@@ -24,7 +24,7 @@ public class DynamicPanel : MonoBehaviour
 
     public void OnClickUI()
     {
-        PrevMousePos = Rect.anchoredPosition;
+        PrevMousePos = Input.mousePosition;
     }
 
     public void OnDragUI()
@@ -35,7 +35,7 @@ public class DynamicPanel : MonoBehaviour
             dir.x = Input.mousePosition.x - PrevMousePos.x;
             dir.y = Input.mousePosition.y - PrevMousePos.y;
             Rect.anchoredPosition += dir;
-            PrevMousePos = Rect.anchoredPosition;
+            PrevMousePos = Input.mousePosition;
         }
     }
 }
