@@ -168,7 +168,7 @@ public class LinkEditor : MonoBehaviour {
 				PathPoint FirstPoint = new PathPoint();
 				FirstPoint.Rotation = Quaternion.LookRotation(Vector1Normalized, Path[i].Rotation * Vector3.up );
 				FirstPoint.Scale = Vector3.Lerp(LastScale, Path[i].Scale, FirstPositionPercent); 
-				Vector3 MatrixPosition = TempMatrix.MultiplyVector(Vector3.forward);
+				Vector3 MatrixPosition = Vector1Normalized;
 				MatrixPosition.Normalize();
 				
 				FirstPoint.Position += CurrentPoint.Position - MatrixPosition * ((Distance/2f));
@@ -211,10 +211,10 @@ public class LinkEditor : MonoBehaviour {
 						for (int j=0; j < NumberPoints; j++)
 						{
 							float RotationPosition = (float) (j / (NumberPoints - 1f));
-							Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Inverse(FirstPoint.Rotation), ScaleMatrixPosition);
+							Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition);
 							try
 							{
-								RotationMatrix *=Matrix4x4.TRS(Vector3.zero,  Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition);
+								RotationMatrix *=Matrix4x4.TRS(Vector3.zero,  Quaternion.Inverse(FirstPoint.Rotation), ScaleMatrixPosition);
 								RotationMatrix *=  Matrix4x4.TRS(-FinalPoint,Quaternion.identity,ScaleMatrixPosition);
 							}
 							catch (System.Exception)
@@ -371,8 +371,8 @@ public class LinkEditor : MonoBehaviour {
 							for (int j=1; j < NumberPoints -1; j++)
 							{
 								float RotationPosition = (float) (j / (NumberPoints - 1f));
-								Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Inverse(FirstPoint.Rotation), ScaleMatrixPosition );
-								RotationMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition );
+								Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition );
+								RotationMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(FirstPoint.Rotation), ScaleMatrixPosition );
 								RotationMatrix *=  Matrix4x4.TRS(-FinalPoint,Quaternion.identity,ScaleMatrixPosition);
 							
 								FinalPath.Add(RotationMatrix * Matrix4x4.TRS(FirstPoint.Position, FirstPoint.Rotation, FirstPoint.Scale));
@@ -708,6 +708,8 @@ public class LinkEditor : MonoBehaviour {
 						{
 							BackHalf = true;
 						}
+						int Current1 = FirstStart + j;
+						int Current2 = SecondStart + j;
 						int Forward1 = FirstStart + j + 1;
 						if (j == Profile.Count-1)
 						{
@@ -726,15 +728,17 @@ public class LinkEditor : MonoBehaviour {
 							{
 								Forward1 = Forward1 + Profile.Count;
 								Forward2 = Forward2 + Profile.Count;
+								Current1 = Current1 + Profile.Count;
+								Current2 = Current2 + Profile.Count;
 							}
 						}
 						
-						Triangles.Add(SecondStart + j);
-						Triangles.Add (FirstStart + j);
+						Triangles.Add(Current2);
+						Triangles.Add (Current1);
 						Triangles.Add (Forward2);
 						
 						Triangles.Add(Forward2);
-						Triangles.Add (FirstStart + j);
+						Triangles.Add (Current1);
 						Triangles.Add (Forward1);
 						
 					}
