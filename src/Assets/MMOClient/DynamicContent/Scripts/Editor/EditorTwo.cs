@@ -206,6 +206,7 @@ public class EditorTwo : MonoBehaviour
 			{
 				SaveDetails();
 			}
+            EndPlacement();
             SelectedIdent = null;
             MD = null;
             SelectedAsset = null;
@@ -219,7 +220,7 @@ public class EditorTwo : MonoBehaviour
 		if (SelectedAsset != null && ZoomedIn == true)
 		{
 			bool Blocked = false;
-			if (EventSystem.current.gameObject.GetComponent<UnityEngine.Input>() != null)
+			if (EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.InputField>() != null)
 			{
 				Blocked = true;
 			}
@@ -360,7 +361,7 @@ public class EditorTwo : MonoBehaviour
                 if (GUI.Button(new Rect(15, 35, 110, 25), "Cancel"))
                 {
                     Escapable.Escape();
-                    Action = CurrentAction.Tweaking;
+                    EndPlacement();
                 }
                 ControlSystem.BlockoutRect(new Rect(10, 10, 120, 60));
                 return;
@@ -552,6 +553,23 @@ public class EditorTwo : MonoBehaviour
         for (int i = 0; i < O.transform.childCount; i++)
         {
             MakeVisible(O.transform.GetChild(i).gameObject, Vis);
+        }
+    }
+    private void EndPlacement()
+    {
+        if (Action == CurrentAction.Placing && SelectedAsset != null)
+        {
+            if (SelectedAsset.GetComponent<Renderer>() != null)
+            {
+                SelectedAsset.GetComponent<Renderer>().material = Original;
+            }
+            SelectedAsset.layer = OriginalLayer;
+            MakeVisible(SelectedAsset, true);
+            Visible = true;
+        }
+        if (Action == CurrentAction.Placing || Action == CurrentAction.ARPlacing)
+        {
+            Action = CurrentAction.Tweaking;
         }
     }
 	public void Select(GameObject G)
