@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class OBJCreator
 {
@@ -30,7 +31,18 @@ public class OBJCreator
             NewBase.name = _object.Name;
             NewBase.transform.position = new Vector3(0, 0, 0);
             NewBase.transform.localScale = new Vector3(1, 1, 1);
-            PartialLoad(ref NewBase, ref F, _object.StartingTri, FCount);
+            if (FCount > 0)
+            {
+                int EndFace = _object.StartingTri + FCount;
+                int NextFace = PartialLoad(ref NewBase, ref F, _object.StartingTri, FCount);
+                while (NextFace < EndFace)
+                {
+                    GameObject ExtraPart = new GameObject();
+                    ExtraPart.name = _object.Name;
+                    ExtraPart.transform.SetParent(NewBase.transform, false);
+                    NextFace = PartialLoad(ref ExtraPart, ref F, NextFace, EndFace - NextFace);
+                }
+            }
             if (BaseObj == null)
             {
                 BaseObj = NewBase;
@@ -367,7 +379,7 @@ public class OBJCreator
             UsesColours = true;
         }
 
-        Dictionary<int, int> VertTable = new Dictionary<int, int>();
+        Dictionary<string, int> VertTable = new Dictionary<string, int>();
         int maxindex = 0;
         List<int> newFaces = new List<int>();
 
@@ -401,8 +413,9 @@ public class OBJCreator
             }
 
                 Foundit = VInd1;
+                string VKey = VInd1 + "/" + Fl.Faces[CurFace].auv + "/" + Fl.Faces[CurFace].anm + "/" + RGB.r + "/" + RGB.g + "/" + RGB.b;
 
-                if (!VertTable.ContainsKey(VInd1))
+                if (!VertTable.ContainsKey(VKey))
                 {
                     newVerts.Add(V3);
                     newUVs.Add(VTT);
@@ -415,11 +428,11 @@ public class OBJCreator
                     newColours.Add(RGB);
                 }
                 Foundit = newVerts.Count - 1;
-                    VertTable.Add(VInd1, Foundit);
+                    VertTable.Add(VKey, Foundit);
                 }
                 else
                 {
-                    Foundit = VertTable[VInd1];
+                    Foundit = VertTable[VKey];
                 }
                 newFaces.Add(Foundit);
 
@@ -442,8 +455,9 @@ public class OBJCreator
                 }
 
                 Foundit = VInd1;
+                VKey = VInd1 + "/" + Fl.Faces[CurFace].cuv + "/" + Fl.Faces[CurFace].cnm + "/" + RGB.r + "/" + RGB.g + "/" + RGB.b;
 
-                if (!VertTable.ContainsKey(VInd1))
+                if (!VertTable.ContainsKey(VKey))
                 {
                     newVerts.Add(V3);
                     newUVs.Add(VTT);
@@ -456,11 +470,11 @@ public class OBJCreator
                     newColours.Add(RGB);
                 }
                 Foundit = newVerts.Count - 1;
-                    VertTable.Add(VInd1, Foundit);
+                    VertTable.Add(VKey, Foundit);
                 }
                 else
                 {
-                    Foundit = VertTable[VInd1];
+                    Foundit = VertTable[VKey];
                 }
                 newFaces.Add(Foundit);
                 Foundit = -1;
@@ -482,8 +496,9 @@ public class OBJCreator
                 }
 
                 Foundit = VInd1;
+                VKey = VInd1 + "/" + Fl.Faces[CurFace].buv + "/" + Fl.Faces[CurFace].bnm + "/" + RGB.r + "/" + RGB.g + "/" + RGB.b;
 
-                if (!VertTable.ContainsKey(VInd1))
+                if (!VertTable.ContainsKey(VKey))
                 {
                     newVerts.Add(V3);
                     newUVs.Add(VTT);
@@ -496,17 +511,18 @@ public class OBJCreator
                     newColours.Add(RGB);
                 }
                 Foundit = newVerts.Count - 1;
-                    VertTable.Add(VInd1, Foundit);
+                    VertTable.Add(VKey, Foundit);
                 }
                 else
                 {
-                    Foundit = VertTable[VInd1];
+                    Foundit = VertTable[VKey];
                 }
                 newFaces.Add(Foundit);
 
 
              if (newVerts.Count > 64000)
                       {
+                      CurFace++;
                       break;
                       }
         }
@@ -781,7 +797,7 @@ public class OBJFile
         float Middle = ((max + min) / 2);
         for (int f = 0; f < Verticies.Count; f++)
         {
-            Verticies[f].y = Verticies[f].y - (Middle - Verticies[f].y);
+            Verticies[f].y = Middle - (Verticies[f].y - Middle);
         }
     }
 
@@ -833,7 +849,21 @@ public class OBJFile
                 Anchor A = new Anchor();
                 A.Name = ObjectName;
                 A.Radius = Larger;
-                A.Direction = Normals[F.anm - 1];
+                if (F.anm > 0)
+                {
+                    A.Direction = Normals[F.anm - 1];
+                }
+                else
+                {
+                    Vertex VA = Verticies[F.a - 1];
+                    Vertex VB = Verticies[F.b - 1];
+                    Vertex VC = Verticies[F.c - 1];
+                    Vector3 FN = Vector3.Cross(new Vector3(VB.x - VA.x, VB.y - VA.y, VB.z - VA.z), new Vector3(VC.x - VA.x, VC.y - VA.y, VC.z - VA.z));
+                    A.Direction = new Vertex();
+                    A.Direction.x = FN.x;
+                    A.Direction.y = FN.y;
+                    A.Direction.z = FN.z;
+                }
                 A.Position = new Vertex();
                 A.Position.x = LargestX;
                 A.Position.y = LargestY;
@@ -860,19 +890,19 @@ public class OBJFile
                 Objects.Add(new ObjObj("Base", 0));
             }
             Vertex V = new Vertex();
-            float.TryParse(lineBits[1], out V.x);
-            float.TryParse(lineBits[2], out V.y);
-            float.TryParse(lineBits[3], out V.z);
+            float.TryParse(lineBits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out V.x);
+            float.TryParse(lineBits[2], NumberStyles.Float, CultureInfo.InvariantCulture, out V.y);
+            float.TryParse(lineBits[3], NumberStyles.Float, CultureInfo.InvariantCulture, out V.z);
             Verticies.Add(V);
         }
         if (lineBits[0] == "vt")
         {
             UV U = new UV();
-            float.TryParse(lineBits[1], out U.u);
-            float.TryParse(lineBits[2], out U.v);
+            float.TryParse(lineBits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out U.u);
+            float.TryParse(lineBits[2], NumberStyles.Float, CultureInfo.InvariantCulture, out U.v);
             if (lineBits.Length >= 4)
             {
-                float.TryParse(lineBits[3], out U.w);
+                float.TryParse(lineBits[3], NumberStyles.Float, CultureInfo.InvariantCulture, out U.w);
             }
             UVs.Add(U);
         }
@@ -882,9 +912,9 @@ public class OBJFile
             //Custom Normals
 
             Vertex VN = new Vertex();
-            float.TryParse(lineBits[1], out VN.x);
-            float.TryParse(lineBits[2], out VN.y);
-            float.TryParse(lineBits[3], out VN.z);
+            float.TryParse(lineBits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out VN.x);
+            float.TryParse(lineBits[2], NumberStyles.Float, CultureInfo.InvariantCulture, out VN.y);
+            float.TryParse(lineBits[3], NumberStyles.Float, CultureInfo.InvariantCulture, out VN.z);
             Normals.Add(VN);
         }
         if (lineBits[0] == "f")
