@@ -144,7 +144,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                 GameObject TopParent = ObjectToBind;
                 while (TopParent.transform.parent != null)
                 {
-                    Identity ParentIdentity = ObjectToBind.transform.parent.GetComponent<Identity>();
+                    Identity ParentIdentity = TopParent.transform.parent.GetComponent<Identity>();
                     if (ParentIdentity != null && ParentIdentity.ARDIID == BoundTo.ID)
                     {
                         Magnetised.Searchable = false;
@@ -285,7 +285,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                                     if (PP.Format[0] == '|')
                                         S.Animatable = false;
 
-                                    if (PP.Value[0] == '@')
+                                    if (PP.Value != string.Empty && PP.Value[0] == '@')
                                     {
                                         string[] Split = PP.Value.Split(new char[] { ':' });
                                         string Func = Split[0].Substring(1);
@@ -423,7 +423,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                             if (PP.Format[0] == '|')
                                 SV.Animatable = false;
 
-                            if (PP.Value[0] == '@')
+                            if (PP.Value != string.Empty && PP.Value[0] == '@')
                             {
                                 string[] Split = PP.Value.Split(new char[] { ':' });
                                 string Func = Split[0].Substring(1);
@@ -530,6 +530,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                             }
                         }
 
+                        if (TypeDetect == null)
+                            continue;
+
                         if (TypeDetect.Type == "AOE")
                         {
                             ARDIAOEData AOED = ObjectToBind.AddComponent<ARDIAOEData>();
@@ -546,7 +549,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                         {
                             if (P.Name == PropName)
                             {
-                                S = (SharedVariable)P;
+                                S = P as SharedVariable;
                                 break;
                             }
                         }
