@@ -323,7 +323,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                 Quaternion Rotation = Quaternion.identity;
 
-                AR = node.Attributes["rotation"].Value;
+                AR = node.Attributes["rotation"] != null ? node.Attributes["rotation"].Value : "0,0,0";
 
                 if (AR != null && AR != string.Empty && AR [0] == '@')
                 {
@@ -1115,14 +1115,16 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
         yield return www;
 
-      Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + www.responseHeaders["CONTENT-TYPE"]);
+        string CT = www.responseHeaders.ContainsKey("CONTENT-TYPE") ? www.responseHeaders["CONTENT-TYPE"].ToLower() : string.Empty;
+
+      Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + CT);
 
         GameObject G = null;
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/html") != -1)
+        if (CT.IndexOf("text/html") != -1)
         {
             Debug.Log("Returned HTML Content: " + www.text);
         }
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+        if (CT.IndexOf("text/plain") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObject(www.text, N);
@@ -1133,7 +1135,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
             catch { }
         }
-        else if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("octet-stream") != -1)
+        else if (CT.IndexOf("octet-stream") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObjectBinary(www.bytes, N);
