@@ -21,7 +21,7 @@ public class CheckRaycast : MonoBehaviour
     {
         ray.origin = Origin.transform.position;
         ray.direction = Origin.transform.forward;
-        if (Physics.Raycast(ray, Mathf.Infinity, 1 << Layer))
+        if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, 1 << Layer) && hit.collider.gameObject == gameObject)
         {
             if (Scenario.Instance != null)
             {
