@@ -6,7 +6,7 @@ public class LockScaleRect : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-		if(LockedScale == Vector3.positiveInfinity)
+		if(LockedScale.Equals(Vector3.positiveInfinity))
         {
             LockedScale = GetComponent<RectTransform>().localScale;
         }
