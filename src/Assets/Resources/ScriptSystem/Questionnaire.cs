@@ -76,7 +76,7 @@ if (Questions[CurrentQuestion].QuestionIndex!="NULL")
 		Debug.Log("Questionaire complete, you scored "+CorrectAnswers+" out of "+TotalAnswers);
 
 	Popup.gameObject.SetActive(true);
-	Popup.Items.Clear();
+	Popup.Items=new List<string>();
 	Popup.Items.Add("Ok");
 	Popup.ClickHandler=FinishHandler;
 	Popup.PopupAt(400,600,PopupChoice.AppearOnSide.left,  Canvas, FinishString+"\nYou scored "+CorrectAnswers+" out of "+TotalAnswers,null);
