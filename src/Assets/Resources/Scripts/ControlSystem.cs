@@ -67,6 +67,10 @@ public class ControlSystem : MonoBehaviour
             if (Methods.Count > 0)
             {
                 Active = Methods[Methods.Count - 1];
+                if (!isLocked)
+                {
+                    Active.EnableController();
+                }
             }
         }
     }
@@ -126,7 +130,7 @@ public class ControlSystem : MonoBehaviour
 
     public static void EndControl()
     {
-        if (Active == null)
+        if (Active == null || isLocked)
         {
             return;
         }
