@@ -615,7 +615,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
         {
             if (!EventSystem.current.IsPointerOverGameObject())
             {
-                CamRay = Controls.ScreenPointToRay(new Vector2(NTX, NTY));
+                CamRay = Controls.ScreenPointToRay(new Vector2(NCTX, NCTY));
 
 
                 GameObject AssetContained = InteriorRaycast.Cast(CamRay);
@@ -891,7 +891,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
                     {
                         rotationY -= .5f;
                         transform.localEulerAngles = new Vector3(-rotationY, Result, 0);
-                        ReTest = true;
+                        ReTest = Controls.transform.localPosition != Vector3.zero;
                     }
                 }
             }
