@@ -58,7 +58,8 @@ public class scriptviewmedia : ScriptStep
 
             base.Begin();
             
-            Parent.UI.ActiveScript = Parent;
+            if (Parent.UI != null)
+                Parent.UI.ActiveScript = Parent;
             if (Parent.UI != null && Type != MediaType.Null) // if User Interface exists
             {
                 Parent.UI.ShowMedia(); // show the image window
@@ -76,7 +77,7 @@ public class scriptviewmedia : ScriptStep
                     UMP = Parent.UI.ScriptImagePanel.GetComponentInChildren<UniversalMediaPlayer>();
                     if (UMP != null)
                     {
-                        if (Media[0] != '/')
+                        if (Media[0] == '/')
                             Media = Parent.Folder + Media;
                         else
                             Media = Parent.Folder + "/" + Media;
