@@ -31,7 +31,7 @@ string Output=string.Empty;
 		if (l==0) 
 		{
 		Output+=Words[i];
-			l=0;// Ok, no adding of the d word. Just wrap and continue as if nothing happened.
+			l=1;// Ok, no adding of the d word. Just wrap and continue as if nothing happened.
 		}
 		else
 			{
