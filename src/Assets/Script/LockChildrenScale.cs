@@ -121,7 +121,7 @@ public class LockChildrenScale : MonoBehaviour
             Transform[] trs = transform.GetComponentsInChildren<Transform>(true);
             foreach (Transform tr in trs)
             {
-                if (Children.Find(x => x.T == tr) == null)
+                if ((objects == null || objects.Count == 0) && Children.Find(x => x.T == tr) == null)
                 {
                     if (tr != transform)
                     {
