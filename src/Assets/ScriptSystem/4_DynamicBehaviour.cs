@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
@@ -41,12 +42,12 @@ public class DynamicFlatIndicator : DynamicBehaviour
         GameObject indicatorObj = GameObject.Instantiate(prefab);
 
         String[] parse = Offset.Split(',');
-        Vector3 posOffset = new Vector3(float.Parse(parse[0]), float.Parse(parse[1]), float.Parse(parse[2]));
+        Vector3 posOffset = new Vector3(float.Parse(parse[0], CultureInfo.InvariantCulture), float.Parse(parse[1], CultureInfo.InvariantCulture), float.Parse(parse[2], CultureInfo.InvariantCulture));
         indicatorObj.transform.SetParent(gameObject.transform);
         indicatorObj.transform.localPosition = posOffset;
 
         parse = Facing.Split(',');
-        Vector3 rotOffset = new Vector3(float.Parse(parse[0]), float.Parse(parse[1]), float.Parse(parse[2]));
+        Vector3 rotOffset = new Vector3(float.Parse(parse[0], CultureInfo.InvariantCulture), float.Parse(parse[1], CultureInfo.InvariantCulture), float.Parse(parse[2], CultureInfo.InvariantCulture));
         indicatorObj.transform.localRotation = Quaternion.Euler(rotOffset);
 
         indicatorObj.SetActive(true);
@@ -61,7 +62,7 @@ public class DynamicFlatIndicator : DynamicBehaviour
         float multiplier = 1;
         try
         {
-            multiplier = float.Parse(Scale);
+            multiplier = float.Parse(Scale, CultureInfo.InvariantCulture);
         }
         catch { };
 
@@ -77,7 +78,7 @@ public class DynamicFlatIndicator : DynamicBehaviour
         try
         {
             parse = Colour.Split(',');
-            bgColour = new Vector3(float.Parse(parse[0]), float.Parse(parse[1]), float.Parse(parse[2]));
+            bgColour = new Vector3(float.Parse(parse[0], CultureInfo.InvariantCulture), float.Parse(parse[1], CultureInfo.InvariantCulture), float.Parse(parse[2], CultureInfo.InvariantCulture));
         }
         catch { }
 
