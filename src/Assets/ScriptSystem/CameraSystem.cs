@@ -480,7 +480,7 @@ public class CameraSystemTexture : MonoBehaviour
             }
             else
             {
-                float NewX = Rect.sizeDelta.y - WorstSquare;
+                float NewX = (Rect.sizeDelta.y / UseAR) - Rect.sizeDelta.x;
                 RT.offsetMin = new Vector2(-(NewX / 2.0f), 0);
                 RT.offsetMax = new Vector2((NewX / 2.0f), 0);
             }
