@@ -104,7 +104,7 @@ public class XProtectServer
         sr.Accept = "text/xml";
         sr.Method = "POST";
 
-        string LoginTokenRequest = "<?xml version=\"1.0\" encoding=\"utf - 8\"?>\r\n<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
+        string LoginTokenRequest = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
 
         LoginTokenRequest += "<soap:Body><Login xmlns=\"http://videoos.net/2/XProtectCSServerCommand\"><instanceId>" + Guid.NewGuid() + "</instanceId><currentToken></currentToken>";
         LoginTokenRequest += "</Login></soap:Body></soap:Envelope>";
