@@ -131,6 +131,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
     private Dictionary<int, int> ComparisonMap;
     private Dictionary<int, int> HistoryMap;
+    private List<int> RequestIndexMap = new List<int>();
 
     private bool NonTrivialComparisionInit = false;
 
@@ -284,6 +285,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 	private void Cooldown()
 	{
         StopCoroutine("RequestData");
+        if (LoadingRoutine != null) StopCoroutine(LoadingRoutine);
+        if (BufferRoutine != null) StopCoroutine(BufferRoutine);
+        LoadingRoutine = null;
+        BufferRoutine = null;
         StopCoroutine("RequestNTData");
         Status = HistorianStatus.live;
         Debug.Log("Stopping History Playback");
@@ -361,7 +366,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                     ComparisonStream = null;
                 }
                 CompareRequestStart = ComparisonBase;
-                CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+                CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
                 if (CompLoading != null) StopCoroutine(CompLoading);
                 if (CompBuffering != null) StopCoroutine(CompBuffering);
                 CompLoading = null;
@@ -388,7 +393,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             if (Comparison)
             {
                 CompareRequestStart = ComparisonBase;
-                CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+                CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
                 if (CompLoading != null) StopCoroutine(CompLoading);
                 if (CompBuffering != null) StopCoroutine(CompBuffering);
                 CompLoading = null;
@@ -435,7 +440,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         if (Comparison)
         {
             CompareRequestStart = ComparisonBase;
-            CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+            CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
             if (CompLoading != null) StopCoroutine(CompLoading);
             if (CompBuffering != null) StopCoroutine(CompBuffering);
             CompLoading = null;
@@ -504,7 +509,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         }
 
         Debug.Log("Sending Update Request...");
-        StartCoroutine(RequestData());
+        LoadingRoutine = StartCoroutine(RequestData());
     }
 
 	public void SetRange(DateTime Start, DateTime End)
@@ -547,12 +552,16 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         IsDiscrete = new List<bool>();
         x = -1;
         List<string> AlreadyAdded = new List<string>();
+        RequestIndexMap = new List<int>();
+        int SrcIndex = -1;
 		foreach (DynamicServerSource.DynamicData DD in Src.DataList) {
+            SrcIndex++;
             if (AlreadyAdded.Contains(DD.Source))
             {
                 continue;
             }
             AlreadyAdded.Add(DD.Source);
+            RequestIndexMap.Add(SrcIndex);
              x++;
 			if (SB.Length > 0) {
                 SB.Append("_");
@@ -843,7 +852,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                         if (Lookup.ContainsKey(bits[1]) == false)
                         {
                             HistoryPoint HP = new HistoryPoint();
-                            HP.Prop = Src.DataList[ValueID];
+                            HP.Prop = Src.DataList[RequestIndexMap[ValueID]];
                             if (Src.DataList[ValueID].Source == "24:13:position")
                             {
                                 Debug.LogError("Mapping " + ValueID + " to #55 position - example value = " + HV.Value);
@@ -1000,7 +1009,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         foreach (DynamicServerSource.DynamicData DD in DSS.DataList)
         {
             x++;
-            DynamicDataLookup.Add(DD.Source, x);
+            if (!DynamicDataLookup.ContainsKey(DD.Source))
+            {
+                DynamicDataLookup.Add(DD.Source, x);
+            }
         }
 
         DateTime Earliest = DateTime.MaxValue;
@@ -2187,7 +2199,15 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 }
                 catch
                 {
-                    string str = (string)point.GetValueAt(CurrentTime);
+                    string str;
+                    try
+                    {
+                        str = point.GetValueAt(CurrentTime).ToString();
+                    }
+                    catch
+                    {
+                        str = point.Values[0].Value.ToString();
+                    }
                     foreach (SharedProperty P in point.Prop.Prop)
                     {
                         P.Set(str);
