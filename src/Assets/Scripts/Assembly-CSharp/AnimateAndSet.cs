@@ -56,6 +56,8 @@ public class AnimateAndSet : Interaction
 		{
 			Prop.Set(VariableValue);
 			Running = false;
+			WasAnimating = false;
+			State = null;
 		}
 	}
 }
