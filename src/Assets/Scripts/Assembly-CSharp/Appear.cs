@@ -103,7 +103,7 @@ public class Appear : Interaction
 		}
 		else if (WasAnimating)
 		{
-			if (Prop.Value == DisappearValue)
+			if (Prop.Value == string.Empty || Prop.Value == DisappearValue)
 			{
 				Name = DisappearText;
 				Prop.Set(AppearValue);
