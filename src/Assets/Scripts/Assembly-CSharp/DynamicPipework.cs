@@ -39,6 +39,8 @@ public class DynamicPipework : DynamicBehaviour {
             count = 1;
 
         for(; count <= high; count++) {
+            if(!Pts.ContainsKey(count))
+                continue;
             if(finale.Length > 0)
                 finale.Append(" ");
 
