@@ -67,7 +67,7 @@ public class SharedProperty : MonoBehaviour
 				}
 			}
 		}
-		if (float.IsNaN(FloatValue))
+		if (Changed || float.IsNaN(FloatValue))
 		{
 			try
 			{
@@ -174,6 +174,7 @@ public class SharedProperty : MonoBehaviour
 	{
 		if (V != Value)
 		{
+			Changed = true;
 			Value = V;
 			Notify();
 		}
