@@ -148,7 +148,7 @@ public class ShowConnected : Interaction, EscapableAction
 			{
 				GUI.color = Color.black;
 				Vector2 vector2 = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(IPO[i].Name));
-				GUI.Label(new Rect(vector.x - vector2.x / 2f, (float)Screen.height - (vector.y + 20f + vector2.y), vector2.x, vector2.y), IPO[i].Name, Skin.GetStyle("IsolationPoint"));
+				GUI.Label(new Rect(vector.x - vector2.x / 2f, (float)Screen.height - (vector.y + 20f + vector2.y), vector2.x, vector2.y), IPO[i].Name, GUI.skin.GetStyle("IsolationPoint"));
 				GUI.DrawTexture(new Rect(vector.x - 15f, (float)Screen.height - (vector.y + 20f), 30f, 20f), DetailPointer);
 			}
 		}
@@ -195,6 +195,14 @@ public class ShowConnected : Interaction, EscapableAction
 			if (component != null)
 			{
 				component.ResetEverything();
+			}
+		}
+		else
+		{
+			ConnectedTo[] components = base.gameObject.GetComponents<ConnectedTo>();
+			foreach (ConnectedTo connectedTo in components)
+			{
+				Restore(connectedTo.To);
 			}
 		}
 	}
