@@ -34,6 +34,9 @@ public class EnvOnlyBuild : MonoBehaviour {
         WWW www = new WWW("http://" + ServerName + "/api/getobjmodel.php?id=" + ID);
         yield return www;
 
+        while (Environment == null)
+            yield return null;
+
         LoadObject(www.text);
     }
 
