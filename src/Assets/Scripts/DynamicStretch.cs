@@ -83,7 +83,8 @@ public class DynamicStretch : DynamicBehaviour
     // Remove the created behaviours..
     public override void Unapply()
     {
-        gameObject.GetComponent<StretchModel>().Remove();
+        foreach (StretchModel sm in gameObject.GetComponentsInChildren<StretchModel>())
+            sm.Remove();
 
         MeshFilter[] mfs = gameObject.GetComponentsInChildren<MeshFilter>();
 
