@@ -38,12 +38,12 @@ public class DynamicText : DynamicBehaviour
 
         Vector3 test = new Vector3(0, 0, 0);
 
-        if (fb.Offset.x > fb.Offset.y && fb.Offset.x > fb.Offset.z)
+        if (Mathf.Abs(fb.Offset.x) > Mathf.Abs(fb.Offset.y) && Mathf.Abs(fb.Offset.x) > Mathf.Abs(fb.Offset.z))
         {
             // We are left or right
             fb.FacingDirection = new Vector3(fb.Offset.x, 0, 0);
         }
-        else if (fb.Offset.y > fb.Offset.z)
+        else if (Mathf.Abs(fb.Offset.y) > Mathf.Abs(fb.Offset.z))
         {
             fb.FacingDirection = new Vector3(0, fb.Offset.y, 0);
 
