@@ -59,12 +59,13 @@ public class DynamicTranslucentInVisionMode : DynamicBehaviour
                 dm = d;
             }
 
-            d.Mat = mat;
+            d.Mat = new Material(mat);
 
             if (colour == string.Empty)
             {
-                Color col = g.GetComponent<MeshRenderer>().material.GetColor("_Paint");
-                d.Mat.SetColor("_Paint", col);
+                MeshRenderer r = g.GetComponent<MeshRenderer>();
+                if (r != null)
+                    d.Mat.SetColor("_Paint", r.material.GetColor("_Paint"));
             }
             else
             {
