@@ -33,6 +33,7 @@ public class scriptaddlinkedpoints : ScriptStep
 		foreach (string P in WorldPoints) 
 		{
 				string[] args = P.Split (',');
+				Vector3 pos;
 				if (args.Length != 3) {
 						GameObject G = VEAssetHierarchy.Find (P);
 						if (G == null) {
@@ -45,10 +46,11 @@ public class scriptaddlinkedpoints : ScriptStep
 								Finished ();
 								return;
 						}
+						pos = G.transform.position;
+				} else {
+						pos = new Vector3 (float.Parse(args[0]), float.Parse(args[1]), float.Parse(args[2]));
+						pos = EnvironmentConstraints.ARDIToUnity(pos);
 				}
-
-				Vector3 pos = new Vector3 (float.Parse(args[0]), float.Parse(args[1]), float.Parse(args[2]));
-				pos = EnvironmentConstraints.ARDIToUnity(pos);
 
 				ShowLinkageSmooth.LinkagePoint RN = new ShowLinkageSmooth.LinkagePoint ();
 				RN.position = pos;
