@@ -201,7 +201,7 @@ public class scriptanimateposition : ScriptStep
 		if (travel >= (1.0f)) 
 		{
 			Debug.Log ("Travel hit 1");
-			if(End == (Points[p2] ))
+			if(!Looping && End == (Points[p2] ))
 			{
 				theObject.transform.position = End;
 				Debug.Log ("Reached Destination");
