@@ -36,6 +36,7 @@ public class scriptsetposition : ScriptStep
 					{
 						theObject.transform.position = AT.transform.position;
 						theObject.transform.rotation = AT.transform.rotation;
+						theObject.transform.SetParent(AT.transform, true);
 
 						if(Position != null)
 						{
