@@ -152,7 +152,7 @@ public class risingindicator : ScriptStep
 
 	Vector2 GetObjectVerticalExtent(GameObject G)
 	 {
-			Vector2 HighLow = Vector2.zero;
+			Vector2 HighLow = new Vector2 (float.PositiveInfinity, float.NegativeInfinity);
 			// Check for Y highest and lowest
 			if (G.GetComponent <Renderer> () != null) 
 			{
