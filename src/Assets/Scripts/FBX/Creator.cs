@@ -59,7 +59,7 @@ public class FBXCreator
             Go.transform.position = new Vector3(0, 0, 0);
             Go.transform.localScale = new Vector3(1, 1, 1);
 
-            if (i != 0)
+            if (ReturnObject != null)
             {
                 Go.transform.SetParent(ReturnObject.transform);
             }
@@ -100,7 +100,12 @@ public class FBXCreator
 
         foreach (FBXMesh M in Obj.Meshes)
         {
-            if (M.Parent != null)
+            if (!ObjectHandles.ContainsKey(M.Name))
+            {
+                continue;
+            }
+
+            if (M.Parent != null && ObjectHandles.ContainsKey(M.Parent.Name))
             {
                 ObjectHandles[M.Name].transform.SetParent(ObjectHandles[M.Parent.Name].transform);
 
@@ -182,7 +187,7 @@ public class FBXCreator
             Go.transform.position = new Vector3(0, 0, 0);
             Go.transform.localScale = new Vector3(1, 1, 1);
 
-            if (i != 0)
+            if (ReturnObject != null)
             {
                 Go.transform.SetParent(ReturnObject.transform);
             }
@@ -200,7 +205,7 @@ public class FBXCreator
 
         foreach (FBXMesh M in Obj.Meshes)
         {
-            if (M.Parent != null)
+            if (M.Parent != null && ObjectHandles.ContainsKey(M.Name) && ObjectHandles.ContainsKey(M.Parent.Name))
             {
                 ObjectHandles[M.Name].transform.SetParent(ObjectHandles[M.Parent.Name].transform);
 
