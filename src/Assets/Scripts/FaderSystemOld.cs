@@ -359,10 +359,14 @@ public class FaderSystemOld : MonoBehaviour
         if (disabled == true)
         {
             FadeItem(G, 0.0f, Children);
-            AllItems[AllItems.Count - 1].Amount = 1.0f;
-            AllItems[AllItems.Count - 1].Initial = 0.0f;
-            AllItems[AllItems.Count - 1].RendererDisabled = disabledrenderer;
-            AllItems[AllItems.Count - 1].ObjectDisabled = disabledobject;
+            FadedItem Added = AllItems.Find(x => x.Obj == G);
+            if (Added != null)
+            {
+                Added.Amount = 1.0f;
+                Added.Initial = 0.0f;
+                Added.RendererDisabled = disabledrenderer;
+                Added.ObjectDisabled = disabledobject;
+            }
         }
     }
 
@@ -441,11 +445,25 @@ public class FaderSystemOld : MonoBehaviour
                 {
                     AllItems[i].Obj.GetComponent<Collider>().enabled = true;
                 }
-                ActiveItems.Add(i);
+                if (ActiveItems.Contains(i) == false)
+                {
+                    ActiveItems.Add(i);
+                }
                 ActiveListChanged = true;
             }
             catch
             {
+                ActiveItems.RemoveAll(x => x == i);
+                for (int j = 0; j < ActiveItems.Count; j++)
+                {
+                    if (ActiveItems[j] > i)
+                    {
+                        ActiveItems[j]--;
+                    }
+                }
+                AllItems.RemoveAt(i);
+                ActiveListChanged = true;
+                i--;
             }
         }
         if (DisabledSkybox == true)
