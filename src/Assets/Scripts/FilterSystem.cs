@@ -308,7 +308,9 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 
                 string NType = string.Empty;
                 if (FS == FilterDef.FilterStyle.tag) { NType = "T"; }
+                if (FS == FilterDef.FilterStyle.relationship) { NType = "R"; }
                 NType += Key;
+                if (FS == FilterDef.FilterStyle.localrelationship) { NType = "LR"; }
 
                 for (int j = 0; j < Filters.Count; j++)
                 {
@@ -336,7 +338,8 @@ public class FilterSystem : MonoBehaviour, EscapableAction
         if (Filters.Count > 0)
         {
             FilterDef def = Filters[Filters.Count - 1];
-            Filters.RemoveAt(Filters.Count - 1);
+            if (def.Parent != null) { def = def.Parent; }
+            Filters.RemoveAll(f => f == def || f.Parent == def);
             Reprocess();
         }
         Escapable.RemoveEscapable(this, Escapable.EscapeKey);
