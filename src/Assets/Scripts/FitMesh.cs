@@ -79,7 +79,7 @@ public class FitMesh : MonoBehaviour
             // Produce Y Vector
             Vector3 XRU;
             XRU = O - X;
-            YD = Vector3.Cross(XRU.normalized, ZD);
+            YD = Vector3.Cross(XRU.normalized, ZD).normalized;
 
             // Produce X Vector
             XD = Vector3.Cross(YD, ZD);
@@ -95,7 +95,7 @@ public class FitMesh : MonoBehaviour
 
             Vector3 ZSU;
             ZSU = O - Z;
-            YD = Vector3.Cross(ZSU.normalized, XD);
+            YD = Vector3.Cross(ZSU.normalized, XD).normalized;
 
             ZD = Vector3.Cross(YD, XD);
 
@@ -116,8 +116,8 @@ public class FitMesh : MonoBehaviour
         Asset.transform.localScale = new Vector3(Vector3.Distance(X, O) / AB.size.x, WorldHeight / AB.size.y, Vector3.Distance(Z, O) / AB.size.z);
 
         // Then need to position it at the correct coordinates to match the 2d vectors..
-        float AX = (AB.center.x - AB.min.x) / AB.size.x;
-        float AZ = (AB.center.z - AB.min.z) / AB.size.z;
+        float AX = (Asset.transform.position.x - AB.min.x) / AB.size.x;
+        float AZ = (Asset.transform.position.z - AB.min.z) / AB.size.z;
 
         Vector3 NewPos = O + (X - O) * AX + (Z - O) * AZ;
         Asset.transform.position = NewPos;
