@@ -967,7 +967,7 @@ public class TimeControlUI : MonoBehaviour {
     private void SubmitMonth(int i, String S) {
         Text T = MonthButton.GetComponent<Text>();
         T.text = S;
-        CurrentDate = new DateTime(CurrentDate.Year, i+1, CurrentDate.Day, CurrentDate.Hour, CurrentDate.Minute, 0);
+        CurrentDate = new DateTime(CurrentDate.Year, i+1, Math.Min(CurrentDate.Day, DateTime.DaysInMonth(CurrentDate.Year, i+1)), CurrentDate.Hour, CurrentDate.Minute, 0);
         ShowDate(CurrentDate);
     }
 
@@ -1525,6 +1525,9 @@ public class TimeControlUI : MonoBehaviour {
 
         if (typestage==1)
         {
+            if (Hours.text == "2" && (S=="5"||S=="6"||S=="7"||S=="8"||S=="9")) {
+                return;
+            }
             if (S == "00") {
                 S = "0";
             }
