@@ -344,10 +344,10 @@ public class ShaderHistory : MonoBehaviour
 
 		foreach (GameObject GO in cont)
 		{
-			ShaderHistory SH = GO.GetComponent<ShaderHistory>();
+			ShaderHistory SH = Instance;
 			if (SH != null)
 			{
-				SH.RemoveItem(G, Origin);
+				SH.RemoveItem(GO, Origin);
 			}
 		}
 		return cont;
@@ -675,7 +675,7 @@ public class ShaderHistory : MonoBehaviour
 				if (SHI.Origin != Origin)
 				{
 					found = true;
-					if (maxhide > -1000)
+					if (maxhide > -1000 && SHI.Priority > maxhide)
 					{
 						maxhide = SHI.Priority;
 					}
@@ -793,7 +793,7 @@ public class ShaderHistory : MonoBehaviour
 		bool found = false;
 		foreach (ShaderHistoryItem SHI in OSH.History)
 		{
-			if (SHI.Origin == Origin)
+			if (SHI.Origin == Origin && SHI.Class <= ShaderHistoryItem.ShaderHistoryType.material)
 			{
 				SHI.Update(MR, M);
 				SHI.Tint = col;
@@ -959,6 +959,10 @@ public class ShaderHistory : MonoBehaviour
 		}
 		
 		Color col = Color.white;
+		if (OSH.History.Count == 0)
+		{
+			return;
+		}
 		col = OSH.History[OSH.History.Count - 1].Tint;
 
 		int X = -1;
@@ -1057,9 +1061,9 @@ public class ShaderHistory : MonoBehaviour
 							{
 								Material orig = OSH.History[X].Materials[MAi];
 								OSH.History[X].Materials[MAi] = m;
-								if (m.name.Contains("instance"))
+								if (orig.name.Contains("instance"))
 								{
-									Destroy(m);
+									Destroy(orig);
 								}
 							}
 							MAi++;
@@ -1114,6 +1118,7 @@ public class ShaderHistory : MonoBehaviour
 			}
 			catch // Shared material is null.
 			{
+				changecol = false;
 				SHI.Shared = false;
 				if (!Looping)
 				{
@@ -1380,9 +1385,9 @@ public class ShaderHistory : MonoBehaviour
 			if (S[1] >= 'a' && S[1] <= 'z')
 				R+=(S[1]-97);
 			if (S[0] >= 'A' && S[0] <= 'Z')
-				R+=(S[0]-97)*28;
+				R+=(S[0]-65)*28;
 			if (S[1] >= 'A' && S[1] <= 'Z')
-				R+=(S[1]-90);
+				R+=(S[1]-65);
 
 			return R;
 		}
