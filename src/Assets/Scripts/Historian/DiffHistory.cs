@@ -39,7 +39,7 @@ namespace Historian
             Compared.CurrentTime = CurrentTime;
             if (Slippage!=0)
             {
-                Compared.CurrentTime = DateTime.Now;
+                Compared.CurrentTime = CurrentTime;
                 Compared.CurrentTime = Compared.CurrentTime.AddMilliseconds(Slippage * 1000);
             }
 
