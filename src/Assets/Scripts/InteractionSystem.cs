@@ -66,7 +66,8 @@ public class VariableSmoother : MonoBehaviour
 	//InteractionSystem must be active or this won't work.
 	public static void Smooth (string Name, float To, float Speed)
 	{
-		VarSmooth V = null;
+		SharedProperty Found = InteractionSystem.GetProp(Name);
+		VarSmooth V = (Found == null) ? null : Smoothers.Find(S => S.Prop == Found);
 
 			if (V == null)
 			{
@@ -81,7 +82,9 @@ public class VariableSmoother : MonoBehaviour
 				return;
 			}
 
-			float CurVal = float.Parse(V.Prop.Value);
+			float CurVal;
+			if (!float.TryParse(V.Prop.Value, out CurVal))
+				CurVal = 0.0f;
 		
 			V.StartTime = Time.time;
 			V.EndTime = Time.time + (Mathf.Abs(CurVal - To) / Speed);
