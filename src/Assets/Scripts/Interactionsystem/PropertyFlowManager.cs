@@ -556,7 +556,8 @@ public class PropertyFlowManager : MonoBehaviour {
 					F.Target.Set("^",true);
 				}else{
 					//Remove from comparison value
-					float Comparison = float.Parse(F.Comparison.Value);
+					float Comparison;
+					if(!float.TryParse(F.Comparison.Value, out Comparison)){ F.Target.Set("^",true); continue; }
 					Comparison -= Result;
 					if(Comparison < 0){
 						Comparison = 0;
