@@ -267,7 +267,7 @@ public class DynamicObjectPlacement : MonoBehaviour {
 			AdjustmentPlane = null;
 		}
 
-		ToPosition.GetComponent<Renderer>().material = Original;
+		if (ToPosition.GetComponent<Renderer>() != null) ToPosition.GetComponent<Renderer>().material = Original;
 
 		ToPosition.layer = OriginalLayer;
 
@@ -279,9 +279,9 @@ public class DynamicObjectPlacement : MonoBehaviour {
 
 		object[] Para = new object[4];
 		Para[0] = ToPosition.GetComponent<Identity>().ARDIID;
-		Para[1] = Shave(Pos.ToString());
-		Para[2] = Shave(Rot.ToString());
-		Para[3] = Shave(Scale.ToString());
+		Para[1] = Shave(Pos.ToString("R"));
+		Para[2] = Shave(Rot.ToString("R"));
+		Para[3] = Shave(Scale.ToString("R"));
 
 		ToPosition = null;
 
