@@ -241,6 +241,11 @@ public class MenuSearch :MenuModule
 					Route.Cancel();
 					Object.Destroy(Route.gameObject);
 				}
+				if(FRoute!=null)
+				{
+					FRoute.Escaped();
+					Object.Destroy(FRoute.gameObject);
+				}
 				FRoute = nobj.AddComponent<FlyRoute>();
 				FRoute.Target = Chosen.GO;
 				FRoute.Destination = Chosen.GO;
