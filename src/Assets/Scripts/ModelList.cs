@@ -385,6 +385,7 @@ public class ModelList : MonoBehaviour
             }
         }
 
+        bool pressedLit = CurrentlyLit != null && CurrentlyLit == Obj;
         Color newColor = defaultColor;
         //was anything lit? remove highlight
         if (CurrentlyLit != null && CurrentlyLit != Obj)
@@ -401,10 +402,15 @@ public class ModelList : MonoBehaviour
                 Image I = CurrentlyLitButton.GetComponent<Image>();
                 I.color = defaultColor;
             }
+            //pressing the lit one toggles it off
+            if (pressedLit)
+            {
+                CurrentlyLit = RemoveHighlight(CurrentlyLit);
+            }
         }
 
         //in any case as long as we're not pressing the lit one, change highlight state of object
-        if (CurrentlyLit != Obj)
+        if (!pressedLit && CurrentlyLit != Obj)
         {
             CurrentlyLit = AddHighlight(Obj);
             newColor = HighlightButtonColour;
