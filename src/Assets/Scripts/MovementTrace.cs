@@ -181,7 +181,7 @@ public class MovementTraceFromHistory : MonoBehaviour
         float MinOpacity = 0.5f;
         float OpRange = 1f - MinOpacity;
 
-        Vector3 Dir = Points[0].Position - Points[1].Position;
+        Vector3 Dir = Points[1].Position - Points[0].Position;
         Matrix4x4 M = Matrix4x4.TRS(Points[0].Position + TrackStart, Quaternion.LookRotation(Dir, transform.up), Scale);
         Positions.Add(M.MultiplyPoint(new Vector3(-0.1f, -0.1f, 0)));
         Positions.Add(M.MultiplyPoint(new Vector3(0.1f, -0.1f, 0)));
