@@ -662,11 +662,12 @@ public class PathEditorControl : MonoBehaviour
 
         }
 
-        if (Input.GetMouseButtonDown(1))
+        if (Input.GetMouseButtonDown(1) && LEA.WorldPoints.Length > 0)
         {
 
             GameObject GameStart = LEA.WorldPoints[LEA.WorldPoints.Length - 1];
-            ActivePoint = GameStart.transform.position;
+            if (LEA.WorldPoints.Length > 1)
+                ActivePoint = LEA.WorldPoints[LEA.WorldPoints.Length - 2].transform.position;
 
             GameObject[] AWP = new GameObject[LEA.WorldPoints.Length - 1];
             for (int i = 0; i < LEA.WorldPoints.Length - 1; i++)
