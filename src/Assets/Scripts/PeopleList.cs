@@ -39,7 +39,6 @@ public class PeopleList : MonoBehaviour, AdditionalMenuFunction
 					IDMatch = true;
 					Targets[i].GO.transform.position = PL.Location;
 
-					Targets[i].GO.GetComponent<Renderer>().material = TargetMaterial;
 					Targets[i].GO.GetComponent<Renderer>().material.SetColor("_TintColor", PL.Colour);
 					break;
 				}
@@ -71,6 +70,7 @@ public class PeopleList : MonoBehaviour, AdditionalMenuFunction
 				TT.GO.name = PL.Name;
 
 				TT.GO.transform.position = PL.Location;
+				TT.GO.GetComponent<Renderer>().sharedMaterial = TargetMaterial;
 				TrackTarget TG = TT.GO.GetComponent<TrackTarget>();
 				TG.Colour = PL.Colour;
 				TG.Name = PL.Name;
