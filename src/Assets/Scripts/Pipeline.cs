@@ -67,6 +67,7 @@ public class PipeLine : MonoBehaviour
 
             if ( MapInfo.MaxWidth == 0 )
             {
+                MapInfo = null;
                 return;
             }
 
@@ -136,12 +137,6 @@ public class PipeLine : MonoBehaviour
         {
             for ( int n = 0; n < Parts.Length; n++ )
             {
-                OldStates[ n ] = Parts[ n ].Status;
-                Parts[ n ].Status = 0;
-            }
-
-            for ( int n = 0; n < Parts.Length; n++ )
-            {
                 if ( OldStates[ n ] != Parts[ n ].Status )
                 {
                     if ( Parts[ n ].Status == 1 )
@@ -153,6 +148,12 @@ public class PipeLine : MonoBehaviour
                         Parts[ n ].Point.transform.GetChild( 0 ).gameObject.GetComponent<Renderer>( ).material = GoodPoint;
                     }
                 }
+            }
+
+            for ( int n = 0; n < Parts.Length; n++ )
+            {
+                OldStates[ n ] = Parts[ n ].Status;
+                Parts[ n ].Status = 0;
             }
         }
     }
