@@ -49,6 +49,7 @@ public class PlayUI : UITransition {
     public TimeControlUI TimeControl;
     int SelectedEvent = 0;
     string LastSearch = string.Empty;
+    int SearchId = 0;
 
     class EventInfo
     {
@@ -91,6 +92,7 @@ public class PlayUI : UITransition {
     IEnumerator SearchForIt(string For) {
         if (LastSearchText != For) {
             LastSearchText = For;
+            int Id = ++SearchId;
             ClearList();
             EventList.Clear();
             ARDIServer Srv = null;
@@ -106,6 +108,7 @@ public class PlayUI : UITransition {
             Debug.Log("Sending Event Query..." + www.url);
             yield return www;
             if (!string.IsNullOrEmpty(www.error)) { yield break; }
+            if (Id != SearchId) { yield break; }
             
             {
                 XmlDocument doc = new XmlDocument();
@@ -141,6 +144,7 @@ public class PlayUI : UITransition {
             if (ReplacedTimes) {
                 EventList.Clear();
                 ClearList();
+                LastSearchText = null;
                 StartCoroutine(SearchForIt(SearchIn.text));
                 ReplacedTimes = false;
             }
