@@ -132,7 +132,7 @@ if (Code==string.Empty) Code=Items[S];
 // We pass the event to the attached event handler. Whereas on normal screens
 // there is the cancel button, in the VR panel, we need to detect the type of click
 // and act accordingly.
-if (Code=="!Cancel!" && VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Open) VRUIPanel.Back();
+if (Code=="Cancel" && VRCameraState.VREnabled  && VRUIPanel.GetPanelState()==VRUIPanel.PanelState.Open) VRUIPanel.Back();
 
 	if (ClickHandler==null) 
 	{
