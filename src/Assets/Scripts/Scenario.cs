@@ -231,6 +231,7 @@ public class Scenario : MonoBehaviour {
 
         if(skipToStep > CurrentStep)
         {
+            WaitingForAudio = false;
             for(int i = 0; i < skipToStep; i++)
             {
                 switch (Steps[CurrentStep].variableDependance)
@@ -250,6 +251,7 @@ public class Scenario : MonoBehaviour {
                 }
                 MoveToNextObjective();
             }
+            WaitingForAudio = true;
         }
     }
     
@@ -444,8 +446,8 @@ public class Scenario : MonoBehaviour {
     {
         if (TutorialHasEnded)
         {
-            LockUI = Steps[CurrentStep].LockUIButtons;
-            VEMouseUI.SetInteractLock(Steps[CurrentStep].InteractLock);
+            LockUI = false;
+            VEMouseUI.SetInteractLock(false);
             GameObject UI = GameObject.Find("ScriptUI");
             if (UI != null && UI.activeSelf)
                 UI.SetActive(false);
@@ -551,13 +553,16 @@ public class Scenario : MonoBehaviour {
                         MoveToNextObjective();
                     }
 
-                    Vector3 rotation = UnityEngine.Camera.main.transform.rotation.eulerAngles;
-                    Vector3 destRotation = Steps[CurrentStep].objectivePoint.transform.rotation.eulerAngles;
+                    if (Steps[CurrentStep].objectivePoint != null)
+                    {
+                        Vector3 rotation = UnityEngine.Camera.main.transform.rotation.eulerAngles;
+                        Vector3 destRotation = Steps[CurrentStep].objectivePoint.transform.rotation.eulerAngles;
 
 
-                    PlayerObject.transform.Rotate(0f, destRotation.y - rotation.y, 0f);
-                    ObjectivePoint.transform.position = Steps[CurrentStep].objectivePoint.transform.position;
-                    ObjectivePoint.transform.rotation = Steps[CurrentStep].objectivePoint.transform.rotation;
+                        PlayerObject.transform.Rotate(0f, destRotation.y - rotation.y, 0f);
+                        ObjectivePoint.transform.position = Steps[CurrentStep].objectivePoint.transform.position;
+                        ObjectivePoint.transform.rotation = Steps[CurrentStep].objectivePoint.transform.rotation;
+                    }
                 }
             }
 
@@ -758,7 +763,7 @@ public class Scenario : MonoBehaviour {
 
                                 IndicatorCopy.transform.position = Steps[CurrentStep].Target.transform.position;
 
-                                IndicatorCopy.transform.parent.SetParent(Steps[CurrentStep].Target.transform);
+                                IndicatorCopy.transform.SetParent(Steps[CurrentStep].Target.transform);
 
                                 IndicatorCopy.GetComponent<Canvas>().overrideSorting = true;
 
@@ -953,19 +958,22 @@ public class Scenario : MonoBehaviour {
                         HighlightPlaceHolder = VEMouseUI.GetSelectedUI();
                     }
 
-                    Transform[] Ts = HighlightPlaceHolder.transform.GetComponentsInChildren<Transform>();
-                    foreach (Transform T in Ts)
+                    if (HighlightPlaceHolder != null)
                     {
-                        if (T.name == Steps[CurrentStep].HighlightObjectName)
+                        Transform[] Ts = HighlightPlaceHolder.transform.GetComponentsInChildren<Transform>();
+                        foreach (Transform T in Ts)
                         {
-                            HighlightPlaceHolder = T.gameObject;
-                            break;
+                            if (T.name == Steps[CurrentStep].HighlightObjectName)
+                            {
+                                HighlightPlaceHolder = T.gameObject;
+                                break;
+                            }
                         }
+
+                        UnityEngine.UI.Image I = HighlightPlaceHolder.GetComponentInChildren<UnityEngine.UI.Image>();
+
+                        I.color = oldColor;
                     }
-
-                    UnityEngine.UI.Image I = HighlightPlaceHolder.GetComponentInChildren<UnityEngine.UI.Image>();
-
-                    I.color = oldColor;
                 }
 
                 if (Steps.Count > 0)
