@@ -33,7 +33,7 @@ public class scriptaddshape : ScriptStep {
         Debug.Log("Begin Adding Shape");
 
         if (Shape == null)
-        { return; }
+        { Finished(); return; }
 
         Shape = Shape.ToLower();
         theObject = null;
@@ -44,7 +44,7 @@ public class scriptaddshape : ScriptStep {
         {
             Debug.Log("Getting Shape Primitive");
             theObject = GetShape(Shape);
-               Debug.Log("Shape gotten "+theObject.name);
+               Debug.Log("Shape gotten "+(theObject != null ? theObject.name : "null"));
         }
         else if(Shape!=null && Shape=="polygon")
         {
@@ -144,7 +144,7 @@ public class scriptaddshape : ScriptStep {
                     }
                 }
             }
-            theObject.GetComponent<MeshRenderer>().material = meshMaterial;
+            if (theObject.GetComponent<MeshRenderer>() != null) theObject.GetComponent<MeshRenderer>().material = meshMaterial;
             
           
         }
@@ -171,8 +171,9 @@ public class scriptaddshape : ScriptStep {
             Texture2D tex2 = new Texture2D(TextureResource.Content.texture.width, TextureResource.Content.texture.height);
             TextureResource.Content.LoadImageIntoTexture(tex2);
 
-            Material newMaterial = theObject.GetComponent<MeshRenderer>().material;
-            newMaterial.SetTexture("_MainTex", tex2);
+            MeshRenderer texRenderer = theObject != null ? theObject.GetComponent<MeshRenderer>() : null;
+            Material newMaterial = texRenderer != null ? texRenderer.material : null;
+            if (newMaterial != null) newMaterial.SetTexture("_MainTex", tex2);
             Finished();
 
         }
@@ -293,7 +294,7 @@ public class scriptaddshape : ScriptStep {
 
 
                 //for the bottom indices.
-                for (int i = 0; i < indices.Length; i++)
+                for (int i = 0; Extrude != null && i < indices.Length; i++)
                 {
                     newTriangles.Add(indices[i] + Counter);
                 }
@@ -305,9 +306,9 @@ public class scriptaddshape : ScriptStep {
           
             float u = 0; // Keep track of the UV coordinates.
 
-            float extrudeValue = (1f) / float.Parse(Extrude);
+            float extrudeValue = Extrude != null ? (1f) / float.Parse(Extrude) : 0f;
 
-            for (int i = 0; i < Counter; i ++)
+            for (int i = 0; Extrude != null && i < Counter; i ++)
                {
                 int op = i + 1;
                 if (op >= Counter)
