@@ -31,6 +31,7 @@ public class scriptduplicateobject : ScriptStep {
             {
                 GameObject attachTo = VEAssetHierarchy.Find(AttachTo, null);
                 if (attachTo != null) {
+                    newObject.transform.SetParent(attachTo.transform);
                     newObject.transform.position = attachTo.transform.position;
                     newObject.transform.rotation = attachTo.transform.rotation;
 
