@@ -48,7 +48,14 @@ public class ShowLocation : MonoBehaviour, EscapableAction
 
 	void Init()
 	{
-		Escapable.AddEscapable(this, true);
+		if (TrackerPoint != null)
+		{
+			Destroy(TrackerPoint);
+		}
+		else
+		{
+			Escapable.AddEscapable(this, true);
+		}
 		if (Target != null)
 		{
 			Tagged T = Target.GetComponent<Tagged>();
@@ -72,7 +79,7 @@ public class ShowLocation : MonoBehaviour, EscapableAction
 		}
 		if (AM == ActiveMode.Obj)
 		{
-			G.transform.localPosition = Target.transform.position;
+			G.transform.position = Target.transform.position;
 		}
 
 		if (TrackerParent.transform.parent != null)
