@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -81,7 +82,7 @@ public class StepParameters : MonoBehaviour
                                 V.z = f;
                             }
                         }
-                        value = V.x + "," + V.y + "," + V.z;
+                        value = V.x.ToString(CultureInfo.InvariantCulture) + "," + V.y.ToString(CultureInfo.InvariantCulture) + "," + V.z.ToString(CultureInfo.InvariantCulture);
                     }
                     if (type == "colour")
                     {
@@ -111,7 +112,7 @@ public class StepParameters : MonoBehaviour
                                 V.z = f;
                             }
                         }
-                        value = V.x + "," + V.y + "," + V.z;        //no conversion!
+                        value = V.x.ToString(CultureInfo.InvariantCulture) + "," + V.y.ToString(CultureInfo.InvariantCulture) + "," + V.z.ToString(CultureInfo.InvariantCulture);        //no conversion!
                     }
                     if (type== "axisf")
                     {
@@ -141,7 +142,7 @@ public class StepParameters : MonoBehaviour
                                 V.y = f;
                             }
                         }
-                        value = V.x + "," + V.y + "," + V.z;
+                        value = V.x.ToString(CultureInfo.InvariantCulture) + "," + V.y.ToString(CultureInfo.InvariantCulture) + "," + V.z.ToString(CultureInfo.InvariantCulture);
                     }
                     if (type == "text" || type=="largetext" || type == "float")
                     {
