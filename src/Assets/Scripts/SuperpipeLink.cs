@@ -155,6 +155,7 @@ public class SuperpipeLink : MonoBehaviour, ISharedPropertyUser {
 			if(T!=null){
 				Destroy(T);
 			}
+			if(Element != null){
 			Destroy(Element.Parent.Element); // Deletes it inside hierarchy
 			PipeElement Grand = Element.Parent.Parent;
 			for(int i = 0; i < Grand.Children.Length; i++){
@@ -166,6 +167,18 @@ public class SuperpipeLink : MonoBehaviour, ISharedPropertyUser {
 			Grand = null;
 			Element = null;
 			Pipe.UpdateNeeded = true;
+			}
+			
+			if(SVar != null){
+				SVar.Unsubscribe(this.gameObject);
+				SVar.Unsubscribe(this);
+				SVar = null;
+			}
+			BoundTo = string.Empty;
+			if(Indicator != null){
+				Destroy(Indicator);
+				Indicator = null;
+			}
 			
 			WasActive = false;
 			Active = false;
