@@ -825,7 +825,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                         Scale = float.Parse(Scl.Value);
                     }
 
-                    GameObject A = PrepareMap(ID, EnvID, float.Parse(N.Attributes["z"].Value), N.InnerText, Scale);
+                    GameObject A = PrepareMap(ID, EnvID, N.Attributes["z"] != null ? float.Parse(N.Attributes["z"].Value) : 0.0f, N.InnerText, Scale);
                     Request = true;
                 }
                 if (K == "photo")
@@ -844,7 +844,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                         Scale=float.Parse(Scl.Value);
                     }
 
-                    GameObject A = PreparePhoto(ID, EnvID, float.Parse(N.Attributes["z"].Value),N.InnerText,Scale);
+                    GameObject A = PreparePhoto(ID, EnvID, N.Attributes["z"] != null ? float.Parse(N.Attributes["z"].Value) : 0.0f,N.InnerText,Scale);
                     Request = true;
                 }
                 if (K == "svgmap")
