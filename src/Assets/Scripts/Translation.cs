@@ -158,7 +158,7 @@ public class Translation : MonoBehaviour
 
     public void LoadText(string text)
     {
-        string[] Lines = text.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+        string[] Lines = text.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 
         for (int i = 0; i < Lines.Length; i++)
         {
