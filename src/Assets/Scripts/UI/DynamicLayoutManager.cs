@@ -246,7 +246,7 @@ public class DynamicLayoutManager : MonoBehaviour {
 
 		int MaxRel = RelationshipList.Count - 1;
 
-		float AngleInc = 180 / (MaxRel + 1);
+		float AngleInc = 180f / (MaxRel + 1);
 
 		int AngleInd = -(RelID+1);
 		Pointer.SetActive(true); // Make First Pointer Always Active So We Can Copy From it
