@@ -71,13 +71,13 @@ public class IconToolbar : MonoBehaviour {
         {
             Changes.enabled = true;
             ToggleChanceNotice.color = Color.green;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"change\" Mode=\"True\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"change\" Mode=\"True\" />"); }
         }
         else
         {
             Changes.enabled = false;
             ToggleChanceNotice.color = Color.red;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"change\" Mode=\"False\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"change\" Mode=\"False\" />"); }
         }
     }
 
@@ -87,13 +87,13 @@ public class IconToolbar : MonoBehaviour {
         {
             Pointers.Alarms = PointerOverlayUI.AlarmMode.never;
             ToggleAlarms.color = Color.red;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"alarm\" Mode=\"False\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"alarm\" Mode=\"False\" />"); }
         }
         else
         {
             Pointers.Alarms = PointerOverlayUI.AlarmMode.always;
             ToggleAlarms.color = Color.green;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"alarm\" Mode=\"True\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"alarm\" Mode=\"True\" />"); }
         }
     }
 
@@ -125,13 +125,13 @@ public class IconToolbar : MonoBehaviour {
         {
             DMB.BarchartMode = false;
             ToggleBarChart.color = Color.red;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"chart\" Mode=\"False\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"chart\" Mode=\"False\" />"); }
         }
         else
         {
             DMB.BarchartMode = true;
             ToggleBarChart.color = Color.green;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"chart\" Mode=\"True\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"chart\" Mode=\"True\" />"); }
         }
     }
 
@@ -147,13 +147,13 @@ public class IconToolbar : MonoBehaviour {
         {
             DMB.Voxelise = false;
             ToggleVoxel.color = Color.red;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"voxel\" Mode=\"False\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"voxel\" Mode=\"False\" />"); }
         }
         else
         {
             DMB.Voxelise = true;
             ToggleVoxel.color = Color.green;
-            if (CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"voxel\" Mode=\"True\" />"); }
+            if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) { CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^<setoption Option=\"voxel\" Mode=\"True\" />"); }
         }
     }
 
