@@ -294,7 +294,7 @@ public class VEMouseUI : MonoBehaviour, EscapableAction
 	private void CalculateOffset(GameObject G)
 	{
 		Vector3 min = new Vector3(99999f, 99999f, 99999f);
-		Vector3 max = new Vector3(-99999f, -999999f, -999999f);
+		Vector3 max = new Vector3(-99999f, -99999f, -99999f);
 		foreach (Renderer renderer in G.GetComponentsInChildren<Renderer>())
 		{
 			Bounds bounds = renderer.bounds;
@@ -311,7 +311,7 @@ public class VEMouseUI : MonoBehaviour, EscapableAction
 			if (bounds.max.y > max.y)
 				max.y = bounds.max.y;
 		}
-		NonphysicalOffset = new Vector3((max.x + min.x) / 2f, (max.y + min.y) / 2f, (max.z + min.z) / 2f) - G.transform.position;
+		NonphysicalOffset = max.x < min.x ? Vector3.zero : new Vector3((max.x + min.x) / 2f, (max.y + min.y) / 2f, (max.z + min.z) / 2f) - G.transform.position;
 	}
 
 	public void SetSelectedAsset(Identity ID, string Mode = "Default", bool ShowUI = true)
@@ -676,6 +676,8 @@ public class VEMouseUI : MonoBehaviour, EscapableAction
 							Ident = Ident.Follow();
 							OldIdent = Ident;
 						}
+						if (Int == null)
+							return;
 						if (Int.Interactions.Count == 0)
 						{
 							GameObject focus = Ident.gameObject;
