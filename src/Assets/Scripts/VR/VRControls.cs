@@ -180,6 +180,7 @@ public class VRControls : MonoBehaviour {
                     GameObject.Destroy(OldBeacon);
                 }
             }
+            LastHighlight = null;
             HighlightUI.SetActive(false);
 		}
 		if (hand.GetStandardInteractionButtonUp() == true && !Moving && !VREditMode)
@@ -234,7 +235,7 @@ public class VRControls : MonoBehaviour {
 				Vector3 lastPos = PlayerObject.transform.position;
 				Vector3 newPos = Vector3.MoveTowards(PlayerObject.transform.position, TargetPosition, MoveSpeed);
 				PlayerObject.transform.position = newPos;
-				percentMoved = Vector3.Distance(lastPos, newPos) / total;
+				percentMoved = total > 0f ? Vector3.Distance(lastPos, newPos) / total : 1f;
 
 				Vector3 newScale = PlayerObject.transform.localScale;
 				if (TargetScale.x > PreviousScale.x)
@@ -318,8 +319,8 @@ public class VRControls : MonoBehaviour {
                 line.enabled = false;
             }
 
-            Button selectedButton = vruiPanel.SelectedButton;
-            InputField selectedInputField = vruiPanel.TargetInputField;
+            Button selectedButton = vruiPanel != null ? vruiPanel.SelectedButton : null;
+            InputField selectedInputField = vruiPanel != null ? vruiPanel.TargetInputField : null;
 
             if (selectedButton != null)
             {
