@@ -132,7 +132,7 @@ public class RelationshipPathCollection : MonoBehaviour
                 switch (subwords[0])
                 {
                     case "dia": 
-                        float dia = float.Parse(subwords[1]);
+                        float dia = float.Parse(subwords[1], System.Globalization.CultureInfo.InvariantCulture);
                         Size = new Vector2(dia, dia);
                         break;
                 }
