@@ -19,7 +19,10 @@ public class IsolationStatus : AdditionalUIData
             G = GO;
             Relationship = Rel;
             I = GO.GetComponent<Identity>();
-            IP = GO.GetComponent<IsolationPoint>();
+            foreach (IsolationPoint Iso in GO.GetComponents<IsolationPoint>())
+            {
+                if (Iso.Relationship == Rel) { IP = Iso; break; }
+            }
         }
     }
 
