@@ -64,6 +64,9 @@ public class RelationshipOverlay : MonoBehaviour
 
         foreach (OverlayItems I in Items)
         {
+            if (I.ScreenLocation.width > 0f)
+                Rct.Add(I.ScreenLocation);
+
             if (I.ScreenLocation.width > 0f && GUI.Button(I.ScreenLocation, I.Text))
             {
                 RelationshipVis RV = DataCore.GetCore().GetComponent<RelationshipVis>();
@@ -77,7 +80,7 @@ public class RelationshipOverlay : MonoBehaviour
     {
         foreach (Rect R in Rct)
         {
-            ControlSystem.BlockoutRect(new Rect(R.x, Screen.height - R.y, R.width, R.height));
+            ControlSystem.BlockoutRect(new Rect(R.x, Screen.height - R.y - R.height, R.width, R.height));
         }
 
         for (int i = 0; i < Items.Count; ++i)
