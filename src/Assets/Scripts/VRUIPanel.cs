@@ -607,12 +607,12 @@ public class VRUIPanel : MonoBehaviour
         Instance = this;
         if (DuplicateUI != null)
         {
-            DuplicateUI.layer = UILayer.value;
+            DuplicateUI.layer = MaskToLayer(UILayer.value);
             Transform[] List = DuplicateUI.GetComponentsInChildren<Transform>(true);
             foreach (Transform T in List)
             {
                 Debug.Log("Changing layer from " + T.gameObject.layer + " to " + UILayer.value);
-                T.gameObject.layer = UILayer.value;
+                T.gameObject.layer = MaskToLayer(UILayer.value);
                 Debug.Log(T.gameObject.layer + " was the change");
             }
             Canvas[] CList = DuplicateUI.GetComponentsInChildren<Canvas>(true);
@@ -635,6 +635,18 @@ public class VRUIPanel : MonoBehaviour
             UICam.targetTexture = RT;
         }
 
+    }
+
+    private static int MaskToLayer(int mask)
+    {
+        uint m = (uint)mask;
+        int layer = 0;
+        while (m > 1)
+        {
+            m >>= 1;
+            layer++;
+        }
+        return layer;
     }
 
     public float SetScrollValue = 1f;
