@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 public class importPLY : MonoBehaviour
@@ -266,7 +267,7 @@ public class importPLY : MonoBehaviour
                     propertyType t = headerOrder[j].propType;
                     if (t == propertyType.Float)
                     {
-                        float value = float.Parse(linechunk[j]);
+                        float value = float.Parse(linechunk[j], CultureInfo.InvariantCulture);
                         property p = headerOrder[j].prop;
                         switch (p)
                         {
@@ -302,12 +303,12 @@ public class importPLY : MonoBehaviour
                                 }
                             case property.s:
                                 {
-                                    curUVS.y = value;
+                                    curUVS.x = value;
                                     break;
                                 }
                             case property.t:
                                 {
-                                    curUVS.x = value;
+                                    curUVS.y = value;
                                     break;
                                 }
                             default:
@@ -525,7 +526,7 @@ public class importPLY : MonoBehaviour
 
         string[] linechunk;
 
-        StreamReader reader = File.OpenText(Application.streamingAssetsPath + "\\" + fileName);
+        StreamReader reader = File.OpenText(Path.Combine(Application.streamingAssetsPath, fileName));
         using (reader)
         {
             //Find and parse the header
@@ -659,7 +660,7 @@ public class importPLY : MonoBehaviour
                     propertyType t = headerOrder[j].propType;
                     if (t == propertyType.Float)
                     {
-                        float value = float.Parse(linechunk[j]);
+                        float value = float.Parse(linechunk[j], CultureInfo.InvariantCulture);
                         property p = headerOrder[j].prop;
                         switch (p)
                         {
@@ -695,12 +696,12 @@ public class importPLY : MonoBehaviour
                                 }
                             case property.s:
                                 {
-                                    curUVS.y = value;
+                                    curUVS.x = value;
                                     break;
                                 }
                             case property.t:
                                 {
-                                    curUVS.x = value;
+                                    curUVS.y = value;
                                     break;
                                 }
                             default:
@@ -913,7 +914,7 @@ public class importPLY : MonoBehaviour
 
         string[] linechunk;
 
-        StreamReader reader = File.OpenText(Application.streamingAssetsPath + "\\" + fileName);
+        StreamReader reader = File.OpenText(Path.Combine(Application.streamingAssetsPath, fileName));
         using (reader)
         {
             //Find and parse the header
@@ -1050,7 +1051,7 @@ public class importPLY : MonoBehaviour
                     propertyType t = headerOrder[j].propType;
                     if (t == propertyType.Float)
                     {
-                        float value = float.Parse(linechunk[j]);
+                        float value = float.Parse(linechunk[j], CultureInfo.InvariantCulture);
                         property p = headerOrder[j].prop;
                         switch (p)
                         {
@@ -1086,12 +1087,12 @@ public class importPLY : MonoBehaviour
                                 }
                             case property.s:
                                 {
-                                    curUVS.y = value;
+                                    curUVS.x = value;
                                     break;
                                 }
                             case property.t:
                                 {
-                                    curUVS.x = value;
+                                    curUVS.y = value;
                                     break;
                                 }
                             default:
@@ -1186,7 +1187,10 @@ public class importPLY : MonoBehaviour
                 m.SetColors(perColors);
             }
             m.RecalculateBounds();
-            m.RecalculateNormals();
+            if (!normals)
+            {
+                m.RecalculateNormals();
+            }
             m.RecalculateTangents();
             mf.sharedMesh = m;
             mr.material = mat;
