@@ -94,5 +94,6 @@ public class scriptupdatecamera : ScriptStep
     public override void Skip()
     {
         Camera.main.transform.parent.position = TargetCameraPos;
+        Camera.main.transform.parent.rotation = TargetCameraOrientation;
     }
 }
