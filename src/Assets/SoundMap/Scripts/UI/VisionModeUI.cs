@@ -417,7 +417,7 @@ public class VisionModeUI : UITransition
         bool DisplayingSubMode = false;
         if (DMB.ModeName != "None" && DMB.ModeName != string.Empty)
         {
-            if (DMB.SubModeName != "Everything" || DMB.SubModeName != "All")
+            if (DMB.SubModeName != "Everything" && DMB.SubModeName != "All")
             {
                 DisplayingSubMode = true;
             }
