@@ -464,6 +464,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
             
             if (Physics.Raycast(this.transform.position, this.transform.forward, out cast, Distance,(int)ColliderLayer))
             {
+                test = true;
                 if (cast.transform.gameObject != Target)
                 {
                     Target = cast.transform.gameObject;
@@ -613,7 +614,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                                 /// </summary>
                                 if (DoubleClickItem == Ident)
                                 {
-                                    if (Time.time - DoubleClickTimer < 0.5f)
+                                    if (Time.time - DoubleClickTimer < 0.5f && Int != null && Int.Interactions.Count > 0)
                                     {
                                         Int.Interact(Int.Interactions[0]);
                                         Interacting = false;
