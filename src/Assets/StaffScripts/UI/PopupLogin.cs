@@ -32,7 +32,7 @@ public class PopupLogin : MonoBehaviour
         //its been typed in
         if(EntryField2.text.Length > CurrentPassword.Length)
         {
-            string newChar = EntryField2.text.Remove(0, EntryField2.text.Length - 1);
+            string newChar = EntryField2.text.Remove(0, CurrentPassword.Length);
             CurrentPassword += newChar; //we add the new char
 
             string masker = string.Empty;
