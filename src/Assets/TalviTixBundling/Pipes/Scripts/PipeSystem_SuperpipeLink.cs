@@ -98,9 +98,9 @@ namespace PipeSystem
 
             for (int i = 0; i < ClosestA.Children.Count; i++)
             {
-                if (ClosestA.Children[i] == ClosestB)
+                if (ClosestA.Children[i] == ClosestB.gameObject)
                 {
-                    ClosestA.Children.Add(E.gameObject);
+                    ClosestA.Children[i] = E.gameObject;   // the tapping point sits between A and B, as SuperpipeLink splits its line
                 }
             }
 
