@@ -40,6 +40,7 @@ public class FillStretched : MonoBehaviour
 				Destroy(go);
 			}
 		}
+		RendererSize = new Bounds();
 	}
 
 	// Use this for initialization
@@ -211,7 +212,7 @@ public class FillStretched : MonoBehaviour
 
 			FillObjectScale = FillObject.transform.lossyScale;
 
-			biggestDifference = FillObjectScale.x-(FillObjectScale.y-FillObjectScale.x);
+			biggestDifference = FillObjectScale.x-(FillObjectScale.x-FillObjectScale.y);
 			FillObjectScale.x = biggestDifference;
 
 			Debug.Log("Correcting along X");
