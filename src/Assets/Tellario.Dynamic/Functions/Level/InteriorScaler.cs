@@ -170,7 +170,7 @@ public class InteriorScaler : MonoBehaviour
 
 			float leftoverDistance;
 
-			if (FudgeScaling)
+			if (FudgeScaling && amount > 0)
 			{
 				leftoverDistance = totalSize - (amount * ChildWorldSize);
 
