@@ -309,11 +309,11 @@ public class TrixBehaviour : MonoBehaviour {
     }
 
     public void ShowImage(string ImageName) {
-        Queue("media", "Trix\\Images\\" + ImageName);
+        Queue("media", "Trix/Images/" + ImageName);
     }
 
     public void ShowVideo(string VideoName) {
-        Queue("media", "Trix\\Videos\\" + VideoName);
+        Queue("media", "Trix/Videos/" + VideoName);
     }
 
     public void CallCloser(float DistanceThreshold) {
@@ -337,7 +337,7 @@ public class TrixBehaviour : MonoBehaviour {
     }
 
     public void Say(string S) {
-        if (Text != null && Text.activeSelf) {
+        if (Text != null) {
             AnimEngine.SetInteger("Projection", 1);
             Text.SetActive(true);
             Text.GetComponent<TextMesh>().text = S;
@@ -673,7 +673,7 @@ public class TrixBehaviour : MonoBehaviour {
                         ImagePlane.SetActive(true);
                         UICanvas.SetActive(false);
 
-                        ImagePlane.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", (Texture2D)Resources.Load((string)TA.Parameter));
+                        ImagePlane.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load((string)TA.Parameter) as Texture);
                         break;
                     }
                 case TrixActionType.laserpointer: {
@@ -717,7 +717,7 @@ public class TrixBehaviour : MonoBehaviour {
 
     void PlayAudio(string s) {
         AudioClip aud = null;
-        Object o = Resources.Load("Trix\\Audio\\" + s);
+        Object o = Resources.Load("Trix/Audio/" + s);
         if (o != null) {
             aud = (AudioClip)o;
             if (aud != null) {
