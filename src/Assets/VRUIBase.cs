@@ -28,6 +28,7 @@ public class VRUI : MonoBehaviour
     private int MenuStage = 0;                          //0-Main Menu 1-Display Mode 2-Floor List
 
     private string LastMode = string.Empty;
+    private string MainMenu = null;                     // the main menu's options as SetMenuOptions last set them
 
 
     public List<string> MenuOption = new List<string>();
@@ -188,6 +189,7 @@ public class VRUI : MonoBehaviour
     public void SetMenuOptions(string st)
     {
         string[] menu = st.Split('|');
+        MainMenu = st;
         MenuStage = 0;
         Heading.text = "Main Menu";
         MenuOption.Clear();
@@ -279,7 +281,8 @@ public class VRUI : MonoBehaviour
     {
         if (MenuStage == 1 || MenuStage == 2)
         {
-            MenuStage = 0;
+            if (MainMenu != null) SetMenuOptions(MainMenu);
+            else LoadBaseOptions();
         }
     }
 
