@@ -109,7 +109,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 			var BR = MB.gameObject.AddComponent<BindingResponse>();
 			BR.ComponentProperty = BindPoint;
 			BR.Comp = MB;
-			BR.IncomingProperty = Path + S.Substring(1, S.Length - 2);
+			BR.IncomingProperty = S.Substring(1, S.Length - 2);
 
 			BR.Mode = BindingResponse.BindingMode.copy;
 			BR.Alpha = 0;
@@ -132,7 +132,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 
 			BR.IncomingProperty = Bits[0];
 
-			BR.IncomingProperty = TranslatePropIDToName(BR.IncomingProperty);
+			BR.IncomingProperty = Path + TranslatePropIDToName(BR.IncomingProperty);
 
 			Internals.Add(BR);
 
