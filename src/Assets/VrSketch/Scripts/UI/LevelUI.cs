@@ -253,6 +253,7 @@ public class LevelUI : UITransition
         }
         if (StartHidden)
         {
+            if (NewLayer == null) { RefreshList(); }
             MuteLevel(LevelName);
         }
     }
@@ -739,7 +740,7 @@ public class LevelUI : UITransition
                                 Collider[] Col = A.Obj.GetComponentsInChildren<Collider>();
                                 foreach (Collider C in Col)
                                 {
-                                    C.enabled = false;
+                                    C.enabled = true;
                                 }
                             }
                         }
