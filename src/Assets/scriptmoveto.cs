@@ -35,6 +35,7 @@ public class MoveTo : MonoBehaviour
         }
         catch
         {
+            ControlSystem.UnlockControl(gameObject);
             Destroy(this);
             return;
         }
