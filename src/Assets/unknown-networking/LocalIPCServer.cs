@@ -193,13 +193,13 @@ public class ControlClient
 		try { 
 		
 			if (WebResource == "script") {
-				string Script="<" + Parameters ["func"];
+				string Script="<" + System.Security.SecurityElement.Escape (Parameters ["func"]);
 
 				foreach (KeyValuePair<string, string> KV in Parameters) {
 					if (KV.Key == "func") {
 						continue;
 					}
-					Script += " " + KV.Key + "=\"" + System.Security.SecurityElement.Escape (KV.Value) + "\"";
+					Script += " " + System.Security.SecurityElement.Escape (KV.Key) + "=\"" + System.Security.SecurityElement.Escape (KV.Value) + "\"";
 				}
 				Script += "/>";
 
@@ -338,9 +338,9 @@ public class LocalIPCServer : MonoBehaviour
 			Q.Type = QueuedCommand.QCType.webrequest;
 		}
         Q.Originator = Orig;
+        QueueUpdate.WaitOne();
         try
         {
-            QueueUpdate.WaitOne(500);
             Commands.Add(Q);
         }
         finally
