@@ -42,6 +42,7 @@ public class DropCamera : MonoBehaviour, EscapableAction {
 		}
 		
 		Orbital = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
+		Rotor = Camera.main.transform.parent.gameObject;
 		
 		
 		Camera C = Camera.main;
