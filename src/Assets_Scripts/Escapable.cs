@@ -252,7 +252,7 @@ public class Escapable : MonoBehaviour {
 		if (EscButtonTexture != null && Esc.Actions.Count > 0) {
 		GUIStyle ButtonStyle = new GUIStyle();
 		ButtonStyle.normal.background = EscButtonTexture;
-		if (GUI.Button(new Rect(Screen.width - EscButtonTexture.width/(Screen.width/Screen.height), Screen.height - EscButtonTexture.height, EscButtonTexture.width, EscButtonTexture.height), string.Empty, ButtonStyle)) {
+		if (GUI.Button(new Rect(Screen.width - EscButtonTexture.width/((float)Screen.width/Screen.height), Screen.height - EscButtonTexture.height, EscButtonTexture.width, EscButtonTexture.height), string.Empty, ButtonStyle)) {
 			Escape();
 		}
 		}
