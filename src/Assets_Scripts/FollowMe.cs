@@ -19,7 +19,7 @@ public class FollowMe : MonoBehaviour{
         Vector3 forward = ToFollow.transform.TransformVector(FacingDirection);
   
 		 // add the offset to the objects position
-        transform.position = ToFollow.transform.position + ToFollow.transform.TransformVector(FacingDirection);
+        transform.position = ToFollow.transform.position + ToFollow.transform.TransformVector(Offset);
        
          // calculate what the new rotation should be
         Vector3 axis = Vector3.Cross(forward, MaintainUpVector);
