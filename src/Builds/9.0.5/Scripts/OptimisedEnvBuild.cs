@@ -427,7 +427,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				{
 				Debug.Log("Unable To Find Bound Object "+((XmlNode) n.Attributes["path"]).Value);
 					
-					break;
+					continue;
 				}
 				
 				Debug.Log("Found Bound Object!");
