@@ -10,7 +10,8 @@ public class DynamicAnimateLoop : DynamicBehaviour
         var A = gameObject.AddComponent<AnimationSpeedResponse>();
         A.speed = ParseFloat(speed, "speed", A);
         A.maxspeed = ParseFloat(maxspeed, "maxspeed", A);
-        gameObject.GetComponent<Laminator>().Loop = true;
+        var L = gameObject.GetComponent<Laminator>();
+        if (L != null) L.Loop = true;
 
         Internals.Add(A);
 
