@@ -36,20 +36,26 @@ public class DynamicPropertyAlert : DynamicBehaviour
             
             case "in":
                 AP.Function = AlertProperty.ValueComparison.window_in;
-                string[] ArgParts = value.Split('-');
-                AP.ReferenceValue = float.Parse(ArgParts[0].Trim());
-                AP.ReferenceValueB = float.Parse(ArgParts[1].Trim());
+                ParseWindow(AP);
                 break;
             case "out":
                 AP.Function = AlertProperty.ValueComparison.window_out;
-                string[] ArgParts2 = value.Split('-');
-                AP.ReferenceValue = float.Parse(ArgParts2[0].Trim());
-                AP.ReferenceValueB = float.Parse(ArgParts2[1].Trim());
+                ParseWindow(AP);
                 break;
         }
 
         Internals.Add(AP);
 
         return new Created(Internals.ToArray());
+    }
+
+    private void ParseWindow(AlertProperty AP)
+    {
+        string Text = value.Trim();
+        int Sep = Text.Length > 1 ? Text.IndexOf('-', 1) : -1;
+        string Low = Sep < 0 ? Text : Text.Substring(0, Sep);
+        string High = Sep < 0 ? Text : Text.Substring(Sep + 1);
+        AP.ReferenceValue = ParseFloat(Low.Trim(), "ReferenceValue", AP);
+        AP.ReferenceValueB = ParseFloat(High.Trim(), "ReferenceValueB", AP);
     }
 }
