@@ -43,6 +43,7 @@ public class LongWallBehaviour2 : UnityEngine.MonoBehaviour {
             if(push < 0) {
                 push = 0;
             }
+            lastPush = push;
             if(InvertedPush) {
                 push = MaxStroke - push;
             }
@@ -300,7 +301,7 @@ public class LongWallBehaviour2 : UnityEngine.MonoBehaviour {
                         var pln = new UnityEngine.Plane(Components[i - 1].T.position, Components[i - 1].T.position + UnityEngine.Vector3.up, Components[i - 1].T.position + Components[i - 1].T.right);
                         dist = pln.GetDistanceToPoint(procCur.T.position);
                         if(UnityEngine.Mathf.Abs(dist) > DistanceThreshold) {
-                            dDist = pln.GetDistanceToPoint(procCur.T.position);
+                            dDist = pln.GetDistanceToPoint(Components[i - 1].T.position + Components[i - 1].T.forward);
                             if(dDist < 0) {
                                 dist = -dist;
                             }
@@ -323,12 +324,12 @@ public class LongWallBehaviour2 : UnityEngine.MonoBehaviour {
                                 corr = (pln.ClosestPointOnPlane(transform.position) - transform.position);
                                 corr -= corr.normalized * DistanceThreshold;
                                 transform.position += corr;
-                                procCur.RelayBar -= corr.magnitude / WorldMultiplier;
-                                if(procCur.RelayBar < 0) {
-                                    procCur.RelayBar = 0;
+                                Components[i - 1].RelayBar -= corr.magnitude / WorldMultiplier;
+                                if(Components[i - 1].RelayBar < 0) {
+                                    Components[i - 1].RelayBar = 0;
                                 }
-                                if(procCur.RelayBar > MaxStroke) {
-                                    procCur.RelayBar = MaxStroke;
+                                if(Components[i - 1].RelayBar > MaxStroke) {
+                                    Components[i - 1].RelayBar = MaxStroke;
                                 }
                                 Components[i - 1].LastPosition = transform.position;
                                 postMoved = true;
