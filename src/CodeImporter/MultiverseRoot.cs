@@ -277,6 +277,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 //---- Update the Display's RangeSpace so we can position the label correctly in the update.
 
+                                if (N.Attributes.GetNamedItem("enum") != null)
                                 {
                                     float Min = 99999.0f;
                                     float Max = -99999.0f;
