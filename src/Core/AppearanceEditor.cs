@@ -297,6 +297,10 @@ public class AppearanceEditor : MonoBehaviour
 		string Name = CategoryDrop.options[id].text;
 		if (Name != PickedCategory)
 		{
+			PickedCategory = string.Empty;
+			PickedType = string.Empty;
+			PickedStyle = string.Empty;
+			PickedModel = string.Empty;
 			WWW www;
 			www = new WWW("http://" + ServerName + "/api/getmodels?cat=" + Name.Replace(" ", "%20"));
 			yield return www;
@@ -353,6 +357,9 @@ public class AppearanceEditor : MonoBehaviour
 		string TName = TypeDrop.options[id].text;
 		if (TName != PickedType)
 		{
+			PickedType = string.Empty;
+			PickedStyle = string.Empty;
+			PickedModel = string.Empty;
 			Debug.Log("http://" + ServerName + "/api/getmodels?cat=" + CName.Replace(" ", "%20") + "&type=" + TName.Replace(" ", "%20"));
 			WWW www;
 			www = new WWW("http://" + ServerName + "/api/getmodels?cat=" + CName.Replace(" ", "%20") + "&type=" + TName.Replace(" ", "%20"));
