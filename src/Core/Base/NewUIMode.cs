@@ -1225,6 +1225,7 @@ public class NewUIMode : MonoBehaviour {
 
 					yspace = 5 + SharedProperties.Count * 29;
 					int NumAdded = NumberHere;
+					if (i == 0) {
 					foreach (IVirtualProperty VPP in DataCore.GetCore().GetComponents<IVirtualProperty>()) {
 						VProp[] VProps = VPP.GetVProperty(Ident.gameObject, Ident.ARDIID);
 						foreach (VProp VPS in VProps) {
@@ -1252,6 +1253,7 @@ public class NewUIMode : MonoBehaviour {
 							NumAdded++;
 							yspace += 29;
 						}
+					}
 					}
 					InitialisedValues = true;
 					VisibleItem PropVis = new VisibleItem(Rel, true);
@@ -1338,7 +1340,6 @@ public class NewUIMode : MonoBehaviour {
 				RT2.sizeDelta = new Vector2(200, Newheight);
 				RT2 = FindAssetNamed("ScrollRegion", this.RelList).GetComponent<RectTransform>();
 				RT2.sizeDelta = new Vector2(RT2.sizeDelta.x, yspace);
-				Destroy(this.gameObject);
 			}
 			RelationshipDetails RD = DataCore.GetCore().GetComponent<RelationshipDetails>();
 			RD.Target = this.Ident.gameObject;
