@@ -81,6 +81,12 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
 			return;
 		}
 
+		if (LastValue == -9999)
+		{
+			LastValue = Value;
+			return;
+		}
+
 		float Diff = Value - LastValue;
 
 		if (Inverted)
