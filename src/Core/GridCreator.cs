@@ -13,7 +13,7 @@ public class GridLocation : MonoBehaviour, IVirtualProperty
 
 	static float DistanceToLine(Ray ray, Vector3 point)
 	{
-		return Vector3.Cross(ray.direction, point - ray.origin).magnitude;
+		return Vector3.Cross(ray.direction, Vector3.ProjectOnPlane(point - ray.origin, Vector3.up)).magnitude;
 	}
 
 	public static void ToLatLon(double utmX, double utmY, string utmZone, bool NHemisphere,  out double latitude, out double longitude)
@@ -74,8 +74,8 @@ public class GridLocation : MonoBehaviour, IVirtualProperty
 		float YDis = DistanceToLine(ray, G.transform.position);
 
 		Debug.Log("Distance Between X-Axis Line & " + G.transform.name + " = " + XDis);
-		Stuffs[0].Value = (XDis * Scale).ToString("N1") + Units;
-		Stuffs[1].Value = (YDis * Scale).ToString("N1") + Units;
+		Stuffs[0].Value = (YDis * Scale).ToString("N1") + Units;
+		Stuffs[1].Value = (XDis * Scale).ToString("N1") + Units;
 		return Stuffs;
 	}
 }
