@@ -27,7 +27,7 @@ public class fadeeverythingbut : ScriptStep
         FS.AddException(MG);
 
         float F = 0.05f;
-        F = float.Parse(Amount);
+        F = float.Parse(Amount, System.Globalization.CultureInfo.InvariantCulture);
         FS.DefaultAlpha = F;
         FS.AllBut(true);
 
