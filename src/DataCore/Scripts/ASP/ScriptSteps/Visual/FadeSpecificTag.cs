@@ -31,7 +31,7 @@ public class fadeuntagged : ScriptStep
         }
 
         float F = 0.05f;
-        F = float.Parse(Amount);
+        F = float.Parse(Amount, System.Globalization.CultureInfo.InvariantCulture);
         FS.DefaultAlpha = F;
         FS.AllBut(true);
 
