@@ -419,12 +419,16 @@ public class DynamicEnvBuild : MonoBehaviour {
 		
 		
 		
-			Debug.Log("Fetched " + "http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + www.responseHeaders["CONTENT-TYPE"]);
+		string ContentType;
+		if(www.responseHeaders == null || !www.responseHeaders.TryGetValue("CONTENT-TYPE", out ContentType) || ContentType == null)
+			ContentType = string.Empty;
+		
+			Debug.Log("Fetched " + "http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + ContentType);
 		
 		
 		GameObject G = null;
 		
-		if(www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+		if(ContentType.ToLower().IndexOf("text/plain") != -1)
 		{
 			Debug.Log("Loading Object...");
 			G = LoadObject(www.text, N);
