@@ -442,6 +442,8 @@ public class DynamicServerSource : MonoBehaviour
 
 		foreach (DynamicData Data in DataList)
 		{
+			Data.HPoint = null;
+
 			foreach (ARDIHistoryPlayback.HistoryPoint Pt in Strm.Points)
 			{
 				foreach (SharedProperty P in Pt.Prop.Prop)
