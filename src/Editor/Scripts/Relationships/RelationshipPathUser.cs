@@ -6,6 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public class RelationshipPathUser : MonoBehaviour
 {
+    [System.Serializable]
     public class Entry
     {
         public enum PathUserType { Incoming, Outgoing };
