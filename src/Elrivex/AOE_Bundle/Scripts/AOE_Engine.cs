@@ -140,6 +140,7 @@ public class AOEEngine : MonoBehaviour
         {
             if (CD.Style == ClusterDetail.ClusterStyle.solid || CD.Style == ClusterDetail.ClusterStyle.surface || CD.Style == ClusterDetail.ClusterStyle.link)
             {
+                if (CD.MF == null) continue;
                 if (CD.Surf != null)
                 {
                     CD.Surf.Apply(CD.MF);
@@ -438,17 +439,22 @@ public class AOEEngine : MonoBehaviour
             float sum = 0;
             for (int j = 0; j < num; j++)
             {
-                sum += Assignments[i, j];
-                dists[j] = Assignments[i, j];
+                dists[j] = Mathf.Max(Assignments[i, j], 0f);
+                sum += dists[j];
             }
+            float kept = 0;
             for(int j = 0; j < num; j++)
             {
-                dists[j] /= sum;
+                dists[j] = sum > 0 ? dists[j] / sum : 0;
                 if(dists[j] < 0.05f)
                 {
-                    sum -= dists[j];
                     dists[j] = 0;
                 }
+                kept += dists[j];
+            }
+            for(int j = 0; j < num && kept > 0; j++)
+            {
+                dists[j] /= kept;
             }
             for(int j = 0; j < SD.Effectors.Count; j++)
             {
@@ -512,7 +518,7 @@ public class AOEEngine : MonoBehaviour
                         {
                             continue;
                         }
-                        AOEConnection AC = Points[i].GetComponent<AOEConnection>();
+                        AOEConnection AC = Points[j].GetComponent<AOEConnection>();
                         if (AC != null)
                         {
                             continue;
@@ -609,6 +615,9 @@ public class AOEEngine : MonoBehaviour
                     DrawClusterHull(kvp.Key);
                 } catch {
                     Debug.LogError("Failed To Draw Cluster Hull");
+                    if (kvp.Value.MF != null) Destroy(kvp.Value.MF.gameObject);
+                    kvp.Value.MF = null;
+                    kvp.Value.MR = null;
                     continue;
                 }
 
@@ -647,7 +656,7 @@ public class AOEEngine : MonoBehaviour
         GameObject S = GameObject.CreatePrimitive(PrimitiveType.Sphere);
         S.transform.position = CD.Points[0].gameObject.transform.position;
         S.transform.rotation = Quaternion.identity;
-        float ten = CD.Points[0].Size;
+        float ten = CD.Points[0].Size * 2f;
         S.transform.localScale = new Vector3(ten, ten, ten);
         S.name = "AOE Radius Sphere #" + id;
         Clusters[id].MR = S.GetComponent<MeshRenderer>();
@@ -744,7 +753,7 @@ public class AOEEngine : MonoBehaviour
             if (Planar)
             {
                 Debug.LogError("WARNING: This is FLAT!");
-                ExtrusionAmount = new Vector3(0, 0, 1);
+                ExtrusionAmount = P.normal.z < 0 ? -P.normal : P.normal;
             }
         }
 
@@ -806,7 +815,7 @@ public class AOEEngine : MonoBehaviour
             bool exists = false;
             foreach (Vector3 V in InputVectors)
             {
-                double v = (V.x - Verts[0]) + (V.y - Verts[1]) + (V.z - Verts[2]);
+                double v = Math.Abs(V.x - Verts[0]) + Math.Abs(V.y - Verts[1]) + Math.Abs(V.z - Verts[2]);
                 if (Math.Abs(v) < 0.1f)
                 {
                     exists = true;
@@ -878,6 +887,10 @@ public class AOEEngine : MonoBehaviour
         }
 
         List<Color> Colors = new List<Color>();
+        for (int i = 0; i < NewVectors.Count; i++)
+        {
+            Colors.Add(new Color(1, 1, 1, 0));
+        }
         foreach(KeyValuePair<int, AreaOfEffect> kvp in Map)
         {
             Vector3 Nv = NewVectors[kvp.Key];
@@ -886,7 +899,7 @@ public class AOEEngine : MonoBehaviour
                 Vector3 Dist = (new Vector3((float)(Nv.x - MidX), (float)(Nv.y - MidY), (float)(Nv.z - MidZ))).normalized * kvp.Value.Size;
                 NewVectors[kvp.Key] += Dist;
             }
-            Colors.Add(new Color(kvp.Value.Value, 0, 0));
+            Colors[kvp.Key] = new Color(kvp.Value.Value, 0, 0);
         }
 
         M.SetVertices(NewVectors);
