@@ -176,7 +176,7 @@ public class FBXObject
 						{
 							string[] SP = P.Value.Split(',');
 							string Name = SP[0].Substring(1, SP[0].Length-2);
-							if (Meshes.Count == 0)
+							if (Mesh == null)
 							{
 								continue;
 							}
@@ -200,8 +200,8 @@ public class FBXObject
 							{
 								FBXMesh.Vertex V = new FBXMesh.Vertex();
 								V.x = float.Parse(SP[3]);
-								V.y = float.Parse(SP[4]);
-								V.z = float.Parse(SP[5]);
+								V.y = float.Parse(SP[5]);
+								V.z = float.Parse(SP[4]);
 								Mesh.Scale = V;
 							}
 						}
