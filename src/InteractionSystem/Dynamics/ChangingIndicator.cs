@@ -29,7 +29,7 @@ public class ChangingIndicator : MonoBehaviour,ISharedPropertyUser {
 	}
 	void Connect(){
 		Monitoring = InteractionSystem.Depend(gameObject,this,Property);
-		PropertyUpdated();
+		if (Monitoring != null) PropertyUpdated();
 	}
 	void PropConnect(string PropName){
 		ConstantValue = string.Empty;
