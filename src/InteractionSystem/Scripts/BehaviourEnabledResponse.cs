@@ -34,7 +34,7 @@ public class BehaviourEnabledResponse : MonoBehaviour, ISharedPropertyUser {
 			return;
 		}
 		int tmp = Val.IndexOf('.');
-		if(tmp != -1){
+		if(tmp != -1 && (Compare == ComparisonType.equal || Compare == ComparisonType.notequal)){
 			Val = Val.Substring(0,tmp);
 		}
 		//Testing "Value" against "EnableValues"
