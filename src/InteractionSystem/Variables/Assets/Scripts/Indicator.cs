@@ -29,7 +29,7 @@ public class Indicator : MonoBehaviour,ISharedPropertyUser {
 		if (Value != null) {
 			if (Var!= null) {
 				Value.text = Var.AsString();
-			}else{
+			}else if (Prop != null) {
 				Value.text =Prop.Value;
 			}
 		}
