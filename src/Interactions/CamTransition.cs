@@ -161,6 +161,12 @@ public class CamTransition : MonoBehaviour, EscapableAction
 				AlarmManager.AddAlert("Failed To Toggle Camera: " + E.Message);
 			}
 		}
+		else if (StartTime != -1.0f)
+		{
+			StartTime = -1.0f;
+			Mobile.transform.position = FromPosition;
+			Mobile.transform.rotation = FromRotation;
+		}
 
 		if (Locked)
 		{
