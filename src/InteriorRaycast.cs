@@ -43,6 +43,10 @@ public class InteriorRaycast : MonoBehaviour
 	{
 		LastHit = null;
 		CastTime = Time.time;
+		if (DMB == null)
+		{
+			DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+		}
 		if(Hits == null)
 		{
 			return null;
@@ -108,6 +112,15 @@ public class InteriorRaycast : MonoBehaviour
 				}
 				Identity TargetIdentity = GetAssetIdentity(RH.collider.gameObject);
 				if(TargetIdentity == null)
+				{
+					continue;
+				}
+				MeshRenderer MR = RH.collider.gameObject.GetComponent<MeshRenderer>();
+				if(MR != null && MR.enabled == false)
+				{
+					continue;
+				}
+				if(DMB.IsSelectionValid(RH.collider.gameObject)==false)
 				{
 					continue;
 				}
