@@ -223,7 +223,7 @@ public class Lamination
 				Dictionary<float, float> AdjustKeyframes = new Dictionary<float, float>();
 				foreach (KeyValuePair<float, float> KV in CB.Keyframes)
 				{
-					float NewKey = ((KV.Key - Small) / Range) * Multiplier;
+					float NewKey = Range > 0.0f ? ((KV.Key - Small) / Range) * Multiplier : 0.0f;
 					AdjustKeyframes.Add(NewKey, KV.Value);
 				}
 				CB.Keyframes = null;
