@@ -25,19 +25,19 @@ public class SortButtons : MonoBehaviour {
 	}
 
 	public void SortUp () {
+		UpdateIndex ();
 		if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) {
 			CollabConnection.Instance.BroadcastToGroup ("SORTCAMERA^UP," + Index);
 		}
-		UpdateIndex ();
 		Roaming.SortCameraUp (Index);
 
 	}
 
 	public void SortDown () {
+		UpdateIndex ();
 		if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) {
 			CollabConnection.Instance.BroadcastToGroup ("SORTCAMERA^DOWN," + Index);
 		}
-		UpdateIndex ();
 		Roaming.SortCameraDown (Index);
 	}
 
@@ -64,6 +64,12 @@ public class SortButtons : MonoBehaviour {
 
 	public void UpdateNearest () {
 		List<ObjDistance> objects = new List<ObjDistance> ();
+		if (DynamicBase == null) {
+			DynamicBase = GameObject.Find ("Dynamic Object Base");
+		}
+		if (DynamicBase == null) {
+			return;
+		}
 		Transform[] children = DynamicBase.transform.GetComponentsInChildren<Transform> ();
 		foreach (Transform child in children) {
 			if (child == DynamicBase.transform) {
