@@ -485,6 +485,8 @@ namespace ColabClient
 
                 long SpeakerTime = DateTime.Now.Ticks-BaseTime;
 
+                lock (Speakers)
+                {
                 foreach (var Talkers in Speakers)
                 {
 
@@ -500,6 +502,7 @@ namespace ColabClient
                 foreach (var speaker in RemoveList)
                 {
                     Speakers.Remove(speaker);
+                }
                 }
             }
 
@@ -529,6 +532,8 @@ namespace ColabClient
                     int SenderSessionID = BitConverter.ToInt32(bytes, 1);
                     SenderSessionID = IPAddress.NetworkToHostOrder(SenderSessionID);
                     IncomingVoice Speaker = null;
+                    lock (Speakers)
+                    {
                     if (Speakers.ContainsKey(SenderSessionID))
                     {
                         Speaker = Speakers[SenderSessionID];
@@ -553,6 +558,7 @@ namespace ColabClient
                         
                     }
 
+                    }
                     Speaker.LastNewData = SpeakerTime;
         
                     byte[] data = new byte[bytes.Length - 5];
