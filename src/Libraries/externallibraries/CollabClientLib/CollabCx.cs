@@ -376,11 +376,11 @@ namespace ColabClient
         private void Process_User(MumbleProto.UserState U)
         {
 
-            if (U.actorSpecified)
+            if (U.sessionSpecified)
             {
                 foreach (CollabClient.User u in m_Client.Users)
                 {
-                    if (u.ID == U.actor)
+                    if (u.ID == U.session)
                     {
 
                         if (U.channel_idSpecified)
@@ -393,7 +393,7 @@ namespace ColabClient
                         }
                         m_Client.UserStateChanged(u);
 
-                        if ((int)U.actor == MySessionID)
+                        if ((int)U.session == MySessionID)
                         {
                             if (U.channel_idSpecified)
                             {
@@ -575,7 +575,7 @@ namespace ColabClient
                 parts = parts[0].Split(':');
 
                 this.Username = parts[0];
-                this.Password = parts[1];
+                this.Password = parts.Length > 1 ? parts[1] : string.Empty;
             }
 
             parts = Server.Split(':');
@@ -586,6 +586,8 @@ namespace ColabClient
             }
             UnityEngine.Debug.Log("Server: " + Server + " Port: " + port);
 
+            Authenticated = false;
+            Authenticating = false;
             m_Socket = new CollabSocket();
 
             try
