@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public partial class OptimisedEnvBuild : MonoBehaviour 
 {
@@ -53,7 +54,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		
 		string[] bits = L[0].InnerText.Split(',');
 		try {
-		EnvironmentScaling = new Vector3(float.Parse(bits[0]), float.Parse(bits[1]), float.Parse(bits[2]));
+		EnvironmentScaling = new Vector3(float.Parse(bits[0], CultureInfo.InvariantCulture), float.Parse(bits[1], CultureInfo.InvariantCulture), float.Parse(bits[2], CultureInfo.InvariantCulture));
 		}
 		catch
 		{
@@ -70,19 +71,19 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		{
 			if(k.Name == "minx")
 			{
-				EnvBoundMin.x = float.Parse(k.InnerText);
+				EnvBoundMin.x = float.Parse(k.InnerText, CultureInfo.InvariantCulture);
 			}
 			if(k.Name == "miny")
 			{
-				EnvBoundMin.z= float.Parse(k.InnerText);
+				EnvBoundMin.z= float.Parse(k.InnerText, CultureInfo.InvariantCulture);
 			}
 			if(k.Name == "width")
 			{
-				EnvBoundSize.x = float.Parse(k.InnerText);
+				EnvBoundSize.x = float.Parse(k.InnerText, CultureInfo.InvariantCulture);
 			}
 			if(k.Name == "height")
 			{
-				EnvBoundSize.z = float.Parse(k.InnerText);
+				EnvBoundSize.z = float.Parse(k.InnerText, CultureInfo.InvariantCulture);
 			}
 		}
 		}
@@ -111,7 +112,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		}
 		try
 		{
-			HumanScaling = float.Parse(VRHeight);
+			HumanScaling = float.Parse(VRHeight, CultureInfo.InvariantCulture);
 		}
 		catch
 		{
@@ -242,7 +243,7 @@ EnvBoundMin.z = -EnvBoundMin.z;
 			{
 				if(o == "photomap") 
 				{
-					int Target = int.Parse(i.Attributes["id"].Value);
+					int Target = i.Attributes["id"] != null ? int.Parse(i.Attributes["id"].Value) : j + 1;
 					XmlNode xnn = i.Attributes.GetNamedItem("duplicateof");
 					if(xnn != null)
 					{
@@ -261,11 +262,11 @@ EnvBoundMin.z = -EnvBoundMin.z;
 					xnn = i.Attributes.GetNamedItem("tlx");
 					if(xnn != null)
 					{
-						TL = new Vector3(float.Parse(i.Attributes["tlx"].Value), float.Parse(i.Attributes["tly"].Value), float.Parse(i.Attributes["z"].Value));
-						BR = new Vector3(float.Parse(i.Attributes["brx"].Value), float.Parse(i.Attributes["bry"].Value), float.Parse(i.Attributes["z"].Value));
+						TL = new Vector3(float.Parse(i.Attributes["tlx"].Value), float.Parse(i.Attributes["tly"].Value), AssetOffset.z);
+						BR = new Vector3(float.Parse(i.Attributes["brx"].Value), float.Parse(i.Attributes["bry"].Value), AssetOffset.z);
 					}
 					
-					GameObject go = PrepareMap(ID, Target, float.Parse(i.Attributes["z"].Value), i.InnerText, scale);
+					GameObject go = PrepareMap(ID, Target, AssetOffset.z, i.InnerText, scale);
 					LoadDone = true;
 				}
 				else if(o == "photo") 
