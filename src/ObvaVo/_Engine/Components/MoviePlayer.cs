@@ -22,6 +22,7 @@ public class MoviePlayer : MonoBehaviour
 	IEnumerator StartStream (string File)
 	{
 		WWW Request = new WWW ("file://" + Application.streamingAssetsPath + "/" + File);
+		Tex = Request.movie;
 		Src = gameObject.AddComponent<AudioSource>();
 		
 		Src.clip = Tex.audioClip;
@@ -35,8 +36,9 @@ public class MoviePlayer : MonoBehaviour
 	
 	void OnGUI ()
 	{
-		if (!Tex.isPlaying) {
+		if (Tex == null || !Tex.isPlaying) {
 			if (Started) {
+				Time.captureFramerate = 0;
 				Destroy (this);
 				Destroy (Src);
 			}
