@@ -91,7 +91,7 @@ public static class ScriptStepUtils
             string[] parts = S.Split(',');
 
 
-            Vector3 Vec = new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+            Vector3 Vec = new Vector3(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
 
             return Vec;
         }
