@@ -611,7 +611,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                     Collider Col = Find.GetComponent<Collider>();
                     if (Col == null)
                     {
-                        Col = Find.AddComponent<Collider>();
+                        Col = Find.AddComponent<BoxCollider>();
                     }
                 }
             }
