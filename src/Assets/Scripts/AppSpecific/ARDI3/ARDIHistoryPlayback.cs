@@ -1633,7 +1633,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
         WWW query;
         WWWForm Frm = null;
 
-        string url = Srv.WebServerURL + ":" + Srv.WebPortNumber + "/api/gethistorybulk";
+        string url = Srv.WebURL + "/api/gethistorybulk";
         if (url.ToLower().IndexOf("http") == -1)
         {
             url = "http://" + url;
