@@ -167,7 +167,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 GameObject TopParent = ObjectToBind;
                 while (TopParent.transform.parent != null)
                 {
-                    Identity ParentIdentity = ObjectToBind.transform.parent.GetComponent<Identity>();
+                    Identity ParentIdentity = TopParent.transform.parent.GetComponent<Identity>();
                     if (ParentIdentity != null && ParentIdentity.ARDIID == BoundTo.ID)
                     {
                         Magnetised.Searchable = false;
@@ -308,7 +308,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     if (PP.Format[0] == '|')
                                         S.Animatable = false;
 
-                                    if (PP.Value[0] == '@')
+                                    if (PP.Value != string.Empty && PP.Value[0] == '@')
                                     {
                                         string[] Split = PP.Value.Split(new char[] { ':' });
                                         string Func = Split[0].Substring(1);
@@ -446,7 +446,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             if (PP.Format[0] == '|')
                                 SV.Animatable = false;
 
-                            if (PP.Value[0] == '@')
+                            if (PP.Value != string.Empty && PP.Value[0] == '@')
                             {
                                 string[] Split = PP.Value.Split(new char[] { ':' });
                                 string Func = Split[0].Substring(1);
@@ -553,6 +553,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             }
                         }
 
+                        if (TypeDetect == null)
+                            continue;
+
                         if (TypeDetect.Type == "AOE")
                         {
                             ARDIAOEData AOED = ObjectToBind.AddComponent<ARDIAOEData>();
@@ -569,7 +572,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                         {
                             if (P.Name == PropName)
                             {
-                                S = (SharedVariable)P;
+                                S = P as SharedVariable;
                                 break;
                             }
                         }
