@@ -522,14 +522,16 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
         yield return www;
 
-      Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + www.responseHeaders["CONTENT-TYPE"]);
+        string CT = www.responseHeaders.ContainsKey("CONTENT-TYPE") ? www.responseHeaders["CONTENT-TYPE"].ToLower() : string.Empty;
+
+      Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + CT);
 
         GameObject G = null;
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/html") != -1)
+        if (CT.IndexOf("text/html") != -1)
         {
             Debug.Log("Returned HTML Content: " + www.text);
         }
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+        if (CT.IndexOf("text/plain") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObject(www.text, N);
@@ -540,7 +542,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
             catch { }
         }
-        else if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("octet-stream") != -1)
+        else if (CT.IndexOf("octet-stream") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObjectBinary(www.bytes, N);
