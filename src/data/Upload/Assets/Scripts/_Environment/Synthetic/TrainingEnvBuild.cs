@@ -342,7 +342,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                 Quaternion Rotation = Quaternion.identity;
 
-                AR = node.Attributes["rotation"].Value;
+                AR = node.Attributes["rotation"] != null ? node.Attributes["rotation"].Value : "0,0,0";
 
                 if (AR != null && AR != string.Empty && AR [0] == '@')
                 {
