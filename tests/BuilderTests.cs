@@ -53,6 +53,17 @@ public class BuilderTests : SiteTest
         Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
     }
 
+    // an asset placed without a rotation attribute is built unturned, and the build goes on
+    [Fact]
+    public void AssetWithoutRotationIsBuilt()
+    {
+        server.Site.Asset("5").RemoveAttribute("rotation");
+        server.Site.Save();
+        StartClient("ardi-admin");
+        Assert.Equal(Quaternion.identity, Built("Tank B").transform.localRotation);
+        Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Ready for display")), 10));
+    }
+
     // The AppearanceEditor's save makes the live service send "modelchange": the builder replaces the asset in place
     // (getvedetail of that asset) with its behaviours applied again.
     [Fact]
