@@ -1397,6 +1397,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
             catch
             {
+                throw;
             }
 
             if (num > 0)
@@ -1457,7 +1458,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 sharedVariable.Format = "{0}";
                 string[] array5 =
                     ((XmlNode) Data.Attributes["position"]).Value.Split(':');
-                string text2 = array5[0].Substring(1);
+                string text2 = ((XmlNode) Data.Attributes["position"]).Value.Substring(1);
                 if (this.DSS == null)
                 {
                     this.DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
