@@ -25,11 +25,11 @@ public class DynamicIcon : DynamicBehaviour
         Script.MaintainUpVector = ParseVector3(up);
 
         Vector3 Facing = new Vector3(0, 0, 0);
-        if (Script.Offset.x > Script.Offset.y && Script.Offset.x > Script.Offset.z)
+        if (Mathf.Abs(Script.Offset.x) > Mathf.Abs(Script.Offset.y) && Mathf.Abs(Script.Offset.x) > Mathf.Abs(Script.Offset.z))
         {
             Script.FacingDirection = new Vector3(Script.Offset.x, 0, 0);
         }
-        else if (Script.Offset.y > Script.Offset.z)
+        else if (Mathf.Abs(Script.Offset.y) > Mathf.Abs(Script.Offset.z))
         {
             Script.FacingDirection = new Vector3(0, Script.Offset.y, 0);
             if (Script.MaintainUpVector.y == 1)
