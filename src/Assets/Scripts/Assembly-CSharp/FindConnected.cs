@@ -81,7 +81,7 @@ public class FindConnected : Interaction
 				{
 					GUI.color = Color.black;
 					Vector2 vector2 = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(this.IPO[i].Name));
-					GUI.Label(new Rect(vector.x - vector2.x / 2f, (float)Screen.height - (vector.y + 20f + vector2.y), vector2.x, vector2.y), this.IPO[i].Name, this.Skin.GetStyle("IsolationPoint"));
+					GUI.Label(new Rect(vector.x - vector2.x / 2f, (float)Screen.height - (vector.y + 20f + vector2.y), vector2.x, vector2.y), this.IPO[i].Name, GUI.skin.GetStyle("IsolationPoint"));
 				}
 			}
 		}
