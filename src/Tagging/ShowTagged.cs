@@ -159,7 +159,7 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
 
                     Vector2 Siz = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(IPO[i].Name));
 
-                    GUI.Label(new Rect(S.x - Siz.x / 2, Screen.height - (S.y + 20 + Siz.y), Siz.x, Siz.y), IPO[i].Name, Skin.GetStyle("IsolationPoint"));
+                    GUI.Label(new Rect(S.x - Siz.x / 2, Screen.height - (S.y + 20 + Siz.y), Siz.x, Siz.y), IPO[i].Name, GUI.skin.GetStyle("IsolationPoint"));
                     GUI.DrawTexture(new Rect(S.x - 15, Screen.height - (S.y + 20), 30, 20), DetailPointer);
                 }
             }
