@@ -70,4 +70,15 @@ public class RelationshipFilterTests : SiteTest
         InputHost.TapKey("Escape");
         Assert.True(RunUntil(() => b.enabled && filters.Filters.Count == 0, 5), "escape did not pop the filter");
     }
+
+    [Fact]
+    public void EscapeRemovesALocalRelationshipFilterWhole()
+    {
+        GameObject Base = Built();
+        FilterSystem filters = DataCore.GetCore().GetComponent<FilterSystem>();
+        filters.AddLocalRelationshipFilter(Asset(Base, "Pump P-1"), "Pipe", 1);     // as HighlightNeighbours' menu item does
+        RunUntil(() => false, 0.2);
+        InputHost.TapKey("Escape");
+        Assert.True(RunUntil(() => filters.Filters.Count == 0, 5), "escape left " + filters.Filters.Count + " filter entries");
+    }
 }
