@@ -606,9 +606,9 @@ public class EditorTwo : MonoBehaviour
         object[] Para = new object[4];
         Identity ID = SelectedAsset.GetComponent<Identity>();
         Para[0] = ID.ARDIID;
-        Para[1] = Shave(Pos.ToString());
-        Para[2] = Shave(Rot.ToString());
-        Para[3] = Shave(Scale.ToString());
+        Para[1] = Shave(Pos.ToString("R"));
+        Para[2] = Shave(Rot.ToString("R"));
+        Para[3] = Shave(Scale.ToString("R"));
         StartCoroutine(SaveARPosition(Para));
     }
 
@@ -652,9 +652,9 @@ public class EditorTwo : MonoBehaviour
 		object[] Para = new object[4];
 		Identity ID = SelectedAsset.GetComponent<Identity>();
 		Para[0] = ID.ARDIID;
-		Para[1] = Shave(Pos.ToString());
-		Para[2] = Shave(Rot.ToString());
-		Para[3] = Shave(Scale.ToString());
+		Para[1] = Shave(Pos.ToString("R"));
+		Para[2] = Shave(Rot.ToString("R"));
+		Para[3] = Shave(Scale.ToString("R"));
 		StartCoroutine(SavePosition(Para));
 	}
     IEnumerator GetObjectEnvironment()
