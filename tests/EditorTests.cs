@@ -176,7 +176,7 @@ public class EditorTests : SiteTest
         InputHost.MouseDown(0); InputHost.MouseUp(0);
         Assert.True(RunUntil(() => log.Any(l => l.StartsWith("Saved AR Tag Position - ")), 5), "not saved");
         Assert.Contains("Saved AR Tag Position - OK", log);
-        Assert.Equal("0.3,0.5,-0.2", server.Site.Asset("2").GetAttribute("arposition"));   // the marker's Unity pose, as HasARTag holds it
+        Assert.Equal(tankA.transform.Find("AR Tag").position.ToString("R").Trim('(', ')').Replace(" ", ""), server.Site.Asset("2").GetAttribute("arposition"));   // the marker's Unity pose, unrounded
         Assert.Equal("4,4,0", server.Site.Asset("2").GetAttribute("position"));          // the asset stays where it is
     }
 
@@ -284,7 +284,7 @@ public class EditorTests : SiteTest
         Click(); Frames(2);
         Assert.True((tankA.transform.localScale - new Vector3(5, 5, 5)).magnitude < 0.05f, "scale " + tankA.transform.localScale);
         Assert.True(RunUntil(() => log.Contains("Saved Item Position - OK"), 5), "not saved");
-        Assert.Equal("5.0,5.0,5.0", server.Site.Asset("2").GetAttribute("scale"));   // as posted (Unity's one-decimal ToString)
+        Assert.Equal(tankA.transform.localScale.ToString("R").Trim('(', ')').Replace(" ", ""), server.Site.Asset("2").GetAttribute("scale"));   // as posted, unrounded
         Assert.Equal("4,4,0", server.Site.Asset("2").GetAttribute("position"));
         Assert.True(InputHost.ClickGUI("Rotate"));
         MouseAt(tankA.transform.position + new Vector3(0, 0, -5));
