@@ -187,6 +187,16 @@ public class ScriptTests : IDisposable
         Assert.Equal("50", level.Value);
     }
 
+    // a property whose value is still empty (as Connect or Link make it) is smoothed from 0
+    [Fact]
+    public void SetSmoothMovesAnEmptyPropertyToItsAmount()
+    {
+        SharedVariable level = PropertyTests.Asset("Tank", "Level", "");
+        Start("<script><setsmooth property=\"Tank.Level\" amount=\"50\" rate=\"100\"/></script>");
+        Frames(30);
+        Assert.Equal("50", level.Value);
+    }
+
     // lookat turns its object towards the target and, cleaned up at the script's end, back to its own rotation (not the camera's)
     [Fact]
     public void LookAtTurnsTheObjectAndRestoresItsOwnRotation()
