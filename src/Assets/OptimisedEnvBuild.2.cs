@@ -1302,6 +1302,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 catch { }
             }
         }
+        if (CachedModels.ContainsKey(IDn) && CachedModels[IDn].Model == G)
+            CachedModels[IDn].Model = (GameObject)GameObject.Instantiate(G);   // the cache keeps a copy without this object's child assets
         for (int t = OB.Temporary.transform.childCount - 1; t >= 0; t--)   // the child assets join the model once it is copied for the others
             OB.Temporary.transform.GetChild(t).transform.parent = G.transform;
 
