@@ -213,7 +213,7 @@ public class PLYImport
 
 				if (propertyData == propertyType.Float)
 				{
-					var coordinate = float.Parse(splitData[j]);
+					var coordinate = float.Parse(splitData[j], System.Globalization.CultureInfo.InvariantCulture);
 					var coordinateEnum = properties[j].prop;
                     switch (coordinateEnum)
                     {
@@ -236,10 +236,10 @@ public class PLYImport
                             norm.z = coordinate;
                             break;
                         case property.s:
-                            uvCoord.y = coordinate;
+                            uvCoord.x = coordinate;
                             break;
                         case property.t:
-                            uvCoord.x = coordinate;
+                            uvCoord.y = coordinate;
                             break;
                         default:
                             break;
@@ -268,7 +268,7 @@ public class PLYImport
 
                 if (properties[j].prop == property.custom)
 				{
-					var value = float.Parse(splitData[j]);
+					var value = float.Parse(splitData[j], System.Globalization.CultureInfo.InvariantCulture);
 					properties[j].mapping[i] = value;
 				}
             }
