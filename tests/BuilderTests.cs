@@ -170,6 +170,24 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // TrainingEnvBuild: a photo level without z (optional, as for the other levels) comes first; the next level is still built
+    [Fact]
+    public void TrainingEnvBuildTakesAPhotoLevelWithoutZ()
+    {
+        XmlElement env = (XmlElement)server.Site.Asset("1").SelectSingleNode("environment");
+        XmlElement photo = server.Site.Doc.CreateElement("level");
+        photo.SetAttribute("id", "9"); photo.SetAttribute("options", "photo"); photo.InnerText = "Plan";
+        env.PrependChild(photo);
+        server.Site.Save();
+        StartScene.Builder = "TrainingEnvBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(() => GameObject.Find("Ground Floor") != null, 20), "Ground Floor not built");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // Tank A, Pump P-1, Motor M-1, Tank B and Level Sensor LT-1 (a child of Tank A) share model 1: each asset is a copy of
     // the bare model with its own parts only: no copy of LT-1 (moved under the first loaded model before it was copied),
     // no Identity or values of another asset (FullEnvBuild kept the built Tank A as the model).
