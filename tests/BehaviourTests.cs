@@ -482,7 +482,7 @@ public class BehaviourTests : SiteTest
         Mesh lines = grid.transform.Find("Grid Lines").GetComponent<MeshFilter>().mesh;
         Assert.Equal(2 * (4 + 7), lines.vertexCount);
         VProp[] at = DataCore.GetCore().GetComponent<GridLocation>().GetVProperty(tankB, 5);
-        Assert.Equal("Grid Y = 12.0m", at[1].Name + " = " + at[1].Value);   // Tank B 12 from the y axis (x = 4); Grid X: see issue note
+        Assert.Equal("Grid X = 12.0m", at[0].Name + " = " + at[0].Value);   // Tank B 12 from the y axis (x = 4); Grid Y: see issue note
         // Imobile: no rigid bodies left on the asset
         Assert.NotNull(tankB.GetComponent<Imobile>());
         Assert.Empty(tankB.GetComponentsInChildren<Rigidbody>());
