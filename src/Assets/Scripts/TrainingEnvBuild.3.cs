@@ -2072,7 +2072,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 				{
 				Debug.Log("Unable To Find Bound Object "+((XmlNode) n.Attributes["path"]).Value);
 					
-					break;
+					continue;
 				}
 				
 				Debug.Log("Found Bound Object!");
