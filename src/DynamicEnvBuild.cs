@@ -1543,7 +1543,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 				if(Bool == null)
 				{
 					Debug.Log("Unable To Find Bound Object " + B.Attributes["path"].Value);
-					break;
+					continue;
 				}
 				
 				Debug.Log("Found Bound Object!");
