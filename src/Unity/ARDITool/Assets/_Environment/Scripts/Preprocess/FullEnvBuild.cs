@@ -704,7 +704,7 @@ public class FullEnvBuild : MonoBehaviour {
 
 				if (OJ == null) {
 					Debug.Log ("Unable To Find Bound Object "+Node.Attributes["path"].Value);
-					break;
+					continue;
 				} else {
 					Debug.Log ("Found Bound Object!");
 					string Bound = Node.Attributes["boundto"].Value;
