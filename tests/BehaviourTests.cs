@@ -244,6 +244,15 @@ public class BehaviourTests : SiteTest
     }
 
     [Fact]
+    public void PropertyAlertWindowTakesANegativeLowerBound()
+    {
+        Effects("5", "<PropertyAlert property='Level' comparison='in' value='-10-50' />");
+        BuildSite();
+        Set("5:4:measurement", "40");
+        Assert.True(RunUntil(() => Alarms().Any(a => a.Name == "Alarm on Tank B"), 5), "no alarm");   // Level 40 within -10..50
+    }
+
+    [Fact]
     public void ActionFamiliesAddWhatTheyAct()
     {
         Effects("2", "<LockLayer layername='Dynamic Object Base/Tank B' /><Canopen OpenText='Open lid' CloseText='Close lid' /><AutoFocus />");
