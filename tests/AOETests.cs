@@ -105,7 +105,7 @@ public class AOETests : SiteTest
         var spheres = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(m => m.name.StartsWith("AOE Radius Sphere")).ToArray();
         Assert.Single(hulls);
         Assert.Equal(2, spheres.Length);
-        Assert.Contains(spheres, s => s.transform.position == far.transform.position && s.transform.localScale.x == 1f);
+        Assert.Contains(spheres, s => s.transform.position == far.transform.position && s.transform.localScale.x == 2f);   // the unit sphere scaled to its diameter: Size is the radius
         Assert.Contains(spheres, s => s.transform.position == alone.transform.position);
         // four points off one plane: a tetrahedron, not extruded
         Assert.Equal(4, hulls[0].sharedMesh.vertexCount);
