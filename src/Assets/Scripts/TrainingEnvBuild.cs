@@ -4,6 +4,7 @@ using System.IO;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Security;
 using UnityEngine;
 using UnityEngine.UI;
@@ -641,7 +642,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         string[] bits = L[0].InnerText.Split(',');
         try
         {
-            EnvironmentScaling = new Vector3(float.Parse(bits[0]), float.Parse(bits[1]), float.Parse(bits[2]));
+            EnvironmentScaling = new Vector3(float.Parse(bits[0], CultureInfo.InvariantCulture), float.Parse(bits[1], CultureInfo.InvariantCulture), float.Parse(bits[2], CultureInfo.InvariantCulture));
         }
         catch
         {
@@ -659,19 +660,19 @@ public partial class TrainingEnvBuild : MonoBehaviour
             {
                 if (N.Name == "minx")
                 {
-                    EnvBoundMin.x = float.Parse(N.InnerText);
+                    EnvBoundMin.x = float.Parse(N.InnerText, CultureInfo.InvariantCulture);
                 }
                 if (N.Name == "miny")
                 {
-                    EnvBoundMin.z = float.Parse(N.InnerText);
+                    EnvBoundMin.z = float.Parse(N.InnerText, CultureInfo.InvariantCulture);
                 }
                 if (N.Name == "width")
                 {
-                    EnvBoundSize.x = float.Parse(N.InnerText);
+                    EnvBoundSize.x = float.Parse(N.InnerText, CultureInfo.InvariantCulture);
                 }
                 if (N.Name == "height")
                 {
-                    EnvBoundSize.z = float.Parse(N.InnerText);
+                    EnvBoundSize.z = float.Parse(N.InnerText, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -698,7 +699,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         }
         try
         {
-            HumanScaling = float.Parse(VRHeight);
+            HumanScaling = float.Parse(VRHeight, CultureInfo.InvariantCulture);
         }
         catch
         {
