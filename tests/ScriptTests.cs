@@ -177,21 +177,14 @@ public class ScriptTests : IDisposable
         Assert.False(a.activeSelf);
     }
 
-    // setsmooth queues the change; the scene's VariableSmoother moves the property to it
-    [Fact]
-    public void SetSmoothMovesThePropertyToItsAmount()
+    // setsmooth queues the change; the scene's VariableSmoother moves the property to it,
+    // from 0 when its value is still empty (as Connect or Link make it)
+    [Theory]
+    [InlineData("0")]
+    [InlineData("")]
+    public void SetSmoothMovesThePropertyToItsAmount(string start)
     {
-        SharedVariable level = PropertyTests.Asset("Tank", "Level", "0");
-        Start("<script><setsmooth property=\"Tank.Level\" amount=\"50\" rate=\"100\"/></script>");
-        Frames(30);
-        Assert.Equal("50", level.Value);
-    }
-
-    // a property whose value is still empty (as Connect or Link make it) is smoothed from 0
-    [Fact]
-    public void SetSmoothMovesAnEmptyPropertyToItsAmount()
-    {
-        SharedVariable level = PropertyTests.Asset("Tank", "Level", "");
+        SharedVariable level = PropertyTests.Asset("Tank", "Level", start);
         Start("<script><setsmooth property=\"Tank.Level\" amount=\"50\" rate=\"100\"/></script>");
         Frames(30);
         Assert.Equal("50", level.Value);

@@ -74,7 +74,7 @@ namespace ArdiServer
         {
             StringBuilder sb = new StringBuilder("<ardi>");
             sb.Append(X.El("name", Site.Root.GetAttribute("name"))).Append(X.El("authrequired", "no"));
-            sb.Append("<service name=\"web\" port=\"80\"/>"); // the client appends a non-80 web port to a host that already has it
+            sb.Append("<service name=\"web\"" + X.A("port", Port.ToString()) + "/>");
             sb.Append("<service name=\"data\"" + X.A("port", LivePort.ToString()) + "/>");
             foreach (XmlElement s in Site.All("services/service"))
             {
