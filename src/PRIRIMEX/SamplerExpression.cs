@@ -161,7 +161,6 @@ public class SamplerExpression
                     {
                         case Fragment.FragType.and:
                         case Fragment.FragType.or:
-                            Answers[AnswerSet] = FragVal;
                             AnswerSet++;
                             FragVal = 0;
                             ICF = Fragment.FragType.plus;
@@ -192,7 +191,10 @@ public class SamplerExpression
             switch (CurrentFrag.Class)
             {
                 case Fragment.FragType.variable:
-                    FragVal = CurrentFrag.Var.AsFloat;
+                    if (CurrentFrag.Var != null)
+                        FragVal = CurrentFrag.Var.AsFloat;
+                    else
+                        FragVal = 0;
                     break;
                 case Fragment.FragType.constant:
                     FragVal = CurrentFrag.Value;
