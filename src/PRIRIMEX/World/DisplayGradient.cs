@@ -126,6 +126,15 @@ public class DisplayGradient : DisplayComplexData
                 upperbound = theBounds.max.z;
                 lowerbound = theBounds.min.z;
             }
+            else
+            {
+                switch (AlignedAxis)
+                {
+                    case Alignment.x: upperbound = theBounds.max.x; lowerbound = theBounds.min.x; break;
+                    case Alignment.y: upperbound = theBounds.max.y; lowerbound = theBounds.min.y; break;
+                    case Alignment.z: upperbound = theBounds.max.z; lowerbound = theBounds.min.z; break;
+                }
+            }
 
 
             ///current index denotes where we are on the Value scale
@@ -148,7 +157,7 @@ public class DisplayGradient : DisplayComplexData
                 float Value = Values[P];
 
                 //normalize value
-                float scaledvalue = (Value - AVs.x) / (AVs.y - AVs.x);
+                float scaledvalue = (AVs.y - AVs.x) != 0 ? (Value - AVs.x) / (AVs.y - AVs.x) : 0;
 
                 Cs.Add(new Color(scaledvalue, scaledvalue, scaledvalue));
             }
