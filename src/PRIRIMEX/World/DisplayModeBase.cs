@@ -73,6 +73,7 @@ public class DisplayModeBase : MonoBehaviour
     private List<DisplayComplexData> ActiveComplex = new List<DisplayComplexData>();
     private List<VisionModeEffect> AppliedEffects = new List<VisionModeEffect>();
     private List<GameObject> RegionsOff = new List<GameObject>();
+    private List<Material> FadedByMode = new List<Material>();
     private float NextRefresh;
 
     public string ModeName
@@ -641,6 +642,7 @@ public class DisplayModeBase : MonoBehaviour
             for (int i = 0; i < Src.Length; i++)
             {
                 Faded[i] = Src[i] != null ? new Material(Src[i]) : new Material(Shader.Find("Standard"));
+                FadedByMode.Add(Faded[i]);
                 Color C = Faded[i].color;
                 C.a = Alpha;
                 Faded[i].color = C;
@@ -658,6 +660,9 @@ public class DisplayModeBase : MonoBehaviour
                 KV.Key.sharedMaterials = KV.Value;
         }
         Originals.Clear();
+        foreach (Material M in FadedByMode)
+            if (M != null) Destroy(M);
+        FadedByMode.Clear();
         foreach (Renderer R in HiddenByMode)
             if (R != null) R.enabled = true;
         HiddenByMode.Clear();
