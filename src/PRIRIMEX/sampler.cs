@@ -117,6 +117,15 @@ public class Sampler
             }
         }
 
+        if (Current != string.Empty)
+        {
+            foreach (DisplayModeInfo DMI in DMB.DisplayModes)
+            {
+                if ((DMI.Name == Current || DMI.Title == Current) && DMI.Special != DisplayModeInfo.SpecialMode.none)
+                    return true;
+            }
+        }
+
         return false;
     }
 
