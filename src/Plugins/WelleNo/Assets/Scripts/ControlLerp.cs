@@ -35,8 +35,8 @@ public class ControlLerp
 		float CurrentVelocity;
 		float DecelDist;
 
-		CurrentVelocity = Ctrl.velocity.magnitude * Ctrl.velocity.magnitude / (2.0f * Mtr.movement.maxGroundAcceleration);
-		DecelDist = 0.5f * Mtr.movement.maxGroundAcceleration * CurrentVelocity;
+		CurrentVelocity = Ctrl.velocity.magnitude;
+		DecelDist = CurrentVelocity * CurrentVelocity / (2.0f * Mtr.movement.maxGroundAcceleration);
 
 		//Time to stop moving?
 		if (diff.magnitude <= Mathf.Abs(DecelDist))
