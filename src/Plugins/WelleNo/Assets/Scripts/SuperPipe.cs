@@ -255,7 +255,7 @@ public class Superpipe : MonoBehaviour
 						CurrentVal = Val;
 
 					foreach (int I in GS.Vertices)
-						UVs[I] = new Vector2(1.0f, Val / Scale);
+						UVs[I] = new Vector2(1.0f, (Val - MinimumValue) / Scale);
 				}
 			}
 
@@ -270,7 +270,7 @@ public class Superpipe : MonoBehaviour
                         Val = GS.Links[0].Amount;
 
 					foreach (int I in GS.Vertices)
-						UVs[I] = new Vector2(1.0f, Val / Scale);
+						UVs[I] = new Vector2(1.0f, (Val - MinimumValue) / Scale);
 				}
 			}
 		}
@@ -700,7 +700,7 @@ public class Superpipe : MonoBehaviour
 		if (S.transform.childCount > 0)
 			LR = Quaternion.LookRotation(S.transform.position - S.transform.GetChild(0).position, transform.up) * Quaternion.Euler(new Vector3(0, 180, 0));
 
-		Mat = Matrix4x4.TRS(S.transform.position - transform.position, LR, S.transform.localScale);
+		Mat = Matrix4x4.TRS(S.transform.position - transform.position, LR, new Vector3(1f, 1f, 1f));
 
 		EPI.Add(new EndPointInfo(0, Mat));
 		
