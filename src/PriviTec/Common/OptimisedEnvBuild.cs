@@ -296,7 +296,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                             }
                                             for (int i = from; i <= to; i++)
                                             {
-                                                DMode.ColourLookup.Set(i, TextLookup[i], Discolour);
+                                                string label;
+                                                if (!TextLookup.TryGetValue(i, out label)) { continue; }
+                                                DMode.ColourLookup.Set(i, label, Discolour);
                                                 if (iconSet != null)
                                                 {
                                                     LoadingIcon icon = new LoadingIcon(ref DMode, i, ref tr);
