@@ -137,6 +137,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                         continue;
                     }
                 }
+                if (Mode == BuildMode.Editing) continue;
             }
             try
             {
@@ -201,7 +202,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
             List<BURel> BackupRels = new List<BURel>();
 
-            RelatedTo[] Relationships = G.GetComponents<RelatedTo>();
+            RelatedTo[] Relationships = G != null ? G.GetComponents<RelatedTo>() : new RelatedTo[0];
             foreach(RelatedTo r in Relationships)
 			{
                 BURel br = new BURel();
@@ -239,6 +240,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
 
             GameObject GO = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Destroy(GO);
 
             yield return true;
 
