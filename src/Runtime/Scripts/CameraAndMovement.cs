@@ -501,8 +501,8 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
                 MovementVector = Vector3.zero; //Zero on the input so that the motor doesn't push us
                 motor.inputMoveDirection = MovementVector;
             }
-
-            motor.inputMoveDirection = transform.rotation * (KeyboardVector * MovementSensitivity);
+            else
+                motor.inputMoveDirection = transform.rotation * (KeyboardVector * MovementSensitivity);
         }
     }
 
@@ -526,7 +526,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
     { //While this doesn't actually re-position anything it will reset mouse input state so that the mouse will start from zero with its new position (assuming it ie off-center)
         if (RedirectY)
         {
-            rotationY = -transform.localEulerAngles.x;
+            rotationY = -RedirectY.localEulerAngles.x;
         }
         else
         {
@@ -621,7 +621,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
         {
             //Calculate squares
 
-            float width = Screen.width / Screen.height;
+            float width = (float)Screen.width / Screen.height;
             float regionBase = Screen.height / 6;
 
             float MoveBase = regionBase / 2;
