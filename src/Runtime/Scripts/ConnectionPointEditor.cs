@@ -18,6 +18,7 @@ public class ConnectionPointEditor : MonoBehaviour
     private List<MeshCollider> NewMeshColliders;
     private List<MeshCollider> ExistingMeshColliders;
     private int OriginalLayer;
+    private Dictionary<GameObject, int> OriginalLayers = new Dictionary<GameObject, int>();
 
     List<GameObject> Points = new List<GameObject>();
 
@@ -91,7 +92,10 @@ public class ConnectionPointEditor : MonoBehaviour
 
     void Start()
     {
-        OnEnable();
+        if (NewMeshColliders == null)
+        {
+            OnEnable();
+        }
         Editor = Camera.main.GetComponent<EditorMode>();
     }
 
@@ -112,6 +116,9 @@ public class ConnectionPointEditor : MonoBehaviour
         if (OriginalBox != null)
         {
             OriginalBox.enabled = true;
+        }
+        if (NewMeshColliders != null)
+        {
             foreach (MeshCollider C in NewMeshColliders)
             {
                 C.enabled = false;
@@ -130,6 +137,14 @@ public class ConnectionPointEditor : MonoBehaviour
         {
             base.gameObject.layer = OriginalLayer;
         }
+        foreach (var KV in OriginalLayers)
+        {
+            if (KV.Key != null)
+            {
+                KV.Key.layer = KV.Value;
+            }
+        }
+        OriginalLayers.Clear();
 
     }
     void OnDestroy()
@@ -148,6 +163,9 @@ public class ConnectionPointEditor : MonoBehaviour
         if (OriginalBox != null)
         {
             OriginalBox.enabled = true;
+        }
+        if (NewMeshColliders != null)
+        {
             while (NewMeshColliders.Count > 0)
             {
                 MeshCollider C = NewMeshColliders[0];
@@ -173,6 +191,14 @@ public class ConnectionPointEditor : MonoBehaviour
         {
             base.gameObject.layer = OriginalLayer;
         }
+        foreach (var KV in OriginalLayers)
+        {
+            if (KV.Key != null)
+            {
+                KV.Key.layer = KV.Value;
+            }
+        }
+        OriginalLayers.Clear();
 
     }
 
@@ -515,6 +541,10 @@ public class ConnectionPointEditor : MonoBehaviour
 
                         foreach (MeshRenderer Rend in MR)
                         {
+                            if (!OriginalLayers.ContainsKey(Rend.gameObject))
+                            {
+                                OriginalLayers[Rend.gameObject] = Rend.gameObject.layer;
+                            }
                             Rend.gameObject.layer = EditorLayer;
                         }
 
@@ -557,8 +587,6 @@ public class ConnectionPointEditor : MonoBehaviour
 
         ConEditor.PointInfo.Position = P;
         ConEditor.PointInfo.Normal = V;
-
-        S = base.gameObject.transform.TransformVector(S);
 
         ConEditor.PointInfo.Radius = Mathf.Max(S.x, Mathf.Max(S.y, S.z));
 
