@@ -270,7 +270,7 @@ public class CosmeticLinks : MonoBehaviour
             Adjust = Vector3.zero;
             if (i < Count - 1)
             {
-                Vector3 NextNormal = (Points[i] - Points[i + 1]).normalized;
+                Vector3 NextNormal = (Points[i + 1] - Points[i]).normalized;
                 Quaternion NextRotation = Quaternion.LookRotation(NextNormal);
                 float NextAngle = Mathf.Acos(Quaternion.Dot(NextRotation, Rotation));
                 if (!float.IsNaN(NextAngle))
