@@ -3,6 +3,7 @@ using UnityEngine;
 public class rulesystem : ScriptStep {
 
     public string On = "yes";
+    private static GameObject cachedRules;
     public rulesystem()
     {
        
@@ -11,6 +12,14 @@ public class rulesystem : ScriptStep {
     public override void Begin()
     {
         GameObject Rules =  GameObject.Find("Plant Rules");
+        if(Rules == null)
+        {
+            Rules = cachedRules;
+        }
+        else
+        {
+            cachedRules = Rules;
+        }
         if(Rules != null)
         {
             if(On == "yes")
