@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Xml;
 using UnityEngine;
@@ -150,7 +151,7 @@ public class ScriptSystem2 : MonoBehaviour
         {
             _Content.LoadXml(Content);
 
-            StepList = _Content.ChildNodes[0].ChildNodes;
+            StepList = _Content.DocumentElement.ChildNodes;
 
             if (StepList == null)
             {
@@ -355,10 +356,10 @@ public class ScriptSystem2 : MonoBehaviour
                                             switch (F.FieldType.Name)
                                             {
                                                 case "Single":
-                                                    F.SetValue(IfStep, float.Parse(X.InnerText));
+                                                    F.SetValue(IfStep, float.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                                     break;
                                                 case "Double":
-                                                    F.SetValue(IfStep, double.Parse(X.InnerText));
+                                                    F.SetValue(IfStep, double.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                                     break;
                                                 case "Int32":
                                                     F.SetValue(IfStep, int.Parse(X.InnerText));
@@ -454,10 +455,10 @@ public class ScriptSystem2 : MonoBehaviour
                                                 switch (F.FieldType.Name)
                                                 {
                                                     case "Single":
-                                                        F.SetValue(A, float.Parse(X.InnerText));
+                                                        F.SetValue(A, float.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                                         break;
                                                     case "Double":
-                                                        F.SetValue(A, double.Parse(X.InnerText));
+                                                        F.SetValue(A, double.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                                         break;
                                                     case "Int32":
                                                         F.SetValue(A, int.Parse(X.InnerText));
@@ -575,10 +576,10 @@ public class ScriptSystem2 : MonoBehaviour
                                 switch (F.FieldType.Name)
                                 {
                                     case "Single":
-                                        F.SetValue(S, float.Parse(X.InnerText));
+                                        F.SetValue(S, float.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                         break;
                                     case "Double":
-                                        F.SetValue(S, double.Parse(X.InnerText));
+                                        F.SetValue(S, double.Parse(X.InnerText, CultureInfo.InvariantCulture));
                                         break;
                                     case "Int32":
                                         F.SetValue(S, int.Parse(X.InnerText));
