@@ -384,6 +384,7 @@ public class RingThing : MonoBehaviour, ISharedPropertyUser {
 			{
 				if(R.RingOb != null)
 				{
+					DestroyRingMaterials(R.RingOb);
 					R.RingOb.SetActive(false);
 					Destroy(R.RingOb);
 					R.RingOb = null;
@@ -496,12 +497,22 @@ public class RingThing : MonoBehaviour, ISharedPropertyUser {
 			Debug.LogError(E.Message);
 		}
 	}
+	private void DestroyRingMaterials(GameObject Ob)
+	{
+		MeshRenderer[] MRens = Ob.GetComponentsInChildren<MeshRenderer>();
+		for(int j = 0; j < MRens.Length; j++)
+		{
+			if(MRens[j].sharedMaterial != null)
+				Destroy(MRens[j].sharedMaterial);
+		}
+	}
 	public void CloseRings()
 	{
 		foreach(Ring R in Rings)
 		{
 			if(R.RingOb != null)
 			{
+				DestroyRingMaterials(R.RingOb);
 				R.RingOb.SetActive(false);
 				Destroy(R.RingOb);
 				R.RingOb = null;
@@ -523,6 +534,7 @@ public class RingThing : MonoBehaviour, ISharedPropertyUser {
 		{
 			if(R.RingOb != null)
 			{
+				DestroyRingMaterials(R.RingOb);
 				R.RingOb.SetActive(false);
 				Destroy(R.RingOb);
 				R.RingOb = null;
