@@ -124,14 +124,14 @@ public class InvisibleResponse : MonoBehaviour
 
                 foreach (var ditem in ditems)
                 {
-                    ShaderHistory.Hide(ditem.gameObject, this, true, 400);
+                    ShaderHistory.Hide(ditem.gameObject, this, true, Priority);
                 }
 
                 MeshRenderer[] rends = gameObject.GetComponentsInChildren<MeshRenderer>();
 
                 foreach (MeshRenderer rend in rends)
                 {
-                    ShaderHistory.Hide(rend.gameObject, this, true, 400);
+                    ShaderHistory.Hide(rend.gameObject, this, true, Priority);
                 }
 
                 Collider[] cols = gameObject.GetComponentsInChildren<Collider>();
@@ -149,7 +149,7 @@ public class InvisibleResponse : MonoBehaviour
                 }
                 return;
             }
-            ShaderHistory.Hide(gameObject, this, false, 400);
+            ShaderHistory.Hide(gameObject, this, false, Priority);
         }
         else
         {
