@@ -49,7 +49,7 @@ public class OffsetMesh : MonoBehaviour
         //we need to iterate all our children, find mesh objects and move their vertices BACK
         MeshFilter[] mfs = transform.GetComponentsInChildren<MeshFilter>();
         //root vector will be converted to local
-        Matrix4x4 m4 = Matrix4x4.TRS(transform.InverseTransformVector(-Offset), Quaternion.Euler(-ROffset), Vector3.one);
+        Matrix4x4 m4 = Matrix4x4.TRS(transform.InverseTransformVector(Offset), Quaternion.Euler(ROffset), Vector3.one).inverse;
         if (mfs.Length > 0)
         {
             for (int i = 0; i < mfs.Length; i++)
