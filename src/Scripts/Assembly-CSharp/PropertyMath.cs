@@ -38,6 +38,9 @@ public class PropertyMath : MonoBehaviour, ISharedPropertyUser
 		 case FunctionType.plus:
 		 Vl=A+B;
 		 break;
+		 case FunctionType.mod:
+		 Vl=A%B;
+		 break;
 		}
 		
         if (Vl != LP.Prop.AsFloat)
