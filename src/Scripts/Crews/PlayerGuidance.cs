@@ -167,7 +167,7 @@ public class PlayerGuidance : MonoBehaviour {
                 {
                     Vector3 Dirr = PathToFollow.corners[PathToFollow.corners.Length - 2] - PathToFollow.corners[PathToFollow.corners.Length - 1];
                     Vector3 Step = Dirr.normalized;
-                    TeleDest += Step * Distance;
+                    TeleDest = PathToFollow.corners[PathToFollow.corners.Length - 1] + Step * Distance;
                 }
             }
             TeleDest.y = GetCorrectedPosition(TeleDest).y;
@@ -194,8 +194,10 @@ public class PlayerGuidance : MonoBehaviour {
         int i = -1;
         if (Destinations.Length==1)
         {
-            Best_Body = 0;
-            CreatePath(Destinations[0].gameObject);
+            if (CreatePath(Destinations[0].gameObject))
+            {
+                Best_Body = 0;
+            }
             Best_Path = PathToFollow;
         }
         else
