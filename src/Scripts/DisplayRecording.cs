@@ -160,7 +160,7 @@ public class DisplayRecording : MonoBehaviour, EscapableAction {
 				float NewY;
 				if(Samples[i] != -9999f)
 				{
-					NewY = (Samples[i] / Range) * ChartValueHeight + 0.025f;
+					NewY = (Range != 0f ? (Samples[i] - Min) / Range : 0f) * ChartValueHeight + 0.025f;
 				}
 				else
 				{
