@@ -47,8 +47,8 @@ namespace Historian
                 return true;
             }
             Interpolate = true;
-            InterpolateLength = (float)((TimeSpan)(Next.Stamp - LastStamp)).TotalSeconds;
-            if (((TimeSpan)(Next.Stamp - LastStamp)).TotalSeconds>Granularity)
+            InterpolateLength = (float)((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds;
+            if (((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds>Granularity)
             {
                 Interpolate = false;
             }
@@ -77,6 +77,7 @@ namespace Historian
             if ((Previous!=null)&&(CurrentTime < Previous.Stamp))
             {
                 UnityEngine.Debug.Log("Skip Backwards Required!");
+                Previous = null;
                 Next = History.Seek(CurrentTime);
                 while ((Next != null) && (Next.Stamp < CurrentTime))
                 {
@@ -89,6 +90,20 @@ namespace Historian
                     return;
                 }
                 State = RecordingState.running;
+                LastStamp = Next.Stamp;
+                Interpolate = true;
+                if (Previous == null)
+                {
+                    State = RecordingState.before;
+                }
+                else
+                {
+                    InterpolateLength = (float)((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds;
+                    if (InterpolateLength > Granularity)
+                    {
+                        Interpolate = false;
+                    }
+                }
             }
              
             while ( CurrentTime > (Next.Stamp))
@@ -138,9 +153,10 @@ namespace Historian
             {
                 UnityEngine.Debug.Log("No Previous Record!");
                 Previous = Next;
+                InterpolateLength = 0;
             }
 
-            float Perc = 1 - (float)((TimeSpan)(Next.Stamp - CurrentTime)).TotalSeconds/ (float)InterpolateLength;
+            float Perc = (InterpolateLength > 0) ? 1 - (float)((TimeSpan)(Next.Stamp - CurrentTime)).TotalSeconds/ (float)InterpolateLength : 1;
             for (int i=0;i<History.Fields.Length;i++)
             {
                 Record.Stamp = CurrentTime;
