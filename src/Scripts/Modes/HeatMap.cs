@@ -67,7 +67,7 @@ public class HeatMap : MonoBehaviour
             }
             if (Total != 1)
             {
-                Layers[Layers.Length - 1] = 1 - Total;
+                Layers[Layers.Length - 1] += 1 - Total;
                 Total = 1;
             }
 
