@@ -57,7 +57,7 @@ public class HeatMapColours : DisplayComplexData
             }
             if (Total != 1)
             {
-                Layers[Layers.Length - 1] = 1 - Total;
+                Layers[Layers.Length - 1] += 1 - Total;
                 Total = 1;
             }
 
