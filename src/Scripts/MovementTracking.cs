@@ -213,8 +213,8 @@ public class MovementTracking : MonoBehaviour
         float h11 = s * s * s - s * s;                     // calculate basis function 4
         Vector3 p0 = A;
         Vector3 p1 = B;
-        Vector3 fwdA = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * AS;
-        Vector3 fwdB = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * BS;
+        Vector3 fwdA = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint((B - A).normalized) * AS;
+        Vector3 fwdB = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint((B - A).normalized) * BS;
         Vector3 R = (h00 * p0) + (h10 * p1) + (h01 * fwdA) + (h11 * fwdB);  // multiply and sum all funtions
         return R;            // return result
     }
