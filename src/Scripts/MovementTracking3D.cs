@@ -195,7 +195,7 @@ public class MovementTracking3D : MonoBehaviour
                 fwd.Normalize();
 
                 float DistanceCovered = Mathf.Lerp(Points[i-1].Offset,Points[i].Offset,p) - Points[0].Offset;
-                DistanceCovered /= Offset;
+                if (Offset > 0) { DistanceCovered /= Offset; }
                 DistanceCovered = (DistanceCovered * 0.8f)+0.2f;
 
                 mat = Matrix4x4.TRS(SecondPos + TrackPoint.position, Quaternion.LookRotation(fwd), Scale);
