@@ -7,7 +7,7 @@ public class OverlayAlarmDetail : MonoBehaviour
 		for(int i =0;i<Objects.Length;i++)
 		{
 			Vector3 pos = Camera.main.WorldToScreenPoint(Objects[i].transform.position);
-			if(pos.x>0 && pos.x<Screen.width && pos.y>0 && pos.y<Screen.height)
+			if(pos.z>0 && pos.x>0 && pos.x<Screen.width && pos.y>0 && pos.y<Screen.height)
 			{
 				GUI.color = Color.black;
 				GUI.Label(new Rect(pos.x,Screen.height-(pos.y+15),Screen.width,30),Objects[i].name);
