@@ -292,7 +292,7 @@ public class FaderSystem:MonoBehaviour
             {
                 DisplayMode mode = part.GetComponent<DisplayMode>();
                 if (mode != null && mode.Visible == DisplayMode.Visibility.alternateonly && !rend.enabled)
-                    return;
+                    continue;
                 rend.enabled = true;
                 revealed = true;
                 rendererDisabled = true;
