@@ -137,7 +137,7 @@ public class PropertyRecorder : MonoBehaviour, ISharedPropertyUser {
 		}
 		
 		int WriteIndex = 0;
-		int Index = (int)((RecordingPoint - (LastRecord - StartTime)));
+		int Index = (int)((RecordingPoint - (LastRecord - StartTime) / SampleTime));
 		if(Index < 0)
 		{
 			if(FirstBatch)
@@ -150,6 +150,9 @@ public class PropertyRecorder : MonoBehaviour, ISharedPropertyUser {
 				Index += TotalRecords;
 			}
 		}
+
+		int BaseIndex = Index;
+		float Step = Grain / SampleTime;
 
 		for(int i = WriteIndex; i < Data.Length; i++)
 		{
@@ -168,7 +171,7 @@ public class PropertyRecorder : MonoBehaviour, ISharedPropertyUser {
 			{
 				Data[i] = Channel.Values[Index];
 			}
-			Index++;
+			Index = (BaseIndex + (int)((i + 1 - WriteIndex) * Step)) % TotalRecords;
 			if(Index >= TotalRecords)
 			{
 				Index = 0;
