@@ -255,7 +255,21 @@ public class RelationshipList : MonoBehaviour
 							T.SetActive(true);
 							R = FindAssetNamed("PointName", T);
 							Name = R.GetComponent<Text>();
-							Name.text = RA.Target.GetComponent<Identity>().Name;
+							if(RA.Target == null)
+							{
+								Debug.Log("Asset " + RA.gameObject.name + " Has A Missing Relationship Target - " + RA.Relationship);
+								continue;
+							}
+							Identity RAI = RA.Target.GetComponent<Identity>();
+							if(RAI == null)
+							{
+								Debug.LogWarning("Asset " + RA.gameObject.name + " has a " + RA.Relationship + " relationship with a non-identity object, " + RA.Target.name);
+								Name.text = RA.Target.name;
+							}
+							else
+							{
+								Name.text = RAI.Name;
+							}
 							T.transform.SetParent(Header.transform.parent, false);
 							RT = T.GetComponent<RectTransform>();
 							RT.anchoredPosition = new Vector2(0f, Offset);
