@@ -62,9 +62,9 @@ public class SVGMesh
 						string[] AA = Pp["style"].Split(';');
 						foreach (string Z in AA)
 						{
-							string[] ZZ = Z.Trim().Split('=');
+							string[] ZZ = Z.Trim().Split(':');
 							if (ZZ.Length>1)
-								Pp.Add(ZZ[0],ZZ[1]);
+								Pp[ZZ[0].Trim()] = ZZ[1].Trim();
 						}
 					}
 
@@ -128,8 +128,10 @@ public class SVGMesh
 						int IDc = Transforms.IndexOf("rotate(");
 						if (IDc!=-1)
 						{
-							int IDc2 = Transforms.IndexOf("(",IDc)+IDc;
-							int IDc3 = Transforms.IndexOf(",");
+							int IDc2 = Transforms.IndexOf("(",IDc);
+							int IDc3 = Transforms.IndexOf(")",IDc2);
+							int IDcc = Transforms.IndexOf(",",IDc2);
+							if (IDcc!=-1 && (IDc3==-1 || IDcc<IDc3)) IDc3 = IDcc;
 							
 							IDc2++;
 							string SSx = Transforms.Substring(IDc2,IDc3-IDc2);
@@ -204,7 +206,7 @@ public class SVGMesh
 					{
 						Color LC2 = LineColour;
 						var Open = true;
-						var VV = Pp["points"].Split(' ');
+						var VV = Pp["points"].Split(new char[]{' '}, System.StringSplitOptions.RemoveEmptyEntries);
 	
 						List<Vector2> XYL = new List<Vector2>();
 	
@@ -388,8 +390,8 @@ public class SVGMesh
 								}
 								catch
 								{
+									Debug.Log("Error Parsing "+XC.Substring(1) + " and " +(Ii+1<Ln ? Method[Ii+1] : string.Empty));
 									Ii++;
-									Debug.Log("Error Parsing "+XC.Substring(1) + " and " +Method[Ii+1]);
 									continue;
 								}
 								if ((PLast.x==XZ.x) && (PLast.y==XZ.y)) continue;	//Redundant...
@@ -430,8 +432,10 @@ public class SVGMesh
 						int IDc = Transform.IndexOf("rotate(");
 						if (IDc!=-1)
 						{
-							int IDc2 = Transform.IndexOf("(",IDc)+IDc;
-							int IDc3 = Transform.IndexOf(",");
+							int IDc2 = Transform.IndexOf("(",IDc);
+							int IDc3 = Transform.IndexOf(")",IDc2);
+							int IDcc = Transform.IndexOf(",",IDc2);
+							if (IDcc!=-1 && (IDc3==-1 || IDcc<IDc3)) IDc3 = IDcc;
 							
 							IDc2++;
 							string SVVVQ = Transform.Substring(IDc2,IDc3-IDc2);
