@@ -276,6 +276,7 @@ public class StretchModel : MonoBehaviour
         Output2.vertices = Verts.ToArray();
         Output2.SetTriangles(Triangles.ToArray(), 0);
         Output2.SetNormals(Normals);
+        Output2.SetUVs(0, UVs);
         Output2.RecalculateBounds();
 
         Output2.name = gameObject.name + " Stretch";
@@ -284,7 +285,7 @@ public class StretchModel : MonoBehaviour
 
         if (FancyMaterial != null)
         {
-            renat.material = gameObject.GetComponent<MeshRenderer>().material;
+            renat.material = FancyMaterial;
         }
 
         Mesh BoundsModel = new Mesh();
@@ -314,14 +315,19 @@ public class StretchModel : MonoBehaviour
             Destroy(COL);
         }
 
-        Back.transform.position = StretchPoints[0];
-        Back.transform.rotation = transform.rotation;
+        if (Back != null)
+        {
+            Back.transform.position = StretchPoints[0];
+            Back.transform.rotation = transform.rotation;
+            Back.transform.localScale = Vector3.one;
+        }
 
-        Front.transform.position = StretchPoints[StretchPoints.Count - 1];
-        Front.transform.rotation = transform.rotation;
-
-        Back.transform.localScale = Vector3.one;
-        Front.transform.localScale = Vector3.one;
+        if (Front != null)
+        {
+            Front.transform.position = StretchPoints[StretchPoints.Count - 1];
+            Front.transform.rotation = transform.rotation;
+            Front.transform.localScale = Vector3.one;
+        }
     }
 
     void SaveModel(string S, ref Mesh M)
