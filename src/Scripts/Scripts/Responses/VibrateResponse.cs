@@ -28,6 +28,6 @@ public class VibrateResponse : MonoBehaviour
         float val = Mathf.PingPong(Timing, 1.0f)* (amount*2) - amount;
 
         Vector3 Diff = new Vector3(axis.x*val*amount, axis.y * val * amount, axis.z * val * amount);
-        transform.localRotation = Quaternion.Euler(Diff);
+        transform.localRotation = BaseRotation * Quaternion.Euler(Diff);
     }
 }
