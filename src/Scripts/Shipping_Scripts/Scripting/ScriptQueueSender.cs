@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -61,8 +62,8 @@ public class ScriptQueueSender : MonoBehaviour
         parameters[1] = "QRotation";
         parameters[2] = "Duration";
 
-        values[0] = Pos.x.ToString() + "," + Pos.y.ToString() + "," + Pos.z.ToString();
-        values[1] = Rot.x.ToString() + "," + Rot.y.ToString() + "," + Rot.z.ToString() + "," + Rot.w.ToString();
+        values[0] = Pos.x.ToString(CultureInfo.InvariantCulture) + "," + Pos.y.ToString(CultureInfo.InvariantCulture) + "," + Pos.z.ToString(CultureInfo.InvariantCulture);
+        values[1] = Rot.x.ToString(CultureInfo.InvariantCulture) + "," + Rot.y.ToString(CultureInfo.InvariantCulture) + "," + Rot.z.ToString(CultureInfo.InvariantCulture) + "," + Rot.w.ToString(CultureInfo.InvariantCulture);
         values[2] = "2";
 
         ScriptQueue.AssembleScript("updatecamera", parameters, values);
