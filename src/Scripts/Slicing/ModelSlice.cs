@@ -355,7 +355,7 @@ namespace Slicing {
 					Vector3 dir = verts[tris[i+1]] - verts[tris[i]];
 					dir = dir.normalized;
 					bool q = P.Raycast(new Ray(verts[tris[i]], dir), out foo);
-					if (foo != 0)
+					if (foo != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0)
 					{
 						if (!q)
 							foo = -foo;
@@ -393,7 +393,7 @@ namespace Slicing {
 					Vector3 ir = verts[tris[i+2]] - verts[tris[i]];
 					ir = ir.normalized;
 					bool qz = P.Raycast(new Ray(verts[tris[i]], ir), out fuar);
-					if (fuar != 0) 
+					if (fuar != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0) 
 					{
 						if (!qz)
 							fuar = -fuar;
@@ -439,7 +439,7 @@ namespace Slicing {
 					Vector3 di = verts[tris[i + 2]] - verts[tris[i + 1]];
 					di = di.normalized;
 					bool qdi = P.Raycast(new Ray(verts[tris[i + 1]], di), out fdi);
-					if (fdi != 0)
+					if (fdi != 0 || P.GetDistanceToPoint(verts[tris[i + 1]]) == 0)
 					{
 						if (!qdi)
 							fdi = -fdi;
