@@ -15,6 +15,8 @@ public class MotionTracer : MonoBehaviour {
     private Vector3[] Outline;
     public float UpdateRate = 1;
 
+    private GameObject m_Trail;
+
     private class TravelLog
     {
         public Vector3 Position;
@@ -46,7 +48,12 @@ public class MotionTracer : MonoBehaviour {
 
     void Redraw () {
 
+        if (m_Trail != null)
+        {
+            Destroy(m_Trail);
+        }
         GameObject Trail = new GameObject();
+        m_Trail = Trail;
         Trail.name = gameObject.name + " Trail";
         Trail.transform.SetParent(transform);
         Trail.transform.position = Vector3.zero;
@@ -56,7 +63,7 @@ public class MotionTracer : MonoBehaviour {
         MeshRenderer mr = Trail.AddComponent<MeshRenderer>();
         mr.material = TraceMaterial;
 
-        if (Outline == null)
+        if (Outline == null && m_Path.Count > 1)
         {
             GenerateOutline();
         }
