@@ -144,7 +144,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
             var BackupRels = new List<BURel>();
 
-            RelatedTo[] Relationships = G.GetComponents<RelatedTo>();
+            RelatedTo[] Relationships = G != null ? G.GetComponents<RelatedTo>() : new RelatedTo[0];
             foreach (RelatedTo RT in Relationships)
             {
                 var BUR = new BURel();
@@ -178,6 +178,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
 
             GameObject GO = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Destroy(GO);
 
             yield return true;
 
