@@ -426,10 +426,30 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
         }
     }
 
+    private void EnableDisabled()
+    {
+        UnityEngine.Object[] Obj = GameObject.FindObjectsOfType(typeof(GameObject));
+        foreach (GameObject G in Obj)
+        {
+            Tagged T = G.GetComponent<Tagged>();
+            if (T != null)
+            {
+                foreach (TagVis TV in ActiveTags)
+                {
+                    if (TV.Mode == TagVis.VisMode.disabled && T.IsTagged(TV.Tag))
+                    {
+                        SetActive(T.gameObject, true);
+                    }
+                }
+            }
+        }
+    }
+
     public void Cancel()
     {
         if (Active)
         {
+            EnableDisabled();
             Display();
             ActiveTags.Clear();
 
@@ -441,6 +461,7 @@ public class ShowTagged : MonoBehaviour, EscapableAction {
     {
         if (Active)
         {
+            EnableDisabled();
             Display();
             ActiveTags.Clear();
             Escapable.RemoveEscapable(this);
