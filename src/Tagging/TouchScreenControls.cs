@@ -67,6 +67,12 @@ public class TouchScreenControls : MonoBehaviour {
                     }
                 }
             }
+
+            if (!Tou)
+            {
+                OC.TouchX = 0;
+                OC.TouchY = 0;
+            }
         }
         else
         {
