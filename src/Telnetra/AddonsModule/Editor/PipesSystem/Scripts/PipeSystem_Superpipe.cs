@@ -121,7 +121,7 @@ namespace PipeSystem {
 		}
 
 		public void OffsetUpdate() {
-			OffsetDir = ConnectedAsset.transform.position - base.transform.position;
+			OffsetDir = ConnectedAsset.transform.InverseTransformDirection(ConnectedAsset.transform.position - base.transform.position);
 			OffsetDistance = Vector3.Distance(base.transform.position, ConnectedAsset.transform.position);
 		}
 
@@ -207,7 +207,10 @@ namespace PipeSystem {
 			int Depth = Section.Depth;
 			int V2 = Vertices.Count - Circle.Length;
 			bool EndFound = false;
-			if (Ele.Children == null) { return; }
+			if (Ele.Children == null || Ele.Children.Count == 0) {
+				EPI.Add(new EndPointInfo(Vertices.Count, Mat));
+				return;
+			}
 			GameObject Child = Ele.Children[0];
 			Quaternion E = Quaternion.identity;
 			Quaternion ToRot = Quaternion.identity;
@@ -362,6 +365,7 @@ namespace PipeSystem {
 
 		public void ShowRouteTo(GameObject G) {
 			if (Route.Count == 0) {
+				EnableLinks();
 				DisabledLinks.Clear();
 			}
 			Route.Clear();
@@ -498,7 +502,7 @@ namespace PipeSystem {
 			EPI = null;
 			Circle = null;
 
-			GameObject BaseElement = SuperBaseElement.gameObject;
+			GameObject BaseElement = SuperBaseElement != null ? SuperBaseElement.gameObject : null;
 			if (BaseElement != null) {
 				MeshFilter MF = BaseElement.GetComponent<MeshFilter>();
 				if (MF == null) {
@@ -524,7 +528,9 @@ namespace PipeSystem {
 					}
 				}
 			}
-			RefreshCollider();
+			if (SuperBaseElement != null) {
+				RefreshCollider();
+			}
 		}
 
 		void AbleObject(GameObject G, bool Active) {
