@@ -120,7 +120,13 @@ public class Toucher : MonoBehaviour, EscapableAction
 			RaycastHit Hit;
 			
 			if(Physics.Raycast(R, out Hit, 50000)){
-				MD = Hit.collider.gameObject.GetComponent<MarkerDetail>();
+				MarkerDetail HitMD = Hit.collider.gameObject.GetComponent<MarkerDetail>();
+				
+				if(HitMD == null){
+					return;
+				}
+				
+				MD = HitMD;
 				
 				string ModelID = string.Empty;
 				int AssetNumber = -1;
@@ -312,7 +318,9 @@ public class Toucher : MonoBehaviour, EscapableAction
 	{
 		Escapable.RemoveEscapable(this);
 		
-		ARCamera.SetActiveRecursively(true);
+		if(ARCamera != null){
+			ARCamera.SetActiveRecursively(true);
+		}
 		if(BGCamera != null){
 			BGCamera.SetActiveRecursively(true);
 		}
