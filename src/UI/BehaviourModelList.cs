@@ -442,7 +442,7 @@ public class BehaviourModelList : MonoBehaviour {
         if (baseObject != null)
         {
 			Language.ChangeContext("object", baseObject);
-			ABD.SetActiveAsset(CurrentlyLit);
+			if (CurrentlyLit != null) ABD.SetActiveAsset(CurrentlyLit);
         }
 		else
 		{			
