@@ -338,7 +338,7 @@ public class scriptperspective : ScriptStep
 			break;
 		case "below":
 		case "under":
-			TargetOrientation = Quaternion.Euler(90f, 0f, 0f);
+			TargetOrientation = Quaternion.Euler(-90f, 0f, 0f);
 			break;
 		case "right":
 			TargetOrientation = Quaternion.Euler(0f, 90f, 0f);
@@ -678,6 +678,10 @@ public class scriptperspective : ScriptStep
 
 	public override void OnUpdate()
 	{
+		if (ObjectToMove == null || CameraToMove == null)
+		{
+			return;
+		}
 		float num = (Time.time - Timing) / 2f;
 		num = Mathf.SmoothStep(0f, 1f, num);
 		if (TrackChanges != null && TrackChanges.position != TrackLastPos)
