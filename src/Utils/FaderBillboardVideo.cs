@@ -75,7 +75,7 @@ public class FaderBillboardVideo : MonoBehaviour
 		// Work out Distance from main camera
 		float Distance = 0.0f;
 
-		Vector3 SweetSpot = transform.TransformPoint((transform.forward * SweetSpotOffset));
+		Vector3 SweetSpot = transform.position + (transform.forward * SweetSpotOffset);
 
 		if (Feed == null && CameraSystem.instance != null)
 		{
