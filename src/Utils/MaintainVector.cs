@@ -43,7 +43,7 @@ public class MaintainFlatVector : MonoBehaviour
 
 		transform.position = RelativeWorldPosition;
 
-		Quaternion R = Quaternion.LookRotation(-RelativeWorldPosition, Vector3.up);
+		Quaternion R = Quaternion.LookRotation(Parent.transform.position - RelativeWorldPosition, Vector3.up);
 		transform.rotation = R * BaseOffset;
 	}
 
