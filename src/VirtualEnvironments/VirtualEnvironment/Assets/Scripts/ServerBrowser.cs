@@ -201,7 +201,7 @@ public class ServerBrowser : UITransition
         int Cnt = int.Parse(Str);
         Debug.Log("There are " + Str + " Server Names!");
 
-        string CopyAddr = Address.Replace(":80", string.Empty);
+        string CopyAddr = System.Text.RegularExpressions.Regex.Replace(Address, ":80(?=/|$)", string.Empty);
 
         bool Handled = false;
         int NewCnt = 0;
