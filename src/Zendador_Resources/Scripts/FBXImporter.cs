@@ -439,12 +439,12 @@ public class FBXImporter {
                     byte[] Data = new byte[4];
                     S.Read(Data, 0, 4);
                     float V = BitConverter.ToSingle(Data, 0);
-                    SB.Append(V.ToString());
+                    SB.Append(V.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 } else if (Type == (int)'D') {
                     byte[] Data = new byte[8];
                     S.Read(Data, 0, 8);
                     double V = BitConverter.ToDouble(Data, 0);
-                    SB.Append(V.ToString());
+                    SB.Append(V.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 } else if (Type == (int)'S') {
                     byte[] Data = new byte[4];
                     S.Read(Data, 0, 4);
@@ -506,7 +506,7 @@ public class FBXImporter {
                                 double V = BitConverter.ToDouble(Data, 0);
                                 if (Z != 0)
                                     SS.Append(",");
-                                SS.Append(V.ToString("0.####"));
+                                SS.Append(V.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
                             }
                         }
 
@@ -518,7 +518,7 @@ public class FBXImporter {
                                 float V = BitConverter.ToSingle(Data, 0);
                                 if (Z != 0)
                                     SS.Append(",");
-                                SS.Append(V.ToString("0.####"));
+                                SS.Append(V.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
                             }
                         }
 
