@@ -45,7 +45,8 @@ public class FollowARelationship : DynamicBehaviour
 
 		GameObject Last = null;
 		GameObject Next = Obj;
-		while (Next != null)
+		HashSet<GameObject> Visited = new HashSet<GameObject>();
+		while (Next != null && Visited.Add(Next))
 		{
 			DynamicPath.Point P = new DynamicPath.Point();
 			P.Percentage = 0;
