@@ -15,6 +15,10 @@ public class FollowAsset : DynamicBehaviour
 	public override Created Apply()
 	{
 		GameObject Obj = GetObjectByARDIID(int.Parse(Asset));
+		if (Obj == null)
+		{
+			return new Created(new MonoBehaviour[0], null);
+		}
 		Vector3 V = ParseVector3(Offset);
 		Vector3 ROV = ParseVector3(ROffset);
 
