@@ -196,6 +196,7 @@ public class lookat : ScriptStep
         if (Trg == null)
         {
             Debug.Log("Can't Find The Object!");
+            Finished();
             return;
         }
         Ob = Parent.GetObjectByName(Obj);
@@ -251,7 +252,7 @@ public class moveobject : ScriptStep
         Start = Ob.transform.position;
         GameObject Trg = Parent.GetObjectByName(To);
         Vector3 Off = new Vector3(1, 1, 1);
-        if (Offset != string.Empty)
+        if (!string.IsNullOrEmpty(Offset))
         {
             string[] O = Offset.Split(',');
             Off = new Vector3(float.Parse(O[0]), float.Parse(O[1]), float.Parse(O[2]));
@@ -356,7 +357,7 @@ public class pointer : ScriptStep
 
         Activate(GO);
         Vector3 Off = new Vector3(1, 1, 1);
-        if (Offset != string.Empty)
+        if (!string.IsNullOrEmpty(Offset))
         {
             string[] O = Offset.Split(',');
             Off = new Vector3(float.Parse(O[0]), float.Parse(O[1]), float.Parse(O[2]));
@@ -402,10 +403,10 @@ public class scriptshowlevel : ScriptStep
         base.Begin();
 
         LevelUI L = LevelUI.Instance;
-        L.RefreshList();
         Debug.Log("Selecting Level: " + Target);
         if (L != null)
         {
+            L.RefreshList();
             switch (SelectAs.ToLower())
             {
                 case "solo":
@@ -470,6 +471,7 @@ public class focus : ScriptStep
         if (Target == string.Empty || Target == "none")
         {
             Parent.FocusedObject = null;
+            Finished();
             return;
         }
 
@@ -629,7 +631,8 @@ public class setvalue : ScriptStep
     
     public override void Cleanup()
     {          
-        T.SetValue(OldValue);
+        if (T != null)
+            T.SetValue(OldValue);
     }
 }
 
