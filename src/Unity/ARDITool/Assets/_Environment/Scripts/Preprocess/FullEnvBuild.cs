@@ -647,7 +647,7 @@ public class FullEnvBuild : MonoBehaviour {
 								
 								XmlNode NewExt = Node2.Attributes.GetNamedItem("external");
 								if (NewExt!=null) {
-									DSS.AddData(Binding, NewExt.Name, true);
+									DSS.AddData(Binding, NewExt.Value, true);
 								}
 							}
 						}
@@ -1086,10 +1086,13 @@ public class FullEnvBuild : MonoBehaviour {
 				GetObjectModel(Int32.Parse(ModelDetail));
 			} else {
 				ObjectsPresent.RemoveAt(0);
+				Loading = false;
 			}
 			
 		} catch (Exception E) {
 			Debug.LogError(E.Message);
+			ObjectsPresent.RemoveAt(0);
+			Loading = false;
 		}
 	}
 	
@@ -1177,6 +1180,10 @@ public class FullEnvBuild : MonoBehaviour {
 				}
 			}
 			
+			if (AssocRelation == null) {
+				Debug.Log ("Unknown Relationship Type "+Rel.type+" Between "+Rel.from+" and "+Rel.to);
+				continue;
+			}
 			Debug.Log("Relationship Type: "+AssocRelation.Name);
 			if (From!=null&&To!=null) {
 				Debug.Log ("Adding "+AssocRelation.Name+" Relationship Between "+Rel.from+" and "+Rel.to);
