@@ -166,8 +166,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         if (DMB != null)
         {
             DMB.ReloadObjectList();
+            DMB.ProcessSubModes();
         }
-        DMB.ProcessSubModes();
         try
         {
             PropertyFlowManager PFM = DataCore.GetCore().GetComponent<PropertyFlowManager>();
@@ -475,7 +475,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             VEText.text = "Waiting for Completion";
         }
 
-        if ((this.DSS.Stat != DynamicServerSource.Status.Waiting) && (this.DSS.Stat != DynamicServerSource.Status.Processing))
+        if ((this.DSS != null) && (this.DSS.Stat != DynamicServerSource.Status.Waiting) && (this.DSS.Stat != DynamicServerSource.Status.Processing))
         {
             ConnectionDetails.SetMessage("Waiting for Live Data");
             VEText.text = "Waiting for Live Data";
