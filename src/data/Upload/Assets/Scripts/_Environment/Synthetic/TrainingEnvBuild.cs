@@ -235,6 +235,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		foreach(XmlNode node in env)
 		{
             ObjectDetail O = new ObjectDetail();
+            Bindings = false;
 
             O.Name = node.Attributes["name"].Value;
             O.Data = node;
