@@ -216,6 +216,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		foreach(XmlNode node in env)
 		{
             ObjectDetail O = new ObjectDetail();
+            Bindings = false;
 
             O.Name = node.Attributes["name"].Value;
             O.Data = node;
