@@ -209,6 +209,21 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // FullEnvBuild: an asset without a model (Pump P-1) is not built; the assets after it still are
+    [Fact]
+    public void FullEnvBuildGoesOnPastAnAssetWithoutAModel()
+    {
+        server.Site.Asset("3").RemoveAttribute("model");
+        server.Site.Save();
+        StartScene.Builder = "FullEnvBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<Identity>().Any(i => i.Name == "Tank B"), 20), "Tank B not built");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // DynamicEnvBuild subscribes its measurements to "asset:property:measurement": a live change arrives
     [Fact]
     public void DynamicEnvBuildFollowsLiveMeasurements()
