@@ -2171,6 +2171,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 		if(DMB != null)
 		{
 			DMB.ReloadObjectList();
+			DMB.ProcessSubModes();
 		}
 		
 		
@@ -2182,7 +2183,6 @@ public class DynamicEnvBuild : MonoBehaviour {
 		}
 		
 		
-		DMB.ProcessSubModes();
 		
 		PropertyFlowManager PFM = DataCore.GetCore().GetComponent<PropertyFlowManager>();
 		if(PFM != null)
