@@ -531,8 +531,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
         if (DMB != null)
         {
             DMB.ReloadObjectList();
+            DMB.ProcessSubModes();
         }
-        DMB.ProcessSubModes();
 
         try
         {
@@ -705,7 +705,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
         }
 
-        if (DSS.Stat != DynamicServerSource.Status.Waiting && DSS.Stat != DynamicServerSource.Status.Processing)
+        if (DSS != null && DSS.Stat != DynamicServerSource.Status.Waiting && DSS.Stat != DynamicServerSource.Status.Processing)
         {
             ConnectionDetails.SetMessage("Waiting for Live Data");
             VEText.text = "Waiting for Live Data";
