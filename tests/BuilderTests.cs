@@ -35,6 +35,14 @@ public class BuilderTests : SiteTest
         Assert.Equal(before + new Vector3(3, 0, 0), tank.transform.position);
         Assert.Equal("7,4,0", server.Site.Asset("2").GetAttribute("position"));
         Assert.Equal("0,0,0", server.Site.Asset("2").GetAttribute("rotation"));
+        // an asset the client has not built (added on the server since) is built in place when it moves
+        XmlElement tankC = (XmlElement)server.Site.Asset("5").CloneNode(true);
+        tankC.SetAttribute("id", "7"); tankC.SetAttribute("name", "Tank C");
+        server.Site.One("assets").AppendChild(tankC);
+        server.Site.Save();
+        form = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", "7" }, { "position", "7.0, 0.0, -10.0" } });
+        Assert.Equal("OK", new HttpClient().PostAsync("http://127.0.0.1:" + server.Port + "/api/setlocation.php", form).Result.Content.ReadAsStringAsync().Result);
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<Identity>().Any(i => i.Name == "Tank C"), 10), "the moved asset not built");
     }
 
     [Fact]
@@ -81,6 +89,7 @@ public class BuilderTests : SiteTest
         Assert.Equal(at, again.transform.position);
         Assert.Single(again.GetComponents<VibrateResponse>());
         Assert.Single(again.GetComponents<TintResponse>());
+        Assert.Null(GameObject.Find("Cube"));   // no stray primitive left by the update
     }
 
     // ReloadAround (a "modelchange" of the environment, a chosen asset) rebuilds the site again and again, also
