@@ -70,7 +70,10 @@ public class DisplayModeSiteTests : SiteTest
     public void GradientFollowsLiveValuesInTheModesOfItsProperties()
     {
         Effects("2", "<Gradient properties='Temperature,Level' axis='0,1,0' />");
-        Mesh mesh = Asset(Built(), "Tank A").GetComponent<MeshFilter>().mesh;
+        Effects("5", "<Gradient properties='Level' axis='0,1,0' />");   // one property: no span
+        GameObject Base = Built();
+        Mesh mesh = Asset(Base, "Tank A").GetComponent<MeshFilter>().mesh;
+        Assert.DoesNotContain(Asset(Base, "Tank B").GetComponent<MeshFilter>().mesh.colors, c => float.IsNaN(c.r));
         Vector3[] v = mesh.vertices;
         int bottom = Array.IndexOf(v, v.OrderBy(p => p.y).First()), top = Array.IndexOf(v, v.OrderBy(p => p.y).Last());
         DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName = "Temperature";
