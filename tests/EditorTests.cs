@@ -409,6 +409,7 @@ public class EditorTests : SiteTest
             }
         }
         Assert.Equal(ConnectionEditor.Stage.routing, ce.CurrentStage);
+        Assert.DoesNotContain(tankA.GetComponentsInChildren<MeshRenderer>().Concat(pump.GetComponentsInChildren<MeshRenderer>()), r => r.gameObject.layer == 27);   // the parts leave the editor layer
         Bounds a = tankA.GetComponent<Collider>().bounds, b = pump.GetComponent<Collider>().bounds;
         a.Expand(0.01f); b.Expand(0.01f);
         Assert.True(a.Contains(ce.SourcePoint.Position - ce.SourcePoint.Normal * 0.05f) && !a.Contains(ce.SourcePoint.Position + ce.SourcePoint.Normal * 0.05f), "source point " + ce.SourcePoint.Position + " " + ce.SourcePoint.Normal + " not on the surface");
