@@ -86,6 +86,9 @@ public class ScriptTests : IDisposable
             + "<marker name=\"top\"/><!-- note --><disable target=\"A\"/></script>");
         Assert.Equal(new[] { "disable", "block" }, Enumerable.Range(0, S.NumSteps()).Select(i => S.GetStep(i).GetType().Name));
         Assert.False(a.activeSelf);
+        var c = Objects("C")[0];   // a saved file's declaration and comment before the script
+        Start("<?xml version=\"1.0\" encoding=\"utf-8\"?><!-- saved --><script><disable target=\"C\"/></script>");
+        Assert.False(c.activeSelf);
 
         // a marker name used twice rejects the whole script
         var b = Objects("B")[0];
