@@ -209,6 +209,16 @@ public class ScriptTests : IDisposable
     }
 
     [Fact]
+    public void RuleSystemTurnsThePlantRulesOffAndOnAgain()
+    {
+        GameObject rules = GameObject.Find("Plant Rules");
+        Start("<script><rulesystem on=\"no\"/></script>");
+        Assert.False(rules.activeSelf);
+        Start("<script><rulesystem on=\"yes\"/></script>");
+        Assert.True(rules.activeSelf);
+    }
+
+    [Fact]
     public void AMissingTargetOrUnknownStepIsReportedAndTheScriptGoesOn()
     {
         var a = Objects("A")[0];
