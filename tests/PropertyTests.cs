@@ -145,5 +145,9 @@ public class PropertyTests
         pm.Function = PropertyMath.FunctionType.divide;
         EngineHost.Step(1 / 30f);
         Assert.Equal(3.5f, diff.AsFloat);
+
+        pm.Function = PropertyMath.FunctionType.mod;
+        EngineHost.Step(1 / 30f);
+        Assert.Equal(1f, diff.AsFloat);
     }
 }
