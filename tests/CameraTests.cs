@@ -261,6 +261,13 @@ public class CameraTests : SiteTest
         Vector3 to = pump.position - pivot.position; to.y = 0;
         Vector3 fwd = pivot.forward; fwd.y = 0;
         Assert.True(Vector3.Angle(fwd, to) < 5, "not turned to the pump: " + Vector3.Angle(fwd, to));
+
+        // teleport (no view offset): the pivot lands beside Tank B, short of it along the route
+        Transform tankB = Base.Find("Tank B");
+        guide.Destinations = new[] { tankB };
+        Assert.True(guide.Escape(PlayerGuidance.NavMethod.Teleport));
+        Vector3 off = tankB.position - pivot.position; off.y = 0;
+        Assert.True(off.magnitude < 4, "teleported " + off.magnitude + " from Tank B");
     }
 
     [Fact]
