@@ -42,6 +42,13 @@ public class RelationshipFilterTests : SiteTest
         RunUntil(() => false, 0.2);
         Assert.Empty(vis.Links);
         Assert.DoesNotContain(tankA.GetComponentsInChildren<Transform>(), t => t.name == "Pipe Link");
+
+        // the asset it feeds gone: the list still shows the rest
+        Object.Destroy(tankB);
+        RunUntil(() => false, 0.1);
+        details.LoadDetail();
+        RunUntil(() => false, 0.5);
+        Assert.Equal(new[] { "Pipe", "Is Fed From", "Tank A", "Feeds" }, ListTexts(vis.RelList));
     }
 
     [Fact]
