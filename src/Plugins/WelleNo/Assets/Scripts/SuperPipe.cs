@@ -314,7 +314,10 @@ public class Superpipe : MonoBehaviour
 		int StartVert = Vertices.Count - Circle.Length;
 		bool HasChildren = false;
 		if (Ele.Children == null)
+		{
+			EPI.Add(new EndPointInfo(Vertices.Count, Mat));
 			return;
+		}
 
 		for (int i = 0; i < Ele.Children.Length; i++)
 		{
