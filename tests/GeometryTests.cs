@@ -137,6 +137,12 @@ public class GeometryTests
         foreach (Vector3 v in m.vertices) Assert.Equal(0, v.y);
         TextMesh label = g.transform.Find("SVG Text").GetComponent<TextMesh>();
         Assert.Equal("Tank A", label.text);
+
+        // fill/stroke in a style attribute, a trailing space in points and a one-angle rotate, as exported files have them
+        var g2 = new GameObject("Plan2");
+        new SVGMesh().FromText(g2, "<svg><polyline points=\"0,0 10,0 \" style=\"stroke: rgba(255,0,0,1)\"/>"
+            + "<ellipse cx=\"0\" cy=\"0\" rx=\"2\" ry=\"1\" transform=\"rotate(30)\" stroke=\"rgba(0,0,255,1)\"/></svg>");
+        Assert.Equal(new Color(1, 0, 0, 1), MeshOf(g2).colors[0]);
     }
 
     // a fresh scene with the main camera and the LOD system
