@@ -218,7 +218,7 @@ public class GeometryTests
 
         Bounds before = MeshOf(pipeGo).bounds;
         Assert.Equal(10, before.max.z, 2);
-        Assert.True(Tris(MeshOf(pipeGo)) >= 2 * pipe.Faces);
+        Assert.Equal(6 * pipe.Faces, Tris(MeshOf(pipeGo)));   // two rings of the tube, a cap at each end
 
         b.transform.position = new Vector3(0, 5, 20);
         EngineHost.Step(1 / 30f);
