@@ -121,6 +121,10 @@ public class GeometryJobsTests
         Outline o = slice.GetOutline();
         Assert.NotEmpty(o.Vectors);
         foreach (Vector3 v in o.Vectors) Assert.Equal(0f, v.y, 3);
+
+        // a sphere's equator lies on the default cut: each outline edge joins two outline points
+        o = new ModelSlice { mesh = MeshOf(GameObject.CreatePrimitive(PrimitiveType.Sphere)), Percentage = 0.5f, Axis = Vector3.up }.GetOutline();
+        Assert.All(o.Edges, e => Assert.True(e.x >= 0 && e.y >= 0, "edge " + e));
     }
 
     [Fact]
