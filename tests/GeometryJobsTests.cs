@@ -143,6 +143,7 @@ public class GeometryJobsTests
         Assert.Equal(new Vector3(0, 0, 0), back.position);
         Bounds mid = MeshOf(g).bounds;
         Assert.InRange(mid.size.z, 5.9f, 6.1f);   // the middle section fills the gap
+        Assert.Equal(MeshOf(g).vertexCount, MeshOf(g).uv.Length);
     }
 
     [Fact]
