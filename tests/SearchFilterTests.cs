@@ -77,5 +77,8 @@ public class SearchFilterTests : SiteTest
         Assert.False(tank.enabled);
         st.Remove("Critical");
         Assert.True(tank.enabled);
+        st.Add("Critical", TagVis.VisMode.disabled); RunUntil(() => false, 0.2);
+        InputHost.TapKey("Escape");   // escape leaves the tagged view: the hidden asset shows again
+        Assert.True(RunUntil(() => tank.enabled, 3), "still hidden after escape");
     }
 }
