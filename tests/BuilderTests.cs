@@ -179,6 +179,21 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // TrainingEnvBuild: the live "moved" message of an asset not in play (no object) loads it in place
+    [Fact]
+    public void TrainingEnvBuildLoadsAMovedAssetNotInPlay()
+    {
+        StartScene.Builder = "TrainingEnvBuild";
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(() => Object.FindObjectsOfType<Identity>().Length >= 5, 20), "not built");
+            DataCore.GetCore().GetComponent<TrainingEnvBuild>().UpdateInPlace(null, 5);
+            Assert.True(RunUntil(() => log.Contains("Placement Complete"), 10), "not loaded");
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // TrainingEnvBuild: a photo level without z (optional, as for the other levels) comes first; the next level is still built
     [Fact]
     public void TrainingEnvBuildTakesAPhotoLevelWithoutZ()
