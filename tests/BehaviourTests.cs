@@ -35,8 +35,11 @@ public class BehaviourTests : SiteTest
     [Fact]
     public void EachFamilyFollowsItsLiveValue()
     {
+        server.Site.Asset("2").SetAttribute("rotation", "0,0,90");
+        server.Site.Save();
         BuildSite();
         GameObject tankA = Asset("Tank A"), pump = Asset("Pump P-1"), motor = Asset("Pump P-1/Motor M-1"), tankB = Asset("Tank B");
+        Quaternion turned = tankA.transform.localRotation;
         GameObject sensor = tankA.GetComponentsInChildren<Identity>().First(i => i.Name == "Level Sensor LT-1").gameObject;
         TextMesh text = GameObject.Find("Tank B Property Text").GetComponentInChildren<TextMesh>();
 
@@ -66,6 +69,7 @@ public class BehaviourTests : SiteTest
         Assert.Equal(Color.red, tankA.GetComponent<MeshRenderer>().sharedMaterial.color);                // Tint: colour A
         Assert.True(tankA.GetComponent<VibrateResponse>().enabled);
         Assert.NotEqual(0f, tankA.transform.localEulerAngles.z);                                          // shaken about z
+        Assert.InRange(Quaternion.Angle(turned, tankA.transform.localRotation), 0.01f, 4.1f);             // about its own turn (amount 2: 4 degrees at most)
         Assert.False(pump.GetComponent<scriptedspin>().enabled);
         pumpTurn = pump.transform.rotation;
         RunUntil(() => false, 0.3);
