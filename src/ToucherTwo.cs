@@ -91,7 +91,13 @@ public class ToucherTwo : MonoBehaviour, EscapableAction, IMenuRaiser {
 			RaycastHit Hit;
 			
 			if(Physics.Raycast(R, out Hit, 50000)){
-				MD = Hit.collider.gameObject.GetComponent<MarkerDetail>();
+				MarkerDetail HitMD = Hit.collider.gameObject.GetComponent<MarkerDetail>();
+				
+				if(HitMD == null){
+					return;
+				}
+				
+				MD = HitMD;
 				
 				InteractionMenu IM = Camera.main.GetComponent<InteractionMenu>();
 			
