@@ -139,6 +139,10 @@ public class ScriptTests : IDisposable
         Frames(10);
         Assert.False(g[1].activeSelf);
         Assert.False(S.Playing);
+        g[0].SetActive(true);
+        Start("<script><focus target=\"none\"/><block/><disable target=\"A\"/></script>");   // focus on none finishes: the block lets the script on
+        Frames(2);
+        Assert.False(g[0].activeSelf);
     }
 
     [Fact]
@@ -206,6 +210,18 @@ public class ScriptTests : IDisposable
         Frames(60);
         Assert.Null(DataCore.GetCore().GetComponent<ScriptSystem2>());
         Assert.Equal(Quaternion.identity, g[1].transform.rotation);
+    }
+
+    // moveobject without an offset goes to 1,1,1 beside its target
+    [Fact]
+    public void MoveObjectWithoutAnOffsetGoesBesideItsTarget()
+    {
+        GameObject[] g = Objects("A", "B");
+        g[0].transform.position = new Vector3(5, 0, 0);
+        Start("<script><moveobject target=\"B\" to=\"A\"/><delay duration=\"5\"/></script>");   // (the script's end puts it back)
+        Frames(90);
+        Assert.Equal(new Vector3(6, 1, 1), g[1].transform.position);
+        Assert.Empty(Errors());
     }
 
     [Fact]
