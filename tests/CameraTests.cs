@@ -339,6 +339,8 @@ public class CameraTests : SiteTest
         DataCore.GetCore().AddComponent<AutoFocusRegister>().Register(Base.Find("Tank B").gameObject);   // as the AutoFocus behaviour does
         RunScript("<perspective target=\"all\"/>");
         Assert.True(Vector3.Angle(cam.forward, Base.Find("Tank B").position - cam.position) < 5, "autofocus: looks " + cam.forward);
+        RunScript("<perspective target=\"Tank B\" angle=\"under\"/>");   // from below: looking up
+        Assert.True(cam.forward.y > 0.99f && cam.position.y < Base.Find("Tank B").position.y, "under: looks " + cam.forward + " from " + cam.position);
     }
 
     [Fact]
