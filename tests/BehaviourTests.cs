@@ -355,6 +355,8 @@ public class BehaviourTests : SiteTest
     public void PlacementFamiliesMoveAndGroupAssets()
     {
         Effects("3", "<Measure name='Gap' pointb='Tank B' units='m' /><FollowARelationship StartingAsset='2' Relationship='Pipe' BasedOnProperty='[Speed]' />");
+        XmlElement loop = (XmlElement)server.Site.One("relationships").AppendChild(server.Site.Doc.CreateElement("link"));
+        loop.SetAttribute("from", "5"); loop.SetAttribute("to", "2"); loop.SetAttribute("rel", "1");   // Tank B feeds Tank A: the chain loops back
         Effects("5", "<CrawlWithProperty PropertyName='Level' Multiplier='1' Inverted='0' /><AddToLevel LevelName='Upper' />");
         Effects("2", "<LightingFollow Offset='0,0,5' Colour='1,0,0,1' Range='7' /><Level LevelName='Upper' />");
         BuildSite();
