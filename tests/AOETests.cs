@@ -1,4 +1,4 @@
-// Issue 21: the area-of-effect engine (clusters and hulls through the MIConvexHull stand-in), the evacuation
+// The area-of-effect engine (clusters and hulls through the MIConvexHull stand-in), the evacuation
 // route (evacuate -> EvacuationPoints -> PlayerGuidance line + EvacPointReached) and the localhost remote control
 // (LocalIPCServer on 127.0.0.1:7443, custom handlers).
 using System;
@@ -212,7 +212,7 @@ public class AOETests : SiteTest
         // the scene is rebuilt: the old site and reloader gone, the carrier and DataCore kept
         Assert.True(Base == null && g == null, "scene not reloaded");
         Assert.Same(carrier, InterScene.Core);
-        // (not yet: the kept builder does not build the site again after a second reload; issue note)
+        // (not yet: the kept builder does not build the site again after a second reload)
         RunUntil(() => false, 3);
         Assert.Same(core, DataCore.GetCore());
     }

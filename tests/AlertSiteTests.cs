@@ -1,4 +1,4 @@
-// Issue 11 against the server replacement: the site's alert (/api/getenvalerts, "High Temperature" on Tank A)
+// Alerts against the server replacement: the site's alert (/api/getenvalerts, "High Temperature" on Tank A)
 // turned by the builder into a DigitalAlarmResponse that raises and clears an alarm as the server's alert state changes.
 using System.Linq;
 using UnityEngine;

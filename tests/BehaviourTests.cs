@@ -1,4 +1,4 @@
-// Dynamic behaviours (issue 9): the builder turns each asset's <effects> into DynamicX behaviours (OptimisedEnvBuild
+// Dynamic behaviours: the builder turns each asset's <effects> into DynamicX behaviours (OptimisedEnvBuild
 // ApplyBehaviours -> Apply()); their responses follow the live values the server pushes.
 using System.Linq;
 using System.Xml;
@@ -497,7 +497,7 @@ public class BehaviourTests : SiteTest
         Mesh lines = grid.transform.Find("Grid Lines").GetComponent<MeshFilter>().mesh;
         Assert.Equal(2 * (4 + 7), lines.vertexCount);
         VProp[] at = DataCore.GetCore().GetComponent<GridLocation>().GetVProperty(tankB, 5);
-        Assert.Equal("Grid X = 12.0m", at[0].Name + " = " + at[0].Value);   // Tank B 12 from the y axis (x = 4); Grid Y: see issue note
+        Assert.Equal("Grid X = 12.0m", at[0].Name + " = " + at[0].Value);   // Tank B 12 from the y axis (x = 4)
         // Imobile: no rigid bodies left on the asset
         Assert.NotNull(tankB.GetComponent<Imobile>());
         Assert.Empty(tankB.GetComponentsInChildren<Rigidbody>());

@@ -1,4 +1,4 @@
-// The environment builders (issue 6): the in-place move from the live service's "moved" message, a missing
+// The environment builders: the in-place move from the live service's "moved" message, a missing
 // model file, and the other builders chosen at start.
 using System.Linq;
 using System.Net.Http;

@@ -1,4 +1,4 @@
-// Camera control on the built sample site (issue 12): the orbital camera flown by keys, a scripted move that
+// Camera control on the built sample site: the orbital camera flown by keys, a scripted move that
 // locks it, sub-cameras added and removed by script steps, and a local image feed shown in a sub-camera window. The walk controller and the walk scene's side menu.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Collaboration (issue 13): the program's CollabConnection over a real Mumble server (Debian's murmurd, started
+// Collaboration: the program's CollabConnection over a real Mumble server (Debian's murmurd, started
 // per test in a temporary folder), Mumble's framing over TLS and its varints, command dispatch and the refused login.
 // The Cloudbase client (Collaboration) logging into the replacement collaboration service (stubs/CollabService).
 using System;

@@ -1,4 +1,4 @@
-// Display (vision) modes (issue 10): DisplayModeBase on DataCore recolours the assets carrying a mode's property by
+// Display (vision) modes: DisplayModeBase on DataCore recolours the assets carrying a mode's property by
 // their live values along the mode's scale (the startup scene's scale runs blue, low, to red, high), fades the rest,
 // and fills the legends. The sample-site run is DisplayModeSiteTests; the rules are checked on small scenes here.
 using System;

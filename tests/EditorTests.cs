@@ -1,4 +1,4 @@
-// The in-app editors (issue 15): EditorTwo places an unplaced asset, tweaks a child asset with the keys and places an
+// The in-app editors: EditorTwo places an unplaced asset, tweaks a child asset with the keys and places an
 // AR tag, saving to the server; MoveObject's edit rig; F6's stretch editor; the appearance editor; a pipe built from
 // a point string (EditorMode.GeneratePipeFromString, as DynamicPipework calls it).
 // No refusal test: nothing in src reads ARDIServer.IsEditor, the savers post no credentials and only log the answer.

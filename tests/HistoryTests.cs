@@ -1,4 +1,4 @@
-// History playback (issue 14): ARDIHistoryPlayback (on DataCore) pauses live data, fetches /api/gethistorybulk from the
+// History playback: ARDIHistoryPlayback (on DataCore) pauses live data, fetches /api/gethistorybulk from the
 // server replacement (computed from site.xml's <history> samples), plays it into the bound properties, seeks, and
 // returns to live. Site samples for Tank A.Temperature (2:1:measurement): 08:00 20, 08:10 30, 08:20 45, 08:30 42.5 (UTC);
 // Pump P-1.Running (3:2:state): 08:00 0, 08:05 1. Live Temperature is 42.5.

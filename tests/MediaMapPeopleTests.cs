@@ -1,4 +1,4 @@
-// Issue 19: 360 scenes from the server, the floor map with pins and levels, people markers from the people feed.
+// 360 scenes from the server, the floor map with pins and levels, people markers from the people feed.
 using System.IO;
 using System.Linq;
 using System.Xml;

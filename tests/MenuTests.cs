@@ -1,4 +1,4 @@
-// Menus and panels (issue 16): the connection screens from the server list to a built site, a popup answering its
+// Menus and panels: the connection screens from the server list to a built site, a popup answering its
 // caller, ToggleSet keeping one panel open, the sub-site list, the camera name popup, the options window, and the script
 // panel with the questionnaire answered through its buttons.
 using System.Linq;

@@ -1,4 +1,4 @@
-// UI panels (issue 16, part A): the selection panel a selectasset step opens (NewUIMode value cards, live values, the
+// UI panels: the selection panel a selectasset step opens (NewUIMode value cards, live values, the
 // asset's SelectedBehaviour hooks, UIItemSelect's row marking, Close; its relationship walk through the PopupListMenu),
 // the pinned values panel (PinnedUI), the script image panels (DynamicPanelHandler), and the AR scene's IMGUI bar
 // (AugmentedUI).

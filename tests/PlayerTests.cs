@@ -1,4 +1,4 @@
-// The program's start (issue 4): the player's startup scene, run in-process against the server replacement,
+// The program's start: the player's startup scene, run in-process against the server replacement,
 // connects, chooses the site's only environment and builds its assets. The player's process ends at quit.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Issue 17 continued: relationships drawn and listed (RelationshipDetails → RelationshipVis → RelationshipList),
+// Relationships drawn and listed (RelationshipDetails → RelationshipVis → RelationshipList),
 // and the tag filter fading/hiding the others and its removal (FilterSystem, FilterUI, UIFilterButton, Escape).
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue 17, the rest: relationship chains from the server (RelationshipPathCollection, RelationshipPathUser,
+// Relationship chains from the server (RelationshipPathCollection, RelationshipPathUser,
 // ShowLinkageSmooth pipe, walker links along the path), isolation points (IsolationStatus in the popup),
 // RelationshipInfo (key U) and ShowTagged fading two tagged assets.
 using System.Linq;

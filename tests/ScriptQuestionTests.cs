@@ -1,4 +1,4 @@
-// Issue 8, script steps with a user: the questionnaire (addquestion/clearquestions/startquestionnaire answered through
+// Script steps with a user: the questionnaire (addquestion/clearquestions/startquestionnaire answered through
 // the scene's PopupChoice), ScriptQueueSender's queued commands, and steps whose target is not in the site.
 using System.Linq;
 using UnityEngine;

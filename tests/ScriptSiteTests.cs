@@ -1,4 +1,4 @@
-// The script system against the built sample site (issue 8): tests/data/sitescript.xml (a step of each class that
+// The script system against the built sample site: tests/data/sitescript.xml (a step of each class that
 // runs without a user) run by RunFile; each step's class and final state is written out, as the run's log.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// The script system (issue 8): ScriptSystem2 parses an XML script and runs its steps in order on the startup
+// The script system: ScriptSystem2 parses an XML script and runs its steps in order on the startup
 // scene's DataCore (ScriptSystemNewUI, AlarmManager); the sample-site run is in ScriptSiteTests.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 17: search (SearchIndex, MapUI's search panel), tag filters (FilterSystem, FilterUI, UIFilterButton)
+// Search (SearchIndex, MapUI's search panel), tag filters (FilterSystem, FilterUI, UIFilterButton)
 // and relationships (RelationshipVis, RelationshipList) on the built sample site.
 using System.Linq;
 using UnityEngine;

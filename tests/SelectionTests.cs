@@ -1,4 +1,4 @@
-// Issue 7: a click on a built asset opens IndustrialUI's popup (name, live properties, interactions);
+// A click on a built asset opens IndustrialUI's popup (name, live properties, interactions);
 // a menu button runs its interaction, a double-click runs the first one, Escape closes the menu.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Server connection and live data (issue 5), through the client's own code as the program runs it.
+// Server connection and live data, through the client's own code as the program runs it.
 using System;
 using System.Net.Http;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The last panels (issue 16): the pins panel a PinThis button fills (PinList), and the startup scene's keyboard
+// Panels: the pins panel a PinThis button fills (PinList), and the startup scene's keyboard
 // shortcuts on a selected asset: F8 the binding editor (BehaviourModelList with its AssetBindingDetails), F6 the
 // stretch editor, F7 the asset's rebuild in place.
 using System.Linq;

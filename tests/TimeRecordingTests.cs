@@ -1,4 +1,4 @@
-// Issue 14 continued: the time UI (TimeControlUI on DataCore: time editor, commit, play/stop, speed) driving
+// The time UI (TimeControlUI on DataCore: time editor, commit, play/stop, speed) driving
 // ARDIHistoryPlayback, and DataChangeRecorder (the scene's Recorder of DynamicServerSource and ARDIHistoryPlayback)
 // recording live values and a played-back history, then playing the recording back.
 // Site samples for Tank A.Temperature (2:1:measurement): 08:00 20, 08:10 30, 08:20 45, 08:30 42.5 (UTC); live 42.5.

@@ -1,4 +1,4 @@
-// UI framework, part B (issue 16): the F-key shortcuts and Tab in the startup scene, an alert section collapsing its
+// UI framework: the F-key shortcuts and Tab in the startup scene, an alert section collapsing its
 // cards and the debug panel measuring from its marker; without the server: Tab across fields, the accordion keeping one panel open, the timers menus ramp by.
 using System.Linq;
 using UnityEngine;

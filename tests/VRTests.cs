@@ -1,4 +1,4 @@
-// VR and AR (issue 18): the player's VR rig fed through the `vr` command's host calls (SteamVR stand-in) on the
+// VR and AR: the player's VR rig fed through the `vr` command's host calls (SteamVR stand-in) on the
 // built sample site: hand menu, touchpad travel, grab-move in edit mode, tracking regained; AR marker scans.
 using System;
 using System.Linq;
