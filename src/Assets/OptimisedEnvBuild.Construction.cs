@@ -937,7 +937,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         PlacementCorrected = true;
     }
 
-    // from Assets/Scripts/TrainingEnvBuild.2.cs:349
+    // from Assets/Scripts/TrainingEnvBuild.Requests.cs:349
     void GetObjectModel(ObjectDetail OB)
     {
 
@@ -1087,7 +1087,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         }
     }
 
-    // from Assets/Scripts/TrainingEnvBuild.2.cs:498
+    // from Assets/Scripts/TrainingEnvBuild.Requests.cs:498
     void CopyAnimations(GameObject A, GameObject B)
     {
         Laminator sender = A.GetComponent<Laminator>();
@@ -1101,7 +1101,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         }
     }
 
-    // from Assets/Scripts/TrainingEnvBuild.2.cs:511
+    // from Assets/Scripts/TrainingEnvBuild.Requests.cs:511
     IEnumerator RequestObjectModel(object[] para)
     {
         ObjectDetail OB = (ObjectDetail)para[0];
@@ -1314,7 +1314,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
     }
 
-    // from Assets/Scripts/TrainingEnvBuild.2.cs:719
+    // from Assets/Scripts/TrainingEnvBuild.Requests.cs:719
     IEnumerator RequestObjectDetails(object[] para)
     {
         Loading = true;
@@ -1336,7 +1336,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             LoadObjectDetails(www.text);
     }
 
-    // from Assets/Scripts/TrainingEnvBuild.2.cs:813
+    // from Assets/Scripts/TrainingEnvBuild.Requests.cs:813
     private Bounds GetBoundsFor(GameObject G)
     {
         Bounds B = new Bounds();
