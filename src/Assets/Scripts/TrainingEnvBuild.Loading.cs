@@ -1649,7 +1649,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         return null;
     }
 
-    // from Builds/9.0.5/Scripts/OptimisedEnvBuild.cs:8
+    // from Builds/Scripts/OptimisedEnvBuild.cs:8
 	void LoadBoundDetails(GameObject G, string S)
 	{
 		Debug.LogError("Loading Bound Details for "+G.name);
@@ -1987,7 +1987,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		Loading = false;		
 	}
 
-    // from Builds/9.0.5/Scripts/OptimisedEnvBuild.cs:347
+    // from Builds/Scripts/OptimisedEnvBuild.cs:347
 	string FormatPlaces(int n = 0)
 	{
 		if (n == 0)
@@ -1996,7 +1996,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		return "{0:f"+n+"}";
 	}
 
-    // from Builds/9.0.5/Scripts/OptimisedEnvBuild.cs:356
+    // from Builds/Scripts/OptimisedEnvBuild.cs:356
 	GameObject FollowPath(GameObject Base, int Depth, ref string[] Route)
 	{
 		
@@ -2038,7 +2038,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		return null;
 	}
 
-    // from Builds/9.0.5/Scripts/OptimisedEnvBuild.cs:397
+    // from Builds/Scripts/OptimisedEnvBuild.cs:397
 	GameObject SearchForName(GameObject Base, string Name)
 	{
 		if (Base.name == Name)
@@ -2054,7 +2054,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		return null;
 	}
 
-    // from Builds/9.0.5/Scripts/OptimisedEnvBuild.cs:413
+    // from Builds/Scripts/OptimisedEnvBuild.cs:413
 	void LoadObjectBindings(GameObject G,XmlNode N)
 	{
 		
