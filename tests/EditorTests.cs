@@ -326,7 +326,7 @@ public class EditorTests : SiteTest
     [Fact]
     public void ConnectorGridFacesTheCameraAtTheSelectionAndEditorButtonsShowTooltips()
     {
-        // DRASARO's editor grid: the panel turns to the axis the camera looks along and sits on the selection's plane
+        // The editor's connector grid: the panel turns to the axis the camera looks along and sits on the selection's plane
         Camera cam = new GameObject("Editor Camera").AddComponent<Camera>();
         ConnectorGrid grid = new GameObject("Grid").AddComponent<ConnectorGrid>();
         grid.Panel = GameObject.CreatePrimitive(PrimitiveType.Plane); grid.Panel.transform.parent = grid.transform;
