@@ -286,6 +286,8 @@ public class EditorTests : SiteTest
         Assert.True(RunUntil(() => log.Contains("Saved Item Position - OK"), 5), "not saved");
         Assert.Equal(tankA.transform.localScale.ToString("R").Trim('(', ')').Replace(" ", ""), server.Site.Asset("2").GetAttribute("scale"));   // as posted, unrounded
         Assert.Equal("4,4,0", server.Site.Asset("2").GetAttribute("position"));
+        // the live service's "moved" for that save puts the asset back where the server has it: let it land first
+        Assert.True(RunUntil(() => log.Contains("Moved - Triggering A Possible Asset Reload On 2"), 5), "no move");
         Assert.True(InputHost.ClickGUI("Rotate"));
         MouseAt(tankA.transform.position + new Vector3(0, 0, -5));
         Click(); Frames(2);
