@@ -650,7 +650,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             {
                 try
                 {
-                    int id = int.Parse(((XmlNode) xmlProp.Attributes["id"]).Value);
+                    int id = int.Parse(xmlProp.Attributes["id"].Value);
                     if (Skip != null && Skip.Contains(id)) continue;
                     foreach (PropertyInfo propertyInfo in this.PropertyList)
                     {
@@ -659,8 +659,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             if (propertyInfo.TypeName == "AOE")
                             {
                                 ARDIAOEData ardiaoeData = G.AddComponent<ARDIAOEData>();
-                                ardiaoeData.Radius = float.Parse(((XmlNode) xmlProp.Attributes["radius"]).Value);
-                                if (((XmlNode) xmlProp.Attributes["cluster"]).Value == "1")
+                                ardiaoeData.Radius = float.Parse(xmlProp.Attributes["radius"].Value);
+                                if (xmlProp.Attributes["cluster"].Value == "1")
                                     ardiaoeData.DontCluster = true;
                             }
 
@@ -691,7 +691,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value = ((XmlNode) xmlProp.Attributes["measurement"]).Value;
+                                    string value = xmlProp.Attributes["measurement"].Value;
                                     if (value.Length > 0)
                                     {
                                         if (value[0] == '@')
@@ -711,7 +711,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array[0].Substring(1)
                                                     }), true);
@@ -751,8 +751,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    sharedVariable.Minimum = float.Parse(((XmlNode) xmlProp.Attributes["min"]).Value);
-                                    sharedVariable.Maximum = float.Parse(((XmlNode) xmlProp.Attributes["max"]).Value);
+                                    sharedVariable.Minimum = float.Parse(xmlProp.Attributes["min"].Value);
+                                    sharedVariable.Maximum = float.Parse(xmlProp.Attributes["max"].Value);
                                     if (!this.IncomingRange.ContainsKey(sharedVariable.Name))
                                     {
                                         this.IncomingRange.Add(sharedVariable.Name,
@@ -778,8 +778,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     sharedVariable.Maximum);
                                     }
 
-                                    sharedVariable.Format = "{0:f" + ((XmlNode) xmlProp.Attributes["places"]).Value +
-                                                            "}" + ((XmlNode) xmlProp.Attributes["units"]).Value;
+                                    sharedVariable.Format = "{0:f" + xmlProp.Attributes["places"].Value +
+                                                            "}" + xmlProp.Attributes["units"].Value;
                                     XmlNode xmlNode =
                                         ((XmlNamedNodeMap) xmlProp.Attributes).GetNamedItem("origin");
                                     if (xmlNode != null)
@@ -787,9 +787,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                         if (xmlNode.Value == "reference")
                                         {
                                             sharedVariable.Visible = false;
-                                            if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                            if (xmlProp.Attributes["name"].Value != string.Empty)
                                             {
-                                                sharedVariable.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                                sharedVariable.Name = xmlProp.Attributes["name"].Value;
                                             }
                                         }
 
@@ -832,7 +832,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value2 = ((XmlNode) xmlProp.Attributes["text"]).Value;
+                                    string value2 = xmlProp.Attributes["text"].Value;
                                     if (value2.Length > 0)
                                     {
                                         if (value2[0] == '@')
@@ -852,7 +852,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array2[0].Substring(1)
                                                     }), true);
@@ -902,9 +902,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                         if (xmlNode2.Value == "reference")
                                         {
                                             sharedVariable3.Visible = false;
-                                            if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                            if (xmlProp.Attributes["name"].Value != string.Empty)
                                             {
-                                                sharedVariable3.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                                sharedVariable3.Name = xmlProp.Attributes["name"].Value;
                                             }
                                         }
 
@@ -947,7 +947,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value3 = ((XmlNode) xmlProp.Attributes["text"]).Value;
+                                    string value3 = xmlProp.Attributes["text"].Value;
                                     if (value3.Length > 0)
                                     {
                                         if (value3[0] == '@')
@@ -967,7 +967,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array3[0].Substring(1)
                                                     }), true);
@@ -1015,9 +1015,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     if (xmlNode3 != null && xmlNode3.Value == "reference")
                                     {
                                         sharedVariable5.Visible = false;
-                                        if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                        if (xmlProp.Attributes["name"].Value != string.Empty)
                                         {
-                                            sharedVariable5.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                            sharedVariable5.Name = xmlProp.Attributes["name"].Value;
                                         }
                                     }
                                 }
@@ -1052,7 +1052,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     this.PropertiesPresent.Add(propertyInfo.Name);
                                 }
 
-                                string value4 = ((XmlNode) xmlProp.Attributes["state"]).Value;
+                                string value4 = xmlProp.Attributes["state"].Value;
                                 if (value4.Length > 0)
                                 {
                                     if (value4[0] == '@')
@@ -1074,7 +1074,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array4[0].Substring(1)
                                                     }), false);
@@ -1107,15 +1107,15 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                                 sharedVariable7.Minimum = 0f;
                                 sharedVariable7.Maximum = 1f;
-                                sharedVariable7.Format = "|0=" + ((XmlNode) xmlProp.Attributes["off"]).Value + "|1=" +
-                                                         ((XmlNode) xmlProp.Attributes["on"]).Value;
+                                sharedVariable7.Format = "|0=" + xmlProp.Attributes["off"].Value + "|1=" +
+                                                         xmlProp.Attributes["on"].Value;
                                 XmlNode xmlNode4 = ((XmlNamedNodeMap) xmlProp.Attributes).GetNamedItem("origin");
                                 if (xmlNode4 != null && xmlNode4.Value == "reference")
                                 {
                                     sharedVariable7.Visible = false;
-                                    if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                    if (xmlProp.Attributes["name"].Value != string.Empty)
                                     {
-                                        sharedVariable7.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                        sharedVariable7.Name = xmlProp.Attributes["name"].Value;
                                     }
                                 }
                             }
@@ -1145,7 +1145,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     this.PropertiesPresent.Add(propertyInfo.Name);
                                 }
 
-                                string value5 = ((XmlNode) xmlProp.Attributes["value"]).Value;
+                                string value5 = xmlProp.Attributes["value"].Value;
                                 if (value5.Length > 0)
                                 {
                                     if (value5[0] == '@')
@@ -1172,7 +1172,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array5[0].Substring(1)
                                                     }), false);
@@ -1205,7 +1205,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 string text = string.Empty;
                                 try
                                 {
-                                    string value6 = ((XmlNode) xmlProp.Attributes["enum"]).Value;
+                                    string value6 = xmlProp.Attributes["enum"].Value;
                                     string[] array6 = value6.Split('^');
                                     foreach (string text2 in array6)
                                     {
@@ -1247,9 +1247,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 if (xmlNode6 != null && xmlNode6.Value == "reference")
                                 {
                                     sharedVariable9.Visible = false;
-                                    if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                    if (xmlProp.Attributes["name"].Value != string.Empty)
                                     {
-                                        sharedVariable9.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                        sharedVariable9.Name = xmlProp.Attributes["name"].Value;
                                     }
                                 }
                             }
@@ -1257,7 +1257,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             if (propertyInfo.TypeName == "NRPOINT")
                             {
                                 NonReturnPoint nonReturnPoint = G.AddComponent<NonReturnPoint>();
-                                nonReturnPoint.Relationships = ((XmlNode) xmlProp.Attributes["type"]).Value.Split(',');
+                                nonReturnPoint.Relationships = xmlProp.Attributes["type"].Value.Split(',');
                             }
 
                             if (propertyInfo.TypeName == "ISOPOINT")
@@ -1379,11 +1379,11 @@ public partial class TrainingEnvBuild : MonoBehaviour
             focusOn = G.AddComponent<FocusOn>();
             focusOn.Name = "Focus";
             ShowDashboard showDashboard = G.AddComponent<ShowDashboard>();
-            showDashboard.ItemID = ((XmlNode) Data.Attributes["id"]).Value;
+            showDashboard.ItemID = Data.Attributes["id"].Value;
             showDashboard.Name = "Show Dashboard";
         }
 
-        Debug.Log("Loading Object " + ((XmlNode) Data.Attributes["name"]).Value +
+        Debug.Log("Loading Object " + Data.Attributes["name"].Value +
                   " from OBJ Model File...");
         int num = 0;
         TextureDetail textureDetail = new TextureDetail();
@@ -1393,7 +1393,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         {
             try
             {
-                num = int.Parse(((XmlNode)Data.Attributes["skin"]).Value);
+                num = int.Parse(Data.Attributes["skin"].Value);
             }
             catch
             {
@@ -1420,7 +1420,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 MeshRenderer component2 = G.GetComponent<MeshRenderer>();
                 component2.material = this.Holographic;
                 component2.material.SetColor("_TintColor", textureDetail.Colour);
-                string json = ((XmlNode) Data.Attributes["path"]).Value;
+                string json = Data.Attributes["path"].Value;
                 if (json[0] == '#')
                 {
                     string[] array4 = (json.Substring(1)).Split('+');
@@ -1448,7 +1448,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
         }
 
-        if (((XmlNode)Data.Attributes["position"]).Value[0] == '@')
+        if (Data.Attributes["position"].Value[0] == '@')
         {
             this.DynamicPositions = true;
             if (this.Mode == OptimisedEnvBuild.BuildMode.Dynamic)
@@ -1457,8 +1457,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 sharedVariable.Name = "Position";
                 sharedVariable.Format = "{0}";
                 string[] array5 =
-                    ((XmlNode) Data.Attributes["position"]).Value.Split(':');
-                string text2 = ((XmlNode) Data.Attributes["position"]).Value.Substring(1);
+                    Data.Attributes["position"].Value.Split(':');
+                string text2 = Data.Attributes["position"].Value.Substring(1);
                 if (this.DSS == null)
                 {
                     this.DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
@@ -1470,8 +1470,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                     if (array6.Length <= 2)
                     {
                         this.DSS.AddData(sharedVariable,
-                            ((XmlNode) Data.Attributes["id"]).Value + ":" +
-                            ((XmlNode) Data.Attributes["id"]).Value + ":" + array6[0], true);
+                            Data.Attributes["id"].Value + ":" +
+                            Data.Attributes["id"].Value + ":" + array6[0], true);
                         if (array6.Length > 1)
                         {
                             sharedVariable.Value = array6[1];
@@ -1492,7 +1492,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
         }
 
-        this.ApplyGOValues(G, Data.ChildNodes, ((XmlNode)Data.Attributes["id"]).Value);
+        this.ApplyGOValues(G, Data.ChildNodes, Data.Attributes["id"].Value);
     }
 
     // from Assets/Scripts/Environment/OptimisedEnvBuild.cs:855
@@ -2064,20 +2064,20 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		{
 			if (n.Name == "identity")
 			{
-				string[] nodes = ((XmlNode) n.Attributes["path"]).Value.Split(new char[]{'/'});
+				string[] nodes = n.Attributes["path"].Value.Split(new char[]{'/'});
 				
 				GameObject found = FollowPath(G,0, ref nodes);
 				
 				if (found == null)
 				{
-				Debug.Log("Unable To Find Bound Object "+((XmlNode) n.Attributes["path"]).Value);
+				Debug.Log("Unable To Find Bound Object "+n.Attributes["path"].Value);
 					
 					continue;
 				}
 				
 				Debug.Log("Found Bound Object!");
 				
-				string intified = ((XmlNode) n.Attributes["boundasset"]).Value;
+				string intified = n.Attributes["boundasset"].Value;
 				
 				int iD = 0;
 				int.TryParse(intified, out iD);
@@ -2085,8 +2085,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
 				if (iD == 0)
 					continue;
 				
-				string newName = ((XmlNode) n.Attributes["fromname"]).Value;
-				string newIdentity = ((XmlNode) n.Attributes["toname"]).Value;
+				string newName = n.Attributes["fromname"].Value;
+				string newIdentity = n.Attributes["toname"].Value;
 				
 				
 				
@@ -2102,7 +2102,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 					if (P.Name == "property")
 					{
 						
-						intified = ((XmlNode) P.Attributes["boundto"]).Value;
+						intified = P.Attributes["boundto"].Value;
 				
 						iD = 0;
 						int.TryParse(intified, out iD);
@@ -2114,8 +2114,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
 						
 						
 						
-					string initialName = ((XmlNode) P.Attributes["fromname"]).Value;
-					string newname2 = ((XmlNode) P.Attributes["toname"]).Value;
+					string initialName = P.Attributes["fromname"].Value;
+					string newname2 = P.Attributes["toname"].Value;
 						
 						AssetBindingDetail.PropertyBinding PB = new AssetBindingDetail.PropertyBinding();
 						

@@ -419,20 +419,20 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		{
 			if (n.Name == "identity")
 			{
-				string[] nodes = ((XmlNode) n.Attributes["path"]).Value.Split(new char[]{'/'});
+				string[] nodes = n.Attributes["path"].Value.Split(new char[]{'/'});
 				
 				GameObject found = FollowPath(G,0, ref nodes);
 				
 				if (found == null)
 				{
-				Debug.Log("Unable To Find Bound Object "+((XmlNode) n.Attributes["path"]).Value);
+				Debug.Log("Unable To Find Bound Object "+n.Attributes["path"].Value);
 					
 					continue;
 				}
 				
 				Debug.Log("Found Bound Object!");
 				
-				string intified = ((XmlNode) n.Attributes["boundasset"]).Value;
+				string intified = n.Attributes["boundasset"].Value;
 				
 				int iD = 0;
 				int.TryParse(intified, out iD);
@@ -440,8 +440,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				if (iD == 0)
 					continue;
 				
-				string newName = ((XmlNode) n.Attributes["fromname"]).Value;
-				string newIdentity = ((XmlNode) n.Attributes["toname"]).Value;
+				string newName = n.Attributes["fromname"].Value;
+				string newIdentity = n.Attributes["toname"].Value;
 				
 				
 				
@@ -457,7 +457,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 					if (P.Name == "property")
 					{
 						
-						intified = ((XmlNode) P.Attributes["boundto"]).Value;
+						intified = P.Attributes["boundto"].Value;
 				
 						iD = 0;
 						int.TryParse(intified, out iD);
@@ -469,8 +469,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 						
 						
 						
-					string initialName = ((XmlNode) P.Attributes["fromname"]).Value;
-					string newname2 = ((XmlNode) P.Attributes["toname"]).Value;
+					string initialName = P.Attributes["fromname"].Value;
+					string newname2 = P.Attributes["toname"].Value;
 						
 						AssetBindingDetail.PropertyBinding PB = new AssetBindingDetail.PropertyBinding();
 						

@@ -93,13 +93,13 @@ public class PerspectiveUI : UITransition
 						try
 						{
 							CameraDetails DN = new CameraDetails();
-							DN.Name = ((XmlNode)xN.Attributes["name"]).Value;
+							DN.Name = xN.Attributes["name"].Value;
 							string[] OriginalName = DN.Name.Split(':');
-							DN.LockedTo = int.Parse(((XmlNode)xN.Attributes["parent"]).Value);
-							DN.Distance = -float.Parse(((XmlNode)xN.Attributes["distance"]).Value);
-							string[] xVal = ((XmlNode)xN.Attributes["position"]).Value.Split(',');
+							DN.LockedTo = int.Parse(xN.Attributes["parent"].Value);
+							DN.Distance = -float.Parse(xN.Attributes["distance"].Value);
+							string[] xVal = xN.Attributes["position"].Value.Split(',');
 							DN.Position = new Vector3(float.Parse(xVal[0]), float.Parse(xVal[1]), float.Parse(xVal[2]));
-							xVal = ((XmlNode)xN.Attributes["rotation"]).Value.Split(',');
+							xVal = xN.Attributes["rotation"].Value.Split(',');
 							DN.Direction = Quaternion.Euler(float.Parse(xVal[0]), float.Parse(xVal[1]), float.Parse(xVal[2]));
 							
 							if(OriginalName[0] == "SubCam" && OriginalName.Length > 2)

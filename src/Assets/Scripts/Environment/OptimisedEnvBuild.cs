@@ -15,7 +15,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             {
                 try
                 {
-                    int id = int.Parse(((XmlNode) xmlProp.Attributes["id"]).Value);
+                    int id = int.Parse(xmlProp.Attributes["id"].Value);
                     if (Skip != null && Skip.Contains(id)) continue;
                     foreach (PropertyInfo propertyInfo in this.PropertyList)
                     {
@@ -24,8 +24,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                             if (propertyInfo.TypeName == "AOE")
                             {
                                 ARDIAOEData ardiaoeData = G.AddComponent<ARDIAOEData>();
-                                ardiaoeData.Radius = float.Parse(((XmlNode) xmlProp.Attributes["radius"]).Value);
-                                if (((XmlNode) xmlProp.Attributes["cluster"]).Value == "1")
+                                ardiaoeData.Radius = float.Parse(xmlProp.Attributes["radius"].Value);
+                                if (xmlProp.Attributes["cluster"].Value == "1")
                                     ardiaoeData.DontCluster = true;
                             }
 
@@ -56,7 +56,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value = ((XmlNode) xmlProp.Attributes["measurement"]).Value;
+                                    string value = xmlProp.Attributes["measurement"].Value;
                                     if (value.Length > 0)
                                     {
                                         if (value[0] == '@')
@@ -76,7 +76,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array[0].Substring(1)
                                                     }), true);
@@ -116,8 +116,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    sharedVariable.Minimum = float.Parse(((XmlNode) xmlProp.Attributes["min"]).Value);
-                                    sharedVariable.Maximum = float.Parse(((XmlNode) xmlProp.Attributes["max"]).Value);
+                                    sharedVariable.Minimum = float.Parse(xmlProp.Attributes["min"].Value);
+                                    sharedVariable.Maximum = float.Parse(xmlProp.Attributes["max"].Value);
                                     if (!this.IncomingRange.ContainsKey(sharedVariable.Name))
                                     {
                                         this.IncomingRange.Add(sharedVariable.Name,
@@ -143,8 +143,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     sharedVariable.Maximum);
                                     }
 
-                                    sharedVariable.Format = "{0:f" + ((XmlNode) xmlProp.Attributes["places"]).Value +
-                                                            "}" + ((XmlNode) xmlProp.Attributes["units"]).Value;
+                                    sharedVariable.Format = "{0:f" + xmlProp.Attributes["places"].Value +
+                                                            "}" + xmlProp.Attributes["units"].Value;
                                     XmlNode xmlNode =
                                         ((XmlNamedNodeMap) xmlProp.Attributes).GetNamedItem("origin");
                                     if (xmlNode != null)
@@ -152,9 +152,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                         if (xmlNode.Value == "reference")
                                         {
                                             sharedVariable.Visible = false;
-                                            if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                            if (xmlProp.Attributes["name"].Value != string.Empty)
                                             {
-                                                sharedVariable.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                                sharedVariable.Name = xmlProp.Attributes["name"].Value;
                                             }
                                         }
 
@@ -197,7 +197,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value2 = ((XmlNode) xmlProp.Attributes["text"]).Value;
+                                    string value2 = xmlProp.Attributes["text"].Value;
                                     if (value2.Length > 0)
                                     {
                                         if (value2[0] == '@')
@@ -217,7 +217,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array2[0].Substring(1)
                                                     }), true);
@@ -267,9 +267,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                         if (xmlNode2.Value == "reference")
                                         {
                                             sharedVariable3.Visible = false;
-                                            if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                            if (xmlProp.Attributes["name"].Value != string.Empty)
                                             {
-                                                sharedVariable3.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                                sharedVariable3.Name = xmlProp.Attributes["name"].Value;
                                             }
                                         }
 
@@ -312,7 +312,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                                 try
                                 {
-                                    string value3 = ((XmlNode) xmlProp.Attributes["text"]).Value;
+                                    string value3 = xmlProp.Attributes["text"].Value;
                                     if (value3.Length > 0)
                                     {
                                         if (value3[0] == '@')
@@ -332,7 +332,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array3[0].Substring(1)
                                                     }), true);
@@ -380,9 +380,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                     if (xmlNode3 != null && xmlNode3.Value == "reference")
                                     {
                                         sharedVariable5.Visible = false;
-                                        if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                        if (xmlProp.Attributes["name"].Value != string.Empty)
                                         {
-                                            sharedVariable5.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                            sharedVariable5.Name = xmlProp.Attributes["name"].Value;
                                         }
                                     }
                                 }
@@ -417,7 +417,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                     this.PropertiesPresent.Add(propertyInfo.Name);
                                 }
 
-                                string value4 = ((XmlNode) xmlProp.Attributes["state"]).Value;
+                                string value4 = xmlProp.Attributes["state"].Value;
                                 if (value4.Length > 0)
                                 {
                                     if (value4[0] == '@')
@@ -439,7 +439,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array4[0].Substring(1)
                                                     }), false);
@@ -472,15 +472,15 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                                 sharedVariable7.Minimum = 0f;
                                 sharedVariable7.Maximum = 1f;
-                                sharedVariable7.Format = "|0=" + ((XmlNode) xmlProp.Attributes["off"]).Value + "|1=" +
-                                                         ((XmlNode) xmlProp.Attributes["on"]).Value;
+                                sharedVariable7.Format = "|0=" + xmlProp.Attributes["off"].Value + "|1=" +
+                                                         xmlProp.Attributes["on"].Value;
                                 XmlNode xmlNode4 = ((XmlNamedNodeMap) xmlProp.Attributes).GetNamedItem("origin");
                                 if (xmlNode4 != null && xmlNode4.Value == "reference")
                                 {
                                     sharedVariable7.Visible = false;
-                                    if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                    if (xmlProp.Attributes["name"].Value != string.Empty)
                                     {
-                                        sharedVariable7.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                        sharedVariable7.Name = xmlProp.Attributes["name"].Value;
                                     }
                                 }
                             }
@@ -510,7 +510,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                     this.PropertiesPresent.Add(propertyInfo.Name);
                                 }
 
-                                string value5 = ((XmlNode) xmlProp.Attributes["value"]).Value;
+                                string value5 = xmlProp.Attributes["value"].Value;
                                 if (value5.Length > 0)
                                 {
                                     if (value5[0] == '@')
@@ -537,7 +537,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                     {
                                                         AssetID,
                                                         ":",
-                                                        ((XmlNode) xmlProp.Attributes["id"]).Value,
+                                                        xmlProp.Attributes["id"].Value,
                                                         ":",
                                                         array5[0].Substring(1)
                                                     }), false);
@@ -570,7 +570,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                 string text = string.Empty;
                                 try
                                 {
-                                    string value6 = ((XmlNode) xmlProp.Attributes["enum"]).Value;
+                                    string value6 = xmlProp.Attributes["enum"].Value;
                                     string[] array6 = value6.Split('^');
                                     foreach (string text2 in array6)
                                     {
@@ -612,9 +612,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                 if (xmlNode6 != null && xmlNode6.Value == "reference")
                                 {
                                     sharedVariable9.Visible = false;
-                                    if (((XmlNode) xmlProp.Attributes["name"]).Value != string.Empty)
+                                    if (xmlProp.Attributes["name"].Value != string.Empty)
                                     {
-                                        sharedVariable9.Name = ((XmlNode) xmlProp.Attributes["name"]).Value;
+                                        sharedVariable9.Name = xmlProp.Attributes["name"].Value;
                                     }
                                 }
                             }
@@ -622,7 +622,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                             if (propertyInfo.TypeName == "NRPOINT")
                             {
                                 NonReturnPoint nonReturnPoint = G.AddComponent<NonReturnPoint>();
-                                nonReturnPoint.Relationships = ((XmlNode) xmlProp.Attributes["type"]).Value.Split(',');
+                                nonReturnPoint.Relationships = xmlProp.Attributes["type"].Value.Split(',');
                             }
 
                             if (propertyInfo.TypeName == "ISOPOINT")
@@ -738,11 +738,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             focusOn = G.AddComponent<FocusOn>();
             focusOn.Name = "Focus";
             ShowDashboard showDashboard = G.AddComponent<ShowDashboard>();
-            showDashboard.ItemID = ((XmlNode) Data.Attributes["id"]).Value;
+            showDashboard.ItemID = Data.Attributes["id"].Value;
             showDashboard.Name = "Show Dashboard";
         }
 
-        Debug.Log("Loading Object " + ((XmlNode) Data.Attributes["name"]).Value +
+        Debug.Log("Loading Object " + Data.Attributes["name"].Value +
                   " from OBJ Model File...");
         int num = 0;
         OptimisedEnvBuild.TextureDetail textureDetail = new OptimisedEnvBuild.TextureDetail();
@@ -752,7 +752,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         {
             try
             {
-                num = int.Parse(((XmlNode)Data.Attributes["skin"]).Value);
+                num = int.Parse(Data.Attributes["skin"].Value);
             }
             catch
             {
@@ -779,7 +779,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 MeshRenderer component2 = G.GetComponent<MeshRenderer>();
                 component2.material = this.Holographic;
                 component2.material.SetColor("_TintColor", textureDetail.Colour);
-                string json = ((XmlNode) Data.Attributes["path"]).Value;
+                string json = Data.Attributes["path"].Value;
                 if (json[0] == '#')
                 {
                     string[] array4 = (json.Substring(1)).Split('+');
@@ -807,7 +807,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
         }
 
-        if (((XmlNode)Data.Attributes["position"]).Value[0] == '@')
+        if (Data.Attributes["position"].Value[0] == '@')
         {
             this.DynamicPositions = true;
             if (this.Mode == BuildMode.Dynamic)
@@ -816,8 +816,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 sharedVariable.Name = "Position";
                 sharedVariable.Format = "{0}";
                 string[] array5 =
-                    ((XmlNode) Data.Attributes["position"]).Value.Split(':');
-                string text2 = ((XmlNode) Data.Attributes["position"]).Value.Substring(1);
+                    Data.Attributes["position"].Value.Split(':');
+                string text2 = Data.Attributes["position"].Value.Substring(1);
                 if (this.DSS == null)
                 {
                     this.DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
@@ -829,8 +829,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                     if (array6.Length <= 2)
                     {
                         this.DSS.AddData(sharedVariable,
-                            ((XmlNode) Data.Attributes["id"]).Value + ":" +
-                            ((XmlNode) Data.Attributes["id"]).Value + ":" + array6[0], true);
+                            Data.Attributes["id"].Value + ":" +
+                            Data.Attributes["id"].Value + ":" + array6[0], true);
                         if (array6.Length > 1)
                         {
                             sharedVariable.Value = array6[1];
@@ -851,7 +851,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
         }
 
-        this.ApplyGOValues(G, Data.ChildNodes, ((XmlNode)Data.Attributes["id"]).Value);
+        this.ApplyGOValues(G, Data.ChildNodes, Data.Attributes["id"].Value);
     }
 
     private void LoadObjectDetails(string XMLDetails)
