@@ -13,8 +13,8 @@ public class MapSceneButton : MonoBehaviour {
 		if (Mode == "GPS")
 		{
             ARDIServer Svr = DataCore.GetCore().GetComponent<ARDIServer>();
-            string Espd = Svr.Sign("http://" + Svr.WebURL + "/views/map?asset=" + ARDIID);
-			Application.OpenURL(Espd);
+            string SignedURL = Svr.Sign("http://" + Svr.WebURL + "/views/map?asset=" + ARDIID);
+			Application.OpenURL(SignedURL);
 		}
 		else
 		{
