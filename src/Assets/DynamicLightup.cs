@@ -20,10 +20,10 @@ public class DynamicLightup : DynamicBehaviour
 
         var Light = (Material)Resources.Load("Materials/Light");
 
-        var m_v_RenderDisabledLight = gameObject.GetComponent<MeshRenderer>();
-        m_v_RenderDisabledLight.materials = new Material[] { Light };
-        m_v_RenderDisabledLight.material.color = A.Colour;
-        m_v_RenderDisabledLight.material.SetColor("_Paint",new Color(
+        var LightRenderer = gameObject.GetComponent<MeshRenderer>();
+        LightRenderer.materials = new Material[] { Light };
+        LightRenderer.material.color = A.Colour;
+        LightRenderer.material.SetColor("_Paint",new Color(
             A.Colour.r, A.Colour.g, A.Colour.b, 0));
 
         return new Created(Internals.ToArray());
