@@ -34,8 +34,7 @@ public class DynamicPanelHandler : MonoBehaviour
 
     public static GameObject FindPanelByName(string Name)
     {
-        GameObject retVal = Instance.Panels.Find(x => x.name == Name);
-        return retVal;
+        return Instance.Panels.Find(x => x.name == Name);
     }
     public static void RemoveLastPanel()
     {
