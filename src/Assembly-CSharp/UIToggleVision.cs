@@ -73,13 +73,11 @@ public class UIToggleVision : MonoBehaviour
 
 	public void Toggle()
 	{
-		int num = PropertyDisplay.Instance.ToggleVisionOption(VO);
-		SetState(num);
+		SetState(PropertyDisplay.Instance.ToggleVisionOption(VO));
 	}
 
 	public void Disable()
 	{
-		int num = PropertyDisplay.Instance.DisableVisionOption(VO);
-		SetState(num);
+		SetState(PropertyDisplay.Instance.DisableVisionOption(VO));
 	}
 }
