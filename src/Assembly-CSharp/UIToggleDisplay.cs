@@ -131,8 +131,7 @@ public class UIToggleDisplay : MonoBehaviour
 			}
 			foreach (Transform item in ((Component)this).transform)
 			{
-				Transform val = item;
-				((Component)val).gameObject.SetActive(false);
+				item.gameObject.SetActive(false);
 			}
 			CurrentState = false;
 			PlayerPrefs.SetInt(SavedState, 0);
@@ -161,8 +160,7 @@ public class UIToggleDisplay : MonoBehaviour
 		}
 		foreach (Transform item2 in ((Component)this).transform)
 		{
-			Transform val2 = item2;
-			((Component)val2).gameObject.SetActive(true);
+			item2.gameObject.SetActive(true);
 		}
 		PlayerPrefs.SetInt(SavedState, 1);
 		GameObject[] alsoHideAndShow2 = AlsoHideAndShow;
