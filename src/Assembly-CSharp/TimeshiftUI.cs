@@ -22,7 +22,7 @@ public class TimeshiftUI : MonoBehaviour
 
 	private int TTFadeDir = 0;
 
-	private float TTFadeAmount = -1f;
+	private float TTFadeStart = -1f;
 
 	private bool Tip = false;
 
@@ -44,9 +44,9 @@ public class TimeshiftUI : MonoBehaviour
 		UpdatePreview();
 		Tip = true;
 		TTFadeDir = 1;
-		if (TTFadeAmount == -1f)
+		if (TTFadeStart == -1f)
 		{
-			TTFadeAmount = Time.time;
+			TTFadeStart = Time.time;
 		}
 		Tooltip.transform.parent.gameObject.SetActive(true);
 	}
@@ -66,9 +66,9 @@ public class TimeshiftUI : MonoBehaviour
 	{
 		Tip = false;
 		TTFadeDir = -1;
-		if (TTFadeAmount == -1f)
+		if (TTFadeStart == -1f)
 		{
-			TTFadeAmount = Time.time;
+			TTFadeStart = Time.time;
 		}
 		if (HoldTimer != -1f)
 		{
@@ -120,7 +120,7 @@ public class TimeshiftUI : MonoBehaviour
 		}
 		if (TTFadeDir != 0)
 		{
-			float num = (Time.time - TTFadeAmount) * 2f;
+			float num = (Time.time - TTFadeStart) * 2f;
 			if (num > 1f)
 			{
 				if (TTFadeDir == -1)
@@ -132,7 +132,7 @@ public class TimeshiftUI : MonoBehaviour
 					Tooltip.transform.parent.gameObject.SetActive(true);
 				}
 				TTFadeDir = 0;
-				TTFadeAmount = -1f;
+				TTFadeStart = -1f;
 			}
 			if (TTFadeDir == -1)
 			{
