@@ -68,12 +68,12 @@ public class ShowIsolation : Interaction, EscapableAction
         {
             foreach (IsoPointInfo IsoPoint in IsoPoints)
             {
-                Alerter _Alert_Fail = IsoPoint.G.AddComponent<Alerter>();
-                _Alert_Fail.Name = IsoPoint.Relationship + " Isolation Point";
-                _Alert_Fail.State = Alerter.AlertState.Active;
-                _Alert_Fail.Colour = Color.green;
-                _Alert_Fail.EvenWhenDisabled = true;
-                _Overlay.AddAlerter(_Alert_Fail);
+                Alerter _Alert_Point = IsoPoint.G.AddComponent<Alerter>();
+                _Alert_Point.Name = IsoPoint.Relationship + " Isolation Point";
+                _Alert_Point.State = Alerter.AlertState.Active;
+                _Alert_Point.Colour = Color.green;
+                _Alert_Point.EvenWhenDisabled = true;
+                _Overlay.AddAlerter(_Alert_Point);
             }
         }
         Escapable.AddEscapable(this, true);
