@@ -249,8 +249,8 @@ public class Objective : MonoBehaviour, ISharedPropertyUser {
 
 
         List<ObjectiveElement> Elements = new List<ObjectiveElement>();
-        XmlNodeList nlDevices = Doc.GetElementsByTagName("objective");
-        foreach (XmlNode node in nlDevices) {
+        XmlNodeList nlObjectives = Doc.GetElementsByTagName("objective");
+        foreach (XmlNode node in nlObjectives) {
             ObjectiveElement Elem = new ObjectiveElement();
             Elem.Name = node.Attributes["name"].Value;
             Elem.Target = GameObject.Find(node.Attributes["object"].Value);
