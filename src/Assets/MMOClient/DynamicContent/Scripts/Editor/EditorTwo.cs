@@ -486,12 +486,12 @@ public class EditorTwo : MonoBehaviour
             if (Unplaced.Count > 0)
             {
                 GUI.Box(new Rect(Screen.width - 120, 0, 120, Screen.height), string.Empty);
-                int Score = 10;
-                GUI.Label(new Rect(Screen.width - 110, Score, 100, 30), "Unplaced");
-                Score += 20;
+                int ListY = 10;
+                GUI.Label(new Rect(Screen.width - 110, ListY, 100, 30), "Unplaced");
+                ListY += 20;
                 foreach (UnplacedAsset UA in Unplaced)
                 {
-                    if (GUI.Button(new Rect(Screen.width - 110, Score, 100, 30), UA.Name))
+                    if (GUI.Button(new Rect(Screen.width - 110, ListY, 100, 30), UA.Name))
                     {
                         Debug.Log("Requesting Runtime Creation of Asset " + UA.ID + " / " + UA.Name);
                         GameObject Instance = OptimisedEnvBuild.Bob.Instantiate(UA.ID, UA.Name, UA.Model, UA.Skin);
@@ -499,7 +499,7 @@ public class EditorTwo : MonoBehaviour
                         SelectedAsset = Instance;
                         StartPositioning();
                     }
-                    Score += 32;
+                    ListY += 32;
                 }
             }
         }
@@ -657,7 +657,7 @@ public class EditorTwo : MonoBehaviour
 		Para[3] = Shave(Scale.ToString("R"));
 		StartCoroutine(SavePosition(Para));
 	}
-    IEnumerator GetObjectEnvironment()
+    IEnumerator GetUnplacedAssets()
     {
         WWW www = new WWW("http://" + Connection.WebURL + "/api/getunplaceditems.php?id=" + Connection.EnvironmentAsset.ToString());
         yield return www;
@@ -674,8 +674,8 @@ public class EditorTwo : MonoBehaviour
         XmlDocument XMLDOC = new XmlDocument();
         XMLDOC.XmlResolver = null;
         XMLDOC.LoadXml(www.text);
-        XmlNodeList Environments = XMLDOC.GetElementsByTagName("unplacedasset");
-        foreach (XmlNode Node in Environments)
+        XmlNodeList UnplacedNodes = XMLDOC.GetElementsByTagName("unplacedasset");
+        foreach (XmlNode Node in UnplacedNodes)
         {
             try
             {
@@ -695,7 +695,7 @@ public class EditorTwo : MonoBehaviour
     private void LoadUnplacedAssetList()
     {
         Debug.LogWarning("Loading Unplaced Assets!");
-        StartCoroutine(GetObjectEnvironment());
+        StartCoroutine(GetUnplacedAssets());
         Debug.Log("Unplaced Assets Returned");
     }
 }
