@@ -55,7 +55,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser,INonTrivialHistory
 
     void Start() {
         LastUpdate = Time.time;
-        Var = (SharedVariable)InteractionSystem.Depend(gameObject, this, PropertyName);
+        Var = InteractionSystem.Depend(gameObject, this, PropertyName);
         SetPosition(0);
         LastUpdate = Time.time;
         NonTrivialHistory.Enable(this);
@@ -70,7 +70,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser,INonTrivialHistory
 
     void Update() {
         if (Var == null) {
-            Var = (SharedVariable)InteractionSystem.Depend(gameObject, this, PropertyName);
+            Var = InteractionSystem.Depend(gameObject, this, PropertyName);
             PropertyUpdated();
         }
 
