@@ -195,22 +195,22 @@ public class RelationshipVis : MonoBehaviour, EscapableAction
         {
             if (!R.Forwards)
                 continue;
-            bool NMaC = false;
-            int NMaC_int = 0;
+            bool Matched = false;
+            int MatchedIndex = 0;
             foreach (int I in Relationships)
             {
                 if (_RD.Relationships[I].Name == R.Relationship)
                 {
-                    NMaC_int = I;
-                    NMaC = true;
+                    MatchedIndex = I;
+                    Matched = true;
                     break;
                 }
             }
-            if (!NMaC)
+            if (!Matched)
                 continue;
             SharedProperty[] _SharedProperties = R.Target.GetComponents<SharedProperty>();
             SharedProperty _SharedVar = null;
-            string[] FlowVars = _RD.Relationships[NMaC_int].FlowVariables;
+            string[] FlowVars = _RD.Relationships[MatchedIndex].FlowVariables;
             foreach (SharedProperty SP in _SharedProperties)
             {
                 for (int J = 0; J < FlowVars.Length; J++)
