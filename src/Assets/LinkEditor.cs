@@ -210,7 +210,7 @@ public class LinkEditor : MonoBehaviour {
 						
 						for (int j=0; j < NumberPoints; j++)
 						{
-							float RotationPosition = (float) (j / (NumberPoints - 1f));
+							float RotationPosition = j / (NumberPoints - 1f);
 							Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition);
 							try
 							{
@@ -370,7 +370,7 @@ public class LinkEditor : MonoBehaviour {
 							
 							for (int j=1; j < NumberPoints -1; j++)
 							{
-								float RotationPosition = (float) (j / (NumberPoints - 1f));
+								float RotationPosition = j / (NumberPoints - 1f);
 								Matrix4x4 RotationMatrix = Matrix4x4.TRS(FinalPoint, Quaternion.Slerp(FirstPoint.Rotation, SecondPoint.Rotation, RotationPosition), ScaleMatrixPosition );
 								RotationMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(FirstPoint.Rotation), ScaleMatrixPosition );
 								RotationMatrix *=  Matrix4x4.TRS(-FinalPoint,Quaternion.identity,ScaleMatrixPosition);
