@@ -220,7 +220,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
 				ModelCacheDetail MCD = CachedModels[ModelID];
 
-				GameObject MNE = (GameObject)Instantiate( MCD.Model );
+				GameObject MNE = Instantiate( MCD.Model );
 				MNE.transform.parent = null;
 				MNE.transform.position = Vector3.zero;
 				MNE.transform.rotation = Quaternion.identity;
