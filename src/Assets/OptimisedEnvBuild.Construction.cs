@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public partial class OptimisedEnvBuild : MonoBehaviour
 {
     // decompiler switch caches
-    private static Dictionary<string, int> lw, lx;
+    private static Dictionary<string, int> MobileBehaviourNames, AnchorDirectionWords;
 
     // DynamicEnvBuild's name for GetObjectForID
     public GameObject GetObjectByARDIID(int id) { return GetObjectForID(id); }

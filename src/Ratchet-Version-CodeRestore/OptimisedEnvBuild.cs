@@ -174,7 +174,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             string typeName = build2.GetType().Name;
             if (typeName != null)
             {
-                if (lw == null)
+                if (MobileBehaviourNames == null)
                 {
                     Dictionary<string, int> dictionary = new Dictionary<string, int>(10) {
                         { "AbsoluteAngle", 0 },
@@ -188,10 +188,10 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                         { "Lanimator", 0 },
                         { "MechanimAnimate", 0 }
                     };
-                    lw = dictionary;
+                    MobileBehaviourNames = dictionary;
                 }
                 int num;
-                if (lw.TryGetValue(typeName, out num))
+                if (MobileBehaviourNames.TryGetValue(typeName, out num))
                 {
                     if (num == 0)
                     {

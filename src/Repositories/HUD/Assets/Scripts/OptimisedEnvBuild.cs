@@ -348,9 +348,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             {
                 if (cn != null)
                 {
-                    if (lx == null)
+                    if (AnchorDirectionWords == null)
                     {
-                        lx = new Dictionary<string, int>(11)
+                        AnchorDirectionWords = new Dictionary<string, int>(11)
                         {
                             {"IN",0},
                             {"INLET",0},
@@ -366,7 +366,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                         };
                     }
                     int opMapping;
-                    if (lx.TryGetValue(cn, out opMapping))
+                    if (AnchorDirectionWords.TryGetValue(cn, out opMapping))
                     {
                         switch (opMapping)
                         {
