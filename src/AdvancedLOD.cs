@@ -276,7 +276,7 @@ public class AdvancedLOD : MonoBehaviour
         return B2.size.sqrMagnitude;
     }
 
-    public static void RegisterVanishing(GameObject G, int level=3)
+    public static void RegisterVanishing(GameObject G, int level=(int)LODLevel.far)
     {
         if (Instance == null)
             return;
@@ -291,7 +291,7 @@ public class AdvancedLOD : MonoBehaviour
         ApplyHideMode(NI);
     }
 
-    public static void RegisterHideContents(GameObject G, LODItem.HideMode Mode = LODItem.HideMode.hidecontents, int level = 3)
+    public static void RegisterHideContents(GameObject G, LODItem.HideMode Mode = LODItem.HideMode.hidecontents, int level = (int)LODLevel.far)
     {
 
         if (G==null)
@@ -452,7 +452,7 @@ public class AdvancedLOD : MonoBehaviour
             return;
 
         // make a lookup for potential LOD Systems to attach..
-        Dictionary<int, Renderer> Nn = new Dictionary<int, Renderer>();
+        Dictionary<int, Renderer> LODRenderers = new Dictionary<int, Renderer>();
 
         // scan for LOD nodes in the object
         int cnt = G.transform.childCount;
@@ -484,7 +484,7 @@ public class AdvancedLOD : MonoBehaviour
                     {
                         try
                         {
-                            Nn.Add(LODn, R);
+                            LODRenderers.Add(LODn, R);
                         }
                         catch
                         {
@@ -494,7 +494,7 @@ public class AdvancedLOD : MonoBehaviour
             }
         }
 
-        foreach (KeyValuePair<int, Renderer> K in Nn)
+        foreach (KeyValuePair<int, Renderer> K in LODRenderers)
         {
             LODItem NI = new LODItem();
 
