@@ -842,9 +842,9 @@ public class OBJFile
                 float Larger = Mathf.Max(PPA, PPB);
 
                 //to get position, average
-                float LargestX = (Verticies[F.a - 1].x + Verticies[F.b - 1].x + Verticies[F.c - 1].x) / 3;
-                float LargestY = (Verticies[F.a - 1].y + Verticies[F.b - 1].y + Verticies[F.c - 1].y) / 3;
-                float LargestZ = (Verticies[F.a - 1].z + Verticies[F.b - 1].z + Verticies[F.c - 1].z) / 3;
+                float CentreX = (Verticies[F.a - 1].x + Verticies[F.b - 1].x + Verticies[F.c - 1].x) / 3;
+                float CentreY = (Verticies[F.a - 1].y + Verticies[F.b - 1].y + Verticies[F.c - 1].y) / 3;
+                float CentreZ = (Verticies[F.a - 1].z + Verticies[F.b - 1].z + Verticies[F.c - 1].z) / 3;
 
                 Anchor A = new Anchor();
                 A.Name = ObjectName;
@@ -865,9 +865,9 @@ public class OBJFile
                     A.Direction.z = FN.z;
                 }
                 A.Position = new Vertex();
-                A.Position.x = LargestX;
-                A.Position.y = LargestY;
-                A.Position.z = LargestZ;
+                A.Position.x = CentreX;
+                A.Position.y = CentreY;
+                A.Position.z = CentreZ;
                 Anchors.Add(A);
                 Faces.RemoveAt(Faces.Count - 1);
             }
