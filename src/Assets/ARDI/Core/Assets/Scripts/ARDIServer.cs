@@ -481,11 +481,11 @@ public class ARDIServer : MonoBehaviour
         if (ps > -1)
         {
             Debug.Log("Removing Components...");
-            string Sub = ServerName.Substring(0, ps);
-            string base_part = ServerName.Substring(ps);
-            if (base_part[base_part.Length - 1] == '/')
-                base_part = base_part.Substring(0, base_part.Length - 1);
-            ServerName = Sub + ":" + Port + base_part;
+            string HostPart = ServerName.Substring(0, ps);
+            string SubSitePath = ServerName.Substring(ps);
+            if (SubSitePath[SubSitePath.Length - 1] == '/')
+                SubSitePath = SubSitePath.Substring(0, SubSitePath.Length - 1);
+            ServerName = HostPart + ":" + Port + SubSitePath;
             Debug.Log("Final Result: " + ServerName);
         }
         else
@@ -1039,7 +1039,7 @@ public class ARDIServer : MonoBehaviour
                 NP.Name = p.Attributes["name"].Value;
                 NP.Type = p.Attributes["type"].Value;
                 NP.ID = int.Parse(p.Attributes["id"].Value);
-                GroupAttr = (XmlAttribute)p.Attributes["group"];
+                GroupAttr = p.Attributes["group"];
                 if (GroupAttr != null)
                     NP.Group = GroupAttr.Value;
                 XmlNode cap = p.Attributes.GetNamedItem("energy");
@@ -1084,8 +1084,7 @@ public class ARDIServer : MonoBehaviour
     string GetHex(int val)
     {
         string HexValue = "0123456789ABCDEF";
-        string result = string.Empty + HexValue[val];
-        return result;
+        return string.Empty + HexValue[val];
     }
     int HexToInt(char hex)
     {
