@@ -589,7 +589,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             Doc.XmlResolver = null;
             Doc.LoadXml(w.text);
             DynamicServerSource DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
-            XmlNodeList Lst = (XmlNodeList)Doc.GetElementsByTagName("alert");
+            XmlNodeList Lst = Doc.GetElementsByTagName("alert");
 
 
             foreach (XmlNode Nd in Lst)
@@ -620,11 +620,11 @@ public partial class TrainingEnvBuild : MonoBehaviour
                         XmlNode From = Nd.Attributes.GetNamedItem("from");
                         if (From != null)
                         {
-                            bool ParentForFromMissing = false;
+                            bool FromAssetPresent = false;
                             int FromIDVal;
                             if (From != null)
                             {
-                                ParentForFromMissing = false;
+                                FromAssetPresent = false;
                                 try
                                 {
                                     FromIDVal = int.Parse(From.Value);
@@ -632,7 +632,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     {
                                         if (o.ID == FromIDVal && o.G != null)
                                         {
-                                            ParentForFromMissing = true;
+                                            FromAssetPresent = true;
                                             break;
                                         }
                                     }
@@ -641,7 +641,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 {
                                 }
 
-                                if (ParentForFromMissing == true)
+                                if (FromAssetPresent == true)
                                 {
                                     continue;
                                 }
