@@ -72,30 +72,30 @@ public class XProtectServer
         Console.WriteLine("Grabbing Authenticating Details From " + URL);
 
         string CredEncoded = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(Username + ":" + Password));
-        string BaccoDomain = string.Empty;
-        string Nopants = Username;
-        string Napkins = Password;
+        string Domain = string.Empty;
+        string AccountName = Username;
+        string AccountPassword = Password;
 
         idx = Username.IndexOf('/');
         if (idx > -1)
         {
-            Nopants = Username.Substring(idx + 1);
-            BaccoDomain = Username.Substring(0, idx);
+            AccountName = Username.Substring(idx + 1);
+            Domain = Username.Substring(0, idx);
         }
 
         idx = Username.IndexOf('\\');
         if (idx > -1)
         {
-            Nopants = Username.Substring(idx + 1);
-            BaccoDomain = Username.Substring(0, idx);
+            AccountName = Username.Substring(idx + 1);
+            Domain = Username.Substring(0, idx);
         }
 
         // Provide authentication
         CredentialCache mycache = new CredentialCache();
-        mycache.Add(new Uri(URL), "Negotiate", BaccoDomain == null || BaccoDomain == string.Empty ? new System.Net.NetworkCredential(Nopants, Napkins) :
-                new System.Net.NetworkCredential(Nopants, Napkins, BaccoDomain));
-        mycache.Add(new Uri(URL), "NTLM", BaccoDomain == null || BaccoDomain == string.Empty ? new System.Net.NetworkCredential(Nopants, Napkins) :
-                new System.Net.NetworkCredential(Nopants, Napkins, BaccoDomain));
+        mycache.Add(new Uri(URL), "Negotiate", Domain == null || Domain == string.Empty ? new System.Net.NetworkCredential(AccountName, AccountPassword) :
+                new System.Net.NetworkCredential(AccountName, AccountPassword, Domain));
+        mycache.Add(new Uri(URL), "NTLM", Domain == null || Domain == string.Empty ? new System.Net.NetworkCredential(AccountName, AccountPassword) :
+                new System.Net.NetworkCredential(AccountName, AccountPassword, Domain));
 
         sr.Credentials = mycache;
         sr.CookieContainer = new CookieContainer();
@@ -125,10 +125,10 @@ public class XProtectServer
             idx = LoginTokenResponseString.IndexOf("<Token>");
             if (idx != -1)
             {
-                int ej = LoginTokenResponseString.IndexOf("</Token>");
+                int TokenEnd = LoginTokenResponseString.IndexOf("</Token>");
                 idx += 7;
 
-                m_AuthTok = LoginTokenResponseString.Substring(idx, ej - idx);
+                m_AuthTok = LoginTokenResponseString.Substring(idx, TokenEnd - idx);
                 Console.WriteLine("Authentication token received");
             }
         }
@@ -159,28 +159,28 @@ public class XProtectServer
         {
             // Provide authentication
             CredentialCache mycache = new CredentialCache();
-            string BaccoDomain = string.Empty;
-            string Nopants = Username;
-            string Napkins = Password;
+            string Domain = string.Empty;
+            string AccountName = Username;
+            string AccountPassword = Password;
 
             int idx = Username.IndexOf('/');
             if (idx > -1)
             {
-                Nopants = Username.Substring(idx + 1);
-                BaccoDomain = Username.Substring(0, idx);
+                AccountName = Username.Substring(idx + 1);
+                Domain = Username.Substring(0, idx);
             }
 
             idx = Username.IndexOf('\\');
             if (idx > -1)
             {
-                Nopants = Username.Substring(idx + 1);
-                BaccoDomain = Username.Substring(0, idx);
+                AccountName = Username.Substring(idx + 1);
+                Domain = Username.Substring(0, idx);
             }
 
-            mycache.Add(new Uri(ServerURL), "Negotiate", BaccoDomain == null || BaccoDomain == string.Empty ? new System.Net.NetworkCredential(Nopants, Napkins) :
-                    new System.Net.NetworkCredential(Nopants, Napkins, BaccoDomain));
-            mycache.Add(new Uri(ServerURL), "NTLM", BaccoDomain == null || BaccoDomain == string.Empty ? new System.Net.NetworkCredential(Nopants, Napkins) :
-                    new System.Net.NetworkCredential(Nopants, Napkins, BaccoDomain));
+            mycache.Add(new Uri(ServerURL), "Negotiate", Domain == null || Domain == string.Empty ? new System.Net.NetworkCredential(AccountName, AccountPassword) :
+                    new System.Net.NetworkCredential(AccountName, AccountPassword, Domain));
+            mycache.Add(new Uri(ServerURL), "NTLM", Domain == null || Domain == string.Empty ? new System.Net.NetworkCredential(AccountName, AccountPassword) :
+                    new System.Net.NetworkCredential(AccountName, AccountPassword, Domain));
 
             sr.Credentials = mycache;
             sr.CookieContainer = new CookieContainer();
@@ -188,17 +188,17 @@ public class XProtectServer
 
         HttpWebResponse Devices = (HttpWebResponse)sr.GetResponse();
         TextReader tr = new StreamReader(Devices.GetResponseStream());
-        String orf = tr.ReadToEnd();
+        String ResponseText = tr.ReadToEnd();
 
         tr.Close();
 
-        Debug.Log("Milestone Response: " + orf);
+        Debug.Log("Milestone Response: " + ResponseText);
 
-        XmlDocument laptop = new XmlDocument();
-        laptop.XmlResolver = null;
-        laptop.LoadXml(orf);
+        XmlDocument SystemInfoXml = new XmlDocument();
+        SystemInfoXml.XmlResolver = null;
+        SystemInfoXml.LoadXml(ResponseText);
 
-        XmlNodeList cams = laptop.GetElementsByTagName("camera");
+        XmlNodeList cams = SystemInfoXml.GetElementsByTagName("camera");
         foreach (XmlNode iDevice in cams)
         {
             System.Console.WriteLine(iDevice.InnerText);
