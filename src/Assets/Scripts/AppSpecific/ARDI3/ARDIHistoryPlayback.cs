@@ -567,12 +567,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
                 SB.Append("_");
 			}
             SB.Append(DD.Source);
-            bool Continuity = false;
+            bool Discrete = false;
             if (DD.Source.Contains("measurement") == false)
             {
-                Continuity = true;
+                Discrete = true;
             } 
-            IsDiscrete.Add(Continuity);
+            IsDiscrete.Add(Discrete);
             if (DD.Source == "24:13:position")
             {
                 Debug.LogError("Column #" + x + " being used for RS55 location.");
@@ -1773,12 +1773,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             {
                 SB.Append("_");
             }
-            bool Continuity = false;
+            bool Discrete = false;
             if (DD.Source.Contains("measurement") == false)
             {
-                Continuity = true;
+                Discrete = true;
             }
-            IsDiscrete.Add(Continuity);
+            IsDiscrete.Add(Discrete);
             SB.Append(DD.Source);
 
         }
@@ -2133,11 +2133,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
             }
         }
 
-        private int qd = 1;
+        private int DumpIndex = 1;
         public void Dump(string Fldr)
         {
-            TextWriter TW = System.IO.File.CreateText(Fldr + qd + ".txt");
-            qd++;
+            TextWriter TW = System.IO.File.CreateText(Fldr + DumpIndex + ".txt");
+            DumpIndex++;
             foreach (ARDIHistoryPlayback.HistoryPoint pt in Points)
             {
                 TW.WriteLine("-----");
