@@ -464,10 +464,10 @@ public class CameraSystemTexture : MonoBehaviour
         if ((MaintainAspectRatio == true) && (MTex != null) && (RI != null))
         {
             // Alter the RectTransform to maintain the aspect ratio of the texture
-            float ARock = (float)MTex.height/(float)MTex.width;
+            float ARTexture = (float)MTex.height/(float)MTex.width;
             float ARscreen = (float)Screen.height / (float)Screen.width;
 
-            float UseAR = ARock;
+            float UseAR = ARTexture;
 
             float WorstSquare = UseAR * Rect.sizeDelta.x;
             RectTransform RT = GetComponent<RectTransform>();
