@@ -42,7 +42,7 @@ public class scriptanimateposition : ScriptStep
 
 	bool faceToObject;
 
-	Vector3 Oof = Vector3.zero;
+	Vector3 PositionOffset = Vector3.zero;
 
 	public bool Looping;
 
@@ -177,7 +177,7 @@ public class scriptanimateposition : ScriptStep
 
 		if (Offset != null) 
 		{
-			Oof = ParseVector3 (Offset);
+			PositionOffset = ParseVector3 (Offset);
 		}
 	}
 
@@ -309,7 +309,7 @@ public class scriptanimateposition : ScriptStep
 			}
 		}
 
-		theObject.transform.position = theObject.transform.position + Oof;
+		theObject.transform.position = theObject.transform.position + PositionOffset;
 
 	}
 
