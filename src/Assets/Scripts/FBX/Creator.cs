@@ -12,12 +12,12 @@ public class FBXCreator
     /// <summary>
     /// Create an object from a binary FBX file directly
     /// </summary>
-    /// <param name="Txt">File Location</param>
+    /// <param name="FilePath">File Location</param>
     /// <param name="InvertYAxis">Should it be reversed on the Y Axis?</param>
     /// <returns>The created object, or null if loading failed</returns>
-    public static GameObject CreateFromBinaryFile(string Txt, bool InvertYAxis = false)
+    public static GameObject CreateFromBinaryFile(string FilePath, bool InvertYAxis = false)
     {
-        using (Stream S = File.Open(Txt, FileMode.Open))
+        using (Stream S = File.Open(FilePath, FileMode.Open))
         {
             return CreateFromBinary(S, false);
         }
@@ -139,7 +139,7 @@ public class FBXCreator
                 continue;
             }
 
-            Laminator L = (Laminator)ReturnObject.AddComponent<Laminator>();
+            Laminator L = ReturnObject.AddComponent<Laminator>();
 
             L.anim = A;
             L.Loop = false;
@@ -227,7 +227,7 @@ public class FBXCreator
                 continue;
             }
 
-            Laminator L = (Laminator)ReturnObject.AddComponent<Laminator>();
+            Laminator L = ReturnObject.AddComponent<Laminator>();
 
             L.anim = A;
             L.Loop = false;
