@@ -65,9 +65,9 @@ public class BindingDetail
         {
             System.Type SS = Target.GetType();
 
-            FieldInfo[] Props = SS.GetFields();
+            FieldInfo[] FieldList = SS.GetFields();
             bool Found = false;
-            foreach (FieldInfo P in Props)
+            foreach (FieldInfo P in FieldList)
             {
                 if (P.Name == Property)
                 {
@@ -80,8 +80,8 @@ public class BindingDetail
                 }
             }
 
-            PropertyInfo[] Props1 = SS.GetProperties();
-            foreach (PropertyInfo P in Props1)
+            PropertyInfo[] PropertyList = SS.GetProperties();
+            foreach (PropertyInfo P in PropertyList)
             {
                 if (P.Name == Property)
                 {
@@ -98,13 +98,13 @@ public class BindingDetail
             {
                 Parent.enabled = false;
                 string Fields = string.Empty;
-                foreach (FieldInfo P in Props)
+                foreach (FieldInfo P in FieldList)
                 {
                     if (Fields != string.Empty)
                         Fields += "\n";
                     Fields += P.Name;
                 }
-                foreach (PropertyInfo P in Props1)
+                foreach (PropertyInfo P in PropertyList)
                 {
                     if (Fields != string.Empty)
                         Fields += "\n";
