@@ -22,8 +22,8 @@ public class BindingReflectionOptions
             Value = Value.Substring(0, t);
             Debug.LogWarning("Attempting To Locate Member " + Value + " With Children " + Children);
         }
-        FieldInfo[] Props = SS.GetFields();
-        foreach (FieldInfo P in Props)
+        FieldInfo[] FieldList = SS.GetFields();
+        foreach (FieldInfo P in FieldList)
         {
             if (P.Name == Value)
             {
@@ -34,8 +34,8 @@ public class BindingReflectionOptions
 
         if (B.Field == null)
         {
-            PropertyInfo[] Props1 = SS.GetProperties();
-            foreach (PropertyInfo P in Props1)
+            PropertyInfo[] PropertyList = SS.GetProperties();
+            foreach (PropertyInfo P in PropertyList)
             {
                 if (P.Name == Value)
                 {
