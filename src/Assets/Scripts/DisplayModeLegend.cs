@@ -151,7 +151,7 @@ public class DisplayModeLegend : MonoBehaviour
 
         float ypos = 3;
 
-        float xpos = 3;
+        float TopY = 3;
         if (Differential)
         {
             GameObject item = Instantiate(LegendBase);
@@ -209,7 +209,7 @@ public class DisplayModeLegend : MonoBehaviour
         {
             if (m_Table[i] == null)
                 continue;
-            ypos = xpos;
+            ypos = TopY;
             foreach (KeyValuePair<Color, string> K in m_Table[i].m_Names)
             {
                 GameObject item = Instantiate(LegendBase);
