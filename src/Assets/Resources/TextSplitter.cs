@@ -4,16 +4,16 @@ public class TextSplitter : MonoBehaviour {
 
 public static float TotalHeight;
 
-public static string Split(string Splitter,float Width,GUIStyle S)
+public static string Split(string Content,float Width,GUIStyle S)
 {
-Vector2 Dims=S.CalcSize(new GUIContent(Splitter));
+Vector2 Dims=S.CalcSize(new GUIContent(Content));
 if (Dims.x<Width)
 {
-	TotalHeight=S.CalcHeight(new GUIContent(Splitter),Width);
-	return Splitter;
+	TotalHeight=S.CalcHeight(new GUIContent(Content),Width);
+	return Content;
 }
 
-string []Words=Splitter.Split(' ');
+string []Words=Content.Split(' ');
 
 int l=0;
 string Output=string.Empty;
