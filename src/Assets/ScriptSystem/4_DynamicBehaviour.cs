@@ -125,12 +125,10 @@ public class DynamicVideoPanel : DynamicBehaviour
 
         // Apply size as scale
         Vector2 scale = ParseVector2(size);
-        Vector3 size3 = new Vector3(scale.x, 1, scale.y);
-        vidPanel.transform.localScale = size3;
+        vidPanel.transform.localScale = new Vector3(scale.x, 1, scale.y);
         vidPanel.transform.localRotation = Quaternion.Euler(ParseVector3(rotation));
         vidPanel.SetActive(true);
 
-        Created r = new Created(Internals.ToArray(), new GameObject[] { vidPanel });
-        return r;
+        return new Created(Internals.ToArray(), new GameObject[] { vidPanel });
     }
 }
