@@ -148,8 +148,7 @@ public class DynamicMapZoom : MonoBehaviour
 
     Vector2 ConvertToPercentage( float x, float y )
     {
-        Vector2 Value = new Vector2( ( x - StartLongDec ) / ( EndLongDec - StartLongDec ), 1 - ( y - StartLatDec ) / ( EndLatDec - StartLatDec ) );
-        return Value;
+        return new Vector2( ( x - StartLongDec ) / ( EndLongDec - StartLongDec ), 1 - ( y - StartLatDec ) / ( EndLatDec - StartLatDec ) );
     }
 
     Vector2 ConvertToPercentage( string sx, string sy )
