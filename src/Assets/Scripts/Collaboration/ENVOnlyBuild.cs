@@ -99,7 +99,7 @@ public class EnvOnlyBuild : MonoBehaviour {
 
         Asset_Mesh.layer = ObjectCollisionLayer;
 
-        DynamicObjectPlacement DOP = (DynamicObjectPlacement)gameObject.GetComponent<DynamicObjectPlacement>();
+        DynamicObjectPlacement DOP = gameObject.GetComponent<DynamicObjectPlacement>();
 
         DOP.StartPositioning(Asset_Mesh);
     }
