@@ -311,7 +311,7 @@ public class CollabConnection : MonoBehaviour {
         {
             if (U.ID == m_Client.SessionID || U.ChannelID != m_Client.ChannelID)
                 continue;
-            GameObject G = (GameObject)Instantiate(ContactPrefab, ContactList);
+            GameObject G = Instantiate(ContactPrefab, ContactList);
             CollabContactUI C = G.GetComponent<CollabContactUI>();
             if (C == null)
                 C = G.AddComponent<CollabContactUI>();
