@@ -48,7 +48,7 @@ public class TextChatSession : MonoBehaviour {
         GameObject G;
         if (Prefab != null)
         {
-            G = (GameObject)Instantiate(Prefab, ChatContent);
+            G = Instantiate(Prefab, ChatContent);
         }
         else
         {
