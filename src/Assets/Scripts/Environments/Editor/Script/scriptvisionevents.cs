@@ -129,7 +129,7 @@ public class risingindicator : ScriptStep
 		}
 
 
-		Clone = (GameObject)(UnityEngine.Object.Instantiate(Prefab));		
+		Clone = UnityEngine.Object.Instantiate(Prefab);		
 		Activate (Clone);
 
 		Vector2 TargetExtent = GetObjectVerticalExtent (Targ);
