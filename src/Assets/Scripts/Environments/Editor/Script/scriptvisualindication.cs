@@ -20,7 +20,7 @@ public class pointat : ScriptStep
 						Finished ();
 						return;
 				}
-				Clone = (GameObject)(Object.Instantiate(Prefab));		
+				Clone = Object.Instantiate(Prefab);		
 				Activate (Clone);
 
 				Clone.transform.parent = Targ.transform;
