@@ -27,7 +27,7 @@ public class DependentVariable : SharedVariable, ISharedPropertyUser
 	{
 		if (ParVar == null)
 		{
-			ParVar = (SharedVariable)InteractionSystem.Depend(base.gameObject, this, Parent);
+			ParVar = InteractionSystem.Depend(base.gameObject, this, Parent);
 			if (ParVar != null)
 			{
 				PropertyUpdated();
@@ -45,7 +45,7 @@ public class DependentVariable : SharedVariable, ISharedPropertyUser
 
 	private void Start()
 	{
-		ParVar = (SharedVariable)InteractionSystem.Depend(base.gameObject, this, Parent);
+		ParVar = InteractionSystem.Depend(base.gameObject, this, Parent);
 		if (ParVar != null)
 		{
 			PropertyUpdated();
