@@ -22,8 +22,7 @@ public class SharedVariable : SharedProperty
 		{
 			try
 			{
-				string value = float.Parse(Value).ToString();
-				Value = value;
+				Value = float.Parse(Value).ToString();
 			}
 			catch
 			{
