@@ -257,11 +257,10 @@ public class SharedProperty : MonoBehaviour
 
 	public void DependAlways(GameObject G, ISharedPropertyUser P)
 	{
-		SharedPropertyUse item = new SharedPropertyUse(G, P, SharedPropertyUse.UseType.reader)
+		Users.Add(new SharedPropertyUse(G, P, SharedPropertyUse.UseType.reader)
 		{
 			EvenWhenDisabled = true
-		};
-		Users.Add(item);
+		});
 	}
 
 	public void Unsubscribe(ISharedPropertyUser P)
