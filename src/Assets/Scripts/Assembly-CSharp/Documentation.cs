@@ -16,8 +16,7 @@ public class Documentation : Interaction
 	{
 		if (I.ActiveSubItem == -1)
 		{
-			DocumentationDoc[] documents = Documents;
-			foreach (DocumentationDoc documentationDoc in documents)
+			foreach (DocumentationDoc documentationDoc in Documents)
 			{
 				I.Subs.Add(new InteractionSubItem(documentationDoc.Name));
 			}
