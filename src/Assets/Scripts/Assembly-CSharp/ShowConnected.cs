@@ -168,8 +168,7 @@ public class ShowConnected : Interaction, EscapableAction
 				Restore(base.transform.parent.GetChild(i).gameObject);
 			}
 		}
-		ConnectedTo[] array = components;
-		foreach (ConnectedTo connectedTo in array)
+		foreach (ConnectedTo connectedTo in components)
 		{
 			if (connectedTo.CType == ConnectedTo.ConnectionType.feed)
 			{
