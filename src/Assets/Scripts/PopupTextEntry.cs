@@ -79,10 +79,10 @@ public void PopupAt(float x,float y,AppearOnSide Sid,GameObject G,string Title,s
 	if (AdjustedPos.x<0) AdjustedPos.x=0;
 	if (AdjustedPos.y<0) AdjustedPos.y=0;
 
-	Vector2 T8=new Vector2(OldModelPos.x+x,OldModelPos.y+y);
-	T8.x*=(800f/Screen.width);
-	T8.y*=(600f/Screen.height);
-	P.anchoredPosition=T8;
+	Vector2 ScaledPos=new Vector2(OldModelPos.x+x,OldModelPos.y+y);
+	ScaledPos.x*=(800f/Screen.width);
+	ScaledPos.y*=(600f/Screen.height);
+	P.anchoredPosition=ScaledPos;
 	
 	// The adjusting should be DONE at this stage.
 	
@@ -103,8 +103,8 @@ public void PopupAt(float x,float y,AppearOnSide Sid,GameObject G,string Title,s
 		Adjuster.y+=(T2.y - ScreenSize.y);
 	}
 
-	Vector2 Q8=P.anchoredPosition;
-	if (Q8.y<P.sizeDelta.y)
+	Vector2 AnchoredPos=P.anchoredPosition;
+	if (AnchoredPos.y<P.sizeDelta.y)
 	{
 		Adjuster.y-=(P.anchoredPosition.y-P.sizeDelta.y);
 	}
