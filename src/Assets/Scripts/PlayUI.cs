@@ -119,15 +119,15 @@ public class PlayUI : UITransition {
                     Debug.LogError("XML Parsing Error: " + ex.Message);
                     Debug.Log(www.text);
                 }
-                XmlNodeList videos = doc.GetElementsByTagName("event");
-                foreach (XmlNode vNode in videos) {
+                XmlNodeList eventNodes = doc.GetElementsByTagName("event");
+                foreach (XmlNode eventNode in eventNodes) {
                     EventInfo E = new EventInfo();
                     
-                    E.Name = vNode.Attributes.GetNamedItem("name").Value;
-                    var From = vNode.Attributes.GetNamedItem("start");
-                    if (From != null) { E.From = From.Value; E.FromD = DateTime.Parse(From.Value); }
-                    From = vNode.Attributes.GetNamedItem("end");
-                    if (From != null) { E.To = From.Value; E.ToD = DateTime.Parse(From.Value); }
+                    E.Name = eventNode.Attributes.GetNamedItem("name").Value;
+                    var Attr = eventNode.Attributes.GetNamedItem("start");
+                    if (Attr != null) { E.From = Attr.Value; E.FromD = DateTime.Parse(Attr.Value); }
+                    Attr = eventNode.Attributes.GetNamedItem("end");
+                    if (Attr != null) { E.To = Attr.Value; E.ToD = DateTime.Parse(Attr.Value); }
 
                     EventList.Add(E);
                 }
@@ -187,7 +187,7 @@ public class PlayUI : UITransition {
         ClearList();
         if (CurrentMode == PlayUIMode.media) {
             foreach (PlayListItem i in Playlist) {
-                GameObject NewItem = Instantiate(VMButton) as GameObject;
+                GameObject NewItem = Instantiate(VMButton);
 
                 NewItem.transform.SetParent(VMButton.transform.parent,false);
                 RectTransform R = NewItem.GetComponent<RectTransform>();
@@ -239,7 +239,7 @@ public class PlayUI : UITransition {
             foreach (EventInfo i in EventList)
             {
                 Pos--;
-                GameObject NewItem = Instantiate(VMButton) as GameObject;
+                GameObject NewItem = Instantiate(VMButton);
 
                 NewItem.transform.SetParent(TimeFrameButton.transform.parent, false);
                 RectTransform R = NewItem.GetComponent<RectTransform>();
