@@ -107,7 +107,7 @@ public class PipeLine : MonoBehaviour
 
             for ( int n = 0; n < Parts.Length; n++ )
             {
-                GameObject GO = Object.Instantiate( PipelinePoint ) as GameObject;
+                GameObject GO = Object.Instantiate( PipelinePoint );
                 GO.transform.parent = gameObject.transform;
 
                 Vector2 V = MapInfo.ConvertToWorld( Parts[ n ].Long, Parts[ n ].Lat );
