@@ -32,7 +32,7 @@ public class scriptaddbeacon : ScriptStep {
                 LSprefab.SetActive(true); //set active for game to find child, it will be deactivated after instantiation
             }
 
-            lightShaft = (GameObject)Object.Instantiate(LSprefab); //spawns lightshaft from the prefab
+            lightShaft = Object.Instantiate(LSprefab); //spawns lightshaft from the prefab
             LSprefab.SetActive(false);  //disables prefab
            
             if (lightShaft == null)
