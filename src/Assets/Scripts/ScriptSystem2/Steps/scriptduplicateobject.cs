@@ -24,7 +24,7 @@ public class scriptduplicateobject : ScriptStep {
                 Finished();
                 return;
             }
-            GameObject newObject = (GameObject)GameObject.Instantiate(theObject);
+            GameObject newObject = GameObject.Instantiate(theObject);
             newObject.AddComponent<ScriptedObject>();
 
             if (AttachTo != null)
