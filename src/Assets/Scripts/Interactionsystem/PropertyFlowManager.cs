@@ -489,7 +489,7 @@ public class PropertyFlowManager : MonoBehaviour {
 				}
 
 				VirtualMeterRule VMR = new VirtualMeterRule();
-				VMR.Target = (SharedVariable)Dest;
+				VMR.Target = Dest;
 				VMR.Comparison = (SharedVariable)P.Prop;
 				VMR.Contributors = new SharedVariable[Contributors.Count];
 				for(int i=0; i<Contributors.Count; i++){
