@@ -218,7 +218,7 @@ public class MovementTraceFromHistory : MonoBehaviour
         string FD = string.Empty;
         foreach (float fl in Distribute)
         {
-            float FDl = (float)fl;
+            float FDl = fl;
             if (FD != string.Empty)
             {
                 FD += ", ";
