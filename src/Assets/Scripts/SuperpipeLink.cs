@@ -214,8 +214,7 @@ public class SuperpipeLink : MonoBehaviour, ISharedPropertyUser {
 		if (TC < 0f) TC = 0f;
 		if (TC > 1f) TC = 1f;
  
-    	Vector3 Result = A + TC * AB;
-    	return Result;
+    	return A + TC * AB;
 	}
 	
 	public void PropertyUpdated(){
