@@ -51,10 +51,7 @@ public class FitMesh : MonoBehaviour
             return Offset;
 
         // Otherise, the position mapped with the offset..
-        Vector3 Result;
-        Result = T.position + Offset;
-
-        return Result;
+        return T.position + Offset;
     }
 
     public void Adjust()
