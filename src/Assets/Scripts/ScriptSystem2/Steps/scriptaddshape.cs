@@ -49,8 +49,7 @@ public class scriptaddshape : ScriptStep {
         else if(Shape!=null && Shape=="polygon")
         {
             //call the generate mesh function
-            bool tps = BoolActive (TopAndBottom);
-            theObject = GenerateMesh(Points, tps);
+            theObject = GenerateMesh(Points, BoolActive(TopAndBottom));
             if (theObject == null)
             {
                 Debug.Log("Error generating mesh, please check Points formatting");
@@ -254,7 +253,7 @@ public class scriptaddshape : ScriptStep {
             }
 
             //create a temp triangulator using our vertex points
-            Triangulator objF = new Triangulator(Poly2DVert.ToArray());
+            Triangulator triangulator = new Triangulator(Poly2DVert.ToArray());
 
             //the top of our figure, if extrude > 0
             float Extruding;
@@ -286,7 +285,7 @@ public class scriptaddshape : ScriptStep {
             //create the top and bottom faces
             if (TopAndBottom)
             {
-                int[] indices = objF.Triangulate();
+                int[] indices = triangulator.Triangulate();
                 for (int i = 0; i < indices.Length; i++)
                 {
                     newTriangles.Add(indices[i]);
