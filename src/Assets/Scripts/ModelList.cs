@@ -466,10 +466,10 @@ public class ModelList : MonoBehaviour
         {
             Destroy(TempIndicator);
         }
-        InteractionBeacon[] filters = Obj.GetComponentsInChildren<InteractionBeacon>();
-        foreach (InteractionBeacon filter in filters)
+        InteractionBeacon[] beacons = Obj.GetComponentsInChildren<InteractionBeacon>();
+        foreach (InteractionBeacon beacon in beacons)
         {
-            Destroy(filter);
+            Destroy(beacon);
         }
         return null;
     }
