@@ -775,14 +775,14 @@ public class PathEditorControl : MonoBehaviour
 
         foreach (CriticalPoint V in CriticalPoints)
         {
-            Vector3 Input = V.Position;
+            Vector3 PointPos = V.Position;
 
             //Skip the current active point
-            if (Input == ActivePoint && Multi == 1f)
+            if (PointPos == ActivePoint && Multi == 1f)
                 continue;
 
             //Add preemptive to reduce length.
-            if (Input == DestPoint)
+            if (PointPos == DestPoint)
             {
                 //Project DestPoint to Normals
                 Vector3 I2 = new Vector3((In.x * DestDirection.x), (In.y * DestDirection.y), (In.z * DestDirection.z));
@@ -792,7 +792,7 @@ public class PathEditorControl : MonoBehaviour
                 }
             }
 
-            Vector3 Proposed = In - Input;
+            Vector3 Proposed = In - PointPos;
 
             bool APriority = false;
 
@@ -805,7 +805,7 @@ public class PathEditorControl : MonoBehaviour
                     UIMouseText.text += "Snap To " + V.Name;
                     APriority = true;
                 }
-                In.x = Input.x;
+                In.x = PointPos.x;
             }
 
             if (Mathf.Abs(Proposed.y) < MinimumDistance * 2.5f)
@@ -820,7 +820,7 @@ public class PathEditorControl : MonoBehaviour
                     }
                     APriority = true;
                 }
-                In.y = Input.y;
+                In.y = PointPos.y;
             }
 
             if (Mathf.Abs(Proposed.z) < MinimumDistance * 2.5f)
@@ -835,7 +835,7 @@ public class PathEditorControl : MonoBehaviour
                     }
                     APriority = true;
                 }
-                In.z = Input.z;
+                In.z = PointPos.z;
             }
         }
 
@@ -854,7 +854,7 @@ public class PathEditorControl : MonoBehaviour
         Vector3 Direction = V - ActivePoint;
 
         Color LineColor = Color.green;
-        MeshRenderer GoFast = Laser.GetComponent<MeshRenderer>();
+        MeshRenderer LaserRenderer = Laser.GetComponent<MeshRenderer>();
 
         Ray HitRay = new Ray(ActivePoint, Direction);
         RaycastHit HitResult = new RaycastHit();
@@ -871,7 +871,7 @@ public class PathEditorControl : MonoBehaviour
                     LineColor = Color.yellow;
             }
         }
-        GoFast.material.SetColor("_Color", new Color(LineColor.r, LineColor.g, LineColor.b,1f));
+        LaserRenderer.material.SetColor("_Color", new Color(LineColor.r, LineColor.g, LineColor.b,1f));
     }
 
     void OnDrawGizmos()
