@@ -969,7 +969,7 @@ public class ShaderHistory : MonoBehaviour
 
 		ShaderHistoryItem last = null;
 		bool foundpermanence = false;
-		bool hide = true;
+		bool visible = true;
 		while(true)
 		{
 			X++;
@@ -987,7 +987,7 @@ public class ShaderHistory : MonoBehaviour
 			if (!foundpermanence && OSH.History[X].Class == ShaderHistoryItem.ShaderHistoryType.hide)
 			{
 				foundpermanence = true;
-				hide = false;
+				visible = false;
 			}
 			if (!foundpermanence && OSH.History[X].Class == ShaderHistoryItem.ShaderHistoryType.show)
 			{
@@ -1001,7 +1001,7 @@ public class ShaderHistory : MonoBehaviour
 			}
 		}
 
-		MR.enabled = hide;
+		MR.enabled = visible;
 
 		if (last == null)
 		{
@@ -1037,7 +1037,7 @@ public class ShaderHistory : MonoBehaviour
 			
 			string PropName = "_Color";
 			{
-				Color ccc = Color.white;
+				Color CurrentColour = Color.white;
 				bool changecol = true;
 				if (!MR.materials[0].HasProperty(PropName))
 				{
@@ -1049,9 +1049,9 @@ public class ShaderHistory : MonoBehaviour
 				}
 				if (changecol)
 				{
-					ccc = MR.materials[0].GetColor(PropName);
+					CurrentColour = MR.materials[0].GetColor(PropName);
 
-					if (ccc != col)
+					if (CurrentColour != col)
 					{
 						int MAi = 0;
 						foreach (Material m in MR.materials)
@@ -1075,7 +1075,7 @@ public class ShaderHistory : MonoBehaviour
 		else
 		{
 			string PropName = "_Color";
-			Color ccc = Color.white;
+			Color CurrentColour = Color.white;
 			bool changecol = true;
 			
 			if (MR.sharedMaterial != SHI.Materials[0])
@@ -1128,8 +1128,8 @@ public class ShaderHistory : MonoBehaviour
 			
 			if (changecol)
 			{
-				ccc = MR.sharedMaterials[0].GetColor(PropName);
-				if (ccc != col)
+				CurrentColour = MR.sharedMaterials[0].GetColor(PropName);
+				if (CurrentColour != col)
 				{
 					// Tints are mostly per-object basis, so the original shared wouldn't be modified.
 					if (last != null && !Looping)
@@ -1165,7 +1165,7 @@ public class ShaderHistory : MonoBehaviour
 		Collider Col = G.GetComponent<Collider>();
 		if (Col != null)
 		{
-			if (!hide)
+			if (!visible)
 			{
 				Col.enabled = false;
 			}
