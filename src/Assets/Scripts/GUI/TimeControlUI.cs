@@ -939,20 +939,20 @@ public class TimeControlUI : MonoBehaviour {
         Text T = YearButton.GetComponent<Text>();
         T.text = S;
         int Day=0;
-        bool OK = true;
-        while (OK) {
-            OK = false;
+        bool Failed = true;
+        while (Failed) {
+            Failed = false;
             try {
                 CurrentDate = new DateTime(int.Parse(S), CurrentDate.Month, CurrentDate.Day - Day, CurrentDate.Hour, CurrentDate.Minute, 0);
             } catch (Exception) {
-                OK = true;
+                Failed = true;
                 Day++;
             }
             if (Day>3) {
                 break;
             }
         }
-        if (OK) {
+        if (Failed) {
             Debug.LogError("Unable To Process Date!");
             return;
         }
@@ -1101,8 +1101,8 @@ public class TimeControlUI : MonoBehaviour {
                             T3.gameObject.SetActive(true);
                         }
                     }
-                    float Dx = NewY - OldY;
-                    float MoveBy = Dx / 5;
+                    float Dy = NewY - OldY;
+                    float MoveBy = Dy / 5;
                     for (int k = 1; k < 6; k++) {
                         for (int j = 0; j < CalendarBase.transform.childCount; j++) {
                             Transform T3 = CalendarBase.transform.GetChild(j);
