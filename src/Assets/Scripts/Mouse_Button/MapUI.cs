@@ -119,9 +119,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			
 				if (Comps[j].GetType().Name == Additional[i].BehaviourName)
 				{
-					AdditionalMenuFunction F = Comps[j] as AdditionalMenuFunction;
-
-					Additional[i].Func = F;
+					Additional[i].Func = Comps[j] as AdditionalMenuFunction;
 				}
 			}
 		}	
@@ -169,12 +167,12 @@ public class MapUI : MonoBehaviour, EscapableAction {
 		
 		float MaxWidth = 250f;
 		
-		if (PullDownItem == 2)
+		if (PullDownItem == (int)PullDownItemID.Map)
 		{
 			BoxHeight = 200;
 			MaxWidth = Maps.Length * 200 + 6;
 		}
-		else if (PullDownItem == 3)
+		else if (PullDownItem == (int)PullDownItemID.POI)
 		{
 			BoxHeight = POI.Length * 30 + 10;
 
@@ -185,12 +183,12 @@ public class MapUI : MonoBehaviour, EscapableAction {
 
 			MaxWidth = 200f  * SD.Scaling;
 		}
-		else if (PullDownItem == 4)
+		else if (PullDownItem == (int)PullDownItemID.Search)
 		{
 			BoxHeight = 80;
 			MaxWidth = 250f  * SD.Scaling;
 		}
-		else if (PullDownItem == 7)
+		else if (PullDownItem == (int)PullDownItemID.History)
 		{
 			BoxHeight = 100;
 
@@ -201,7 +199,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 
 			MaxWidth = 200f  * SD.Scaling;
 		}
-		else if (PullDownItem == 5)
+		else if (PullDownItem == (int)PullDownItemID.Tracking)
 		{
 			MaxWidth = 250f;
 			BoxHeight = TrackingData.People.Count * 30 + 20;
@@ -211,7 +209,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				BoxHeight = 50;
 			}
 		}
-		else if (PullDownItem == 6)
+		else if (PullDownItem == (int)PullDownItemID.CamControl)
 		{
 			BoxHeight = 200;
 			MaxWidth = 250f  * SD.Scaling;
@@ -241,18 +239,18 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				if (Opening)
 				{
 					PullDown = -2;
-					NextPullDownItem = 1;
+					NextPullDownItem = (int)PullDownItemID.None;
 				}
 				else
 				{
 					PullDown = -1;
 					Offset = 0;
-					if (NextPullDownItem != 1)
+					if (NextPullDownItem != (int)PullDownItemID.None)
 					{
 						Opening = true;
 						PullDown = Time.time;
 						PullDownItem = NextPullDownItem;
-						NextPullDownItem = 1;	
+						NextPullDownItem = (int)PullDownItemID.None;	
 					}
 				}
 			}
@@ -294,7 +292,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 		
 		if (PullDown != -1f)
 		{
-			if (PullDownItem == 3)//POI
+			if (PullDownItem == (int)PullDownItemID.POI)//POI
 			{
 				if (POI != null)
 				{			
@@ -340,7 +338,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				BarName = "POI";
 			}
 
-			if (PullDownItem == 7)
+			if (PullDownItem == (int)PullDownItemID.History)
 			{
 				GUI.Box(new Rect(0,0,SD.Offset(200f * SD.Scaling),BoxHeight),"");
 				
@@ -394,7 +392,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			}
 
 			
-			if (PullDownItem == 2)//Maps
+			if (PullDownItem == (int)PullDownItemID.Map)//Maps
 			{
 				TopBorder = 200f;
 
@@ -414,7 +412,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				TopBorder = SD.Offset(BoxHeight);
 			}
 			
-			if (PullDownItem == 6)//Tracking
+			if (PullDownItem == (int)PullDownItemID.CamControl)//Tracking
 			{
 				TopBorder = 200f;
 
@@ -429,7 +427,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				TopBorder = SD.Offset(BoxHeight);
 			}
 
-			if (PullDownItem == 4)//Search
+			if (PullDownItem == (int)PullDownItemID.Search)//Search
 			{
 				GUI.Box(new Rect(0,0,SD.Offset(250f * SD.Scaling),BoxHeight),"");
 								
@@ -604,9 +602,9 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				{
 					Opening = false;
 				
-					if (PullDownItem != 2)
+					if (PullDownItem != (int)PullDownItemID.Map)
 					{
-						NextPullDownItem = 2;
+						NextPullDownItem = (int)PullDownItemID.Map;
 					}
 					else
 					{
@@ -622,7 +620,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				else
 				{
 					Opening = true;
-					PullDownItem = 2;
+					PullDownItem = (int)PullDownItemID.Map;
 				}
 				
 				PullDown = Time.time;
@@ -641,9 +639,9 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				{
 					Opening = false;
 				
-					if (PullDownItem != 3)
+					if (PullDownItem != (int)PullDownItemID.POI)
 					{
-						NextPullDownItem = 3;
+						NextPullDownItem = (int)PullDownItemID.POI;
 					}
 					else
 					{
@@ -658,7 +656,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				else
 				{
 					Opening = true;
-					PullDownItem = 3;
+					PullDownItem = (int)PullDownItemID.POI;
 				}
 				
 				PullDown = Time.time;
@@ -677,9 +675,9 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				{
 					Opening = false;
 				
-					if (PullDownItem != 7)
+					if (PullDownItem != (int)PullDownItemID.History)
 					{
-						NextPullDownItem = 7;
+						NextPullDownItem = (int)PullDownItemID.History;
 					}
 					else
 					{
@@ -694,7 +692,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 				else
 				{
 					Opening = true;
-					PullDownItem = 7;
+					PullDownItem = (int)PullDownItemID.History;
 				}
 				
 				PullDown = Time.time;
@@ -711,9 +709,9 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			{
 				Opening = false;
 				
-				if (PullDownItem != 4)
+				if (PullDownItem != (int)PullDownItemID.Search)
 				{
-					NextPullDownItem = 4;
+					NextPullDownItem = (int)PullDownItemID.Search;
 				}
 				else
 				{
@@ -729,7 +727,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			else
 			{
 				Opening = true;
-				PullDownItem = 4;
+				PullDownItem = (int)PullDownItemID.Search;
 			}
 			
 			PullDown = Time.time;
@@ -746,9 +744,9 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			{
 				Opening = false;
 				
-				if (PullDownItem != 6)
+				if (PullDownItem != (int)PullDownItemID.CamControl)
 				{
-					NextPullDownItem = 6;
+					NextPullDownItem = (int)PullDownItemID.CamControl;
 				}
 				else
 				{
@@ -764,7 +762,7 @@ public class MapUI : MonoBehaviour, EscapableAction {
 			else
 			{
 				Opening = true;
-				PullDownItem = 6;
+				PullDownItem = (int)PullDownItemID.CamControl;
 			}
 			
 			PullDown = Time.time;
