@@ -38,16 +38,16 @@ public class IsolationStatus : AdditionalUIData
             if (Iso.Relationship == RI.Relationship)
             {
                 //Avoid Duplicates
-                bool NotFound = false;
+                bool AlreadyListed = false;
                 foreach(IsoPointInfo Exi in IsoPoints)
                 {
                     if (Exi.G == RI.Target && Exi.Relationship == RI.Relationship)
                     {
-                        NotFound = true;
+                        AlreadyListed = true;
                         break;
                     }
                 }
-                if (NotFound == false) IsoPoints.Add(new IsoPointInfo(RI.Relationship, RI.Target));
+                if (AlreadyListed == false) IsoPoints.Add(new IsoPointInfo(RI.Relationship, RI.Target));
 
                 return;
             }
