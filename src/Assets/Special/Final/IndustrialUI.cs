@@ -106,8 +106,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
         Camera.main.transform.LookAt(Target.transform, Camera.main.transform.up);
         DestinationRot = Camera.main.transform.rotation;
         Vector3 temp = DestinationRot.eulerAngles;
-        Vector3 temp2 = new Vector3(temp.x, temp.y, 0);
-        DestinationRot = Quaternion.Euler(temp2);
+        DestinationRot = Quaternion.Euler(new Vector3(temp.x, temp.y, 0));
         Camera.main.transform.rotation = OriginRot;
 
         /// <summary>
@@ -457,14 +456,14 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                 MouseHover = null;
             }
         }
-        bool test = false;
+        bool keepTarget = false;
         if (Mode == UsageMode.view)
         {
             RaycastHit cast = new RaycastHit();
             
             if (Physics.Raycast(this.transform.position, this.transform.forward, out cast, Distance,(int)ColliderLayer))
             {
-                test = true;
+                keepTarget = true;
                 if (cast.transform.gameObject != Target)
                 {
                     Target = cast.transform.gameObject;
@@ -567,7 +566,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                             }
                             Target = cast.transform.gameObject;
                             Int = new Interactor(Target);
-                            test = true;
+                            keepTarget = true;
                             Ident = Target.GetComponent<Identity>();
                             if (Ident == null)
                             {
@@ -598,8 +597,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                             if (CurrentMode == SpecialModes.walker)
                             {
                                 RelationshipDetails rd = DataCore.GetCore().GetComponent<RelationshipDetails>();
-                                Vector3 p = Vector3.zero;
-                                rd.RefocusOn(Target, p);
+                                rd.RefocusOn(Target, Vector3.zero);
                                 return;
                             }
                             else
@@ -696,8 +694,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                                 }
                                 DestinationRot = Camera.main.transform.rotation;
                                 Vector3 temp = DestinationRot.eulerAngles;
-                                Vector3 temp2 = new Vector3(temp.x, temp.y, 0);
-                                DestinationRot = Quaternion.Euler(temp2);
+                                DestinationRot = Quaternion.Euler(new Vector3(temp.x, temp.y, 0));
                                 Camera.main.transform.rotation = OriginRot;
                                 return;
                             }
@@ -759,19 +756,19 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                         }
                         else
                         {
-                            test = true;
+                            keepTarget = true;
                         }
                         return;
                     }
                 }
                 else if (Interacting)
                 {
-                    test = true;
+                    keepTarget = true;
                 }
 
                 if (Target != null)
                 {
-                    test = true;
+                    keepTarget = true;
                 }
             }
             else if (!Interacting)
@@ -786,10 +783,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
             }
             else
             {
-                test = true;
+                keepTarget = true;
             }
         }
-        if (!test)
+        if (!keepTarget)
         {
             if (Interacting)
             {
