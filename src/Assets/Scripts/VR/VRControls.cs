@@ -124,11 +124,11 @@ public class VRControls : MonoBehaviour {
                         var HitTarget = HitObject;
                         if (HitTarget != LastHighlight)
                         {
-                            var GetInteractionRef = GetNearestIdentity(HitTarget);
-                            if (GetInteractionRef != null)
+                            var HitIdentity = GetNearestIdentity(HitTarget);
+                            if (HitIdentity != null)
                             {
                                 HighlightUI.SetActive(true);
-                                SelectedAssetName.text = GetInteractionRef.Name;
+                                SelectedAssetName.text = HitIdentity.Name;
                             }
                             else
                             {
