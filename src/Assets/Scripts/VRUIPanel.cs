@@ -394,7 +394,7 @@ public class VRUIPanel : MonoBehaviour
         {
             foreach (Transform t in G.transform)
             {
-                GameObject GRet = GetBasePanel((GameObject)t.gameObject);
+                GameObject GRet = GetBasePanel(t.gameObject);
                 if (GRet != null)
                     return GRet;
             }
@@ -659,8 +659,8 @@ public class VRUIPanel : MonoBehaviour
         {
             if (currentHand.controller.GetPressDown(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.x > .5)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.x > .5)
                 {
                     Debug.Log("OK Pressed");
                     ForceInvokeCurrentMenuItem();
@@ -671,8 +671,8 @@ public class VRUIPanel : MonoBehaviour
             }
             if (currentHand.controller.GetPressDown(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.x < -.5)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.x < -.5)
                 {
                     Debug.Log("BACK Pressed");
                     VRUICanvas.SetActive(false);
@@ -682,8 +682,8 @@ public class VRUIPanel : MonoBehaviour
             }
             if (currentHand.controller.GetPressDown(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.y > .5)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.y > .5)
                 {
                     Debug.Log("UP Pressed");
                     if (VRUICanvas.activeSelf == false)
@@ -692,8 +692,8 @@ public class VRUIPanel : MonoBehaviour
             }
             if (currentHand.controller.GetPressDown(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.y < -.5)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.y < -.5)
                 {
                     Debug.Log("DOWN Pressed");
                     if (VRUICanvas.activeSelf == false)
@@ -702,8 +702,8 @@ public class VRUIPanel : MonoBehaviour
             }
             if (currentHand.controller.GetPress(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.y < -.2)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.y < -.2)
                 {
                     if (VRUICanvas.activeSelf == true)
                     {
@@ -727,8 +727,8 @@ public class VRUIPanel : MonoBehaviour
             }
             if (currentHand.controller.GetPress(EVRButtonId.k_EButton_Axis0))
             {
-                Vector2 OK = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
-                if (OK.y > .2)
+                Vector2 TouchpadAxis = currentHand.controller.GetAxis(EVRButtonId.k_EButton_Axis0);
+                if (TouchpadAxis.y > .2)
                 {
                     if (VRUICanvas.activeSelf == true)
                     {
