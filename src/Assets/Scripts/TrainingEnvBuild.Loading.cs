@@ -1420,10 +1420,10 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 MeshRenderer component2 = G.GetComponent<MeshRenderer>();
                 component2.material = this.Holographic;
                 component2.material.SetColor("_TintColor", textureDetail.Colour);
-                string json = Data.Attributes["path"].Value;
-                if (json[0] == '#')
+                string TexturePath = Data.Attributes["path"].Value;
+                if (TexturePath[0] == '#')
                 {
-                    string[] array4 = (json.Substring(1)).Split('+');
+                    string[] array4 = (TexturePath.Substring(1)).Split('+');
                     foreach (ImageLookup imageLookup3 in this.Images)
                     {
                         if (imageLookup3.Lookup == array4[0])
@@ -1435,12 +1435,12 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 }
                 else
                 {
-                    if (!this.SimpleTextures.ContainsKey(json))
+                    if (!this.SimpleTextures.ContainsKey(TexturePath))
                     {
-                        this.SimpleTextures.Add(json, new List<GameObject>());
+                        this.SimpleTextures.Add(TexturePath, new List<GameObject>());
                     }
 
-                    this.SimpleTextures[json].Add(G);
+                    this.SimpleTextures[TexturePath].Add(G);
                 }
             }
             catch
