@@ -437,8 +437,8 @@ public class importPLY : MonoBehaviour
 
                 obj = new GameObject();
 
-                MeshFilter bj = obj.AddComponent<MeshFilter>();
-                MeshRenderer nr = obj.AddComponent<MeshRenderer>();
+                MeshFilter objFilter = obj.AddComponent<MeshFilter>();
+                MeshRenderer objRenderer = obj.AddComponent<MeshRenderer>();
 
                 myMesh.SetVertices(myVertices);
                 myMesh.SetTriangles(myTris, 0);
@@ -472,8 +472,8 @@ public class importPLY : MonoBehaviour
 
                 obj.name = meshName + startSplit.ToString();
 
-                bj.sharedMesh = myMesh;
-                nr.material = mat;
+                objFilter.sharedMesh = myMesh;
+                objRenderer.material = mat;
 
                 //Clear everything
                 myVertices.Clear();
@@ -830,8 +830,8 @@ public class importPLY : MonoBehaviour
 
                 obj = new GameObject();
 
-                MeshFilter bj = obj.AddComponent<MeshFilter>();
-                MeshRenderer nr = obj.AddComponent<MeshRenderer>();
+                MeshFilter objFilter = obj.AddComponent<MeshFilter>();
+                MeshRenderer objRenderer = obj.AddComponent<MeshRenderer>();
 
                 myMesh.SetVertices(myVertices);
                 myMesh.SetTriangles(myTris, 0);
@@ -865,8 +865,8 @@ public class importPLY : MonoBehaviour
 
                 obj.name = meshName+startSplit.ToString();
 
-                bj.sharedMesh = myMesh;
-                nr.material = mat;
+                objFilter.sharedMesh = myMesh;
+                objRenderer.material = mat;
 
                 //Clear everything
                 myVertices.Clear();
