@@ -59,14 +59,14 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
 		foreach(SharedProperty P in Properties) {
 			if(Value!=P.Value) {
 				string DisplayName = P.Name;
-				string ost = P.Value;
+				string OldValue = P.Value;
 				P.Value = Value;
 				Identity I = GetAssetIdentity(P.gameObject);
 				if(I!=null) { if(I.TagName!=null) { DisplayName = I.TagName; } }
 				try {
 				PointerOverlayUI.RegisterEvent(P.gameObject, DisplayName, (P is SharedVariable ? ((SharedVariable)P).AsString() : P.Value));
 				} finally {
-				P.Value = ost;
+				P.Value = OldValue;
 				}
 				return;
 			}
@@ -107,14 +107,12 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
 			if(Point >= History.Length) { Point = 0; Full = true; }
 			Avg = 0;
 			foreach(float F in History) {
-				float f = (float)F;
-				Avg += f;
+				Avg += F;
 			}
 			Avg = Avg / History.Length;
 			AvgDiff = 0;
 			foreach(float F in History) {
-				float f = (float)F;
-				AvgDiff += Mathf.Abs(f-Avg);
+				AvgDiff += Mathf.Abs(F-Avg);
 			}
 			AvgDiff = AvgDiff / History.Length;
 			if(AvgDiff < MinAvg) {
