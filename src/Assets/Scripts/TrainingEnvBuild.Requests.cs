@@ -664,7 +664,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 {
                     ObjectDetail OBX = ObjectsPresent[t];
 
-                    GameObject newmodel = (GameObject)GameObject.Instantiate(G);
+                    GameObject newmodel = GameObject.Instantiate(G);
                     newmodel.transform.parent = OBX.Temporary.transform.parent;
                     newmodel.transform.position = OBX.Temporary.transform.position;
                     newmodel.transform.rotation = OBX.Temporary.transform.rotation;
@@ -710,7 +710,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             }
         }
         if (CachedModels.ContainsKey(IDn) && CachedModels[IDn].Model == G)
-            CachedModels[IDn].Model = (GameObject)GameObject.Instantiate(G);   // the cache keeps a copy without this object's child assets
+            CachedModels[IDn].Model = GameObject.Instantiate(G);   // the cache keeps a copy without this object's child assets
         for (int t = OB.Temporary.transform.childCount - 1; t >= 0; t--)   // the child assets join the model once it is copied for the others
             OB.Temporary.transform.GetChild(t).transform.parent = G.transform;
 
