@@ -260,7 +260,7 @@ public class DynamicLayoutManager : MonoBehaviour {
 				FollowAngle = AngleInc * AngleInd;
 			}
 
-			GameObject Temp = (GameObject)Instantiate(Pointer);
+			GameObject Temp = Instantiate(Pointer);
 			Temp.transform.parent = Centerpiece.transform;
 			Temp.transform.localPosition = new Vector3(0, 0, 0);
 			Temp.transform.localRotation = Quaternion.Euler(0, AngleInc * AngleInd, 0);
