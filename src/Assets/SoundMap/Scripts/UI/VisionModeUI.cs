@@ -475,7 +475,7 @@ public class VisionModeUI : UITransition
 			string S = TLI.Name;
 	
 			// Create the button.
-			GameObject NewObj = GameObject.Instantiate(VMButton) as GameObject;
+			GameObject NewObj = GameObject.Instantiate(VMButton);
             TreeItem N = new TreeItem();
 			TreeItems.Add(N);
 			
