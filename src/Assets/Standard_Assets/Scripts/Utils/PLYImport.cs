@@ -17,8 +17,8 @@ public class PLYImport
 
     public static UnityEngine.GameObject ImportPLYFile(string Content, bool ImportMaps = true)
 	{
-        GameObject retSphere;
-        retSphere = new GameObject();
+        GameObject retObject;
+        retObject = new GameObject();
         int vertSep = 64998; // 65535 is unity's max. must be a multiple of 3
         if (vertSep % 3 != 0)
         {
@@ -54,7 +54,7 @@ public class PLYImport
         if (!fileLines[0].Contains("ply"))
         {
             Debug.Log("Error: File is not of proper ply format");
-            GameObject.Destroy(retSphere);
+            GameObject.Destroy(retObject);
             return null;
         }
         Debug.Log("File is proper ply format");
@@ -62,7 +62,7 @@ public class PLYImport
         if (!fileLines[1].Contains("ascii"))
         {
             Debug.Log("Error: File is not of proper ascii format");
-            GameObject.Destroy(retSphere);
+            GameObject.Destroy(retObject);
             return null;
         }
         Debug.Log("File is proper ascii format");
@@ -87,7 +87,7 @@ public class PLYImport
         else
         {
             Debug.Log("Error: num vertices not found");
-            GameObject.Destroy(retSphere);
+            GameObject.Destroy(retObject);
             return null;
         }
 
@@ -178,7 +178,7 @@ public class PLYImport
         if (numVertices < 0 || numPolygons < 0 || numVertices > remainingLines || numPolygons > remainingLines - numVertices)
         {
             Debug.Log("Error: element counts in header do not match file contents");
-            GameObject.Destroy(retSphere);
+            GameObject.Destroy(retObject);
             return null;
         }
 
@@ -309,7 +309,7 @@ public class PLYImport
 			if (v0 >= vertices.Count || v1 >= vertices.Count || v2 >= vertices.Count)
 			{
 				Debug.Log("Error: Polygon " + i + " references a vertex that does not exist");
-				GameObject.Destroy(retSphere);
+				GameObject.Destroy(retObject);
 				return null;
 			}
 
@@ -320,9 +320,9 @@ public class PLYImport
 
         fileLines = null;
 
-        DisplayModeVertexMaps VertMaps = retSphere.AddComponent<DisplayModeVertexMaps>();
+        DisplayModeVertexMaps VertMaps = retObject.AddComponent<DisplayModeVertexMaps>();
         DisplayModeVertexMaps.BaseVertexMap BaseMap = new DisplayModeVertexMaps.BaseVertexMap();
-        BaseMap.GO = retSphere;
+        BaseMap.GO = retObject;
         BaseMap.Mapping = new int[vertices.Count];
 
         for (int i = 0; i < vertices.Count; i++)
@@ -388,15 +388,15 @@ public class PLYImport
             if (currentIndex != 0)
             {
                 target = new GameObject();
-                target.transform.SetParent(retSphere.transform, false);
+                target.transform.SetParent(retObject.transform, false);
                 target.transform.localPosition = Vector3.zero;
                 target.transform.localScale = Vector3.one;
 
-                BaseMap.GO = target as GameObject;
+                BaseMap.GO = target;
             }
             else
             {
-                target = retSphere;
+                target = retObject;
             }
 
             MeshFilter meshfilter = target.AddComponent<MeshFilter>();
@@ -452,7 +452,7 @@ public class PLYImport
             existingMapping.Clear();
         }
 
-        return retSphere;
+        return retObject;
     }
 
     private static Dictionary<string, int> propertyLookup;
