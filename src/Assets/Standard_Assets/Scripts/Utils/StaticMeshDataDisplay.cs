@@ -78,7 +78,7 @@ public class StaticMeshDataDisplay : DisplayComplexData
 
                 foreach (float val in Mapping.Values)
                 {
-                    float targetvalue = (float)val;
+                    float targetvalue = val;
                     index++;
                     if (index >= limit)
                         break;
@@ -89,7 +89,7 @@ public class StaticMeshDataDisplay : DisplayComplexData
 
                         if (MapIndex != -1)
                         {
-                            uvs[MapIndex] = new Vector2((float)targetvalue, (float)MapIndex);
+                            uvs[MapIndex] = new Vector2(targetvalue, (float)MapIndex);
 
                             if (targetvalue > InternalMax)
                                 InternalMax = targetvalue;
