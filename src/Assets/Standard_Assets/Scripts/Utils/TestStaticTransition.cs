@@ -34,8 +34,8 @@ public class TestStaticTransition : MonoBehaviour
                     {
                         foreach(float val in map.Values)
                         {
-                            float targetvalue = (float)val;
-                            uvs.Add(new Vector2((float)targetvalue, 0));
+                            float targetvalue = val;
+                            uvs.Add(new Vector2(targetvalue, 0));
                             if(targetvalue > InternalMax)
                                 InternalMax = targetvalue;
                             if(targetvalue < InternalMin)
