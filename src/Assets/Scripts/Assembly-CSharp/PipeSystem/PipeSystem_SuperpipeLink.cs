@@ -165,8 +165,7 @@ namespace PipeSystem
             if (T > 1.0f)
                 T = 1;
 
-            Vector3 Closest = A + T * AB;
-            return Closest;
+            return A + T * AB;
         }
 
         public void PropertyUpdated()
