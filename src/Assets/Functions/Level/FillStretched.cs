@@ -384,11 +384,11 @@ public class FillStretched : MonoBehaviour
 					space = movementDistance * ForceAmount;
 					excessSpace = space - distance;
 					float realAmount = distance - (excessSpace + movementDistance); 
-					int ex2 = ForceAmount - (int)Mathf.Floor(realAmount / movementDistance);
-					individualDistance = ex2 / (distance - realAmount);
+					int excessAmount = ForceAmount - (int)Mathf.Floor(realAmount / movementDistance);
+					individualDistance = excessAmount / (distance - realAmount);
 					traveled = 0;
 
-					Debug.Log("Grouping Point: "+ realAmount + " Adjusted Offset: " + individualDistance + " ExcessDistance: " + excessSpace + " ExcessAmount: " + ex2);
+					Debug.Log("Grouping Point: "+ realAmount + " Adjusted Offset: " + individualDistance + " ExcessDistance: " + excessSpace + " ExcessAmount: " + excessAmount);
 					bool adjustment = false;
 					realAmount = distance;
 					int adjustedForce = ForceAmount;
