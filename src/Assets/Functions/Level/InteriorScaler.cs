@@ -202,7 +202,7 @@ public class InteriorScaler : MonoBehaviour
 				if (i >= Clones.Count)
 				{
 					
-					GameObject temp = (GameObject)Instantiate(Repeat.gameObject);
+					GameObject temp = Instantiate(Repeat.gameObject);
 					temp.transform.SetParent(transform, false);
 					temp.transform.localPosition = currentPos;
 					temp.transform.localRotation = Repeat.localRotation;
