@@ -538,16 +538,16 @@ public class TrixBehaviour : MonoBehaviour {
         Vector3 Left = transform.position - transform.right * 5f;
         Vector3 Right = transform.position + transform.right * 5f;
 
-        float LeftD = Vector3.Distance(Right, G.transform.position);
-        float RightD = Vector3.Distance(Left, G.transform.position);
+        float DistFromRight = Vector3.Distance(Right, G.transform.position);
+        float DistFromLeft = Vector3.Distance(Left, G.transform.position);
 
         LaserLookAt = G;
 
         DynamicPoint dp = GetComponent<DynamicPoint>();
 
-        // LeftD is distance from Right To Target, RightD from Left backpack to Target
+        // DistFromRight is distance from Right To Target, DistFromLeft from Left backpack to Target
         // whichever one is further, we look to the other arm beacuse we're 'closer to it'
-        if (RightD > LeftD) {
+        if (DistFromLeft > DistFromRight) {
             bool LeftPointing = AnimEngine.GetBool("PointLeft");
             if (!LeftPointing) { // left isn't pointing
                 Tooling(TrixActionType.fittool, "LLaser");
