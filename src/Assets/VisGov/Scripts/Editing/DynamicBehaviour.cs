@@ -238,7 +238,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 
 			var Bits = EnabledValue.Substring(1, EnabledValue.Length - 2).Split('|');
 			var Value = "1";
-			var riv1 = string.Empty;
+			var PropertyName = string.Empty;
 			var Op = string.Empty;
 
 			if (Bits[0] != string.Empty)
@@ -257,13 +257,13 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 					{
 						if (Bits[0][i + 1] == '=')
 						{
-							riv1 = Bits[0].Substring(0, i);
+							PropertyName = Bits[0].Substring(0, i);
 							Value = Bits[0].Substring(i + 2);
 							Op = ">=";
 						}
 						else
 						{
-							riv1 = Bits[0].Substring(0, i);
+							PropertyName = Bits[0].Substring(0, i);
 							Value = Bits[0].Substring(i + 1);
 							Op = ">";
 						}
@@ -275,13 +275,13 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 					{
 						if (Bits[0][i + 1] == '=')
 						{
-							riv1 = Bits[0].Substring(0, i);
+							PropertyName = Bits[0].Substring(0, i);
 							Value = Bits[0].Substring(i + 2);
 							Op = "<=";
 						}
 						else
 						{
-							riv1 = Bits[0].Substring(0, i);
+							PropertyName = Bits[0].Substring(0, i);
 							Value = Bits[0].Substring(i + 1);
 							Op = "<";
 						}
@@ -291,7 +291,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 
 					if (Bits[0][i] == '!' && Bits[0][i + 1] == '=')
 					{
-						riv1 = Bits[0].Substring(0, i);
+						PropertyName = Bits[0].Substring(0, i);
 						Value = Bits[0].Substring(i + 2);
 						Op = "!=";
 
@@ -300,7 +300,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 
 					if (Bits[0][i] == '=')
 					{
-						riv1 = Bits[0].Substring(0, i);
+						PropertyName = Bits[0].Substring(0, i);
 						Value = Bits[0].Substring(i + 1);
 						Op = "=";
 					}
@@ -310,7 +310,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 
 			if (Op == string.Empty)
 			{
-				riv1 = Bits[0];
+				PropertyName = Bits[0];
 				Op = "=";
 				if (Bits.Length == 1)
 					Value = "1";
@@ -318,7 +318,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 					Value = string.Empty;
 			}
 
-			BER.Property = riv1;
+			BER.Property = PropertyName;
 			if (Value != string.Empty)
 				BER.EnableValues.Add(Value);
 			for (var i = 1; i < Bits.Length; i++)
@@ -362,9 +362,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 			var Bits = S.Split(',');
 			if (Bits.Length == 1)
 				Bits = S.Split(' ');
-			var V = new Vector3(float.Parse(Bits[0]), float.Parse(Bits[1]), float.Parse(Bits[2]));
-
-			return V;
+			return new Vector3(float.Parse(Bits[0]), float.Parse(Bits[1]), float.Parse(Bits[2]));
 		}
 		catch
 		{
@@ -393,9 +391,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
 		try
 		{
 			var Bits = S.Split(',');
-			var V = new Vector3(float.Parse(Bits[0]), float.Parse(Bits[1]), float.Parse(Bits[2]));
-
-			return V;
+			return new Vector3(float.Parse(Bits[0]), float.Parse(Bits[1]), float.Parse(Bits[2]));
 		}
 		catch
 		{
