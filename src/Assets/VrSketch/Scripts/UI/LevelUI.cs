@@ -223,8 +223,8 @@ public class LevelUI : UITransition
 
     public void AddAssetToLevel(GameObject G, string LevelName, bool StartHidden = false)
     {
-        LevelDetail NewLayer = LevelDict.Find(x => x.Name == LevelName);
-        if (NewLayer == null)
+        LevelDetail ExistingLevel = LevelDict.Find(x => x.Name == LevelName);
+        if (ExistingLevel == null)
         {
             Debug.LogError("Error: No Level with name: " + LevelName + " found. Adding a new level to support it.");
             AddLevel(G, LevelName, LevelDetail.LayerType.asset);
@@ -246,14 +246,14 @@ public class LevelUI : UITransition
             W.Obj = G;
             W.InitialPoint = G.transform.localPosition;
 
-            if (!NewLayer.Objects.Contains(W))
+            if (!ExistingLevel.Objects.Contains(W))
             {
-                NewLayer.Objects.Add(W);
+                ExistingLevel.Objects.Add(W);
             }
         }
         if (StartHidden)
         {
-            if (NewLayer == null) { RefreshList(); }
+            if (ExistingLevel == null) { RefreshList(); }
             MuteLevel(LevelName);
         }
     }
