@@ -65,7 +65,7 @@ public class ControlClient
         byte[] ReadSize = new byte[4];
         System.IO.Stream Stream = Socket.GetStream();
         Stream.Read(ReadSize, 0, 4);
-        int ReadSizeInt = (int)(BitConverter.ToInt32(ReadSize, 0));
+        int ReadSizeInt = BitConverter.ToInt32(ReadSize, 0);
         B.Size = ReadSizeInt;
         if (ReadSizeInt < 0)
         {
