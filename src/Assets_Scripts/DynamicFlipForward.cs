@@ -4,7 +4,7 @@ public class DynamicFlipForward : DynamicBehaviour
 {
     public override Created Apply() {
         FlipFrontVector forward = gameObject.AddComponent<FlipFrontVector>();
-        Internals.Add(forward as MonoBehaviour);
+        Internals.Add(forward);
         return new Created(Internals.ToArray(), null);
     }
 
