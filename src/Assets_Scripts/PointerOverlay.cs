@@ -204,9 +204,9 @@ public class PointerOverlay : MonoBehaviour
 			}
 			
 			
-			Vector3 Child = Cam.transform.forward;
+			Vector3 CamForward = Cam.transform.forward;
 			Vector3 D = I.Obj.transform.position - Cam.transform.position;
-			float AngleTo = Vector3.Dot(Child, D.normalized);
+			float AngleTo = Vector3.Dot(CamForward, D.normalized);
 			
 			if (AngleTo < 0) {
 				continue;
