@@ -13,8 +13,7 @@ public class DynamicSetDefault : DynamicBehaviour
 
     override public Created Apply()
     {
-        string LName = Name.ToUpper();
-        switch(LName)
+        switch(Name.ToUpper())
         {
             case "AMBIENT":
                 RenderSettings.ambientLight = ParseColour(Value);
