@@ -27,9 +27,9 @@ public class DynamicImobile : DynamicBehaviour
         }
 
         {
-            var transitioner = gameObject.AddComponent<Imobile>();
+            var marker = gameObject.AddComponent<Imobile>();
 
-            Internals.Add(transitioner);
+            Internals.Add(marker);
 
             return base.Apply();
 
