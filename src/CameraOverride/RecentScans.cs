@@ -94,30 +94,30 @@ public class RecentScans : MonoBehaviour
 		
 		for (int i = 0; i < Scans.Count; i++)
 		{
-			float OffsetY = 10+((i*85)-OffsetX);
+			float ButtonX = 10+((i*85)-OffsetX);
 			
 			if (Scans[i].Photo==null)
 			{
-				if (GUI.Button(new Rect(OffsetY,10,80,80),Scans[i].Name))
+				if (GUI.Button(new Rect(ButtonX,10,80,80),Scans[i].Name))
 				{
 					UnifiedMarkerTracking.FakeScan(Scans[i].AssetID, Scans[i].Photo);
 				}
 			}
 			else
 			{
-				if (GUI.Button(new Rect(OffsetY,10,80,80),string.Empty))
+				if (GUI.Button(new Rect(ButtonX,10,80,80),string.Empty))
 				{
 					UnifiedMarkerTracking.FakeScan(Scans[i].AssetID, Scans[i].Photo);
 				}
 				
 				if (BlackBox!=null)
 				{
-					GUI.DrawTexture(new Rect(OffsetY,10,80,80),BlackBox);
-					GUI.DrawTexture(new Rect(OffsetY+4,14,72,72),Scans[i].Photo);
+					GUI.DrawTexture(new Rect(ButtonX,10,80,80),BlackBox);
+					GUI.DrawTexture(new Rect(ButtonX+4,14,72,72),Scans[i].Photo);
 				}
 				else
 				{
-					GUI.DrawTexture(new Rect(OffsetY,10,80,80),Scans[i].Photo);
+					GUI.DrawTexture(new Rect(ButtonX,10,80,80),Scans[i].Photo);
 				}
 			}
 		}
