@@ -180,17 +180,17 @@ public class LongWallBehaviour2 : UnityEngine.MonoBehaviour {
                 if(InvertedPush) {
                     push = MaxStroke - push;
                 }
-                var param = component.T.forward;
-                var movement = -param * (WorldMultiplier * push);
+                var axis = component.T.forward;
+                var movement = -axis * (WorldMultiplier * push);
                 if(component.RoofPressure.AsFloat >= SetThreshold) {
                     if(delta > 0) {
                         component.MovedLast = int.MaxValue;
-                        var dist1 = component.SettledPosition.GetDistanceToPoint(Components[i].T.position + param * (delta * WorldMultiplier));
+                        var dist1 = component.SettledPosition.GetDistanceToPoint(Components[i].T.position + axis * (delta * WorldMultiplier));
                         if(dist1 < 0) {
                             UnityEngine.Debug.LogWarning("Bad Movement - This Would Cause A Backtrack");
                             continue;
                         }
-                        Components[i].T.position += param * (delta * WorldMultiplier);
+                        Components[i].T.position += axis * (delta * WorldMultiplier);
                         Components[i].RelayBar += delta;
                         component.LastPosition = component.T.position;
                         anyMoved = true;
@@ -210,7 +210,7 @@ public class LongWallBehaviour2 : UnityEngine.MonoBehaviour {
                     if(component.RelayBar > MaxStroke) {
                         component.RelayBar = MaxStroke;
                     }
-                    component.Body.transform.localPosition = component.BasePosition + component.Body.transform.parent.InverseTransformVector(-param * (WorldMultiplier * component.RelayBar));
+                    component.Body.transform.localPosition = component.BasePosition + component.Body.transform.parent.InverseTransformVector(-axis * (WorldMultiplier * component.RelayBar));
                 }
             }
         }
