@@ -232,8 +232,8 @@ public class LongWallBehaviour3 : UnityEngine.MonoBehaviour {
                 if(InvertedPush) {
                     push = MaxStroke - push;
                 }
-                var param = component.T.forward;
-                var movement = -param * (WorldMultiplier * push);
+                var axis = component.T.forward;
+                var movement = -axis * (WorldMultiplier * push);
                 if(delta > 0) {
                     component.MovedLast = int.MaxValue;
                     if(i > 0) {
@@ -242,7 +242,7 @@ public class LongWallBehaviour3 : UnityEngine.MonoBehaviour {
                     if(i < num - 1) {
                         Components[i + 1].MovedLast = int.MaxValue;
                     }
-                    Components[i].T.position += param * (delta * WorldMultiplier);
+                    Components[i].T.position += axis * (delta * WorldMultiplier);
                     Components[i].RelayBar += delta;
                     component.LastPosition = component.T.position;
                     anyMoved = true;
@@ -267,7 +267,7 @@ public class LongWallBehaviour3 : UnityEngine.MonoBehaviour {
             var pl1 = UnityEngine.Vector3.zero;
             var pl2 = UnityEngine.Vector3.zero;
             var diff2 = 0f;
-            var dot = 0f;
+            var bendAngle = 0f;
             var constraint = ConstraintAngle;
             var appliedConstraint = false;
             while (toProcess.Count > 0) {
@@ -294,7 +294,7 @@ public class LongWallBehaviour3 : UnityEngine.MonoBehaviour {
                 pl1.Normalize();
                 pl2 = Components[toProcc].T.position - pl2;
                 pl2.Normalize();
-                dot = UnityEngine.Vector3.Angle(pl1, -pl2);
+                bendAngle = UnityEngine.Vector3.Angle(pl1, -pl2);
                 var dotC = pl1 - pl2;
                 dotC.y = 0;
                 dotC.Normalize();
@@ -302,7 +302,7 @@ public class LongWallBehaviour3 : UnityEngine.MonoBehaviour {
                 if(InvertAngle) {
                     diff2 = 180 + diff2;
                 }
-                if(UnityEngine.Mathf.Abs(dot) > constraint * 1.5f) {
+                if(UnityEngine.Mathf.Abs(bendAngle) > constraint * 1.5f) {
                     appliedConstraint = true;
                 }
                 if(!appliedConstraint) {
