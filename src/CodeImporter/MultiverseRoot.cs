@@ -22,10 +22,10 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
             List<DisplayModeInfo> DM = new List<DisplayModeInfo>();
 
-            PDisp = DataCore.GetCore().GetComponent<PropertyDisplay>() as PropertyDisplay;
+            PDisp = DataCore.GetCore().GetComponent<PropertyDisplay>();
 
             if (PDisp == null)
-                PDisp = DataCore.GetCore().AddComponent<PropertyDisplay>() as PropertyDisplay;
+                PDisp = DataCore.GetCore().AddComponent<PropertyDisplay>();
 
             XmlNodeList NL = X.GetElementsByTagName("property");
 
@@ -620,9 +620,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
         if (color [0] == '#')
             color = color.Substring (1);
         
-		float R = (float)(HexToInt(color[1]) + HexToInt(color[0]) * 16.0f) / 255.0f;
-		float G = (float)(HexToInt(color[3]) + HexToInt(color[2]) * 16.0f) / 255.0f;
-		float B = (float)(HexToInt(color[5]) + HexToInt(color[4]) * 16.0f) / 255.0f;
+		float R = (HexToInt(color[1]) + HexToInt(color[0]) * 16.0f) / 255.0f;
+		float G = (HexToInt(color[3]) + HexToInt(color[2]) * 16.0f) / 255.0f;
+		float B = (HexToInt(color[5]) + HexToInt(color[4]) * 16.0f) / 255.0f;
 
 		return new Color() { r = R, g = G, b = B, a = 1.0f };
     }
