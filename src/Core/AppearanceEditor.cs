@@ -720,8 +720,7 @@ public class AppearanceEditor : MonoBehaviour
 	string GetHex(int val)
 	{
         string a = "0123456789ABCDEF";
-        string U = string.Empty + a[val];
-		return U;
+		return string.Empty + a[val];
 	}
 	
 	int HexToInt(char hex)
