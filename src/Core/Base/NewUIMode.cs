@@ -587,14 +587,14 @@ public class NewUIMode : MonoBehaviour {
 					if (Part != this.Ident.gameObject) {
 						SPProps = Part.GetComponents<SharedVariable>();
 						foreach (SharedVariable SP in SPProps) {
-							bool OKToAdd = false;
+							bool AlreadyListed = false;
 							foreach (SharedVariable SP2 in SharedProperties) {
 								if (SP2.Name == SP.Name) {
-									OKToAdd = true;
+									AlreadyListed = true;
 									break;
 								}
 							}
-							if (!OKToAdd) {
+							if (!AlreadyListed) {
 								SharedProperties.Add(SP);
 							}
 						}
@@ -674,7 +674,7 @@ public class NewUIMode : MonoBehaviour {
 							if (VariableType == "TAG") {
 								continue;
 							}
-							bool IsBool = false;
+							bool IsText = false;
 							bool Output = false;
 							switch (VariableType) {
 								case "MEASUREMENT":
@@ -687,7 +687,7 @@ public class NewUIMode : MonoBehaviour {
 								case "TEXT":
 								case "ID":
 								case "IPADDRESS":
-									IsBool = true;
+									IsText = true;
 									Output = true;
 									break;
 							}
@@ -723,7 +723,7 @@ public class NewUIMode : MonoBehaviour {
 									MP.Group = P.Group;
 								}
 								if (MP.Group == string.Empty) {
-									if (IsBool) {
+									if (IsText) {
 										MP.Group = "Additional";
 									}
 								}
@@ -802,8 +802,7 @@ public class NewUIMode : MonoBehaviour {
 					Collapse.GetComponentInChildren<Text>().text = "Alerts";
 					StartingTemplate = Collapse.GetComponent<CollapsibleSet>();
 					StartingTemplate.Manager = Manager;
-					string AlertTitle = "Alerts";
-					this.GetTemplateObject(Collapse, "Text").GetComponent<Text>().text = AlertTitle;
+					this.GetTemplateObject(Collapse, "Text").GetComponent<Text>().text = "Alerts";
 					yPos -= 35;
 				}
 				foreach (DigitalAlarmResponse AlarmResponse in Alarms) {
@@ -892,14 +891,14 @@ public class NewUIMode : MonoBehaviour {
 					if (Class == "overridden") {
 						Class = "local";
 					}
-					string Source = Sorter[i].Group;
+					string SortGroup = Sorter[i].Group;
 					string ARDI = Sorter[i].Source;
-					if (Source == "template") {
+					if (SortGroup == "template") {
 						ARDI = Sorter[i].Source.ToString();
 					}
 					if (Sorter[i].Group != Group) {
 						Group = Sorter[i].Group;
-						Collapse = GameObject.Instantiate(this.TemplateSet["COLLAPSESECTION"]) as GameObject;
+						Collapse = GameObject.Instantiate(this.TemplateSet["COLLAPSESECTION"]);
 						Collapse.transform.SetParent(ScrollRegion.transform);
 						Collapse.transform.localRotation = Quaternion.identity;
 						Collapse.transform.localScale = new Vector3(1, 1, 1);
@@ -911,8 +910,7 @@ public class NewUIMode : MonoBehaviour {
 						Collapse.GetComponentInChildren<Text>().text = "Additional Properties";
 						StartingTemplate = Collapse.GetComponent<CollapsibleSet>();
 						StartingTemplate.Manager = Manager;
-						string OutBuild = Sorter[i].Group;
-						this.GetTemplateObject(Collapse, "Text").GetComponent<Text>().text = OutBuild;
+						this.GetTemplateObject(Collapse, "Text").GetComponent<Text>().text = Sorter[i].Group;
 						yPos -= CollapseR.sizeDelta.y;
 						Current = string.Empty;
 					}
@@ -920,9 +918,9 @@ public class NewUIMode : MonoBehaviour {
 						Current = ARDI;
 						GameObject NewCard = null;
 						if (Ton == "local") {
-							NewCard = GameObject.Instantiate(this.TemplateSet["SECTION"]) as GameObject;
+							NewCard = GameObject.Instantiate(this.TemplateSet["SECTION"]);
 						} else {
-							NewCard = GameObject.Instantiate(this.TemplateSet["REFERENCESECTION"]) as GameObject;
+							NewCard = GameObject.Instantiate(this.TemplateSet["REFERENCESECTION"]);
 						}
 						NewCard.transform.SetParent(ScrollRegion.transform, false);
 						NewCard.transform.localScale = new Vector3(1, 1, 1);
@@ -936,26 +934,26 @@ public class NewUIMode : MonoBehaviour {
 							NewCard.SetActive(true);
 						}
 
-						string Cool = string.Empty;
+						string SectionTitle = string.Empty;
 						if (ARDI == Ident.ARDIID.ToString()) {
-							Cool = "Measured Here";
+							SectionTitle = "Measured Here";
 						} else {
-							Cool = "From Elsewhere";
+							SectionTitle = "From Elsewhere";
 							try {
 								GameObject ValueTarg = OptimisedEnvBuild.Bob.GetObjectForID(int.Parse(ARDI));
 								if (ValueTarg != null) {
-									Cool = ValueTarg.GetComponent<Identity>().Name;
+									SectionTitle = ValueTarg.GetComponent<Identity>().Name;
 								} else {
 									try {
 										ValueTarg = OptimisedEnvBuild.Bob.IDMapping[int.Parse(ARDI)];
-										Cool = "From " + ValueTarg.GetComponent<Identity>().Name;
+										SectionTitle = "From " + ValueTarg.GetComponent<Identity>().Name;
 									} catch {
 										Identity T = Sorter[i].Prop.gameObject.GetComponent<Identity>();
 										if (T != null) {
-											Cool = "From Near " + T.Name;
+											SectionTitle = "From Near " + T.Name;
 										}
 										try {
-											Cool = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(ARDI)];
+											SectionTitle = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(ARDI)];
 										} catch {
 										}
 									}
@@ -963,7 +961,7 @@ public class NewUIMode : MonoBehaviour {
 							} catch {
 							}
 						}
-						this.GetTemplateObject(NewCard, "Text").GetComponent<Text>().text = Cool;
+						this.GetTemplateObject(NewCard, "Text").GetComponent<Text>().text = SectionTitle;
 						if (Sorter[i].Group != string.Empty) {
 							NewCard.SetActive(false);
 						}
@@ -994,9 +992,9 @@ public class NewUIMode : MonoBehaviour {
 						Colour = "bad";
 					}
 
-					string Bool = Sorter[i].Name;
+					string PropName = Sorter[i].Name;
 					try {
-						this.POb.Add(new PropertyObject(Ident.ARDIID, Bool, Sorter[i].Type, Rel));
+						this.POb.Add(new PropertyObject(Ident.ARDIID, PropName, Sorter[i].Type, Rel));
 					} catch {
 					}
 					ColourLookupTable Tab = null;
@@ -1008,7 +1006,7 @@ public class NewUIMode : MonoBehaviour {
 					}
 					if (Sorter[i].Type == "MEASUREMENT") {
 						if (Colour == "isolated") {
-							GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+							GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 							Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<Text>();
 							ToUpdate.text = "Unknown (Isolation)";
 							yPos -= Rel.GetComponent<RectTransform>().sizeDelta.y;
@@ -1016,7 +1014,7 @@ public class NewUIMode : MonoBehaviour {
 						} else {
 							string VisID = Ident.ARDIID.ToString();
 							string Origin = DSS.GetAddressForProperty(Sorter[i].Prop);
-							GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+							GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 							MoreButton MB = GetTemplateObject(Rel, "MoreButton").GetComponent<MoreButton>();
 							MB.Prop = Sorter[i].Prop;
 							if (Ident.ARDIID.ToString() == Sorter[i].Source) {
@@ -1055,7 +1053,7 @@ public class NewUIMode : MonoBehaviour {
 					}
 					if (Sorter[i].Type == "STATUS") {
 						string Temping = ((SharedVariable)Sorter[i].Prop).AsString();
-						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 						Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<Text>();
 						ToUpdate.text = Temping;
 						GameObject BGSection = GetTemplateObject(Rel, "BGImage");
@@ -1099,7 +1097,7 @@ public class NewUIMode : MonoBehaviour {
 					}
 					if (Sorter[i].Type == "STATE") {
 						string Temping = Sorter[i].Name;
-						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 						Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<Text>();
 						ToUpdate.text = Temping;
 						if (Sorter[i].Live) {
@@ -1130,9 +1128,9 @@ public class NewUIMode : MonoBehaviour {
 					}
 					if (Sorter[i].Type == "ENUM") {
 						string Enumed = Sorter[i].Prop.Value;
-						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 						Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<Text>();
-						string Admin = Sorter[i].Prop.Value;
+						string LookupValue = Sorter[i].Prop.Value;
 						Enumed = ((SharedVariable)Sorter[i].Prop).AsString();
 						string VisID = Ident.ARDIID.ToString();
 						MoreButton MB = GetTemplateObject(Rel, "MoreButton").GetComponent<MoreButton>();
@@ -1172,15 +1170,15 @@ public class NewUIMode : MonoBehaviour {
 						yPos -= Rel.GetComponent<RectTransform>().sizeDelta.y;
 					}
 					if (Sorter[i].Type == "LOOKUP") {
-						string Admin = Sorter[i].Prop.Value;
-						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(Bool);
+						string LookupValue = Sorter[i].Prop.Value;
+						GetTemplateObject(Rel, "FieldName").GetComponent<Text>().text = CleanPropName(PropName);
 						Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<Text>();
 						string VisID = Ident.ARDIID.ToString();
 						MoreButton MB = GetTemplateObject(Rel, "MoreButton").GetComponent<MoreButton>();
 						MB.Prop = Sorter[i].Prop;
 						MB.LinkedURL = "http://" + Server.WebURL + "/chart/trend/live/" + VisID + "/" + Sorter[i].PropID;
 						MB.ARDIID = Ident.ARDIID.ToString();
-						ToUpdate.text = Admin;
+						ToUpdate.text = LookupValue;
 						if (Sorter[i].Live) {
 							TextUIUpdateResponse URU = Rel.AddComponent<TextUIUpdateResponse>();
 							URU.Prefix = string.Empty;
@@ -1212,11 +1210,11 @@ public class NewUIMode : MonoBehaviour {
 						Text = Text.Replace("<br/>", " \r\n");
 						try {
 							UnityEngine.UI.Text ToUpdate = GetTemplateObject(Rel, "Value").GetComponent<UnityEngine.UI.Text>();
-							ToUpdate.text = Bool + ": " + Text;
+							ToUpdate.text = PropName + ": " + Text;
 						} catch {
 							try {
 								UnityEngine.UI.Text ToUpdate = GetTemplateObject(Rel, "FieldName").GetComponent<UnityEngine.UI.Text>();
-								ToUpdate.text = Bool + ": " + Text;
+								ToUpdate.text = PropName + ": " + Text;
 							} catch {
 								Debug.Log("Couldn't find the actual text object!");
 							}
@@ -1285,7 +1283,7 @@ public class NewUIMode : MonoBehaviour {
 				foreach (ShowPropertyInMode SPros in POM) {
 					PointerOverlayUI.RegisterData(SPros.Obj, SPros.Property.Name, SPros.Property.AsString());
 				}
-				GameObject Temper = null;
+				GameObject FirstSection = null;
 				bool SwitchOff = true;
 				for (int Child = 0; Child < ScrollRegion.transform.childCount; Child++) {
 					if (ScrollRegion.transform.GetChild(Child).gameObject.activeSelf) {
@@ -1293,15 +1291,15 @@ public class NewUIMode : MonoBehaviour {
 							SwitchOff = false;
 							break;
 						} else {
-							if (Temper == null) {
-								Temper = ScrollRegion.transform.GetChild(Child).gameObject;
+							if (FirstSection == null) {
+								FirstSection = ScrollRegion.transform.GetChild(Child).gameObject;
 							}
 						}
 					}
 				}
 				if (SwitchOff) {
-					if (Temper != null) {
-						Temper.GetComponent<CollapsibleSet>().Toggle();
+					if (FirstSection != null) {
+						FirstSection.GetComponent<CollapsibleSet>().Toggle();
 					}
 				}
 			}
@@ -1317,7 +1315,7 @@ public class NewUIMode : MonoBehaviour {
 				for (int i = 0; i < Rels.Count; i++) {
 					GameObject Single = SinglePoint;
 					if (i != 0) {
-						Single = GameObject.Instantiate(SinglePoint) as GameObject;
+						Single = GameObject.Instantiate(SinglePoint);
 						Single.transform.SetParent(SinglePoint.transform.parent, false);
 						Single.transform.Translate(new Vector3(0, 0, 0));
 						RectTransform Single2 = Single.GetComponent<RectTransform>();
@@ -1366,17 +1364,17 @@ public class NewUIMode : MonoBehaviour {
 				float yspace = 0;
 				Interactor Acts = new Interactor(this.Ident.gameObject);
 				ARDIServer Server = DataCore.GetCore().GetComponent<ARDIServer>();
-				int Tempers = 0;
+				int ActionRows = 0;
 				for (int i = 0; i < Acts.IList.Count; i++) {
 					GameObject Single = SinglePoint;
-					if (Tempers != 0) {
-						Single = GameObject.Instantiate(SinglePoint) as GameObject;
+					if (ActionRows != 0) {
+						Single = GameObject.Instantiate(SinglePoint);
 						Single.transform.SetParent(SinglePoint.transform.parent, false);
 						Single.transform.Translate(new Vector3(0, 0, 0));
 						RectTransform Single2 = Single.GetComponent<RectTransform>();
-						Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * Tempers);
+						Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * ActionRows);
 					}
-					Tempers++;
+					ActionRows++;
 					GameObject Item = FindAssetNamed("PointName", Single);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = Acts.IList[i].Name;
@@ -1391,13 +1389,13 @@ public class NewUIMode : MonoBehaviour {
 				Tagged Tagg = Ident.GetComponent<Tagged>();
 				if (Tagg != null) {
 					GameObject Single = SinglePoint;
-					Single = GameObject.Instantiate(SinglePoint) as GameObject;
+					Single = GameObject.Instantiate(SinglePoint);
 					Single.SetActive(true);
 					Single.transform.SetParent(SinglePoint.transform.parent, false);
 					Single.transform.Translate(new Vector3(0, 0, 0));
 					RectTransform Single2 = Single.GetComponent<RectTransform>();
-					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * Tempers);
-					Tempers++;
+					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * ActionRows);
+					ActionRows++;
 					GameObject Item = FindAssetNamed("PointName", Single);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = "Filter By Type";
@@ -1425,13 +1423,13 @@ public class NewUIMode : MonoBehaviour {
 				}
 				if (HasUpRel || HasDownRel) {
 					GameObject Single = SinglePoint;
-					Single = GameObject.Instantiate(SinglePoint) as GameObject;
+					Single = GameObject.Instantiate(SinglePoint);
 					Single.SetActive(true);
 					Single.transform.SetParent(SinglePoint.transform.parent, false);
 					Single.transform.Translate(new Vector3(0, 0, 0));
 					RectTransform Single2 = Single.GetComponent<RectTransform>();
-					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * Tempers);
-					Tempers++;
+					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * ActionRows);
+					ActionRows++;
 					GameObject Item = FindAssetNamed("PointName", Single);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = "Connected Via...";
@@ -1445,13 +1443,13 @@ public class NewUIMode : MonoBehaviour {
 				}
 				if (HasUpRel) {
 					GameObject Single = SinglePoint;
-					Single = GameObject.Instantiate(SinglePoint) as GameObject;
+					Single = GameObject.Instantiate(SinglePoint);
 					Single.SetActive(true);
 					Single.transform.SetParent(SinglePoint.transform.parent, false);
 					Single.transform.Translate(new Vector3(0, 0, 0));
 					RectTransform Single2 = Single.GetComponent<RectTransform>();
-					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * Tempers);
-					Tempers++;
+					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * ActionRows);
+					ActionRows++;
 					GameObject Item = FindAssetNamed("PointName", Single);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = "Upstream Via...";
@@ -1465,13 +1463,13 @@ public class NewUIMode : MonoBehaviour {
 				}
 				if (HasDownRel) {
 					GameObject Single = SinglePoint;
-					Single = GameObject.Instantiate(SinglePoint) as GameObject;
+					Single = GameObject.Instantiate(SinglePoint);
 					Single.SetActive(true);
 					Single.transform.SetParent(SinglePoint.transform.parent, false);
 					Single.transform.Translate(new Vector3(0, 0, 0));
 					RectTransform Single2 = Single.GetComponent<RectTransform>();
-					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * Tempers);
-					Tempers++;
+					Single2.anchoredPosition = Single2.anchoredPosition + new Vector2(0, -25 * ActionRows);
+					ActionRows++;
 					GameObject Item = FindAssetNamed("PointName", Single);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = "Downstream Via...";
@@ -1483,14 +1481,14 @@ public class NewUIMode : MonoBehaviour {
 					Urb.Origin = this.Ident.gameObject;
 					Urb.URL = string.Empty;
 				}
-				if (Tempers == 0) {
+				if (ActionRows == 0) {
 					GameObject Item = FindAssetNamed("PointName", SinglePoint);
 					Text ItemText = Item.GetComponent<Text>();
 					ItemText.text = "This Asset Has No Actions";
 					SinglePoint.SetActive(true);
 					yspace = 25 + 10;
 				} else {
-					yspace = 5 + Tempers * 29;
+					yspace = 5 + ActionRows * 29;
 				}
 				InitialisedActions = true;
 				float Newheight = yspace;
