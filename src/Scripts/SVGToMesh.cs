@@ -438,11 +438,11 @@ public class SVGMesh
 							if (IDcc!=-1 && (IDc3==-1 || IDcc<IDc3)) IDc3 = IDcc;
 							
 							IDc2++;
-							string SVVVQ = Transform.Substring(IDc2,IDc3-IDc2);
+							string RotationText = Transform.Substring(IDc2,IDc3-IDc2);
 							
 							try
 							{
-								Rotation = float.Parse(SVVVQ);
+								Rotation = float.Parse(RotationText);
 							} catch {}
 						}
 
