@@ -190,15 +190,15 @@ public class DateRangeUI : MonoBehaviour
         float cW = Screen.width - 20;
         float cH = Screen.height - 20;
 
-        float cX = 180f;
-        float cY = 340f;
+        float PopupHeight = 180f;
+        float PopupWidth = 340f;
 
-        if (ShowMode) cX += 100f;
-        if (ShowSpan) cX += 100f;
+        if (ShowMode) PopupHeight += 100f;
+        if (ShowSpan) PopupHeight += 100f;
 
-        Rect voPopup = new Rect(10f, 30f, cY, cX);
+        Rect voPopup = new Rect(10f, 30f, PopupWidth, PopupHeight);
 
-        voPopup = new Rect(10f, 30f, cY, cX);
+        voPopup = new Rect(10f, 30f, PopupWidth, PopupHeight);
         cW = voPopup.width;
         cH = voPopup.height;
 
