@@ -136,11 +136,11 @@ public class Superpipe : MonoBehaviour
 		if (ValueScaleMode == VarScaleMode.none)
 		{
 			MeshFilter TheFilter = GetComponent<MeshFilter>();
-			Mesh meshFilter = TheFilter.sharedMesh;
+			Mesh PipeMesh = TheFilter.sharedMesh;
 			Vector2 U = new Vector2(1, 1);
 
-			Vector2[] Uvs = new Vector2[meshFilter.vertexCount];
-			for (int i = 0; i < meshFilter.vertexCount; i++)
+			Vector2[] Uvs = new Vector2[PipeMesh.vertexCount];
+			for (int i = 0; i < PipeMesh.vertexCount; i++)
 				Uvs[i] = U;
 
 			if (Indicator != null)
@@ -150,7 +150,7 @@ public class Superpipe : MonoBehaviour
 			}
 
 			//Finalise.
-			meshFilter.uv = Uvs;
+			PipeMesh.uv = Uvs;
 
 			return;
 		}
@@ -415,8 +415,7 @@ public class Superpipe : MonoBehaviour
 			int I;
 			for (I = 0; I < Circle.Length; I++)
 			{
-				Vector3 V = Mat.MultiplyPoint(Circle[I]);
-				Vertices.Add(V);
+				Vertices.Add(Mat.MultiplyPoint(Circle[I]));
 				UVs.Add(new Vector2((float)I / (float)(Circle.Length - 1), 1.0f));
 				Section.Vertices.Add(Vertices.Count - 1);
 			}
@@ -678,8 +677,8 @@ public class Superpipe : MonoBehaviour
 
 	public void Generate()
 	{
-		Mesh meshFilter = new Mesh();
-		meshFilter.name = name + " Generated Mesh";
+		Mesh PipeMesh = new Mesh();
+		PipeMesh.name = name + " Generated Mesh";
 
 		GenerateCircle();
 
@@ -758,16 +757,16 @@ public class Superpipe : MonoBehaviour
 		}
 
 		//Build the mesh from scratch every time.
-		meshFilter.vertices = Vertices.ToArray();
-		meshFilter.uv = UVs.ToArray();
-		meshFilter.SetTriangles(Indexes.ToArray(), 0);
+		PipeMesh.vertices = Vertices.ToArray();
+		PipeMesh.uv = UVs.ToArray();
+		PipeMesh.SetTriangles(Indexes.ToArray(), 0);
 
-		meshFilter.RecalculateBounds();
-		meshFilter.RecalculateNormals();
+		PipeMesh.RecalculateBounds();
+		PipeMesh.RecalculateNormals();
 
 		//Replace the mesh.
 		MeshFilter MF = GetComponent<MeshFilter>();
-		MF.sharedMesh = meshFilter;
+		MF.sharedMesh = PipeMesh;
 
 		//Cleanup memory.
 		Vertices = null;
