@@ -415,7 +415,7 @@ public class RingThing : MonoBehaviour, ISharedPropertyUser {
 				if(R.Condition == R.Prop.Value)
 				{
 					
-					GameObject GO2 = (GameObject) Instantiate(RingBase);
+					GameObject GO2 = Instantiate(RingBase);
 					GO2.name = R.Prop.Name;
 
 					
