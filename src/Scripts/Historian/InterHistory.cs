@@ -47,8 +47,8 @@ namespace Historian
                 return true;
             }
             Interpolate = true;
-            InterpolateLength = (float)((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds;
-            if (((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds>Granularity)
+            InterpolateLength = (float)(Next.Stamp - Previous.Stamp).TotalSeconds;
+            if ((Next.Stamp - Previous.Stamp).TotalSeconds>Granularity)
             {
                 Interpolate = false;
             }
@@ -98,7 +98,7 @@ namespace Historian
                 }
                 else
                 {
-                    InterpolateLength = (float)((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds;
+                    InterpolateLength = (float)(Next.Stamp - Previous.Stamp).TotalSeconds;
                     if (InterpolateLength > Granularity)
                     {
                         Interpolate = false;
@@ -126,7 +126,7 @@ namespace Historian
                 else
                 {
                     Interpolate = true;
-                    InterpolateLength= (float)((TimeSpan)(Next.Stamp - Previous.Stamp)).TotalSeconds;
+                    InterpolateLength= (float)(Next.Stamp - Previous.Stamp).TotalSeconds;
                 }
                 LastStamp = Next.Stamp;
             }
@@ -156,11 +156,11 @@ namespace Historian
                 InterpolateLength = 0;
             }
 
-            float Perc = (InterpolateLength > 0) ? 1 - (float)((TimeSpan)(Next.Stamp - CurrentTime)).TotalSeconds/ (float)InterpolateLength : 1;
+            float Perc = (InterpolateLength > 0) ? 1 - (float)(Next.Stamp - CurrentTime).TotalSeconds/ InterpolateLength : 1;
             for (int i=0;i<History.Fields.Length;i++)
             {
                 Record.Stamp = CurrentTime;
-                Record.Values[i].Value = InterHistory.Lerp((float)Previous.Values[i].Value, (float)Next.Values[i].Value, Perc);
+                Record.Values[i].Value = InterHistory.Lerp(Previous.Values[i].Value, Next.Values[i].Value, Perc);
             }
         }
     }
