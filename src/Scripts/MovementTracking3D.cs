@@ -60,7 +60,7 @@ public class MovementTracking3D : MonoBehaviour
         foreach (SRecord t in DataPoints)
         {
             MovementPoint p = new MovementPoint(t.Position);
-            p.Offset = (t.DT.Ticks - epoch)/10000000;
+            p.Offset = (t.DT.Ticks - epoch)/TimeSpan.TicksPerSecond;
              Points.Add(p);
         }
     }
