@@ -166,8 +166,7 @@ public class setdata : ScriptStep
         }
         DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
         
-        string result = ID.ToString() + ":" + PID + ":" + Node;
-        DSS.Inject(result, Value);
+        DSS.Inject(ID.ToString() + ":" + PID + ":" + Node, Value);
         Finished();
 
     }
