@@ -565,8 +565,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     private string GetHex(int val)
     {
         string space = "0123456789ABCDEF";
-        string hex = string.Empty + space[val];
-        return hex;
+        return string.Empty + space[val];
     }
 
     private int HexToInt(char hex)
