@@ -193,11 +193,11 @@ public class ScriptSystem2 : MonoBehaviour
             }
 
             bool Transition = true;
-            int N4 = -1;
+            int NodeIndex = -1;
             for (int i = 0; i < RealNodes.Count; i++)
             {
                 XmlNode N = RealNodes[i];
-                N4++;
+                NodeIndex++;
                 Type TheType = null;
 
                 switch (N.Name)
@@ -207,7 +207,7 @@ public class ScriptSystem2 : MonoBehaviour
 
                     case "marker":
                         string NameA = N.Attributes["name"].Value;
-                        Markers.Add(NameA, N4);
+                        Markers.Add(NameA, NodeIndex);
                         continue;
 
                     case "option":
