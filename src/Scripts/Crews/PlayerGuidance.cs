@@ -207,15 +207,15 @@ public class PlayerGuidance : MonoBehaviour {
                 i++;
                 if (CreatePath(B.gameObject))
                 {
-                    float Tru = 0;
+                    float PathLength = 0;
                     for (int j = 1; j < PathToFollow.corners.Length; j++)
                     {
-                        Tru += (PathToFollow.corners[j] - PathToFollow.corners[j - 1]).magnitude;
+                        PathLength += (PathToFollow.corners[j] - PathToFollow.corners[j - 1]).magnitude;
                     }
-                    if (Tru < Best_Length)
+                    if (PathLength < Best_Length)
                     {
                         Best_Body = i;
-                        Best_Length = Tru;
+                        Best_Length = PathLength;
                         Best_Path = PathToFollow;
                     }
                 }
