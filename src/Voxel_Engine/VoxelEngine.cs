@@ -32,12 +32,12 @@ public class VoxData : MonoBehaviour {
 		int xx;
 		int zz;
 		
-		int biome = Height/2;
+		int BaseHeight = Height/2;
 		
-		FillStrata(0,biome,0);
+		FillStrata(0,BaseHeight,0);
 		
 		int[,] Heights = new int[Width, Depth];
-		Heights[0,0] = biome;
+		Heights[0,0] = BaseHeight;
 		for (xx=0;xx<Width;xx++) {
 			for(zz=0;zz<Depth;zz++) {
 				int HT = Heights[xx,zz];
