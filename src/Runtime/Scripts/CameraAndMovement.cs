@@ -621,7 +621,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
         {
             //Calculate squares
 
-            float width = (float)Screen.width / Screen.height;
+            float AspectRatio = (float)Screen.width / Screen.height;
             float regionBase = Screen.height / 6;
 
             float MoveBase = regionBase / 2;
@@ -631,18 +631,18 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod
 
             GUI.color = new Color(1, 1, 1, 0.5f);
 
-            ClipRegion = new Rect(10, Screen.height - (((regionBase * 2) + 10)), regionBase * 2, (regionBase * 2) * width);
+            ClipRegion = new Rect(10, Screen.height - (((regionBase * 2) + 10)), regionBase * 2, (regionBase * 2) * AspectRatio);
 
             GUI.DrawTexture(ClipRegion, MoveOverlayTexture);
 
             MovementVector = Vector3.zero;
 
-            UpRegion = new Rect(10 + (MoveBaseTop * width), Screen.height - ((MoveBaseRegion + 10)), MoveBase * width, MoveBase * 1.5f);
+            UpRegion = new Rect(10 + (MoveBaseTop * AspectRatio), Screen.height - ((MoveBaseRegion + 10)), MoveBase * AspectRatio, MoveBase * 1.5f);
 
-            DownRegion = new Rect(10 + (MoveBaseTop * width), Screen.height - (10 + (MoveBase * 1.5f)), MoveBase * width, MoveBase * 1.5f);
+            DownRegion = new Rect(10 + (MoveBaseTop * AspectRatio), Screen.height - (10 + (MoveBase * 1.5f)), MoveBase * AspectRatio, MoveBase * 1.5f);
 
-            LeftRegion = new Rect(10, Screen.height - ((MoveBaseRegion / 2) + MoveBaseBase + 10), MoveBase * width * 1.5f, MoveBase);
-            RightRegion = new Rect(10 + (MoveBaseRegion * width) - (MoveBase * width * 1.5f), Screen.height - ((MoveBaseRegion / 2) + MoveBaseBase + 10), MoveBase * width * 1.5f, MoveBase);
+            LeftRegion = new Rect(10, Screen.height - ((MoveBaseRegion / 2) + MoveBaseBase + 10), MoveBase * AspectRatio * 1.5f, MoveBase);
+            RightRegion = new Rect(10 + (MoveBaseRegion * AspectRatio) - (MoveBase * AspectRatio * 1.5f), Screen.height - ((MoveBaseRegion / 2) + MoveBaseBase + 10), MoveBase * AspectRatio * 1.5f, MoveBase);
 
         }
     }
