@@ -52,7 +52,7 @@ public class Tracing3D : MonoBehaviour
 
         CurrentOffset += Time.deltaTime*TimeScale;
 
-        float Pos = (float)CurrentOffset / (float)BaseLength;
+        float Pos = CurrentOffset / BaseLength;
 
         if (Pos>1.0f)
         {
@@ -75,25 +75,25 @@ public class Tracing3D : MonoBehaviour
 
         }
 
-        int MMMC = CurrentDestination;
+        int Destination = CurrentDestination;
 
         Vector3 Before;
 
         Vector3 After;
 
 
-        if (MMMC < Tracker.Points.Count - 1)
+        if (Destination < Tracker.Points.Count - 1)
         {
-            After = Tracker.Points[MMMC + 1].Position;
+            After = Tracker.Points[Destination + 1].Position;
         }
         else
         {
             After = Tracker.Points[Tracker.Points.Count-1].Position+ ((Tracker.Points[Tracker.Points.Count-1].Position - Tracker.Points[Tracker.Points.Count - 2].Position));
         }
 
-        if (MMMC > 1)
+        if (Destination > 1)
         {
-            Before = Tracker.Points[MMMC - 2].Position;
+            Before = Tracker.Points[Destination - 2].Position;
         }
         else
         {
