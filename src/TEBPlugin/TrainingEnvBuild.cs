@@ -99,11 +99,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
                 }
 
-                var obj1 = new object[] { de.Key, de.Value };
-                StartCoroutine(RequestSkinDiffuse(obj1));
+                StartCoroutine(RequestSkinDiffuse(new object[] { de.Key, de.Value }));
 
-                var obj2 = new object[] { de.Key, de.Value };
-                StartCoroutine(RequestSkinSurface(obj2));
+                StartCoroutine(RequestSkinSurface(new object[] { de.Key, de.Value }));
             }
             catch
             {
@@ -472,9 +470,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         int ID_Next = int.Parse(N.ChildNodes[Processed + 1].Attributes["id"].Value.ToString());
                                                         RPC.AddOutput(PID, RI.type, Pos, ID_Next, node_model, opt);
                                                     }
-                                                    catch (Exception XxX)
+                                                    catch (Exception ex)
                                                     {
-                                                        Debug.LogError("Cound Not Add First Point - " + XxX.Message + " / " + XxX.StackTrace);
+                                                        Debug.LogError("Cound Not Add First Point - " + ex.Message + " / " + ex.StackTrace);
                                                         Debug.Log(N.InnerXml);
                                                     }
                                                 }
@@ -797,8 +795,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                     else
                     {
                         string[] Tags = new string[GOTag.Tags.Length + 1];
-                        for (int zzz = 0; zzz < GOTag.Tags.Length; zzz++)
-                            Tags[zzz] = GOTag.Tags[zzz];
+                        for (int i = 0; i < GOTag.Tags.Length; i++)
+                            Tags[i] = GOTag.Tags[i];
                         Tags[GOTag.Tags.Length] = Tag.Attributes["name"].Value.ToString();
 
                         GOTag.Tags = Tags;
