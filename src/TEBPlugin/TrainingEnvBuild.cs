@@ -267,9 +267,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 if (S == null)
                     continue;
 
-                if (ol == null)
+                if (AnchorDirectionWords == null)
                 {
-                    ol = new Dictionary<string, int>(11)
+                    AnchorDirectionWords = new Dictionary<string, int>(11)
                     {
                       { "IN",      0 },
                       { "INLET",   0 },
@@ -287,7 +287,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 }
 
                 int _res;
-                if (ol.TryGetValue(S, out _res))
+                if (AnchorDirectionWords.TryGetValue(S, out _res))
                 {
                     switch(_res)
                     {

@@ -14,7 +14,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
     public OptimisedEnvBuild.BuildMode Mode;
 
     // decompiler switch cache
-    private static Dictionary<string, int> ol;
+    private static Dictionary<string, int> AnchorDirectionWords;
 
     public Dictionary<int, GameObject> IDMapping = new Dictionary<int, GameObject>();
 
