@@ -103,7 +103,7 @@ public class FullEnvBuild : MonoBehaviour {
 
 	private List<RelInfo> Relations = new List<RelInfo>();
 	
-	private static Dictionary<string, int> lv;
+	private static Dictionary<string, int> AnchorDirectionWords;
 	
 	private class TextureDetail {
 		public GameObject Ob;
@@ -394,8 +394,7 @@ public class FullEnvBuild : MonoBehaviour {
 	
 	private string GetHex(int val) {
 		string S = "0123456789ABCDEF";
-		string Chr = string.Empty + S[val];
-		return Chr;
+		return string.Empty + S[val];
 	}
 	
 	private int HexToInt(char hex) {
@@ -440,14 +439,14 @@ public class FullEnvBuild : MonoBehaviour {
 	{
 		//we'll assume its in RRGGBB format no opacity
 		
-		float OneOnTwoF = (HexToInt(color[1])+(HexToInt(color[0])*16))/255f;
-		float OneOnTwoF2 = (HexToInt(color[3])+(HexToInt(color[2])*16))/255f;
-		float OneOnTwoF3 = (HexToInt(color[5])+(HexToInt(color[4])*16))/255f;
+		float R = (HexToInt(color[1])+(HexToInt(color[0])*16))/255f;
+		float G = (HexToInt(color[3])+(HexToInt(color[2])*16))/255f;
+		float B = (HexToInt(color[5])+(HexToInt(color[4])*16))/255f;
 
 		return new Color {
-			r = OneOnTwoF,
-			g = OneOnTwoF2,
-			b = OneOnTwoF3,
+			r = R,
+			g = G,
+			b = B,
 			a = 1};
 	}
 	
@@ -466,7 +465,7 @@ public class FullEnvBuild : MonoBehaviour {
 			Ob = (GameObject)Instantiate(Bundle.mainAsset);
 			Bundle.Unload(false);
 		} else {
-			Ob = Instantiate(CloneFrom) as GameObject;
+			Ob = Instantiate(CloneFrom);
 		}
 		
 		float X = Location.x;
@@ -698,7 +697,7 @@ public class FullEnvBuild : MonoBehaviour {
 
 		foreach (XmlNode Node in N.ChildNodes) {
 			if (Node.Name=="identity") {
-				string[] Route = ((string)Node.Attributes["path"].Value).Split('/');
+				string[] Route = Node.Attributes["path"].Value.Split('/');
 				
 				GameObject OJ = FollowPath(G, 0, ref Route);
 
@@ -760,7 +759,7 @@ public class FullEnvBuild : MonoBehaviour {
 		if (S!=string.Empty) {
 			Ob = OBJCreator.CreateFromText(S, "AssetInfo");
 		} else {
-			Ob = Instantiate(CloneFrom) as GameObject;
+			Ob = Instantiate(CloneFrom);
 			Ob.SetActive(true);
 		}
 
@@ -1285,24 +1284,24 @@ public class FullEnvBuild : MonoBehaviour {
 			int Rate = 0;
 			foreach (string Substring in Breakdown) {
 				if (Substring != null) {
-					if (lv == null) {
-						lv = new Dictionary<string, int>(11);
-						lv.Add ("IN",		0);
-						lv.Add ("INLET",	0);
-						lv.Add ("ENTRY",	0);
-						lv.Add ("SOURCE",	0);
-						lv.Add ("SUPPLY",	0);
-						lv.Add ("INPUT",	0);
+					if (AnchorDirectionWords == null) {
+						AnchorDirectionWords = new Dictionary<string, int>(11);
+						AnchorDirectionWords.Add ("IN",		0);
+						AnchorDirectionWords.Add ("INLET",	0);
+						AnchorDirectionWords.Add ("ENTRY",	0);
+						AnchorDirectionWords.Add ("SOURCE",	0);
+						AnchorDirectionWords.Add ("SUPPLY",	0);
+						AnchorDirectionWords.Add ("INPUT",	0);
 						
-						lv.Add ("OUT",		1);
-						lv.Add ("OUTLET",	1);
-						lv.Add ("EXIT",		1);
-						lv.Add ("OUTPUT",	1);
-						lv.Add ("REGULATED",1);
+						AnchorDirectionWords.Add ("OUT",		1);
+						AnchorDirectionWords.Add ("OUTLET",	1);
+						AnchorDirectionWords.Add ("EXIT",		1);
+						AnchorDirectionWords.Add ("OUTPUT",	1);
+						AnchorDirectionWords.Add ("REGULATED",1);
 					}
 	
 					int R = 0;
-					if (lv.TryGetValue(Substring, out R)) {
+					if (AnchorDirectionWords.TryGetValue(Substring, out R)) {
 						switch (R) {
 						case 0:
 							Rate = +1;
