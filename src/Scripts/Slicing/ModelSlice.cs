@@ -125,7 +125,7 @@ namespace Slicing {
 					// Need to shorten 1 -> 2
 					Vector3 direction = verts[KeptIndex0] - verts[KeptIndex1];
 					direction = direction.normalized;
-					bool foo = P.Raycast(new Ray(verts[KeptIndex0], direction), out dist);
+					bool hit = P.Raycast(new Ray(verts[KeptIndex0], direction), out dist);
 
 					Vector3 intercept1 = Vector3.zero;
 					if (dist != 0)
@@ -136,7 +136,7 @@ namespace Slicing {
 					// Need to shorten 1 -> 3
 					direction = verts[KeptIndex0] - verts[KeptIndex2];
 					direction = direction.normalized;
-					foo = P.Raycast(new Ray(verts[KeptIndex0], direction), out dist);
+					hit = P.Raycast(new Ray(verts[KeptIndex0], direction), out dist);
 					Vector3 intercept2 = Vector3.zero;
 					if (dist != 0)
 					{
@@ -199,7 +199,7 @@ namespace Slicing {
 					// Need to shorten 1 -> 2
 					Vector3 direction = verts[KeptIndex1] - verts[KeptIndex0];
 					direction = direction.normalized;
-					bool foo = P.Raycast(new Ray(verts[KeptIndex1], direction), out dist);
+					bool hit = P.Raycast(new Ray(verts[KeptIndex1], direction), out dist);
 
 					Vector3 intercept1 = Vector3.zero;
 					if (dist != 0)
@@ -210,7 +210,7 @@ namespace Slicing {
 					// Need to shorten 2 -> 3 (extending wrong way)
 					direction = verts[KeptIndex2] - verts[KeptIndex0];
 					direction = direction.normalized;
-					foo = P.Raycast(new Ray(verts[KeptIndex2], direction), out dist);
+					hit = P.Raycast(new Ray(verts[KeptIndex2], direction), out dist);
 					Vector3 intercept2 = Vector3.zero;
 					if (dist != 0)
 					{
@@ -351,16 +351,16 @@ namespace Slicing {
 				{
 					int mnew = -1;
 					// One of the lines bounds crosses vertically down plane
-					float foo = 0.0f;
+					float dist = 0.0f;
 					Vector3 dir = verts[tris[i+1]] - verts[tris[i]];
 					dir = dir.normalized;
-					bool q = P.Raycast(new Ray(verts[tris[i]], dir), out foo);
-					if (foo != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0)
+					bool q = P.Raycast(new Ray(verts[tris[i]], dir), out dist);
+					if (dist != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0)
 					{
 						if (!q)
-							foo = -foo;
+							dist = -dist;
 
-						Vector3 point = verts[tris[i]] + dir * (foo);
+						Vector3 point = verts[tris[i]] + dir * (dist);
 
 						// If within threshold of a current vertex, eat that point
 						if (Smoothing)
@@ -388,16 +388,16 @@ namespace Slicing {
 				
 				if (index0 != index2) {
 					// One of the lines bounds crosses vertically down plane
-					float fuar = 0.0f;
+					float dist = 0.0f;
 					int m2new = -1;
 					Vector3 ir = verts[tris[i+2]] - verts[tris[i]];
 					ir = ir.normalized;
-					bool qz = P.Raycast(new Ray(verts[tris[i]], ir), out fuar);
-					if (fuar != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0) 
+					bool qz = P.Raycast(new Ray(verts[tris[i]], ir), out dist);
+					if (dist != 0 || P.GetDistanceToPoint(verts[tris[i]]) == 0) 
 					{
 						if (!qz)
-							fuar = -fuar;
-						Vector3 point = verts[tris[i]] + ir * (fuar);
+							dist = -dist;
+						Vector3 point = verts[tris[i]] + ir * (dist);
 				
 						if (Smoothing)
                         { 
