@@ -33,25 +33,25 @@ public class StretchModel : MonoBehaviour
         Quaternion rotation = Quaternion.LookRotation(LookDir.normalized);
         gameObject.transform.rotation = rotation;
 
-        MeshRenderer renat = GetComponent<MeshRenderer>();
+        MeshRenderer MR = GetComponent<MeshRenderer>();
         MeshFilter filter = GetComponent<MeshFilter>();
         OriginalModel = filter.sharedMesh;
 
-        ModelSlice SMY = new ModelSlice();
-        SMY.mesh = OriginalModel;
-        SMY.Percentage = 0.5f;
-        SMY.Axis = Axis;
-        SMY.Smoothing = false;
+        ModelSlice Slicer = new ModelSlice();
+        Slicer.mesh = OriginalModel;
+        Slicer.Percentage = 0.5f;
+        Slicer.Axis = Axis;
+        Slicer.Smoothing = false;
 
-        Out = SMY.GetOutline();
-        Front = SMY.GetPart(false);
+        Out = Slicer.GetOutline();
+        Front = Slicer.GetPart(false);
         Front.transform.localScale = transform.localScale;
         Front.GetComponent<MeshRenderer>().sharedMaterials = GetComponent<MeshRenderer>().sharedMaterials;
         Front.transform.localRotation = transform.localRotation;
         Front.name = "Front";
         Front.layer = gameObject.layer;
 
-        Back = SMY.GetPart(true);
+        Back = Slicer.GetPart(true);
         Back.transform.localScale = transform.localScale;
         Back.GetComponent<MeshRenderer>().sharedMaterials = GetComponent<MeshRenderer>().sharedMaterials;
         Back.transform.localRotation = transform.localRotation;
@@ -88,9 +88,9 @@ public class StretchModel : MonoBehaviour
             G.transform.position = transform.position;
         }
 
-        MeshRenderer renat = G.GetComponent<MeshRenderer>();
+        MeshRenderer MR = G.GetComponent<MeshRenderer>();
         MeshFilter filter = G.GetComponent<MeshFilter>();
-        if (renat == null) { renat = G.AddComponent<MeshRenderer>(); };
+        if (MR == null) { MR = G.AddComponent<MeshRenderer>(); };
         if (filter == null) { filter = G.AddComponent<MeshFilter>(); };
 
         List<Vector3> Verts = new List<Vector3>();
@@ -285,7 +285,7 @@ public class StretchModel : MonoBehaviour
 
         if (FancyMaterial != null)
         {
-            renat.material = FancyMaterial;
+            MR.material = FancyMaterial;
         }
 
         Mesh BoundsModel = new Mesh();
