@@ -9,14 +9,14 @@ public class AdjustToExpansion : MonoBehaviour
     {
         ScrollRegion = transform.parent.GetComponent<RectTransform>();
         Debug.Log("FocusingScroll");
-        float XVal, YVal;
-        XVal = YVal = 0.0f;
+        float ItemY, YVal;
+        ItemY = YVal = 0.0f;
 
-        XVal = GetComponent<RectTransform>().anchoredPosition.y;
+        ItemY = GetComponent<RectTransform>().anchoredPosition.y;
 
         YVal = ScrollRegion.anchoredPosition.y;
 
-        float diff = Mathf.Abs(XVal + 12.0f);
+        float diff = Mathf.Abs(ItemY + 12.0f);
 
         ScrollRegion.anchoredPosition = new Vector2(ScrollRegion.anchoredPosition.x, YVal + diff);
     }
