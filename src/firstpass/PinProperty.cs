@@ -10,15 +10,15 @@ public class PinProperty : DynamicBehaviour
 	{
 		SharedVariable Sv = null;
 		
-		string[] Reason = property.Split(':');
+		string[] Parts = property.Split(':');
 		
 		SearchIndex S = DataCore.GetCore().GetComponent<SearchIndex>();
-		SearchIndex.SearchResult[] R = S.SearchForID(int.Parse(Reason[0]));
+		SearchIndex.SearchResult[] R = S.SearchForID(int.Parse(Parts[0]));
 
 		if (R.Length > 0)
 		{
 			ARDIServer ARDI = DataCore.GetCore().GetComponent<ARDIServer>();
-			ARDIServer.Prop RP = ARDI.GetPropertyFromName(Reason[1]);
+			ARDIServer.Prop RP = ARDI.GetPropertyFromName(Parts[1]);
 			
 			SharedVariable[] Vars = R[0].GO.GetComponents<SharedVariable>();
 			foreach (SharedVariable V in Vars)
