@@ -188,8 +188,8 @@ public partial class TrainingEnvBuild : MonoBehaviour {
     /// <returns>The environment object bounds.</returns>
     public Bounds GetEnvironmentObjectBounds () {
         Bounds _bounds;
-        Bounds _renderer = EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds;
-        _bounds = new Bounds(_renderer.center, EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds.size);
+        Bounds _firstBounds = EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds;
+        _bounds = new Bounds(_firstBounds.center, EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds.size);
 
         for (int i = 1; i < EnvironmentObjects.Count; i++) {
             _bounds.Encapsulate(EnvironmentObjects[i].GetComponent<MeshRenderer>().bounds);
