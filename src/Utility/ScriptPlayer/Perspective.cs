@@ -119,8 +119,7 @@ public class scriptperspective : ScriptStep
 		{
 			array = component.Objects.ToArray();
 		}
-		GameObject[] array2 = array;
-		foreach (GameObject gameObject in array2)
+		foreach (GameObject gameObject in array)
 		{
 			if (FilterObject(gameObject))
 			{
@@ -444,9 +443,7 @@ public class scriptperspective : ScriptStep
 		if (text == "everything")
 		{
 			angle = "45deg";
-			GameObject[] array4 = Object.FindObjectsOfType<GameObject>();
-			GameObject[] array2 = array4;
-			foreach (GameObject gameObject3 in array2)
+			foreach (GameObject gameObject3 in Object.FindObjectsOfType<GameObject>())
 			{
 				if (!FilterObject(gameObject3) || !(gameObject3.GetComponent<Renderer>() != null))
 				{
@@ -495,9 +492,7 @@ public class scriptperspective : ScriptStep
 		{
 			angle = "45deg";
 			FaderSystem component2 = DataCore.GetCore().GetComponent<FaderSystem>();
-			GameObject[] array5 = component2.Exceptions.ToArray();
-			GameObject[] array2 = array5;
-			foreach (GameObject gameObject6 in array2)
+			foreach (GameObject gameObject6 in component2.Exceptions.ToArray())
 			{
 				if (!FilterObject(gameObject6))
 				{
