@@ -877,7 +877,7 @@ public class PerspectiveUI : UITransition
 		float i = 1.2f;
 		foreach(CameraDetails DET in Cameras)
 		{
-			GameObject ba = (GameObject)Instantiate(CameraChooseButton.gameObject);
+			GameObject ba = Instantiate(CameraChooseButton.gameObject);
 			ba.transform.SetParent(SaveCamButton.gameObject.transform.parent, false);
 			Text ty = ba.transform.GetChild(0).GetComponent<Text>();	    
 			ty.text = DET.Name;
@@ -890,7 +890,7 @@ public class PerspectiveUI : UITransition
 			
 			if(!DET.Fixed)
 			{
-				ba = (GameObject)Instantiate(CameraDelButton.gameObject);
+				ba = Instantiate(CameraDelButton.gameObject);
 				ba.transform.SetParent(SaveCamButton.gameObject.transform.parent, false);
 				RT = ba.GetComponent<RectTransform>();
 				RT.anchoredPosition = CameraDelButton.GetComponent<RectTransform>().anchoredPosition + new Vector2(0,i * -30.0f);
