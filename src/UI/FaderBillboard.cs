@@ -45,7 +45,7 @@ public class FaderBillboard : MonoBehaviour, ISharedPropertyUser
 
 		if( V == null && PropertyName != string.Empty )
         {
-            V = (SharedVariable)InteractionSystem.Depend(this.gameObject, this, PropertyName);
+            V = InteractionSystem.Depend(this.gameObject, this, PropertyName);
         }
 
         if (Follow != null)
