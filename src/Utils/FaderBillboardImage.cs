@@ -77,7 +77,7 @@ public class FaderBillboardImage : MonoBehaviour, ISharedPropertyUser
 			transform.rotation = Quaternion.LookRotation(Facing, U);
 		}
 
-		float Angle = 180.0f - (Mathf.Acos(Vector3.Dot(Camera.main.transform.forward, transform.forward)) * 57.29578f);
+		float Angle = 180.0f - (Mathf.Acos(Vector3.Dot(Camera.main.transform.forward, transform.forward)) * Mathf.Rad2Deg);
 
 		float Perc = 1.0f;
 
