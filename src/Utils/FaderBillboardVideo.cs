@@ -116,7 +116,7 @@ public class FaderBillboardVideo : MonoBehaviour
 			Follow.localRotation = Store;
 		}
 
-		float Angle = 180.0f - (Mathf.Acos(Vector3.Dot(MainCam.transform.forward, -transform.forward)) * 57.29578f);
+		float Angle = 180.0f - (Mathf.Acos(Vector3.Dot(MainCam.transform.forward, -transform.forward)) * Mathf.Rad2Deg);
 
 		float Perc = 1.0f;
 
