@@ -94,7 +94,6 @@ public class ShowGrid : DynamicBehaviour
 	
 	public override Created Apply()
 	{
-		Created C = new Created(CreateGrid(), null);
-		return C;
+		return new Created(CreateGrid(), null);
 	}
 }
