@@ -57,7 +57,7 @@ public class ShowSequenceMarkers : DynamicBehaviour
 			Bounds B = OptimisedEnvBuild.GetRendererBoundsFor(O);
 			
 			GameObject MarkerHolder;
-			MarkerHolder = GameObject.Instantiate(Marker) as GameObject;
+			MarkerHolder = GameObject.Instantiate(Marker);
 			MarkerHolder.transform.SetParent(O.transform, true);
 			MarkerHolder.transform.localScale = (MarkerCanvasScalar * 2.5f);
 			MarkerHolder.transform.localPosition = new Vector3(0, B.size.y * 1.2f, 0);
@@ -93,7 +93,6 @@ public class ShowSequenceMarkers : DynamicBehaviour
 			Marker = Resources.Load<GameObject>("Prefabs/AssetPointer");
 		}
 		
-		Created C = new Created(null, BuildMarkers());
-		return C;
+		return new Created(null, BuildMarkers());
 	}
 }
