@@ -16,14 +16,14 @@ public class CrawlWithProperty : DynamicBehaviour
 		
 	public override Created Apply()
 	{
-		CrawlingAnimation Animator = gameObject.AddComponent<CrawlingAnimation>() as CrawlingAnimation;
+		CrawlingAnimation Animator = gameObject.AddComponent<CrawlingAnimation>();
 		Animator.PropertyName = PropertyName;
 
 		if (Phase != string.Empty)
 		{
 			if (Phase[0] == '[')
 			{
-				BooleanBindingResponse Response = gameObject.AddComponent<BooleanBindingResponse>() as BooleanBindingResponse;
+				BooleanBindingResponse Response = gameObject.AddComponent<BooleanBindingResponse>();
 				Response.ComponentProperty = "Phase";
 				Response.IncomingProperty = Phase.Substring(1, Phase.Length - 2);
 				Response.Comp = null;
