@@ -30,7 +30,7 @@ public class FollowARelationship : DynamicBehaviour
 		GameObject Obj = GetObjectByARDIID(StartingAsset);
 		Vector3 V = Vector3.zero;
 
-		DynamicPath Link = gameObject.AddComponent<DynamicPath>() as DynamicPath;
+		DynamicPath Link = gameObject.AddComponent<DynamicPath>();
 		Link.PropertyName = BasedOnProperty;
 		Link.Offset = ParseVector3(Offset);
 		Link.ROffset = ParseVector3(ROffset);
