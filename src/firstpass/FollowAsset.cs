@@ -24,7 +24,7 @@ public class FollowAsset : DynamicBehaviour
 
 		FollowPosition FP = null;
 		MonoBehaviour[] Arry = new MonoBehaviour[1];
-		FP = gameObject.AddComponent<FollowPosition>() as FollowPosition;
+		FP = gameObject.AddComponent<FollowPosition>();
 		Arry[0] = FP;
 		FP.ROffset = ROV;
 		FP.Offset = V;
