@@ -509,7 +509,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 				try
 				{
 					ObjectDetail OD = ObjectsPresent[OtherOB];
-					GameObject C = (GameObject)Instantiate(G);
+					GameObject C = Instantiate(G);
 					C.transform.parent = OD.Temporary.transform.parent;
 					C.transform.position = OD.Temporary.transform.position;
 					C.transform.rotation = OD.Temporary.transform.rotation;
@@ -1009,7 +1009,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 			else
 			{
 				GUI.Label( new Rect( 40, Screen.height - 75, Screen.width - 40, 20 ), "Downloading Objects ( " + ObjectsPresent.Count + " / " + InitialTotal + " )" );
-				float Pc = 1-(float)((float)ObjectsPresent.Count/(float)InitialTotal);
+				float Pc = 1-((float)ObjectsPresent.Count/(float)InitialTotal);
 				
 				Rect R = new Rect( 40, Screen.height - 45, Screen.width - 80, 20 );
 				
@@ -1019,7 +1019,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 				if(Black != null)
 					GUI.DrawTexture(R2, Black);
 								
-				R2 = new Rect(R2.x, R2.y, (float)R2.width * Pc, R2.height);
+				R2 = new Rect(R2.x, R2.y, R2.width * Pc, R2.height);
 				
 				GUI.DrawTexture(R2, White);
 			}
@@ -1197,8 +1197,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 	{
 		string[] Hexes = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "A", "B", "C", "D", "E", "F" };
 		
-		string Rt = string.Empty + Hexes[val];
-		return Rt;
+		return string.Empty + Hexes[val];
 	}
 	
 	
@@ -1502,19 +1501,19 @@ public class DynamicEnvBuild : MonoBehaviour {
 	
 	GameObject FollowPath(GameObject Base, int Depth, ref string[] Route)
 	{
-		for(int Bob = 0; Bob < Base.transform.childCount; Bob++)
+		for(int ChildIndex = 0; ChildIndex < Base.transform.childCount; ChildIndex++)
 		{
-			if(Base.transform.GetChild(Bob).name == Route[Depth])
+			if(Base.transform.GetChild(ChildIndex).name == Route[Depth])
 			{
 			
 				Depth += 1;
 				
 				if(Depth >= Route.Length)
 				{
-					return Base.transform.GetChild(Bob).gameObject;
+					return Base.transform.GetChild(ChildIndex).gameObject;
 				}
 				
-				GameObject G = FollowPath(Base.transform.GetChild(Bob).gameObject, Depth, ref Route);
+				GameObject G = FollowPath(Base.transform.GetChild(ChildIndex).gameObject, Depth, ref Route);
 				
 				if(G != null)
 				{
@@ -1537,10 +1536,10 @@ public class DynamicEnvBuild : MonoBehaviour {
 			{
 				string[] bits = B.Attributes["path"].Value.Split(new char[] {'/'});
 				
-				GameObject Bool = FollowPath(G, 0, ref bits);
+				GameObject BoundObject = FollowPath(G, 0, ref bits);
 				
 				
-				if(Bool == null)
+				if(BoundObject == null)
 				{
 					Debug.Log("Unable To Find Bound Object " + B.Attributes["path"].Value);
 					continue;
@@ -1560,10 +1559,10 @@ public class DynamicEnvBuild : MonoBehaviour {
 				int Number = i;
 			
 				
-				AssetBindingDetail A = Bool.AddComponent<AssetBindingDetail>();
+				AssetBindingDetail A = BoundObject.AddComponent<AssetBindingDetail>();
 				A.NewIdentity = NewName;
 				
-				SharedProperty[] SPC = Bool.GetComponents<SharedProperty>();
+				SharedProperty[] SPC = BoundObject.GetComponents<SharedProperty>();
 				
 				foreach(XmlNode P in B.ChildNodes)
 				{
@@ -1595,7 +1594,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 				ObjectDetail OD = new ObjectDetail();
 				OD.Style = ObjectDetail.ObjectStyle.bound;
 				OD.ID = Number;
-				OD.Temporary = Bool;
+				OD.Temporary = BoundObject;
 				OD.Name = Name;
 			
 				ObjectsPresent.Add(OD);
@@ -2829,10 +2828,10 @@ public class DynamicEnvBuild : MonoBehaviour {
 		}
 		
 		
-		SearchIndex IS = DataCore.GetCore().GetComponent<SearchIndex>();
+		SearchIndex SI = DataCore.GetCore().GetComponent<SearchIndex>();
 		
-		if(IS != null)
-			IS.Reload();
+		if(SI != null)
+			SI.Reload();
 	}
 	
 	
