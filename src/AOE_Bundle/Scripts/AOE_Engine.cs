@@ -656,8 +656,8 @@ public class AOEEngine : MonoBehaviour
         GameObject S = GameObject.CreatePrimitive(PrimitiveType.Sphere);
         S.transform.position = CD.Points[0].gameObject.transform.position;
         S.transform.rotation = Quaternion.identity;
-        float ten = CD.Points[0].Size * 2f;
-        S.transform.localScale = new Vector3(ten, ten, ten);
+        float Diameter = CD.Points[0].Size * 2f;
+        S.transform.localScale = new Vector3(Diameter, Diameter, Diameter);
         S.name = "AOE Radius Sphere #" + id;
         Clusters[id].MR = S.GetComponent<MeshRenderer>();
         Clusters[id].MR.material = AOEPointMaterial;
