@@ -633,43 +633,43 @@ public class FBXObject
 		List<string> KeyFrames = new List<string>();
 
 		FBXImporter.Node OBJS = FBX.GetNode("Objects");
-		foreach(FBXImporter.Node VHO in OBJS.Children)
+		foreach(FBXImporter.Node ObjectNode in OBJS.Children)
 		{
 			string S;
 
-			if (VHO.Name == "AnimationCurve")
+			if (ObjectNode.Name == "AnimationCurve")
 			{
-				S = VHO.GetProperty(string.Empty, string.Empty);
+				S = ObjectNode.GetProperty(string.Empty, string.Empty);
 				string[] SPLIT = S.Split(',');
 				SPLIT[0] = S = SPLIT[0].Trim();
-				AnimationCurve.Add(S, VHO);
+				AnimationCurve.Add(S, ObjectNode);
 				KeyFrames.Add(S);
 			}
 
-			if (VHO.Name == "AnimationCurveNode")
+			if (ObjectNode.Name == "AnimationCurveNode")
 			{
-				S = VHO.GetProperty(string.Empty, string.Empty);
+				S = ObjectNode.GetProperty(string.Empty, string.Empty);
 				string[] SPLIT = S.Split(',');
 				SPLIT[0] = S = SPLIT[0].Trim();
-				AnimationNode.Add(S, VHO);
+				AnimationNode.Add(S, ObjectNode);
 				KeyFrames.Add(S);
 			}
 
-			if (VHO.Name == "AnimationLayer")
+			if (ObjectNode.Name == "AnimationLayer")
 			{
-				S = VHO.GetProperty(string.Empty, string.Empty);
+				S = ObjectNode.GetProperty(string.Empty, string.Empty);
 				string[] SPLIT = S.Split(',');
 				SPLIT[0] = S = SPLIT[0].Trim();
-				AnimationLayer.Add(S, VHO);
+				AnimationLayer.Add(S, ObjectNode);
 				KeyFrames.Add(S);
 			}
 
-			if (VHO.Name == "AnimationStack")
+			if (ObjectNode.Name == "AnimationStack")
 			{
-				S = VHO.GetProperty(string.Empty, string.Empty);
+				S = ObjectNode.GetProperty(string.Empty, string.Empty);
 				string[] SPLIT = S.Split(',');
 				SPLIT[0] = S = SPLIT[0].Trim();
-				AnimationStack.Add(S, VHO);
+				AnimationStack.Add(S, ObjectNode);
 				KeyFrames.Add(S);
 			}
 		}
