@@ -36,7 +36,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 	private ViewConfig Config;
 	private string SpeedDesc = "Normal Speed";
 
-	private bool Bing;
+	private bool ButtonsShown;
 	private bool AnyButtons;
 
 	private float[] SpeedSequence;
@@ -177,7 +177,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 	{
 		if (HistoryMode != HistoryRunMode.none)
 		{
-			if (!Bing)
+			if (!ButtonsShown)
 			{
 				GUI.skin = HistorySkin;
 
@@ -259,7 +259,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 
 				if (HistoryMode == HistoryRunMode.differential)
 				{
-					Rp = (float)HistoryB.CurrentTime.Subtract(StartPoint).TotalSeconds / (float)ERs;
+					Rp = (float)HistoryB.CurrentTime.Subtract(StartPoint).TotalSeconds / ERs;
 					Rr = new Rect(5 + ((Screen.width - 180) * Rp), 25, 10, 20);
 					GUI.DrawTexture(Rr, TimelinePointerB);
 				}
@@ -267,9 +267,9 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 		}
 
 		if (AnyButtons)
-			Bing = true;
+			ButtonsShown = true;
 		else
-			Bing = false;
+			ButtonsShown = false;
 	}
 
 	void PlaySpeedUp()
