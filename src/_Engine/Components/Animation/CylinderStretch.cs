@@ -11,7 +11,7 @@ public class CylinderStretch : MonoBehaviour {
 	public Vector3 LocalReferenceVector = new Vector3(0f, 0f, 1f);
 	public Vector3 HingeVector = new Vector3(0f, 1f, 0f);
 	private Vector3 m_Target = Vector3.zero;
-	private Vector3 m_OriginalDiff = Vector3.zero;
+	private Vector3 m_OriginalScale = Vector3.zero;
 	private float m_OriginalDist;
 	private float CylLength;
 	private float OffsetAngle;
@@ -22,7 +22,7 @@ public class CylinderStretch : MonoBehaviour {
 		m_Target = ConnectedTo.InverseTransformPoint (RodEnd.position);
 		CylLength = (this.Rod.transform.position - this.transform.position).magnitude;
 		float mCyl = (this.RodEnd.transform.position - this.transform.position).magnitude - CylLength;
-		m_OriginalDiff = Rod.transform.localScale;
+		m_OriginalScale = Rod.transform.localScale;
 		m_OriginalDist = mCyl;
 		//Work out the angle to compensate for "up" being slightly off if the anchors are not aligned with the ConnectedTo object's local axis alignment
 		Vector3 XAxis = transform.parent.InverseTransformPoint (ConnectedTo.position) - transform.parent.InverseTransformPoint (transform.position);
@@ -58,7 +58,7 @@ public class CylinderStretch : MonoBehaviour {
 		float Percentage = (mCyl / m_OriginalDist);
 		float Angle = Mathf.Acos (Vector3.Dot (LocalReferenceVector, Diff)) * Mathf.Rad2Deg;
 		SolveLockedAxisRotation ();
-		Vector3 NewScale = (m_OriginalDiff * Percentage);
+		Vector3 NewScale = (m_OriginalScale * Percentage);
 		Rod.transform.localScale = new Vector3(
 			Mathf.Lerp (Rod.transform.localScale.x, NewScale.x, ScaleMultiplier.x),
 			Mathf.Lerp (Rod.transform.localScale.y, NewScale.y, ScaleMultiplier.y),
