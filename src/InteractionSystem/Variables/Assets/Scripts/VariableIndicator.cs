@@ -46,8 +46,8 @@ public class VariableIndicator : MonoBehaviour,ISharedPropertyUser {
 		}
 		if (Bar != null) {
 			try{
-				float Pct = float.Parse(Var.Value);
-				float Perc = (Pct - Var.Minimum) / (Var.Maximum-Var.Minimum);
+				float Reading = float.Parse(Var.Value);
+				float Perc = (Reading - Var.Minimum) / (Var.Maximum-Var.Minimum);
 				if (Perc <0) Perc = 0;
 				if (Perc > 1) Perc =1;
 				Bar.transform.localScale = new Vector3(InitialScale.x,Perc *InitialScale.y,InitialScale.z);
