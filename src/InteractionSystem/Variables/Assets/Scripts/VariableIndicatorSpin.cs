@@ -50,8 +50,8 @@ public class VariableIndicatorSpin : MonoBehaviour,ISharedPropertyUser {
 		}
 		if (Bar != null) {
 			try{
-				float Pct = float.Parse(Var.Value);
-				Perc = (Pct - Var.Minimum) / (Var.Maximum-Var.Minimum);
+				float Reading = float.Parse(Var.Value);
+				Perc = (Reading - Var.Minimum) / (Var.Maximum-Var.Minimum);
 				if (Perc <0) Perc = 0;
 				if (Perc > 1) Perc =1;
 			}catch{
