@@ -96,7 +96,7 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
 
 		if (Diff < 0)
 		{
-			transform.Translate(new Vector3(0, 0, -(float)(Diff * Multiplier)));
+			transform.Translate(new Vector3(0, 0, -(Diff * Multiplier)));
 			CurrentPosition = transform.position;
 		}
 		
@@ -121,7 +121,7 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
 
 	public void ForceForward(float Diff)
 	{
-		transform.Translate(new Vector3(0, 0, -(float)(Diff * Multiplier)));
+		transform.Translate(new Vector3(0, 0, -(Diff * Multiplier)));
 		CurrentPosition = transform.position;
 	}
 	
@@ -138,7 +138,7 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
 		{
 			if (PhaseProp.Value == "1")
 			{
-				transform.Translate(new Vector3(0, 0, -(float)(EstOffset * Multiplier)));
+				transform.Translate(new Vector3(0, 0, -(EstOffset * Multiplier)));
 				CurrentPosition = transform.position;
 			}
 		}
