@@ -120,8 +120,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		}	
 
 		EnvironmentConstraints EC = DataCore.GetCore().GetComponent<EnvironmentConstraints>();
-		EnvironmentConstraints.OffsetX = (float)EnvBoundMin.x;
-		EnvironmentConstraints.OffsetY = (float)EnvBoundMin.z;
+		EnvironmentConstraints.OffsetX = EnvBoundMin.x;
+		EnvironmentConstraints.OffsetY = EnvBoundMin.z;
 		EnvironmentConstraints.Width = EnvBoundSize.x;
 		EnvironmentConstraints.Height = EnvBoundSize.z;
 		
@@ -285,7 +285,7 @@ EnvBoundMin.z = -EnvBoundMin.z;
 					}
 					
 					Vector3 TL = new Vector3((float)EnvironmentConstraints.OffsetX, (float)EnvironmentConstraints.OffsetZ + float.Parse(i.Attributes["z"].Value), (float)EnvironmentConstraints.OffsetY);
-					Vector3 BR = TL + new Vector3( (float)EnvironmentConstraints.Width, 0.0f, (float)EnvironmentConstraints.Height);
+					Vector3 BR = TL + new Vector3( EnvironmentConstraints.Width, 0.0f, EnvironmentConstraints.Height);
 					
 					xnn = i.Attributes.GetNamedItem("tlx");
 					if(xnn != null)
