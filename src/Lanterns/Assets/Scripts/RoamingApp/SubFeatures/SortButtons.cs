@@ -147,8 +147,7 @@ public class SortButtons : MonoBehaviour {
 				this.Camera.transform.localScale = Vector3.one;
 				if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting) {
 					int index = Roaming.cameras.FindIndex (x => x.SortCanvas == this.gameObject);
-					string msg = "ATTACHSUBCAM^" + index + "," + code;
-					CollabConnection.Instance.BroadcastToGroup (msg);
+					CollabConnection.Instance.BroadcastToGroup ("ATTACHSUBCAM^" + index + "," + code);
 				}
 			}
 
