@@ -491,7 +491,7 @@ namespace ColabClient
                 {
 
                     long Duration = SpeakerTime - Talkers.Value.LastNewData;
-                    if (Duration > 10000000)
+                    if (Duration > TimeSpan.TicksPerSecond)
                     {
 
                         Talkers.Value.StopSpeaking();
