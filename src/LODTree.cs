@@ -60,7 +60,7 @@ public class LODTree : MonoBehaviour
 
         if (R == ScanResult.removable) // there is no valid mesh content or LOD nodes are part of children
         {
-            AdvancedLOD.RegisterVanishing(G,3);
+            AdvancedLOD.RegisterVanishing(G, (int)AdvancedLOD.LODLevel.far);
 
         }
 
