@@ -7,7 +7,7 @@ public class BehaviourEnabledInRangeResponse : MonoBehaviour, ISharedPropertyUse
 	private SharedVariable Prop;
 
 	void Start () {
-		Prop = (SharedVariable)InteractionSystem.Depend(gameObject, this, Property);
+		Prop = InteractionSystem.Depend(gameObject, this, Property);
 		if(Prop != null){
 			PropertyUpdated();
 		}
@@ -15,7 +15,7 @@ public class BehaviourEnabledInRangeResponse : MonoBehaviour, ISharedPropertyUse
 
 	void Update () {
 		if(Prop == null){
-			Prop = (SharedVariable)InteractionSystem.Depend(gameObject, this, Property);
+			Prop = InteractionSystem.Depend(gameObject, this, Property);
 			if(Prop != null){
 				PropertyUpdated();
 			}
