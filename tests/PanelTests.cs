@@ -159,18 +159,32 @@ public class PanelTests : SiteTest
         Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
         Camera.main.GetComponent<DisplayUI>().enabled = false;   // the AR scene's camera holds AugmentedUI in its place
         Camera.main.gameObject.AddComponent<AugmentedUI>();
-        void Click(System.Func<GUIRecord, bool> which)
-        {
-            RunUntil(() => InputHost.LastFrameGUI.Any(which), 2);
-            Vector2 p = InputHost.LastFrameGUI.First(which).rect.center;
-            InputHost.SetMouseGUIPosition(p.x, p.y); EngineHost.Step(1f / 30f); InputHost.ClickGUI(p.x, p.y);
-            for (int i = 0; i < 30; i++) EngineHost.Step(1f / 30f);   // the pull-down slides open
-        }
         Click(g => g.style == "ViewModes");
         Assert.Equal(new[] { "None", "Level", "Running", "Speed", "Temperature" },
             InputHost.LastFrameGUI.Select(g => g.text).SkipWhile(t => t != "None").Take(5).ToArray());
         Click(g => g.text == "Level");
         Assert.Equal("Level", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+    }
+
+    void Click(System.Func<GUIRecord, bool> which)
+    {
+        RunUntil(() => InputHost.LastFrameGUI.Any(which), 2);
+        Vector2 p = InputHost.LastFrameGUI.First(which).rect.center;
+        InputHost.SetMouseGUIPosition(p.x, p.y); EngineHost.Step(1f / 30f); InputHost.ClickGUI(p.x, p.y);
+        for (int i = 0; i < 30; i++) EngineHost.Step(1f / 30f);   // the pull-down slides open
+    }
+
+    // The display bar's playlist fetches and runs a script item from a web address, an encrypted one too
+    [Fact]
+    public void DisplayBarPlaylistFetchesAScriptFromAnHttpsAddress()
+    {
+        StartClient("ardi-admin");
+        Assert.True(RunUntil(StartScriptFramed, 30), "site not built");
+        Camera.main.GetComponent<DisplayUI>().Playlist = new[] { new DisplayUI.PlayListItem { Name = "Tour",
+            ItemType = DisplayUI.PlayListItem.PlayListItemType.Script, File = "https://127.0.0.1:" + server.Port + "/media/scripts/tour.xml" } };
+        Click(g => g.style == "Movies");
+        Click(g => g.text == "Tour");
+        Assert.Contains(log, l => l.StartsWith("Fetching Script @ https://127.0.0.1"));
     }
 }
 

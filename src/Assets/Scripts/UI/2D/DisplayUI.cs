@@ -369,7 +369,7 @@ public class DisplayUI : MonoBehaviour {
 						if (Playlist[Q].ItemType==PlayListItem.PlayListItemType.Script) {
 							
 							
-							if (Playlist[Q].File.Substring(0,5)== "http:") {
+							if (Playlist[Q].File.StartsWith("http:") || Playlist[Q].File.StartsWith("https:")) {
 								RunWebScript(Playlist[Q].File);
 							}
 							
