@@ -23,7 +23,7 @@ public class MilestoneCameras : MonoBehaviour
     void Start()
     {
         Server = new XProtectServer();
-        Server.ServerURL = "http://" + ServerURL;
+        Server.ServerURL = ServerURL.StartsWith("http") ? ServerURL : "http://" + ServerURL;
         Server.Username = Username;
         Server.Password = Password;
 
