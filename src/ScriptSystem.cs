@@ -62,10 +62,9 @@ class scriptfadefrom : ScriptStep
 	{
 		float t = Time.time-Timing;
 		
-		
+		Parent.UI.FadeTo.color = new Color(BaseColor.r,BaseColor.g,BaseColor.b,1.0f-t);
 		if (t>1)
 		{
-			Parent.UI.FadeTo.color = new Color(BaseColor.r,BaseColor.g,BaseColor.b,1.0f-t);
 			
 			Parent.UI.FadeTo.gameObject.SetActive(false);
 			Parent.UI.FadeTo.gameObject.transform.parent.gameObject.SetActive(false);

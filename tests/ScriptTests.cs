@@ -179,7 +179,9 @@ public class ScriptTests : IDisposable
     {
         var a = Objects("A")[0];
         Start("<script><fadeto/><fadefrom/><disable target=\"A\"/></script>");
-        Frames(80);
+        Frames(45);   // half-way through fadefrom the image is half clear
+        Assert.InRange(DataCore.GetCore().GetComponent<ScriptSystemNewUI>().FadeTo.color.a, 0.2f, 0.8f);
+        Frames(35);
         Assert.True(DataCore.GetCore().activeSelf);
         Assert.False(a.activeSelf);
     }
