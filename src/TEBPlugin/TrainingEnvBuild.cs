@@ -180,7 +180,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
             yield return true;
 
-            WWW www = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv" + EnvironmentAsset);
+            WWW www = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
             yield return www;
 
             Behaviours.Clear();

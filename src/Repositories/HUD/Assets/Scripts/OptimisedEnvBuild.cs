@@ -244,7 +244,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
             yield return true;
 
-            WWW SubdataFetcher = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv" + EnvironmentAsset);
+            WWW SubdataFetcher = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
 
             yield return SubdataFetcher;
 
