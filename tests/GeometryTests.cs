@@ -49,7 +49,7 @@ public class GeometryTests
         Mesh m = MeshOf(g);
         Assert.Equal(4, m.vertexCount);
         Assert.Equal(2, Tris(m));
-        Assert.Equal(Vector3.forward, m.normals[0]);
+        Assert.Equal(Vector3.up, m.normals[0]);   // y and z swap as the positions do
         // Each file vertex maps to its place in the built mesh, for the display-mode vertex maps.
         var maps = g.GetComponent<DisplayModeVertexMaps>();
         Assert.Single(maps.VertexMaps);

@@ -230,10 +230,10 @@ public class PLYImport
                             norm.x = coordinate;
                             break;
                         case property.ny:
-                            norm.y = coordinate;
+                            norm.z = coordinate;
                             break;
                         case property.nz:
-                            norm.z = coordinate;
+                            norm.y = coordinate;
                             break;
                         case property.s:
                             uvCoord.x = coordinate;
