@@ -263,6 +263,26 @@ public class BuilderTests : SiteTest
         finally { StartScene.Builder = "OptimisedEnvBuild"; }
     }
 
+    // A two-part live reference ("@measurement:42.5": the function and the value) links the asset's own property
+    [Theory]
+    [InlineData("OptimisedEnvBuild")]
+    [InlineData("TrainingEnvBuild")]
+    public void TwoPartLiveReferenceLinksTheAssetsProperty(string builder)
+    {
+        XmlElement temperature = (XmlElement)server.Site.Asset("2").SelectSingleNode("value[@property='1']");
+        temperature.RemoveAttribute("live");
+        temperature.SetAttribute("value", "@measurement:42.5");
+        server.Site.Save();
+        StartScene.Builder = builder;
+        try
+        {
+            StartClient("ardi-admin");
+            Assert.True(RunUntil(() => Value("Tank A", "Level") == "65", 20), "not built");
+            Assert.Contains("2:1:measurement", DataCore.GetCore().GetComponent<DynamicServerSource>().GetSnapshot().Keys);
+        }
+        finally { StartScene.Builder = "OptimisedEnvBuild"; }
+    }
+
     // A script's "#ID" path reaches the built asset: deactivate turns off Pump P-1 (id 3), not "Dynamic Object Base".
     [Fact]
     public void ScriptIdPathReachesTheBuiltAsset()

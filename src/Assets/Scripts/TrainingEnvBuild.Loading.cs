@@ -713,7 +713,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array[0].Substring(1)
+                                                        array[0]
                                                     }), true);
                                                     if (array.Length > 1)
                                                     {
@@ -854,7 +854,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array2[0].Substring(1)
+                                                        array2[0]
                                                     }), true);
                                                     if (array2.Length > 1)
                                                     {
@@ -969,7 +969,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array3[0].Substring(1)
+                                                        array3[0]
                                                     }), true);
                                                     if (array3.Length > 1)
                                                     {
@@ -1076,7 +1076,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array4[0].Substring(1)
+                                                        array4[0]
                                                     }), false);
                                                     if (array4.Length > 1)
                                                     {
@@ -1174,7 +1174,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array5[0].Substring(1)
+                                                        array5[0]
                                                     }), false);
                                                 }
                                                 else

@@ -78,7 +78,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array[0].Substring(1)
+                                                        array[0]
                                                     }), true);
                                                     if (array.Length > 1)
                                                     {
@@ -219,7 +219,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array2[0].Substring(1)
+                                                        array2[0]
                                                     }), true);
                                                     if (array2.Length > 1)
                                                     {
@@ -334,7 +334,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array3[0].Substring(1)
+                                                        array3[0]
                                                     }), true);
                                                     if (array3.Length > 1)
                                                     {
@@ -441,7 +441,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array4[0].Substring(1)
+                                                        array4[0]
                                                     }), false);
                                                     if (array4.Length > 1)
                                                     {
@@ -539,7 +539,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                                         ":",
                                                         xmlProp.Attributes["id"].Value,
                                                         ":",
-                                                        array5[0].Substring(1)
+                                                        array5[0]
                                                     }), false);
                                                 }
                                                 else
