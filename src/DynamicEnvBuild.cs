@@ -1519,6 +1519,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 				{
 					return G;
 				}
+				Depth -= 1;
 			}
 		}
 		

@@ -564,4 +564,16 @@ public class BehaviourTests : SiteTest
         Assert.All(copies.Skip(1).Zip(copies, (c, p) => c.position - p.position), d => Assert.True(Vector3.Distance(new Vector3(0, 0, 0.4f), d) < 0.01f, d.ToString()));
         Assert.DoesNotContain(tankB.Cast<Transform>(), t => t.name == "Rung");
     }
+
+    // an effect's "appliesto" path reaches the child it names past a same-named sibling without the rest of the path
+    [Fact]
+    public void AppliesToPathReachesPastASameNamedSibling()
+    {
+        Child("8", "Gauge", "2"); Child("9", "Gauge", "2"); Child("10", "Needle", "8");
+        XmlElement spin = (XmlElement)server.Site.Asset("2")["effects"].AppendChild(server.Site.Doc.CreateElement("Spin"));
+        spin.SetAttribute("speed", "5"); spin.SetAttribute("axis", "0,1,0"); spin.SetAttribute("appliesto", "Gauge/Needle");
+        server.Site.Save();
+        BuildSite();
+        Assert.Contains(Object.FindObjectsOfType<scriptedspin>(), s => s.name == "Needle");
+    }
 }

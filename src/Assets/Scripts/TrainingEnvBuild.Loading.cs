@@ -2024,6 +2024,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 				
 				if (G!= null)
 					return G;
+				Depth--;
 			}	
 				
 			

@@ -380,6 +380,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				
 				if (G!= null)
 					return G;
+				Depth--;
 			}	
 				
 			

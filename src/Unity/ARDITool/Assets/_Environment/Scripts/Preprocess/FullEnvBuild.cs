@@ -686,6 +686,7 @@ public class FullEnvBuild : MonoBehaviour {
 					if (Result!=null) {
 						return Result;
 					}
+					Depth--;
 				}
 			}
 		}
