@@ -668,7 +668,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 							
 							foreach(BindingInstructions BI in ToBind)
 							{
-								if(BI.AssetID == ID)
+								if(BI.AssetID == ID && BI.BP != null)
 								{
 									foreach(BindingProperty BP in BI.BP)
 									{
@@ -1874,6 +1874,7 @@ public class DynamicEnvBuild : MonoBehaviour {
 		
 		SharedVariable[] SVs = B.GetComponents<SharedVariable>();
 		
+		if(BI.BP != null)
 		foreach(BindingProperty BP in BI.BP)
 		{
 			foreach(SharedVariable SV in SVs)

@@ -2344,7 +2344,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 							
 							foreach(BindingInstructions BI in ToBind)
 							{
-								if(BI.AssetID == ID)
+								if(BI.AssetID == ID && BI.BP != null)
 								{
 									foreach(BindingProperty BP in BI.BP)
 									{
