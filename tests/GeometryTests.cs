@@ -105,20 +105,22 @@ public class GeometryTests
     }
 
     [Fact]
-    public void BinaryFbx74BuildsTheSameNodesAndMeshes()
+    public void BinaryFbx74And75BuildTheSameNodesAndMeshes()
     {
         EngineHost.Reset();
         // FBX 7.4 binary (32-bit record offsets): Geometry/Model objects joined by C connections,
-        // Plate's vertices zlib-compressed, Fin's raw. 7.5 (64-bit offsets) is not read by FBXImporter.
-        GameObject plate = FBXCreator.CreateFromBinaryFile(Data("plate_bin.fbx"));
-
-        Assert.Equal("Plate", plate.name);
-        Assert.Equal(4, MeshOf(plate).vertexCount);
-        Assert.Equal(2, Tris(MeshOf(plate)));
-        Transform fin = plate.transform.Find("Fin");
-        Assert.Equal(3, MeshOf(fin.gameObject).vertexCount);
-        Assert.Equal(1, Tris(MeshOf(fin.gameObject)));
-        Assert.Equal(new Vector3(0, 2, 0), fin.localPosition);
+        // Plate's vertices zlib-compressed, Fin's raw. plate_bin75.fbx is the same file as 7.5 (64-bit offsets).
+        foreach (string file in new[] { "plate_bin.fbx", "plate_bin75.fbx" })
+        {
+            GameObject plate = FBXCreator.CreateFromBinaryFile(Data(file));
+            Assert.Equal("Plate", plate.name);
+            Assert.Equal(4, MeshOf(plate).vertexCount);
+            Assert.Equal(2, Tris(MeshOf(plate)));
+            Transform fin = plate.transform.Find("Fin");
+            Assert.Equal(3, MeshOf(fin.gameObject).vertexCount);
+            Assert.Equal(1, Tris(MeshOf(fin.gameObject)));
+            Assert.Equal(new Vector3(0, 2, 0), fin.localPosition);
+        }
         // An ASCII file is not taken as binary.
         Assert.Null(FBXCreator.CreateFromBinaryFile(Data("box.fbx")));
     }

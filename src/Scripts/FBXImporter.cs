@@ -9,6 +9,7 @@ public class FBXImporter {
     private Node Base; //The root node of the loaded document
     private List<FBXObject> Objects = new List<FBXObject>(); // Loaded objects, cleared on each load.
     public string Version = "6.1"; //FBX version of the loaded file.
+    private bool WideHeaders; //Binary 7.5+ files use 64-bit record header fields.
 
     //Basic access for the importer
     public string GetValue(string S) {
@@ -42,6 +43,7 @@ public class FBXImporter {
             Tab += "  ";
 
         BinaryRecord R = new BinaryRecord();
+        R.Wide = WideHeaders;
         R.Load(S);
 
         while (R.Name != string.Empty) {
@@ -89,6 +91,7 @@ public class FBXImporter {
         Console.WriteLine("Loading Binary FBX - Version " + Ver);
 
         Version = Ver.ToString();
+        WideHeaders = Ver >= 7.5;
 
         StringBuilder NewFBX = new StringBuilder();
 
@@ -402,6 +405,7 @@ public class FBXImporter {
     class BinaryRecord {
         public long Beginning;
         public string Name = string.Empty;
+        public bool Wide;
         int EndPoint;
         int PropertyListLength;
         int PropertyCount;
@@ -620,12 +624,13 @@ public class FBXImporter {
         public void Load(System.IO.Stream S) {
             Name = string.Empty;
             Beginning = S.Position;
-            byte[] T = new byte[13];
-            S.Read(T, 0, 13);
-            EndPoint = BitConverter.ToInt32(T, 0);
-            PropertyCount = BitConverter.ToInt32(T, 4);
-            PropertyListLength = BitConverter.ToInt32(T, 8);
-            int NameLength = (int)T[12];
+            int W = Wide ? 8 : 4; //Width of each header field
+            byte[] T = new byte[3 * W + 1];
+            S.Read(T, 0, 3 * W + 1);
+            EndPoint = Wide ? (int)BitConverter.ToInt64(T, 0) : BitConverter.ToInt32(T, 0);
+            PropertyCount = Wide ? (int)BitConverter.ToInt64(T, W) : BitConverter.ToInt32(T, W);
+            PropertyListLength = Wide ? (int)BitConverter.ToInt64(T, 2 * W) : BitConverter.ToInt32(T, 2 * W);
+            int NameLength = (int)T[3 * W];
 
             if (NameLength != 0) {
                 byte[] D = new byte[NameLength];
