@@ -150,4 +150,26 @@ public class PropertyTests
         EngineHost.Step(1 / 30f);
         Assert.Equal(1f, diff.AsFloat);
     }
+
+    // Monitoring: what an object Monitors gets a secondary copy of each variable its relationships let flow, kept current.
+    [Fact]
+    public void MonitoringCopiesFlowVariablesToTheMonitoredObject()
+    {
+        var core = Core();
+        core.AddComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { Name = "Monitors" }, new RelDetail { Name = "Feeds", FlowVariables = new[] { "Flow" } } };
+        var pfm = core.AddComponent<PropertyFlowManager>();
+        var meter = Asset("Meter", "Flow", "5");
+        var pipe = new GameObject("Pipe");
+        RelatedTo.DefineRelationship("Monitors", meter.gameObject, pipe);
+        RelatedTo.DefineRelationship("Feeds", new GameObject("Tank"), pipe);
+
+        pfm.ApplyMonitoring();
+        var copy = pipe.GetComponent<SharedVariable>();
+        Assert.True(copy.Secondary);
+        Assert.Contains(copy, InteractionSystem.ISys.Properties);
+        meter.Set("7");
+        EngineHost.Step(1 / 30f);
+        EngineHost.Step(1 / 30f);
+        Assert.Equal("7", copy.Value);
+    }
 }

@@ -91,6 +91,13 @@ public class PropertyFlowManager : MonoBehaviour {
 	}
 
 	public void ApplyMonitoring(){
+		IS = InteractionSystem.ISys;
+		FlowRels = new Dictionary<string, RelDetail>();
+		foreach(RelDetail D in DataCore.GetCore().GetComponent<RelationshipDetails>().Relationships){
+			if(D.FlowVariables != null){
+				FlowRels[D.Name] = D;
+			}
+		}
 		for(int i=0; i<IS.Properties.Count; i++){
 			SharedVariable SV = null;
 			try{
