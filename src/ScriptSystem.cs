@@ -65,7 +65,6 @@ class scriptfadefrom : ScriptStep
 		Parent.UI.FadeTo.color = new Color(BaseColor.r,BaseColor.g,BaseColor.b,1.0f-t);
 		if (t>1)
 		{
-			
 			Parent.UI.FadeTo.gameObject.SetActive(false);
 			Parent.UI.FadeTo.gameObject.transform.parent.gameObject.SetActive(false);
 			
